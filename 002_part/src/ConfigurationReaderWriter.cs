@@ -1,0 +1,502 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Configuration;
+
+/// <summary>
+/// Groups the config access layers: ReaderWriter is the public facade, ConfigurationWhereandWhat
+/// decides which file and key, and MainReaderWriterofConfigurationFiles does the file I/O.
+/// </summary>
+class ConfigurationReaderWriter
+{
+    //CurrentMethod_1 : Reads and Writes to config files like username,password are those configurations
+    public class ReaderWriter
+    { 
+        //CurrentMethod_1_1 : Writes Username to Config file
+        public static void WriteUsername(string Username)
+        {
+            // Each facade method forwards unchanged to ConfigurationWhereandWhat, which is private
+            // to this class, so outside callers can only reach the config through this facade.
+            ConfigurationWhereandWhat.WriteUsername(Username);
+        }
+
+        //CurrentMethod_1_2 : Reads Username from Config file
+        public static string GetUsername()
+        {
+            return ConfigurationWhereandWhat.GetUsername();
+        }
+
+        //CurrentMethod_1_3 : Writes modulename to Config file
+        public static void WritemoduleName(string moduleName)
+        {
+            ConfigurationWhereandWhat.WritemoduleName(moduleName);
+        }
+
+        public static string GetmoduleName()
+        {
+            return ConfigurationWhereandWhat.GetmoduleName();
+        }
+
+        public static void WriteportNumber(string portNumber)
+        {
+            ConfigurationWhereandWhat.WriteportNumber(portNumber);
+        }
+
+        public static string GetportNumber()
+        {
+            return ConfigurationWhereandWhat.GetportNumber();
+        }
+
+        public static void WriteipAddress(string ipAddress)
+        {
+            ConfigurationWhereandWhat.WriteipAddress(ipAddress);
+        }
+
+        public static string GetipAddress()
+        {
+            return ConfigurationWhereandWhat.GetipAddress();
+        }
+
+        //CurrentMethod_1_4 : Writes Password to Config file
+        public static void WritePassword(string Password)
+        {
+           ConfigurationWhereandWhat.WritePassword(Password);
+        }
+
+        //CurrentMethod_1_5 : Reads Password from Config file
+        public static string GetPassword()
+        {
+            // Returns the decrypted password; the encrypted form is what sits in the user config
+            // file.
+            return ConfigurationWhereandWhat.GetPassword();
+        }
+
+        public static void WriteInitBackupStatus(string status)
+        {
+            ConfigurationWhereandWhat.WriteInitBackupStatus(status);
+        }
+
+        public static string GetInitBackupStatus()
+        {
+            return ConfigurationWhereandWhat.GetInitBackupStatus();
+        }
+
+        public static void WriteBackupInProgress(string BackupInProgress)
+        {
+            ConfigurationWhereandWhat.WriteBackupInProgress(BackupInProgress);
+        }
+
+        public static string GetBackupInProgress()
+        {
+            return ConfigurationWhereandWhat.GetBackupInProgress();
+        }
+
+        public static void WriteRestoreInProgress(string RestoreInProgress)
+        {
+            ConfigurationWhereandWhat.WriteRestoreInProgress(RestoreInProgress);
+        }
+
+        public static string GetRestoreInProgress()
+        {
+            return ConfigurationWhereandWhat.GetRestoreInProgress();
+        }
+
+        public static void WritePaused(string Paused)
+        {
+            ConfigurationWhereandWhat.WritePaused(Paused);
+        }
+
+        public static string GetPaused()
+        {
+            return ConfigurationWhereandWhat.GetPaused();
+        }
+
+        public static void WriteincListChanged(string status)
+        {
+            ConfigurationWhereandWhat.WriteincListChanged(status);
+        }
+
+        public static string GetincListChanged()
+        {
+            return ConfigurationWhereandWhat.GetincListChanged();
+        }
+
+        public static void WriteexcListChanged(string status)
+        {
+            ConfigurationWhereandWhat.WriteexcListChanged(status);
+        }
+
+        public static string GetexcListChanged()
+        {
+            return ConfigurationWhereandWhat.GetexcListChanged();
+        }
+
+        public static void WriteLoggedIn(string status)
+        {
+            ConfigurationWhereandWhat.WriteLoggedIn(status);
+        }
+
+        public static string GetLoggedIn()
+        {
+            return ConfigurationWhereandWhat.GetLoggedIn();
+        }
+
+        public static void WriteUsernameToCommonConfig(string username)
+        {
+            // Targets the common config file rather than the per-user one, so this value is shared
+            // by every user of the machine.
+            ConfigurationWhereandWhat.WriteUsernameToCommonConfig(username);
+        }
+
+        public static string GetUsernameFromCommonConfig()
+        {
+            return ConfigurationWhereandWhat.GetUsernameFromCommonConfig();
+        }
+
+        //CurrentMethod_1_6 : Writes ScheduleTime to Config file
+        public static void WriteSchTime(string strSchTime)
+        {
+            ConfigurationWhereandWhat.WriteSchTime(strSchTime);
+        }
+
+        //CurrentMethod_1_6 : Reads ScheduleTime from Config file
+        public static string GetSchTime()
+        {
+            // An unset or empty schedule time comes back as "0", so callers never get null or ""
+            // from this method.
+            string strValue = ConfigurationWhereandWhat.GetSchTime();
+            if (String.IsNullOrEmpty(strValue))
+            {
+                strValue = "0";
+            }
+            return strValue;
+        }
+
+        
+        public static void WriteStartIntBackup(string strData)
+        {
+            ConfigurationWhereandWhat.WriteStartIntBackup(strData);
+        }
+
+        public static string GetStartIntBackup()
+        {
+            return ConfigurationWhereandWhat.GetStartIntBackup();
+        }
+
+        public static void WriteEnableSchBackup(string strData)
+        {
+            ConfigurationWhereandWhat.WriteEnableSchBackup(strData);
+        }
+
+        public static string GetEnableSchBackup()
+        {
+            return ConfigurationWhereandWhat.GetEnableSchBackup();
+        }
+
+        public static void WriteScheduleBackup(string strData)
+        {
+            ConfigurationWhereandWhat.WriteScheduleBackup(strData);
+        }
+
+        public static string GetScheduleBackup()
+        {
+            return ConfigurationWhereandWhat.GetScheduleBackup();
+        }
+    }
+
+    //CurrentMethod_2 : read/write from/to .config for C# applications
+    public class MainReaderWriterofConfigurationFiles
+    {
+        //CurrentMethod_2_1 : Returns the value stored under a key inside a .config file
+        //Input : 1. Configurationfilepath
+        //        2. keyTobeRead : This is the key stored inside the .config file
+        public static string Read(string Configurationfilepath, string keyTobeRead)
+        {
+            //ExeConfigurationFileMap = maps logical config sections to specific configuration file on disk.
+            try
+            {
+                // Opens the given file directly instead of the running application's own config,
+                // so any .config path can be read.
+                Configuration config;
+                ExeConfigurationFileMap fileMap = new ExeConfigurationFileMap();
+                fileMap.ExeConfigFilename = Configurationfilepath;
+                config = ConfigurationManager.OpenMappedExeConfiguration(fileMap, ConfigurationUserLevel.None);
+
+                //Each file has a name/value pair and uses this key to get the value
+                if ((config.HasFile) && (config.AppSettings.Settings[keyTobeRead] != null))
+                {
+                    string strMessageValue = config.AppSettings.Settings[keyTobeRead].Value;
+                    fileMap = null;
+                    config = null;
+                    return strMessageValue;
+                }
+                else
+                {
+                    fileMap = null;
+                    config = null;
+                    return null;
+                }
+            }
+
+            catch (Exception Ex)
+            {
+                return null;
+            }
+        }
+        //End Of CurrentMethod_2_1 : read/write from/to .config in C# applications
+
+        //CurrentMethod_2_2 : Writes to .config  for C# applications
+        public static void Write(string Configurationfilepath, string keyTobeModified, string valueOftheKey)
+        {
+            //ExeConfigurationFileMap = maps logical config sections to specific configuration file on disk.
+            try
+            {
+                Configuration config;
+                ExeConfigurationFileMap fileMap = new ExeConfigurationFileMap();
+                fileMap.ExeConfigFilename = Configurationfilepath;
+                // With ConfigurationUserLevel.None the mapped file itself is loaded; if it does
+                // not exist yet, Save creates it.
+                config = ConfigurationManager.OpenMappedExeConfiguration(fileMap, ConfigurationUserLevel.None);
+
+                //Remove and add the key with new value -  To replace the exiting value;
+                config.AppSettings.Settings.Remove(keyTobeModified);
+                config.AppSettings.Settings.Add(keyTobeModified, valueOftheKey);
+                // Modified mode writes only the changed settings back to the file.
+                config.Save(ConfigurationSaveMode.Modified);
+
+                //To Refresh the configuration Immediately
+                ConfigurationManager.RefreshSection("AppSettings");
+
+                fileMap = null;
+                config = null;
+            }
+
+            catch (Exception Ex)
+            {
+            }
+        }
+        //End Of CurrentMethod_2_2 : Writes to .config  for C# applications
+    }
+
+    //CurrentMethod_3 : Gets and writes configuration values in the user and common config files
+    private class ConfigurationWhereandWhat
+    {
+        //CurrentMethod_3_1 : Writes Username to the user config file
+        public static void WriteUsername(string Username)
+        {
+              // Most keys live in the per-user config file and are named by the ConfigugrationKeys
+              // member's text, so renaming an enum member orphans the values already stored.
+              MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(),ConfigugrationKeys.Username.ToString() , Username);
+        }
+        //end of CurrentMethod_3_1 
+
+
+        //CurrentMethod_3_1 : Gets Username from the user config file
+        public static string GetUsername()
+        {
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.Username.ToString());
+        }
+
+        public static void WritemoduleName(string moduleName)
+        {
+            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.moduleName.ToString(), moduleName);
+        }
+
+        public static string GetmoduleName()
+        {
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.moduleName.ToString());
+        }
+
+        public static void WriteportNumber(string portNumber)
+        {
+            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.portNumber.ToString(), portNumber);
+        }
+
+        public static string GetportNumber()
+        {
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.portNumber.ToString());
+        }
+
+        public static void WriteipAddress(string ipAddress)
+        {
+            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.ipAddress.ToString(), ipAddress);
+        }
+
+        public static string GetipAddress()
+        {
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.ipAddress.ToString());
+        }
+
+        public static void WriteBackupInProgress(string BackupInProgress)
+        {
+            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.BackupInProgress.ToString(), BackupInProgress);
+        }
+
+        //CurrentMethod_3_1 : Gets BackupInProgress from the user config file
+        public static string GetBackupInProgress()
+        {
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.BackupInProgress.ToString());
+        }
+
+        //CurrentMethod_3_1 : Encrypts and Writes Password to the user config file
+        public static void WritePassword(string Password)
+        {
+            // Only the encrypted form of the password ever reaches the file.
+            MainReaderWriterofConfigurationFiles.Write(
+                               PathOfConfigFiles.UserConfigurationFilePath(),
+                               ConfigugrationKeys.Password.ToString(),
+                               EncryptionDecryption.Encrypt(Password));
+               
+        }
+        //end of CurrentMethod_3_1 
+
+
+        //CurrentMethod_3_1 : Decrypts and Gets Password from the user config file
+        public static string GetPassword()
+        {
+            // A missing key, unreadable file or read failure gives null, and that null is passed
+            // straight into Decrypt.
+            return EncryptionDecryption.Decrypt(MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.Password.ToString()));
+        }
+
+        public static void WritePaused(string Paused)
+        {
+            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.Paused.ToString(), Paused);
+        }
+
+        public static string  GetPaused()
+        {
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.Paused.ToString());
+        }
+
+        public static void WriteInitBackupStatus(string status)
+        {
+            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.InitBackupStatus.ToString(), status);
+        }
+
+        public static string GetInitBackupStatus()
+        {
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.InitBackupStatus.ToString());
+        }
+
+
+
+        public static void WriteRestoreInProgress(string RestoreInProgress)
+        {
+            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.RestoreInProgress.ToString(), RestoreInProgress);
+        }
+
+        public static string GetRestoreInProgress()
+        {
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.RestoreInProgress.ToString());
+        }
+
+        public static void WriteincListChanged(string status)
+        {
+            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.incListChanged.ToString(), status);
+        }
+
+        public static string GetincListChanged()
+        {
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.incListChanged.ToString());
+        }
+
+        public static void WriteexcListChanged(string status)
+        {
+            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.excListChanged.ToString(), status);
+        }
+
+        public static string GetexcListChanged()
+        {
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.excListChanged.ToString());
+        }
+
+        public static void WriteLoggedIn(string status)
+        {
+            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.LoggedIn.ToString(), status);
+        }
+
+        public static string GetLoggedIn()
+        {
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.LoggedIn.ToString());
+        }
+
+        public static void WriteUsernameToCommonConfig(string Username)
+        {
+            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.CommonConfigurationFilePath(), ConfigugrationKeys.Username.ToString(), Username);
+        }
+
+        public static string GetUsernameFromCommonConfig()
+        {
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.CommonConfigurationFilePath(), ConfigugrationKeys.Username.ToString());
+        }
+
+        //CurrentMethod_3_1 : Writes Scheduletime to the user config file
+        public static void WriteSchTime(string strSchTime)
+        {
+            // The schedule time is stored under the key "schPrevious", not under a name that
+            // matches the method.
+            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.schPrevious.ToString() , strSchTime);
+        }
+
+        //CurrentMethod_3_1 : Gets Scheduletime from the user config file
+        public static string GetSchTime()
+        {
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.schPrevious.ToString());
+        }
+
+        public static void WriteStartIntBackup(string strSchTime)
+        {
+            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.StartIntBackup.ToString(), strSchTime);
+        }
+
+        public static string GetStartIntBackup()
+        {
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.StartIntBackup.ToString());
+        }
+
+        public static void WriteEnableSchBackup(string strData)
+        {
+            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.EnableSchBackup.ToString(), strData);
+        }
+
+        public static string GetEnableSchBackup()
+        {
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.EnableSchBackup.ToString());
+        }
+
+        public static void WriteScheduleBackup(string strStatus)
+        {
+            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.ScheduleBackup.ToString(), strStatus);
+        }
+
+        public static string GetScheduleBackup()
+        {
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.ScheduleBackup.ToString());
+        }
+    }
+
+    /// <summary>
+    /// Member names are the literal keys written to the .config files, so renaming or retyping a
+    /// member changes which stored value is found.
+    /// </summary>
+    public enum ConfigugrationKeys
+    {
+        Username,
+        moduleName,
+        portNumber,
+        ipAddress,
+        Password,
+        InitBackupStatus,
+        LoggedIn,
+        excListChanged,
+        incListChanged,
+        Paused,
+        RestoreInProgress,
+        BackupInProgress,
+        schPrevious,
+        StartIntBackup,
+        EnableSchBackup,
+        ScheduleBackup
+    }
+}
