@@ -279,16 +279,6 @@ namespace SqliteDatabase
             get { return strLastError; }
             set
             {
-                try
-                {
-                    if (strLastError != null)
-                    {
-                        SqliteDefinitions.sqlite3_free(StringToPointer(strLastError));
-                    }
-                }
-                catch (Exception)
-                { }
-
                 strLastError = value;
             }
         }
@@ -299,18 +289,6 @@ namespace SqliteDatabase
         /// </summary>
         public int SetLastError(string lastErr)
         {
-            try
-            {
-                if (strLastError != null)
-                {
-                    SqliteDefinitions.sqlite3_free(StringToPointer(strLastError));
-                }
-            }
-            catch(Exception)
-            {
-                return -1;
-            }
-
             strLastError = lastErr;
             return 1;
         }
@@ -338,6 +316,7 @@ namespace SqliteDatabase
             catch (Exception excp)
             {
                 RSyncTray.LogWriter.MakeLogEntry("[Exception- OpenDataBase][ " + System.DateTime.Now.ToString() + " ] [" + excp.ToString() + "]");
+                result = -1;
             }
             return result;
         }
@@ -394,9 +373,9 @@ namespace SqliteDatabase
             // One extra byte holds the terminator, e.g. "abc" needs 4 bytes. Non-ASCII characters
             // take 2 to 4 bytes each.
             int memsize = tmpbytes.Length + 1;
-            // HeapAlloc with flags 0 does not zero the memory, so the terminator must be written
+            // AllocHGlobal does not zero the memory, so the terminator must be written
             // explicitly.
-            IntPtr ptrQuery = SqliteDefinitions.HeapAlloc(SqliteDefinitions.GetProcessHeap(), 0, (uint)memsize);
+            IntPtr ptrQuery = Marshal.AllocHGlobal(memsize);
             Marshal.Copy(tmpbytes, 0, ptrQuery, tmpbytes.Length);
             Marshal.WriteByte(ptrQuery, tmpbytes.Length, (byte)0);
             return ptrQuery;
@@ -412,9 +391,11 @@ namespace SqliteDatabase
             if (ptr == IntPtr.Zero)
                 return 0;
 
-            // With the default ANSI character set this counts bytes before the first zero byte,
-            // which is the UTF-8 length SQLite expects.
-            return SqliteDefinitions.lstrlen(ptr);
+            // Counts the bytes before the first zero byte, which is the UTF-8 length SQLite
+            // expects.
+            int length = 0;
+            while (Marshal.ReadByte(ptr, length) != 0) length++;
+            return length;
         }
 
         /// <summary>
@@ -442,6 +423,9 @@ namespace SqliteDatabase
     /// </summary>
     public class SqliteDefinitions
     {
+        // Destructor value telling SQLite to copy bound data before the call returns.
+        public const int SQLITE_TRANSIENT = -1;
+
         //open a new database connection
         [DllImport("sqlite2.dll")]
         public static extern int sqlite3_open(IntPtr filename, out IntPtr db);
@@ -482,6 +466,9 @@ namespace SqliteDatabase
         //Return the contents of the iCol column in the result set for integer value type
         [DllImport("sqlite2.dll")]
         public static extern int sqlite3_column_int(IntPtr stmHandle, int iCol);
+
+        [DllImport("sqlite2.dll")]
+        public static extern long sqlite3_column_int64(IntPtr stmHandle, int iCol);
         
         //Return the contents of the iCol column in the result set for text type InPointer
         [DllImport("sqlite2.dll")]
@@ -598,5 +585,35 @@ namespace SqliteDatabase
         [DllImport("kernel32.dll")]
         public static extern int WritePrivateProfileString(string ApplicationName,
                   string KeyName, string StrValue, string FileName);
+    }
+
+    /// <summary>
+    /// SQLite result codes the statement wrapper checks.
+    /// </summary>
+    public enum SqliteErrorCode
+    {
+        Ok = 0,
+        Error = 1,
+        Done = 101
+    }
+}
+
+namespace RSyncTray
+{
+    /// <summary>
+    /// The tray's log (RSyncTray.LogWriter) is in the RSyncTray program, which references this
+    /// library; entries are passed to it when the tray is running and dropped otherwise.
+    /// </summary>
+    internal static class LogWriter
+    {
+        public static void MakeLogEntry(string Message)
+        {
+            try
+            {
+                Type.GetType("RSyncTray.LogWriter, RSyncTray").GetMethod("MakeLogEntry").Invoke(null, new object[] { Message });
+            }
+            catch (Exception)
+            { }
+        }
     }
 }

@@ -171,9 +171,8 @@ namespace SqliteDatabase
             switch (nFieldDataType)
             {
                 case 1:
-                    // Values outside the 32-bit range come back truncated, e.g. 4294967297 reads
-                    // as 1.
-                    obj[0] = SqliteDefinitions.sqlite3_column_int(virtualMachinePtr, fieldIndex);
+                    // Read as 64-bit, so values outside the 32-bit range, e.g. 4294967297, come back whole.
+                    obj[0] = SqliteDefinitions.sqlite3_column_int64(virtualMachinePtr, fieldIndex);
                     return Convert.ToString(obj[0]);
 
                 case 2:
@@ -384,6 +383,8 @@ namespace SqliteDatabase
             else if (result == 11)
             {
                 result = SqliteDefinitions.sqlite3_finalize(virtualMachinePtr);
+                isEof = true;
+                virtualMachinePtr = IntPtr.Zero;
                 return;
             }
             else
@@ -392,6 +393,9 @@ namespace SqliteDatabase
                 result = SqliteDefinitions.sqlite3_finalize(virtualMachinePtr);
                 IntPtr ptrRes = SqliteDefinitions.sqlite3_errmsg(databasePtr);
                 string strLog = CSSqliteDatabase.PointerToString(ptrRes);
+                // The statement is gone: end the caller's row loop, and leave FinalizeStmt a no-op.
+                isEof = true;
+                virtualMachinePtr = IntPtr.Zero;
                 return;
             }
         }
