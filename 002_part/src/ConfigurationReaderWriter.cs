@@ -3,14 +3,16 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Configuration;
 
+namespace RSyncTray
+{
 /// <summary>
-/// Groups the config access layers: ReaderWriter is the public facade, ConfigurationWhereandWhat
+/// Groups the config access layers: CommonSettingsConfigurationReaderWriter is the public facade, ConfigurationWhereandWhat
 /// decides which file and key, and MainReaderWriterofConfigurationFiles does the file I/O.
 /// </summary>
 class ConfigurationReaderWriter
 {
     //CurrentMethod_1 : Reads and Writes to config files like username,password are those configurations
-    public class ReaderWriter
+    public class CommonSettingsConfigurationReaderWriter
     { 
         //CurrentMethod_1_1 : Writes Username to Config file
         public static void WriteUsername(string Username)
@@ -201,6 +203,31 @@ class ConfigurationReaderWriter
         public static string GetScheduleBackup()
         {
             return ConfigurationWhereandWhat.GetScheduleBackup();
+        }
+
+        public static void WriteRememberMeChecked(string strChecked)
+        {
+            ConfigurationWhereandWhat.WriteRememberMeChecked(strChecked);
+        }
+
+        public static string GetRememberMeChecked()
+        {
+            return ConfigurationWhereandWhat.GetRememberMeChecked();
+        }
+
+        public static void WriteLoginButtonClick(string status)
+        {
+            ConfigurationWhereandWhat.WriteLoginButtonClick(status);
+        }
+
+        public static void WriteUserSelectedRestorePath(string strPath)
+        {
+            ConfigurationWhereandWhat.WriteUserSelectedRestorePath(strPath);
+        }
+
+        public static string GetUserSelectedRestorePath()
+        {
+            return ConfigurationWhereandWhat.GetUserSelectedRestorePath();
         }
     }
 
@@ -474,7 +501,33 @@ class ConfigurationReaderWriter
         {
             return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.ScheduleBackup.ToString());
         }
+
+        public static void WriteRememberMeChecked(string strChecked)
+        {
+            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.RememberMeChecked.ToString(), strChecked);
+        }
+
+        public static string GetRememberMeChecked()
+        {
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.RememberMeChecked.ToString());
+        }
+
+        public static void WriteLoginButtonClick(string status)
+        {
+            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.LoginButtonClick.ToString(), status);
+        }
+
+        public static void WriteUserSelectedRestorePath(string strPath)
+        {
+            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.UserSelectedRestorePath.ToString(), strPath);
+        }
+
+        public static string GetUserSelectedRestorePath()
+        {
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.UserSelectedRestorePath.ToString());
+        }
     }
+}
 
     /// <summary>
     /// Member names are the literal keys written to the .config files, so renaming or retyping a
@@ -497,6 +550,9 @@ class ConfigurationReaderWriter
         schPrevious,
         StartIntBackup,
         EnableSchBackup,
-        ScheduleBackup
+        ScheduleBackup,
+        RememberMeChecked,
+        LoginButtonClick,
+        UserSelectedRestorePath
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using RSyncTray;
 /// <summary>
 /// Holds the paths of the current user's list and settings files. InitialiseClass must run after
 /// UserInfo.userName is set, because the paths are built from it.

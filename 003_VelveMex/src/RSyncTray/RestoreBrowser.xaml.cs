@@ -17,7 +17,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Diagnostics;
 using System.Windows.Media.Animation;
-using AllaRiaSupport;
 using System.Text;
 using System.ServiceProcess;
 using Microsoft.VisualBasic;
@@ -464,10 +463,7 @@ namespace RSyncTray
                     // files are collected.
                     if (_model.Root.CheckState == System.Windows.Forms.CheckState.Indeterminate)
                     {
-                        foreach (Aga.Controls.Tree.Node node in _model.Nodes)
-                        {
-                            EnumerateAndFetchRestorePaths(node);
-                        }
+                        EnumerateAndFetchRestorePaths(_model.Root);
                     }
                 }
             }
@@ -621,7 +617,6 @@ namespace RSyncTray
                 startInfo.FileName = System.AppDomain.CurrentDomain.BaseDirectory + "rsync_r.exe";
 
                 Process process = System.Diagnostics.Process.Start(startInfo);
-                process.Start();
                 process.ErrorDataReceived += new System.Diagnostics.DataReceivedEventHandler(restoreProc_ErrorDataReceived);
                 process.OutputDataReceived += new System.Diagnostics.DataReceivedEventHandler(restoreProc_OutputDataReceived);
                 currentProcessID = process.Id;
@@ -788,7 +783,7 @@ namespace RSyncTray
         /// Returns the cygwin path of the password file, not the password. It starts with an
         /// opening quote and has no closing one, so every caller appends that quote.
         /// </summary>
-        private string GetRsyncPassword()
+        internal static string GetRsyncPassword()
         {
             string restoreTempConfig = (PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\temp\\pass").Replace(":", "");
             restoreTempConfig = "\"" + "/cygdrive/" + restoreTempConfig.Replace("\\", "/");
@@ -902,7 +897,6 @@ namespace RSyncTray
             #endregion
             System.Diagnostics.Process process = System.Diagnostics.Process.Start(startRsyncInfo);
             currentProcessID = process.Id;
-            process.Start();
             process.ErrorDataReceived += new System.Diagnostics.DataReceivedEventHandler(proc_ErrorDataReceived);
             process.OutputDataReceived += new System.Diagnostics.DataReceivedEventHandler(proc_OutputDataReceived);
             process.BeginOutputReadLine();
@@ -1186,7 +1180,6 @@ namespace RSyncTray
             startInfo.FileName = System.AppDomain.CurrentDomain.BaseDirectory + "rsync_l.exe";
             System.Diagnostics.Process process = System.Diagnostics.Process.Start(startInfo);
             currentProcessID = process.Id;
-            process.Start();
             process.ErrorDataReceived += new System.Diagnostics.DataReceivedEventHandler(SSListingForTreeProc_ErrorDataReceived);
             process.OutputDataReceived += new System.Diagnostics.DataReceivedEventHandler(SSListingForTreeProc_OutputDataReceived);
             process.BeginOutputReadLine();
@@ -1442,7 +1435,6 @@ namespace RSyncTray
             startInfo.FileName = System.AppDomain.CurrentDomain.BaseDirectory + "rsync_l.exe";
             System.Diagnostics.Process process = System.Diagnostics.Process.Start(startInfo);
             currentProcessID = process.Id;
-            process.Start();
             process.ErrorDataReceived += new System.Diagnostics.DataReceivedEventHandler(SSUserListingProc_ErrorDataReceived);
             process.OutputDataReceived +=new DataReceivedEventHandler((object sender, DataReceivedEventArgs e) =>
                                                                     {
@@ -1532,7 +1524,6 @@ namespace RSyncTray
             startInfo.Arguments = rsyncFolderListCommand;
             startInfo.FileName = System.AppDomain.CurrentDomain.BaseDirectory + "rsync_l.exe";
             System.Diagnostics.Process process = System.Diagnostics.Process.Start(startInfo);
-            process.Start();
             process.ErrorDataReceived += new System.Diagnostics.DataReceivedEventHandler(SSUserListingProc_ErrorDataReceived);
             process.OutputDataReceived += new DataReceivedEventHandler((object sender, DataReceivedEventArgs e) =>
             {

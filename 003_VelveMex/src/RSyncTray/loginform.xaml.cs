@@ -284,7 +284,7 @@ namespace RSyncTray
                 }
                 if (App.progressWindow != null)
                 {
-                    System.Windows.Application.Current.Dispatcher.Invoke(
+                    System.Windows.Application.Current.Dispatcher.BeginInvoke(
                     new Action(() =>
                     {
                         App.progressWindow.ProgressBlock.Text = "Login Failed. Try again later.";
@@ -313,7 +313,7 @@ namespace RSyncTray
                         {
                             string fileName = fileAttrs[4];
                             bool isFile = fileAttrs[0].StartsWith("d");
-                            System.Windows.Application.Current.Dispatcher.Invoke(
+                            System.Windows.Application.Current.Dispatcher.BeginInvoke(
                             new Action(() =>
                             {
                             }));
@@ -409,6 +409,10 @@ namespace RSyncTray
                     }
                     authProcess.Refresh();
                 }
+                // After exit, WaitForExit() also waits until the output handlers have seen every
+                // line, so authResult is complete; the handlers post to the UI thread and do not block.
+                if (authProcess.HasExited)
+                    authProcess.WaitForExit();
                 authProcess.Close();
             }
             catch (Exception e)

@@ -442,13 +442,14 @@ namespace RSyncTray
         }
 
         /// <summary>
-        /// The delete image runs this handler, which acts on the selected row. This may not be the
-        /// row whose icon was clicked.
+        /// The delete image runs this handler. It first selects the row whose icon was clicked,
+        /// then acts on the selected row.
         /// </summary>
         private void Delete_MouseDown(object sender, MouseButtonEventArgs e)
         {
             try
             {
+                LogFileList.SelectedItem = (sender as FrameworkElement).DataContext;
                 if (LogFileList.SelectedItem != null)
                 {
                     // Shows the shell's confirm and progress dialogs and sends the file to the

@@ -16,12 +16,10 @@ using System.Media;
 using System.Windows.Threading;
 using Microsoft.Win32;
 using Loya.Dameer;
-using AllaRiaSupport;
 using System.Web.Mail;
 using System.Web;
 using System.Net.Mail;
 
-using AllaRiaFileSystem;
 
 using Aga.Controls.Tree;
 using Aga.Controls.Tree.NodeControls;
@@ -596,7 +594,7 @@ namespace RSyncTray
         void OnMouseDoubleClick(object sender, System.Windows.Forms.MouseEventArgs e)
         {
 
-            if (Loya.Dameer.MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.LoginButtonClick.ToString()) == "0")
+            if (ConfigurationReaderWriter.MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.LoginButtonClick.ToString()) == "0")
             {
                 
             
@@ -911,7 +909,7 @@ namespace RSyncTray
             if (e.Button == System.Windows.Forms.MouseButtons.Left)
             {
 
-                if (Loya.Dameer.MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.LoginButtonClick.ToString()) == "1")
+                if (ConfigurationReaderWriter.MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.LoginButtonClick.ToString()) == "1")
                 {
 
                     if (App.progressWindow == null)

@@ -80,6 +80,15 @@ namespace RSyncTray
             return Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\BriveDorVault\\";
         }
 
+        /// <summary>
+        /// The folder that holds one folder per user (the same text as
+        /// ApplicationdataFolderWithOutUsername, with its trailing separator).
+        /// </summary>
+        public static string UserFolderPath()
+        {
+            return ApplicationdataFolderWithOutUsername();
+        }
+
         public static string ApplicationdataFolderWithUsername()
         {
             // App.user itself must be non-null here; only its username is checked.

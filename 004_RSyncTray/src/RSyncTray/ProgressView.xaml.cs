@@ -64,15 +64,15 @@ namespace RSyncTray
         }
 
         /// <summary>
-        /// The path file is looked up in the process's current directory, not the executable's
-        /// folder. It is read as UTF-16. A missing file or any read error gives an empty string.
+        /// The path file is looked up beside the program, where LoginForm writes it. It is read
+        /// as UTF-16. A missing file or any read error gives an empty string.
         /// Callers then build paths such as "\IBCOMMON\brivedor.ini", which resolve against the
         /// root of the current drive.
         /// </summary>
         public string GetLocalPath()
         {
             string localPath = string.Empty;
-            string pathFile = Directory.GetCurrentDirectory() + @"\IBLocalAppPath.txt";
+            string pathFile = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + @"\IBLocalAppPath.txt";
             try
             {
                 if (File.Exists(pathFile))
@@ -464,15 +464,16 @@ namespace RSyncTray
                 {
                     App.esBackupSetView = new Advanced_Backup.ExServerBackupSetView();
                 }
-                // The Exchange dialog is shown only when App.progressWindow is set. Unlike the SQL
-                // path, App.esBackupSetView is not cleared afterwards, so the same instance is
-                // reused on later clicks.
+                // The Exchange dialog is shown only when App.progressWindow is set. As on the SQL
+                // path, App.esBackupSetView is cleared afterwards, because a closed window cannot
+                // be shown again.
                 if (App.progressWindow != null)
                 {
                     App.esBackupSetView.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                     App.esBackupSetView.Owner = App.progressWindow;
                     App.esBackupSetView.ShowInTaskbar = false;
                     App.esBackupSetView.ShowDialog();
+                    App.esBackupSetView = null;
                 }
                 this.RefreshScheduleText();
                 this.bExScheduleNow = false;
@@ -499,6 +500,7 @@ namespace RSyncTray
                     App.blBackupSetView.Owner = App.progressWindow;
                     App.blBackupSetView.ShowInTaskbar = false;
                     App.blBackupSetView.ShowDialog();
+                    App.blBackupSetView = null;
                 }
                 this.RefreshScheduleText();
                 this.bExBrickScheduleNow = false;
@@ -538,6 +540,10 @@ namespace RSyncTray
             if (buildVersion != "0" && !string.IsNullOrEmpty(buildVersion) && !string.IsNullOrEmpty(exSchemaVersionInTest) && !bExServerBrickLevelScheduleView)
             {
                 bExServerBrickLevelScheduleView = true;
+                // The editor checks the name against, and hands its result on to, the set list
+                // (App.esBackupSetView), as when it is opened from the set-list window.
+                App.esBackupSetView = new Advanced_Backup.ExServerBackupSetView();
+                App.esBackupSetView.RefreshESBackupView();
                 Advanced_Backup.ExServerBrickLevelScheduleView exView = new Advanced_Backup.ExServerBrickLevelScheduleView(exDBList, false, "", "");
                 exView.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                 if (App.progressWindow != null)
@@ -546,6 +552,16 @@ namespace RSyncTray
                     exView.ShowInTaskbar = false;
                 }
                 exView.ShowDialog();
+                App.esBackupSetView.UpdateBLBackupset(App.BLBksetname, App.BLSchTime);
+                if (App.bBLBackupNow)
+                {
+                    App.esBackupSetView.BackupNow(App.BLBksetname, App.BLSchTime, "Brick level");
+                }
+                App.BLBksetname = string.Empty;
+                App.BLSchTime = string.Empty;
+                App.bBLBackupNow = false;
+                App.esBackupSetView = null;
+                this.RefreshScheduleText();
                 bExServerBrickLevelScheduleView = false;
             }
         }
@@ -630,6 +646,9 @@ namespace RSyncTray
                 if (!this.bExServerScheduleView)
                 {
                     this.bExServerScheduleView = true;
+                    // As in ESBLBackupButton_Click, the set list takes the editor's result.
+                    App.esBackupSetView = new Advanced_Backup.ExServerBackupSetView();
+                    App.esBackupSetView.RefreshESBackupView();
                     Advanced_Backup.ExServerScheduleView view = new Advanced_Backup.ExServerScheduleView(Excdata, false, "", "");
                     view.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                     if (App.progressWindow != null)
@@ -638,6 +657,16 @@ namespace RSyncTray
                         view.ShowInTaskbar = false;
                     }
                     view.ShowDialog();
+                    App.esBackupSetView.UpdateBackupset(App.ESBksetname, App.ESSchTime);
+                    if (App.bESBackupNow)
+                    {
+                        App.esBackupSetView.BackupNow(App.ESBksetname, App.ESSchTime, "Full server");
+                    }
+                    App.ESBksetname = string.Empty;
+                    App.ESSchTime = string.Empty;
+                    App.bESBackupNow = false;
+                    App.esBackupSetView = null;
+                    this.RefreshScheduleText();
                     this.bExServerScheduleView = false;
                 }
             }
@@ -1437,6 +1466,7 @@ namespace RSyncTray
                     App.esBackupSetView.Owner = App.progressWindow;
                     App.esBackupSetView.ShowInTaskbar = false;
                     App.esBackupSetView.ShowDialog();
+                    App.esBackupSetView = null;
                 }
                 this.RefreshScheduleText();
                 this.bExScheduleNow = false;
@@ -1462,6 +1492,7 @@ namespace RSyncTray
                     App.blBackupSetView.Owner = App.progressWindow;
                     App.blBackupSetView.ShowInTaskbar = false;
                     App.blBackupSetView.ShowDialog();
+                    App.blBackupSetView = null;
                 }
                 this.RefreshScheduleText();
                 this.bExBrickScheduleNow = false;

@@ -1,5 +1,4 @@
 using System.Linq.Expressions;
-using SyraVo.Connection;
 
 
 using System.Windows;

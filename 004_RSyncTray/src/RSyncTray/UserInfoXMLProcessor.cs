@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Text;
 using System.IO;
-using SyraVo.Connection;
 
 
 using System.Windows;

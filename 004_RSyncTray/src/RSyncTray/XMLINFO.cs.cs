@@ -600,7 +600,7 @@ namespace RSyncTray
                 }
                 else if (schDate.Year != 1 && schBMDate.Year != 1)
                 {
-                    if (DateTime.Compare(schDate, schBMDate) < 0)
+                    if (DateTime.Compare(schDate, schBMDate) > 0)
                         strNextBackupSchedule = strNextBackupScheduleMain;
 
                 }
@@ -667,6 +667,17 @@ namespace RSyncTray
         public static string GetBrickNextBackupTime()
         {
             return GetESNextBackupTime();
+        }
+
+        /// <summary>
+        /// The progress window's "Next scheduled job" line: type 0 is the Exchange job (full
+        /// server and brick level, as ESNextBackupTime shows it), any other the SQL job. Empty
+        /// when nothing is scheduled.
+        /// </summary>
+        public static string NextBackupTime(int type)
+        {
+            string next = type == 0 ? GetESNextBackupTime() : GetSQLNextBackupTime();
+            return string.IsNullOrEmpty(next) ? string.Empty : "Next scheduled job: " + next;
         }
 
         public static void WriteBackupSetNameIntoXML(List<string> SQLSets, List<string> ESSets, List<string> BLSets)
@@ -745,7 +756,7 @@ namespace RSyncTray
                 XmlNode xNodeType = xNodelst[0].SelectSingleNode(Type);
                 if (xNodeType != null && xNodeType.HasChildNodes)
                 {
-                    foreach (XmlNode node in xNodeType.ChildNodes)
+                    foreach (XmlNode node in xNodeType.SelectNodes("BackupSetName"))
                     {
                         success_date = node.Attributes.GetNamedItem("success_date").Value.Trim();
                         failed_date = node.Attributes.GetNamedItem("failed_date").Value.Trim();
@@ -943,7 +954,7 @@ namespace RSyncTray
 
                 if (xNodeSQL != null && xNodeSQL.HasChildNodes)
                 {
-                    foreach (XmlNode node in xNodeSQL.ChildNodes)
+                    foreach (XmlNode node in xNodeSQL.SelectNodes("BackupSetName"))
                     {
                         if (Backupsetname != node.Attributes.GetNamedItem("name").Value.Trim())
                         {
@@ -959,7 +970,7 @@ namespace RSyncTray
 
                 if (xNodeESE != null && xNodeESE.HasChildNodes)
                 {
-                    foreach (XmlNode node in xNodeESE.ChildNodes)
+                    foreach (XmlNode node in xNodeESE.SelectNodes("BackupSetName"))
                     {
                         if (Backupsetname != node.Attributes.GetNamedItem("name").Value.Trim())
                         {
@@ -975,7 +986,7 @@ namespace RSyncTray
 
                 if (xNodeBLE != null && xNodeBLE.HasChildNodes)
                 {
-                    foreach (XmlNode node in xNodeBLE.ChildNodes)
+                    foreach (XmlNode node in xNodeBLE.SelectNodes("BackupSetName"))
                     {
                         if (Backupsetname != node.Attributes.GetNamedItem("name").Value.Trim())
                         {

@@ -63,7 +63,7 @@ namespace VelveMex
             // Creating the folder first means the log reads below only fail on missing files, not
             // on a missing directory.
             defaultPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            defaultPath += @"\IDriveVault\Log\";
+            defaultPath += @"\BriveDorVault\Log\";
             System.IO.Directory.CreateDirectory(defaultPath);
 
             string mailContent = "";
@@ -223,7 +223,7 @@ namespace VelveMex
             // and any log added below it is read from the per-user folder. The trimmed username
             // becomes part of the path.
             defaultPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            defaultPath = defaultPath + @"\IDriveVault\" + UsernameText.Text.Trim() + @"\IBCOMMON\";
+            defaultPath = defaultPath + @"\BriveDorVault\" + UsernameText.Text.Trim() + @"\IBCOMMON\";
             System.IO.Directory.CreateDirectory(defaultPath);
 
             // Advanced Backup Log Header

@@ -86,14 +86,14 @@ namespace VelveMex.Advanced_Backup
         }
 
         /// <summary>
-        /// The base folder is read from IBLocalAppPath.txt in the current working directory,
+        /// The base folder is read from IBLocalAppPath.txt beside the program,
         /// decoded as UTF-16 (Encoding.Unicode). A missing file or a read error yields an empty
         /// string, so the paths built from it become relative.
         /// </summary>
         public string GetLocalPath()
         {
             string strLocalPath = string.Empty;
-            string LocalAppPath = System.IO.Directory.GetCurrentDirectory() + "\\IBLocalAppPath.txt";
+            string LocalAppPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\IBLocalAppPath.txt";
             try
             {
                 if (System.IO.File.Exists(LocalAppPath))
@@ -1087,11 +1087,8 @@ namespace VelveMex.Advanced_Backup
             #region Brick level
             else if (ContextMenuClickedItem.OperationType == "Brick level")
             {
-                string strListValue = ContextMenuClickedItem.BackupSetname
-                                  + "|"
-                                  + ContextMenuClickedItem.BkpScheduleTime
-                                  + "|"
-                                  + ContextMenuClickedItem.BackupSetCreationTime;
+                // Matched on the name, as the brick-level window deletes it too.
+                string strListValue = BList.Find(x => x.Split('|')[0] == ContextMenuClickedItem.BackupSetname);
 
                 if (BList.Contains(strListValue))
                 {

@@ -65,9 +65,9 @@ namespace VelveMex.Advanced_Backup
         public String GetLocalPath()
         {
             String LocalAppPath = String.Empty;
-            // The file is looked up in the current working directory and read as UTF-16. A missing
+            // The file is looked up beside the program and read as UTF-16. A missing
             // or unreadable file yields an empty string.
-            string YYY1 = System.IO.Directory.GetCurrentDirectory() + "\\IBLocalAppPath.txt";
+            string YYY1 = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\IBLocalAppPath.txt";
             try
             {
                 if (System.IO.File.Exists(YYY1))
@@ -141,8 +141,8 @@ namespace VelveMex.Advanced_Backup
                                     sld.SuccessInfoVisibility = Visibility.Visible;
                                 }
                             }
-                            // Each XML entry is "<name>|<schedule time>". Index 1 must exist for
-                            // every listed entry.
+                            // Each XML entry is "<name>|<schedule time>|<creation time>". Index 1
+                            // must exist for every listed entry.
                             sld.BkpScheduleTime = bksetName[1];
                             BrickLevelbkpList.Add(sld);
                         }
@@ -231,7 +231,8 @@ namespace VelveMex.Advanced_Backup
                             if (backupsetNameInXmlL.Count != 0)
                                 if (backupsetNameInXmlL[0] == "0")
                                     backupsetNameInXmlL.Clear();
-                            string bkps = strBkpName + "|" + strSchTime;
+                            // The stored creation time is kept (empty if the old line had none).
+                            string bkps = strBkpName + "|" + strSchTime + "|" + (toBeDeleted + "||").Split('|')[2];
                             backupsetNameInXmlL.Add(bkps);
                             // Empty name or version lists are padded with "0" before writing,
                             // mirroring the empty marker read back above.
@@ -297,7 +298,7 @@ namespace VelveMex.Advanced_Backup
                         if (backupsetNameInXmlL.Count != 0)
                             if (backupsetNameInXmlL[0] == "0")
                                 backupsetNameInXmlL.Clear();
-                        string bksets = strBkpName + "|" + strSchTime;
+                        string bksets = strBkpName + "|" + strSchTime + "|" + DateTime.Now.ToString("yyyyMMddHHmmss");
                         backupsetNameInXmlL.Add(bksets);
                         if (backupsetNameL.Count <= 0)
                             backupsetNameL.Add("0");
@@ -405,7 +406,7 @@ namespace VelveMex.Advanced_Backup
                 // Deleting ExchBrickData.txt and blanking ExchVersion forces LoadExchBrickServer
                 // to rewrite both. A stale ini value therefore cannot pass the check below.
                 string temp = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\ExchBrickData.txt";
-                String temp1 = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\idrive.ini";
+                String temp1 = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\brivedor.ini";
 
                 try
                 {
@@ -413,7 +414,7 @@ namespace VelveMex.Advanced_Backup
                     {
                         System.IO.File.Delete(temp);
                     }
-                    IniWrite("IDrive", "ExchVersion", string.Empty, temp1);
+                    IniWrite("BriveDor", "ExchVersion", string.Empty, temp1);
                 }
                 catch { }
 
@@ -422,8 +423,8 @@ namespace VelveMex.Advanced_Backup
 
                 // "0", an empty version or an empty server name means no reachable server, and
                 // then no restore window opens.
-                String expversion = IniRead("IDrive", "ExchVersion", GetLocalPath() + "\\IBCOMMON\\idrive.ini");
-                String sExchServerName = IniRead("IDrive", "ExchServerName", GetLocalPath() + "\\IBCOMMON\\idrive.ini");
+                String expversion = IniRead("BriveDor", "ExchVersion", GetLocalPath() + "\\IBCOMMON\\brivedor.ini");
+                String sExchServerName = IniRead("BriveDor", "ExchServerName", GetLocalPath() + "\\IBCOMMON\\brivedor.ini");
                 System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
 
                 if (expversion != "0" && !String.IsNullOrEmpty(expversion) && !String.IsNullOrEmpty(sExchServerName))
@@ -479,7 +480,7 @@ namespace VelveMex.Advanced_Backup
 
                 System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
                 string temp = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\ExchBrickData.txt";
-                String temp1 = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\idrive.ini";
+                String temp1 = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\brivedor.ini";
 
                 try
                 {
@@ -487,15 +488,15 @@ namespace VelveMex.Advanced_Backup
                     {
                         System.IO.File.Delete(temp);
                     }
-                    IniWrite("IDrive", "ExchVersion", string.Empty, temp1);
+                    IniWrite("BriveDor", "ExchVersion", string.Empty, temp1);
                 }
                 catch { }
 
                 AdvBackupInterfaces ds = new AdvBackupInterfaces();
                 System.Collections.Hashtable mailboxserverslist = ds.LoadExchBrickServer();
 
-                String expversion = IniRead("IDrive", "ExchVersion", GetLocalPath() + "\\IBCOMMON\\idrive.ini");
-                String sExchServerName = IniRead("IDrive", "ExchServerName", GetLocalPath() + "\\IBCOMMON\\idrive.ini");
+                String expversion = IniRead("BriveDor", "ExchVersion", GetLocalPath() + "\\IBCOMMON\\brivedor.ini");
+                String sExchServerName = IniRead("BriveDor", "ExchServerName", GetLocalPath() + "\\IBCOMMON\\brivedor.ini");
 
                 System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
 
@@ -522,9 +523,8 @@ namespace VelveMex.Advanced_Backup
             RSyncTray.XMLINFO.ReadBackupSetsInfoFromXML(out backupsetNameL, out backupsetEncryptionVersionL, out backupsetNameInXmlL);
             if (ContextMenuClickedItem != null)
             {
-                // The XML entry is matched on both name and schedule text, so a row whose time no
-                // longer matches leaves its XML entry in place.
-                string bksetToRemove = ContextMenuClickedItem.BackupSetname + "|" + ContextMenuClickedItem.BkpScheduleTime;
+                // The XML entry "name|schedule|creationTime" is matched on its name.
+                string bksetToRemove = backupsetNameInXmlL.Find(x => x.Split('|')[0] == ContextMenuClickedItem.BackupSetname);
                 if (backupsetNameInXmlL.Contains(bksetToRemove))
                 {
                     backupsetNameInXmlL.Remove(bksetToRemove);
@@ -610,7 +610,7 @@ namespace VelveMex.Advanced_Backup
             {
                 System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
                 string temp = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\ExchBrickData.txt";
-                String temp1 = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\idrive.ini";
+                String temp1 = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\brivedor.ini";
 
                 try
                 {
@@ -618,15 +618,15 @@ namespace VelveMex.Advanced_Backup
                     {
                         System.IO.File.Delete(temp);
                     }
-                    IniWrite("IDrive", "ExchVersion", string.Empty, temp1);
+                    IniWrite("BriveDor", "ExchVersion", string.Empty, temp1);
                 }
                 catch { }
 
                 AdvBackupInterfaces ds = new AdvBackupInterfaces();
                 ds.LoadExchBrickServer();
 
-                String expversion = IniRead("IDrive", "ExchVersion", GetLocalPath() + "\\IBCOMMON\\idrive.ini");
-                String sExchServerName = IniRead("IDrive", "ExchServerName", GetLocalPath() + "\\IBCOMMON\\idrive.ini");
+                String expversion = IniRead("BriveDor", "ExchVersion", GetLocalPath() + "\\IBCOMMON\\brivedor.ini");
+                String sExchServerName = IniRead("BriveDor", "ExchServerName", GetLocalPath() + "\\IBCOMMON\\brivedor.ini");
                 System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
 
                 if (expversion != "0" && !String.IsNullOrEmpty(expversion) && !String.IsNullOrEmpty(sExchServerName))
@@ -681,7 +681,7 @@ namespace VelveMex.Advanced_Backup
             {
                 firstLaunch = false;
                 string temp = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\ExchBrickData.txt";
-                String temp1 = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\idrive.ini";
+                String temp1 = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\brivedor.ini";
 
                 try
                 {
@@ -689,7 +689,7 @@ namespace VelveMex.Advanced_Backup
                     {
                         System.IO.File.Delete(temp);
                     }
-                    IniWrite("IDrive", "ExchVersion", string.Empty, temp1);
+                    IniWrite("BriveDor", "ExchVersion", string.Empty, temp1);
                 }
                 catch { }
                 
@@ -704,8 +704,8 @@ namespace VelveMex.Advanced_Backup
                 m_Exchdata = ds.LoadExchBrickServer();
 
 
-                String expversion = IniRead("IDrive", "ExchVersion", GetLocalPath() + "\\IBCOMMON\\idrive.ini");
-                String sExchServerName = IniRead("IDrive", "ExchServerName", GetLocalPath() + "\\IBCOMMON\\idrive.ini");
+                String expversion = IniRead("BriveDor", "ExchVersion", GetLocalPath() + "\\IBCOMMON\\brivedor.ini");
+                String sExchServerName = IniRead("BriveDor", "ExchServerName", GetLocalPath() + "\\IBCOMMON\\brivedor.ini");
                 if (expversion != "0" && !String.IsNullOrEmpty(expversion) && !String.IsNullOrEmpty(sExchServerName))
                 {
                     ExchangeServerCheckBL = true;

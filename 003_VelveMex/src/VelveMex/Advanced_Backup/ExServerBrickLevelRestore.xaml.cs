@@ -54,7 +54,9 @@ namespace VelveMex.Advanced_Backup
         {
             InitializeComponent();
 
+            this.BrickDBData = BrickData;
             this.ExBLBackupSetName = Backupsetname;
+            LoadBrickLevelTreeView();
         }
 
         private void Minimize_MouseDown(object sender, MouseButtonEventArgs e)
@@ -233,6 +235,8 @@ namespace VelveMex.Advanced_Backup
 
                 if (!string.IsNullOrEmpty(mailboxPath))
                 {
+                    if (File.Exists(ExchRestoreStatus))
+                        File.Delete(ExchRestoreStatus);
                     AdvBackupInterfaces adv = new AdvBackupInterfaces();
                     adv.RestoreExchBrickServer(pstFilePath, "", mailboxPath);
 
@@ -324,7 +328,7 @@ namespace VelveMex.Advanced_Backup
         public string GetLocalPath()
         {
             string LocalPathToDisplay = string.Empty;
-            string strFilePath = Directory.GetCurrentDirectory() + "\\IBLocalAppPath.txt";
+            string strFilePath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\IBLocalAppPath.txt";
 
             try
             {
@@ -508,7 +512,7 @@ namespace VelveMex.Advanced_Backup
                                     {
                                         Aga.Controls.Tree.Node MB_Node = new Aga.Controls.Tree.Node(MBArray[j]);
                                         MB_Node.Path = DB_Node.Path + "\\" + MB_Node.Text;
-                                        _model.Nodes[0].Nodes[i].Nodes.Add(MB_Node);
+                                        DB_Node.Nodes.Add(MB_Node);
                                     }
                                 }
                             }
@@ -551,7 +555,7 @@ namespace VelveMex.Advanced_Backup
                                     {
                                         Aga.Controls.Tree.Node MB_Node = new Aga.Controls.Tree.Node(MBArray[j]);
                                         MB_Node.Path = DB_Node.Path + "\\" + MB_Node.Text;
-                                        _model.Nodes[0].Nodes[i].Nodes.Add(MB_Node);
+                                        DB_Node.Nodes.Add(MB_Node);
                                     }
                                 }
                             }

@@ -21,7 +21,6 @@ using System.Security.AccessControl;
 using System.Security.Principal;
 using CalmeFen;
 using System.Resources;
-using ElmeRaPlugin;
 
 namespace VelveMex.Advanced_Backup
 {
@@ -57,7 +56,7 @@ namespace VelveMex.Advanced_Backup
         public string GetLocalPath()
         {
             string sLocalPath = string.Empty;
-            string filename = Directory.GetCurrentDirectory() + "\\IBLocalAppPath.txt";
+            string filename = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\IBLocalAppPath.txt";
             try
             {
                 if (File.Exists(filename))

@@ -45,7 +45,7 @@ namespace VelveMex.Advanced_Backup
          private bool IsBkpSetEdit;
          public int SelectedDaysCount = 0;
          private Aga.Controls.Tree.TreeNodeAdv selectedNode;
-         private Aga.Controls.Tree.TreeModel _model;
+         private Aga.Controls.Tree.TreeModel _model = new Aga.Controls.Tree.TreeModel();
          List<ExchangeServerDatabase> dblist = new List<ExchangeServerDatabase>();
          public string strSelectedItem = string.Empty;
          public List<string> FinalRestorePathList = new List<string>();
@@ -170,9 +170,9 @@ namespace VelveMex.Advanced_Backup
          public string GetLocalPath()
          {
              string sTemp = string.Empty;
-             // The file is read from the process's current directory as UTF-16 text; it is missing
+             // The file is read from beside the program as UTF-16 text; it is missing
              // or unreadable, the result is empty.
-             string sConfigFile = Directory.GetCurrentDirectory() + "\\IBLocalAppPath.txt";
+             string sConfigFile = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\IBLocalAppPath.txt";
              try
              {
                  if (File.Exists(sConfigFile))
@@ -264,7 +264,7 @@ namespace VelveMex.Advanced_Backup
                         {
                             Aga.Controls.Tree.Node parent = new Aga.Controls.Tree.Node(sStorageGroups[i]);
                             parent.Path = "D_" + sServerName + @"\" + annotation.Text + @"\" + parent.Text + @"\";
-                            _model.Nodes[0].Nodes[i].Nodes.Add(parent);
+                            annotation.Nodes.Add(parent);
                             string[] sChildNodes = exchangeDataTable[sStorageGroups[i]].ToString().Split('#');
 
                             for (int j = 0; j < sChildNodes.Count(); j++)
@@ -273,7 +273,7 @@ namespace VelveMex.Advanced_Backup
                                 {
                                     Aga.Controls.Tree.Node chld = new Aga.Controls.Tree.Node(sChildNodes[j]);
                                     chld.Path = "F_" + sServerName + @"\" + annotation.Text + @"\" + parent.Text + @"\" + chld.Text + @"\";
-                                    _model.Nodes[0].Nodes[i].Nodes[j].Nodes.Add(chld);
+                                    parent.Nodes.Add(chld);
                                 }
                             }
                         }
@@ -1985,12 +1985,10 @@ namespace VelveMex.Advanced_Backup
         {
             try
             {
-                // An empty model is attached first, so the tree has a model even when the version
-                // is not one that builds the tree.
-                _model = new Aga.Controls.Tree.TreeModel();
-                ExchangeTreeView.Model = _model;
-                // This runs on Loaded rather than in the constructor because the weekday
-                // checkboxes exist only once the list's visual tree is built.
+                // _model starts empty, so a version that builds no tree still has a model; the
+                // tree the constructor built stays. This runs on Loaded rather than in the
+                // constructor because the weekday checkboxes exist only once the list's visual
+                // tree is built.
                 GetSchduleDaysFromXML();
                 
             }

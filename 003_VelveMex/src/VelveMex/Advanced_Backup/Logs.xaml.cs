@@ -145,6 +145,8 @@ namespace VelveMex.Advanced_Backup
         {
             try
             {
+                // The row whose delete icon was clicked becomes the selected row.
+                LogListView.SelectedItem = (sender as FrameworkElement).DataContext;
                 if (LogListView.SelectedItem != null)
                 {
                     // Shows the shell's confirmation and progress dialogs. If this throws, the row

@@ -423,6 +423,7 @@ namespace CalmeFen.ExchServer
                 // written, they stay empty and the last branch below is taken.
                 objUtil.ReadUserProfile(LocalAppPath + @"\" + IBCOMMON + @"\", IBWINIDRIVEINI, ELMERAIDRIVE, "ExchVersion", ref sExchVersion);
                 objUtil.ReadUserProfile(LocalAppPath + @"\" + IBCOMMON + @"\", IBWINIDRIVEINI, ELMERAIDRIVE, "ExchServerName", ref svalue);
+                long.TryParse(sExchVersion, out ExchVersion);
 
                 DirectoryEntry myDESearcher;
                 myDESearcher = new DirectoryEntry("LDAP://RootDSE");
@@ -449,8 +450,8 @@ namespace CalmeFen.ExchServer
                 ev.sBackupSetName = "IDExchBrick";
                 ev.sServerName = System.Environment.MachineName;
                 ev.sDomainName = sDomainName;
-                ev.sFromDate = fromdt.Value.ToString("MM/dd/yyyy HH:MM:ss");
-                ev.sToDate = todt.Value.ToString("MM/dd/yyyy HH:MM:ss");
+                ev.sFromDate = fromdt.Value.ToString("MM/dd/yyyy HH:mm:ss");
+                ev.sToDate = todt.Value.ToString("MM/dd/yyyy HH:mm:ss");
                 ev.sSubject = string.Empty;
                 ev.sAttachment = string.Empty;
                 ev.sSearchingOption = "0";
@@ -657,6 +658,7 @@ namespace CalmeFen.ExchServer
 
                 objUtil.ReadUserProfile(LocalAppPath + @"\" + IBCOMMON + @"\", IBWINIDRIVEINI, ELMERAIDRIVE, "ExchVersion", ref sExchVersion);
                 objUtil.ReadUserProfile(LocalAppPath + @"\" + IBCOMMON + @"\", IBWINIDRIVEINI, ELMERAIDRIVE, "ExchServerName", ref svalue);
+                long.TryParse(sExchVersion, out ExchVersion);
 
                 DirectoryEntry myDESearcher;
                 myDESearcher = new DirectoryEntry("LDAP://RootDSE");
@@ -677,8 +679,8 @@ namespace CalmeFen.ExchServer
                 ev.sBackupSetName = "IDExchBrick_Now";
                 ev.sServerName = System.Environment.MachineName;
                 ev.sDomainName = sDomainName;
-                ev.sFromDate = fromdt.Value.ToString("MM/dd/yyyy HH:MM:ss");
-                ev.sToDate = todt.Value.ToString("MM/dd/yyyy HH:MM:ss");
+                ev.sFromDate = fromdt.Value.ToString("MM/dd/yyyy HH:mm:ss");
+                ev.sToDate = todt.Value.ToString("MM/dd/yyyy HH:mm:ss");
                 ev.sSubject = string.Empty;
                 ev.sAttachment = string.Empty;
                 ev.sSearchingOption = "0";
@@ -762,7 +764,7 @@ namespace CalmeFen.ExchServer
 
                 string exeregpath = string.Empty;
 
-                if (sExchVersion != "2013" || sExchVersion != "2010")
+                if (sExchVersion != "2013" && sExchVersion != "2010")
                 {
                     Util.ExecuteShellforSQLExchange('"' + sPATH + IBREGEXE + '"', " RegisterRedemption", string.Empty);
                 }

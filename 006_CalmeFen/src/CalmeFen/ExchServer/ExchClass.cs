@@ -10,7 +10,6 @@ using System.Diagnostics;
 using System.Threading;
 using System.Reflection;
 using ExchDBBkp;
-using Core_SQLAdvance;
 
 namespace CalmeFen.ExchServer
 {
@@ -214,7 +213,7 @@ namespace CalmeFen.ExchServer
             {
                 string strServerName = "";
                 Hashtable htbl = new Hashtable();
-                string strVersion = "";
+                string strError = "";
                 Application.DoEvents();
 
                 string g_sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
@@ -223,7 +222,7 @@ namespace CalmeFen.ExchServer
                 {
                     this.objExchangeServer2010 = new ExchangeServer2010();
                 }
-                objExchangeServer2010.Fillexchangetreeview(ref strServerName, ref htbl, ref strVersion);
+                objExchangeServer2010.Fillexchangetreeview(ref strServerName, ref htbl, ref strError);
 
 
                 if (htbl.Count > 0)
@@ -511,7 +510,7 @@ namespace CalmeFen.ExchServer
             {
                 // Runs the tool hidden and without a shell. Verb only applies when UseShellExecute
                 // is true, so it has no effect here.
-                System.Diagnostics.Process cliProcess = System.Diagnostics.Process.Start(new ProcessStartInfo(executablepath, cmdlineargs)
+                System.Diagnostics.Process cliProcess = System.Diagnostics.Process.Start(new ProcessStartInfo(executablepath.Trim('"'), cmdlineargs)
                 {
                     UseShellExecute = false,
                     ErrorDialog = false,
@@ -924,6 +923,7 @@ namespace CalmeFen.ExchServer
                         this.objExchangeServer = new ExchangeServer();
                     }
                     this.objExchangeServer.ReadExchnageBackupIni(args[0].ToString() + "\\" + EXCH_BKPINI, ref strExchSrvName, ref exchVersion, ref m_Exchdata);
+                    long.TryParse(exchVersion, out sExchangeVersion);
 
                     System.Collections.IDictionaryEnumerator iEn = m_Exchdata.GetEnumerator();
                     string strDataCollection = string.Empty;
@@ -936,9 +936,8 @@ namespace CalmeFen.ExchServer
                     Util.VaultPluginTrace("Servername: " + strExchSrvName + " sExchver: " + exchVersion + " objtable: " + strDataCollection);
 
                     Util.VaultPluginTrace("Started ExchangeServer restore operation.");
-                    // Uses sExchangeVersion from an earlier LoadExchange call, not the version
-                    // read from the ini. If the field is still 0, no restore runs and the result
-                    // is false.
+                    // Uses the version read from the ini. If it is missing, no restore runs and
+                    // the result is false.
                     if (sExchangeVersion == 2007 || sExchangeVersion == 2000 || sExchangeVersion == 2003)
                     {
                         string[] selectedDatabases = args[2] as string[];

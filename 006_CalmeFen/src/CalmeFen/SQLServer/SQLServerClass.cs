@@ -206,7 +206,7 @@ namespace CalmeFen.SQLServer
                         string strLogName = "SQLBackupLog.txt";
                         sStatusFile = "sqlserverstatus.txt";
 
-                        sOnlineServicePath = string.Format("{0}\\{1}", Util.GetLocalPath(), "IBCOMMON");
+                        sOnlineServicePath = string.Format("{0}\\{1}\\", Util.GetLocalPath(), "IBCOMMON");
 
                         if (string.IsNullOrEmpty(sServerName))
                         {

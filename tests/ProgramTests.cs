@@ -1,0 +1,142 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Threading;
+using CalmeFen;
+using Microsoft.Win32;
+using Xunit;
+
+// The two programs started as their users start them, from the install folder (out/, with its
+// IBLocalAppPath.txt): AdvBackup.exe under mono, the EvteTec service under mono-service.
+public class ProgramTests : IDisposable
+{
+    static readonly string install = Path.GetDirectoryName(typeof(Util).Assembly.Location);
+    readonly string localAppPathFile = install + "/IBLocalAppPath.txt";
+    readonly string oldLocalAppPath;
+    readonly string root = Path.Combine(Path.GetTempPath(), "programs-" + Guid.NewGuid().ToString("N"));
+    readonly string local, baseFolder;
+
+    public ProgramTests()
+    {
+        local = Path.Combine(root, "local");
+        baseFolder = Path.Combine(root, "base");
+        Directory.CreateDirectory(Path.Combine(local, "IBCOMMON"));
+        Directory.CreateDirectory(Path.Combine(baseFolder, "Log"));
+        oldLocalAppPath = File.Exists(localAppPathFile) ? File.ReadAllText(localAppPathFile, Encoding.Unicode) : null;
+        File.WriteAllText(localAppPathFile, local + "\\", Encoding.Unicode);
+    }
+
+    public void Dispose()
+    {
+        if (oldLocalAppPath != null) File.WriteAllText(localAppPathFile, oldLocalAppPath, Encoding.Unicode);
+        else File.Delete(localAppPathFile);
+        Directory.Delete(root, true);
+    }
+
+    // Starts a program with the install folder on PATH (for diskshadow) and the given settings.
+    static Process Start(string program, string args, params string[] settings)
+    {
+        ProcessStartInfo start = new ProcessStartInfo(program, args) { UseShellExecute = false };
+        start.EnvironmentVariables["MONO_IOMAP"] = "all";
+        start.EnvironmentVariables["PATH"] = install + ":" + Environment.GetEnvironmentVariable("PATH");
+        for (int i = 0; i < settings.Length; i += 2)
+            start.EnvironmentVariables[settings[i]] = settings[i + 1];
+        return Process.Start(start);
+    }
+
+    static void RunAdvBackup(string args, params string[] settings)
+    {
+        using (Process p = Start("mono", "\"" + install + "/AdvBackup.exe\" " + args, settings))
+        {
+            Assert.True(p.WaitForExit(120000));
+            Assert.Equal(0, p.ExitCode);
+        }
+    }
+
+    static bool WaitFor(string file, string text)
+    {
+        for (int i = 0; i < 600 && !(File.Exists(file) && File.ReadAllText(file).Contains(text)); i++) Thread.Sleep(100);
+        return File.Exists(file) && File.ReadAllText(file).Contains(text);
+    }
+
+    // Runs the service on SQLAuthInput.xml as the tray writes it, until waitFile holds waitText.
+    void RunEvteTec(string serverName, string waitFile, string waitText)
+    {
+        File.WriteAllText(Path.Combine(local, "SQLAuthInput.xml"), "<?xml version=\"1.0\" standalone=\"yes\"?>\r\n<Vault>\r\n  <SQL>\r\n    <Servername>" + serverName
+            + "</Servername>\r\n    <Authtype>0</Authtype>\r\n    <Username>0</Username>\r\n    <Password>0</Password>\r\n  </SQL>\r\n</Vault>");
+        Directory.CreateDirectory(Path.Combine(root, "servers", "TESTSQL"));
+        File.WriteAllBytes(Path.Combine(root, "servers", "TESTSQL", "Sales.mdf"), new byte[3000]);
+        File.WriteAllBytes(Path.Combine(root, "servers", "TESTSQL", "Sales_log.ldf"), new byte[1000]);
+        File.WriteAllBytes(Path.Combine(root, "servers", "TESTSQL", "Hr.mdf"), new byte[1024]);
+        using (Process service = Start("mono-service", "--no-daemon -l:" + root + "/EvteTec.lock -d:" + install + " " + install + "/EvteTec.exe",
+            "SQLSERVER_STANDIN_ROOT", Path.Combine(root, "servers")))
+        {
+            try { Assert.True(WaitFor(waitFile, waitText)); }
+            finally { service.Kill(); service.WaitForExit(); }
+        }
+    }
+
+    [Fact]
+    public void AdvBackup0_BacksUpExchangeAndWaitsForCompleted()
+    {
+        const string setupKey2010 = @"SOFTWARE\Microsoft\ExchangeServer\v14\Setup";
+        string exchange = Path.Combine(root, "exchange"), dest = Path.Combine(root, "dest"), set = Path.Combine(root, "set.txt");
+        foreach (string db in new[] { "DB1", "DB2" })
+        {
+            Directory.CreateDirectory(Path.Combine(exchange, "SRV1", db));
+            File.WriteAllText(Path.Combine(exchange, "SRV1", db, db + ".edb"), db);
+        }
+        using (RegistryKey key = Registry.LocalMachine.CreateSubKey(setupKey2010))
+            key.SetValue("MsiProductMajor", 14);
+        try
+        {
+            // As the tray leaves it: ExchVersion from LoadExchangeServer, the set's databases separated by '\b'.
+            new Util("", "").WriteUserProfile("", Path.Combine(local, "IBCOMMON", "brivedor.ini"), "BriveDor", "ExchVersion", "2010");
+            File.WriteAllText(set, "DB1\bDB2");
+            RunAdvBackup("0 \"" + dest + "\" \"" + set + "\" \"" + dest + "\\BriveDorExchBackupset\\VaultStatus.txt\" \"" + baseFolder + "\"",
+                "EXCHANGE_STANDIN_DIR", exchange);
+        }
+        finally
+        {
+            Registry.LocalMachine.DeleteSubKeyTree(setupKey2010, false);
+        }
+        string[] log = File.ReadAllLines(Path.Combine(baseFolder, "Log", "AdvBackup.txt"));
+        Assert.Contains(log, l => l.EndsWith(": After calling  BackupExchangeServer."));
+        Assert.EndsWith(": End...", log[log.Length - 1]);
+    }
+
+    [Fact]
+    public void AdvBackup1_LogsWhatDiskshadowDidForEachCommand()
+    {
+        string[] commands = { "set context persistent", "begin backup", "add volume c: alias SysVol", "create", "end backup" };
+        string script = Path.Combine(root, "shadow.dsh");
+        File.WriteAllLines(script, commands);
+        RunAdvBackup("1 \"" + baseFolder + "\" \"" + script + "\"");
+        string log = File.ReadAllText(Path.Combine(baseFolder, "Log", "Log.txt"));
+        foreach (string command in commands)
+            Assert.Contains("-> " + command, log);
+    }
+
+    [Fact]
+    public void AdvBackup_WithTooFewArguments_LogsNothing()
+    {
+        RunAdvBackup("1 \"" + baseFolder + "\"");
+        Assert.Empty(Directory.GetFiles(Path.Combine(baseFolder, "Log")));
+    }
+
+    [Fact]
+    public void EvteTec_WritesTheServersDatabasesOnStart()
+    {
+        string output = Path.Combine(local, "sqlOutput.txt");
+        RunEvteTec("TESTSQL", output, "|");
+        Assert.Equal("Hr|1|Sales|4|", File.ReadAllText(output));
+    }
+
+    [Fact]
+    public void EvteTec_WithoutServerName_WritesNoOutput()
+    {
+        RunEvteTec("", Path.Combine(local, "IBCOMMON", "VaultPluginTrace.txt"), "SQL Server name should not be empty.");
+        Assert.False(File.Exists(Path.Combine(local, "sqlOutput.txt")));
+    }
+}
