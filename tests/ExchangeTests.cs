@@ -77,7 +77,7 @@ public class ExchangeTests : IDisposable
     public void BackupExchangeServer_CopiesBothDatabasesAndCompletes()
     {
         string folder = Backup(Path.Combine(root, "dest"));
-        Assert.Equal("SRV1/DB1/DB1.edb", File.ReadAllText(Path.Combine(folder, "DB1", "DB1.edb")));
+        Assert.Equal("DB1/DB1.edb", File.ReadAllText(Path.Combine(folder, "DB1", "DB1.edb")));
         Assert.True(File.Exists(Path.Combine(folder, "DB2", "DB2.edb")));
         Assert.Equal("DB1#DB2#", File.ReadAllText(Path.Combine(local, "IBCOMMON", "exchange_bkpstatus.txt")));
     }
