@@ -24,7 +24,6 @@ namespace Aga.Controls.Tree
         }
 
         public string Text { get; set; }
-        public object Tag { get; set; }
         public CheckState CheckState { get; set; }
         public bool IsLeaf { get; set; }
         public string Path { get; set; }
@@ -94,16 +93,14 @@ namespace Aga.Controls.Tree
         private readonly List<TreeNodeAdv> _children = new List<TreeNodeAdv>();
         private bool _expanded;
 
-        internal TreeNodeAdv(TreeViewAdv tree, TreeNodeAdv parent, Node tag)
+        internal TreeNodeAdv(TreeViewAdv tree, Node tag)
         {
             _tree = tree;
-            Parent = parent;
             Tag = tag;
         }
 
         public object Tag { get; private set; }
-        public TreeNodeAdv Parent { get; private set; }
-        public bool IsLeaf { get { Node n = Tag as Node; return n != null && n.IsLeaf; } }
+        private bool IsLeaf { get { Node n = Tag as Node; return n != null && n.IsLeaf; } }
 
         public ReadOnlyCollection<TreeNodeAdv> Children
         {
@@ -114,13 +111,12 @@ namespace Aga.Controls.Tree
                 _children.Clear();
                 if (n != null)
                     foreach (Node child in n.Nodes)
-                        _children.Add(old.Find(c => c.Tag == child) ?? new TreeNodeAdv(_tree, this, child));
+                        _children.Add(old.Find(c => c.Tag == child) ?? new TreeNodeAdv(_tree, child));
                 return _children.AsReadOnly();
             }
         }
-        public ReadOnlyCollection<TreeNodeAdv> Nodes { get { return Children; } }
 
-        /// <summary>Expanding/collapsing raises the tree's events around the change, as the real control does.</summary>
+        /// <summary>Expanding raises Expanding before and Expanded after the change; collapsing raises Collapsed after it.</summary>
         public bool IsExpanded
         {
             get { return _expanded; }
@@ -128,7 +124,7 @@ namespace Aga.Controls.Tree
             {
                 if (value == _expanded || IsLeaf) return;
                 TreeViewAdvEventArgs args = new TreeViewAdvEventArgs(this);
-                if (value) _tree.RaiseExpanding(args); else _tree.RaiseCollapsing(args);
+                if (value) _tree.RaiseExpanding(args);
                 _expanded = value;
                 if (value) _tree.RaiseExpanded(args); else _tree.RaiseCollapsed(args);
             }
@@ -142,11 +138,10 @@ namespace Aga.Controls.Tree
         private TreeNodeAdv _selected;
         private readonly Collection<NodeControl> _nodeControls = new Collection<NodeControl>();
 
-        public TreeViewAdv() { _root = new TreeNodeAdv(this, null, null); }
+        public TreeViewAdv() { _root = new TreeNodeAdv(this, null); }
 
         public event EventHandler<TreeViewAdvEventArgs> Expanding;
         public event EventHandler<TreeViewAdvEventArgs> Expanded;
-        public event EventHandler<TreeViewAdvEventArgs> Collapsing;
         public event EventHandler<TreeViewAdvEventArgs> Collapsed;
         public event EventHandler SelectionChanged;
 
@@ -159,7 +154,7 @@ namespace Aga.Controls.Tree
             set
             {
                 _model = value;
-                _root = new TreeNodeAdv(this, null, value == null ? null : value.Root);
+                _root = new TreeNodeAdv(this, value == null ? null : value.Root);
                 SelectedNode = null;
             }
         }
@@ -193,7 +188,6 @@ namespace Aga.Controls.Tree
 
         internal void RaiseExpanding(TreeViewAdvEventArgs e) { if (Expanding != null) Expanding(this, e); }
         internal void RaiseExpanded(TreeViewAdvEventArgs e) { if (Expanded != null) Expanded(this, e); }
-        internal void RaiseCollapsing(TreeViewAdvEventArgs e) { if (Collapsing != null) Collapsing(this, e); }
         internal void RaiseCollapsed(TreeViewAdvEventArgs e) { if (Collapsed != null) Collapsed(this, e); }
     }
 }

@@ -37,7 +37,6 @@ namespace Loya.Dameer
         public DateTime InternalValue
         {
             get { return _internalValue; }
-            set { _internalValue = value; Value = value; }
         }
 
         private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -64,7 +63,7 @@ namespace Loya.Dameer
             if (_box.Text == Shown()) return;
             if (DateTime.TryParseExact(_box.Text, new[] { "H:mm:ss", "H:mm" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out typed))
             {
-                InternalValue = _internalValue.Date + typed.TimeOfDay;
+                Value = _internalValue.Date + typed.TimeOfDay;
             }
         }
     }

@@ -23,7 +23,6 @@ namespace RSyncTray
         public const int SERVICE_CONTROL_TRAY_QUIT = 130;
         public const int SERVICE_CONTROL_RSYNC_PROCESS_KILL = 131;
         public const int SERVICE_CONTROL_TRAY_LOGOUT = 132;
-        private const string ENGINE_SERVICE_NAME = "AllaRiaService";
 
         /// <summary>The settings flags (pause, login, list changes) were written; reread them.</summary>
         public static void SendEventToService()
@@ -54,15 +53,15 @@ namespace RSyncTray
 
         /// <summary>
         /// Sends the command only while the service is running; a stopped or missing service gets
-        /// nothing (a missing one is only logged).
+        /// nothing.
         /// </summary>
         private static void SendCommandToService(int command)
         {
             try
             {
-                using (ServiceController service = new ServiceController(ENGINE_SERVICE_NAME))
+                if (App.IsServiceRunning())
                 {
-                    if (service.Status == ServiceControllerStatus.Running)
+                    using (ServiceController service = new ServiceController(App.ServiceName))
                     {
                         service.ExecuteCommand(command);
                     }

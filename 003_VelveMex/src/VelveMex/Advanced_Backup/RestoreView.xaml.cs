@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
-using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -31,9 +29,6 @@ namespace VelveMex.Advanced_Backup
         private string exchVersion = string.Empty;
         /// <summary>Parsed dump headers, by dump file path, so a dump is read once per window.</summary>
         private readonly Dictionary<string, AdvanceBackup.DMPDetails> dumps = new Dictionary<string, AdvanceBackup.DMPDetails>();
-
-        [DllImport("kernel32")]
-        static extern int GetPrivateProfileString(string section, string key, string def, StringBuilder retVal, int size, string filePath);
 
         /// <summary>
         /// SQL Server restore for the given connection. With a backup set name, the set's dump folder
@@ -90,13 +85,6 @@ namespace VelveMex.Advanced_Backup
             }
         }
 
-        private string IniRead(string section, string key, string sFilePath)
-        {
-            StringBuilder temp = new StringBuilder(255);
-            GetPrivateProfileString(section, key, "", temp, 255, sFilePath);
-            return temp.ToString();
-        }
-
         /// <summary>
         /// Shows what the backup folder holds: its SQL dump files, or the Exchange databases of the
         /// backup's ExchBackupINI.ini (storage groups before Exchange 2010).
@@ -123,12 +111,13 @@ namespace VelveMex.Advanced_Backup
                 else
                 {
                     ExSDBRestoreListView.Items.Clear();
-                    // Restore mode reads the ini saved with the backup and records the server's
-                    // version and name in brivedor.ini; DoExchangeRestore later uses this object's
-                    // version.
+                    // Restore mode reads the ini saved with the backup and records the version and
+                    // the backed-up server's name in brivedor.ini.
                     Hashtable exchData = exchange.LoadExchange(false, path, false);
-                    string iniPath = Util.GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\brivedor.ini";
-                    exchVersion = IniRead("BriveDor", "ExchVersion", iniPath);
+                    Util ini = new Util(Util.GetLocalPath(), string.Empty);
+                    string exchServerName = string.Empty;
+                    ini.ReadUserProfile(Util.GetLocalPath(), "\\IBCOMMON\\brivedor.ini", "BriveDor", "ExchVersion", ref exchVersion);
+                    ini.ReadUserProfile(Util.GetLocalPath(), "\\IBCOMMON\\brivedor.ini", "BriveDor", "ExchServerName", ref exchServerName);
                     if (exchData != null)
                     {
                         IEnumerable<string> names;
@@ -138,7 +127,7 @@ namespace VelveMex.Advanced_Backup
                         }
                         else
                         {
-                            object groups = exchData[IniRead("BriveDor", "ExchServerName", iniPath)];
+                            object groups = exchData[exchServerName];
                             names = groups == null ? new string[0] : groups.ToString().Split('#');
                         }
                         foreach (string name in names.Where(n => n != string.Empty).Distinct())
