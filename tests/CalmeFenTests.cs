@@ -1,43 +1,28 @@
-using System;
 using System.IO;
-using System.Reflection;
 using System.Text;
 using CalmeFen;
 using Xunit;
 
-public class CalmeFenTests
+public class CalmeFenTests : InstallFolderTest
 {
-    private static string NewFolder()
+    public CalmeFenTests() : base("calmefen")
     {
-        string sFolder = Path.Combine(Path.GetTempPath(), "calmefen-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(sFolder);
-        return sFolder + Path.DirectorySeparatorChar;
     }
 
     [Fact]
     public void GetLocalPath_ReadsWhatTheTrayWritesBesideTheProgram()
     {
-        string sFile = Path.GetDirectoryName(typeof(Util).Assembly.Location) + "/IBLocalAppPath.txt";
-        string sOld = File.Exists(sFile) ? File.ReadAllText(sFile, Encoding.Unicode) : null;
-        try
-        {
-            // As loginform.xaml.cs writes it: UTF-16, ending in a backslash.
-            File.WriteAllText(sFile, "C:\\Users\\Ärni\\AppData\\BriveDorVault\\ärni\\", Encoding.Unicode);
-            Assert.Equal("C:\\Users\\Ärni\\AppData\\BriveDorVault\\ärni\\", Util.GetLocalPath());
-            File.Delete(sFile);
-            Assert.Equal(string.Empty, Util.GetLocalPath());
-        }
-        finally
-        {
-            if (sOld != null)
-                File.WriteAllText(sFile, sOld, Encoding.Unicode);
-        }
+        // As loginform.xaml.cs writes it: UTF-16, ending in a backslash.
+        File.WriteAllText(localAppPathFile, "C:\\Users\\Ärni\\AppData\\BriveDorVault\\ärni\\", Encoding.Unicode);
+        Assert.Equal("C:\\Users\\Ärni\\AppData\\BriveDorVault\\ärni\\", Util.GetLocalPath());
+        File.Delete(localAppPathFile);
+        Assert.Equal(string.Empty, Util.GetLocalPath());
     }
 
     [Fact]
     public void WriteUserProfile_ReplacesInPlaceAndAddsToItsOwnSection()
     {
-        string sFolder = NewFolder();
+        string sFolder = root + Path.DirectorySeparatorChar;
         File.WriteAllText(sFolder + "brivedor.ini", "[BriveDor]\r\nExchVersion=2007\r\nUserName=a\r\n\r\n[Other]\r\nExchServerName=keep\r\n");
         Util util = new Util(sFolder, sFolder);
 
@@ -53,7 +38,7 @@ public class CalmeFenTests
     [Fact]
     public void ReadUserProfile_MatchesWithoutCaseTrimsAndEmptiesWhenMissing()
     {
-        string sFolder = NewFolder();
+        string sFolder = root + Path.DirectorySeparatorChar;
         File.WriteAllText(sFolder + "ExchTreeInfo.ini", "[Other]\r\nEXCHANGE=0\r\n[IBEXCHINFO]\r\n  exchange =  \"1\" \r\n[Next]\r\nEXCHServer=S1\r\n");
         Util util = new Util(string.Empty, string.Empty);
         string sValue = "old";

@@ -1,37 +1,20 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Text;
-using System.Threading;
 using CalmeFen;
 using Microsoft.Win32;
 using Xunit;
 
 // The two programs started as their users start them, from the install folder (out/, with its
 // IBLocalAppPath.txt): AdvBackup.exe under mono, the EvteTec service under mono-service.
-public class ProgramTests : IDisposable
+public class ProgramTests : InstallFolderTest
 {
-    static readonly string install = Path.GetDirectoryName(typeof(Util).Assembly.Location);
-    readonly string localAppPathFile = install + "/IBLocalAppPath.txt";
-    readonly string oldLocalAppPath;
-    readonly string root = Path.Combine(Path.GetTempPath(), "programs-" + Guid.NewGuid().ToString("N"));
-    readonly string local, baseFolder;
+    readonly string baseFolder;
 
-    public ProgramTests()
+    public ProgramTests() : base("programs")
     {
-        local = Path.Combine(root, "local");
         baseFolder = Path.Combine(root, "base");
-        Directory.CreateDirectory(Path.Combine(local, "IBCOMMON"));
         Directory.CreateDirectory(Path.Combine(baseFolder, "Log"));
-        oldLocalAppPath = File.Exists(localAppPathFile) ? File.ReadAllText(localAppPathFile, Encoding.Unicode) : null;
-        File.WriteAllText(localAppPathFile, local + "\\", Encoding.Unicode);
-    }
-
-    public void Dispose()
-    {
-        if (oldLocalAppPath != null) File.WriteAllText(localAppPathFile, oldLocalAppPath, Encoding.Unicode);
-        else File.Delete(localAppPathFile);
-        Directory.Delete(root, true);
     }
 
     // Starts a program with the install folder on PATH (for diskshadow) and the given settings.
@@ -54,12 +37,6 @@ public class ProgramTests : IDisposable
         }
     }
 
-    static bool WaitFor(string file, string text)
-    {
-        for (int i = 0; i < 600 && !(File.Exists(file) && File.ReadAllText(file).Contains(text)); i++) Thread.Sleep(100);
-        return File.Exists(file) && File.ReadAllText(file).Contains(text);
-    }
-
     // Runs the service on SQLAuthInput.xml as the tray writes it, until waitFile holds waitText.
     void RunEvteTec(string serverName, string waitFile, string waitText)
     {
@@ -72,7 +49,7 @@ public class ProgramTests : IDisposable
         using (Process service = Start("mono-service", "--no-daemon -l:" + root + "/EvteTec.lock -d:" + install + " " + install + "/EvteTec.exe",
             "SQLSERVER_STANDIN_ROOT", Path.Combine(root, "servers")))
         {
-            try { Assert.True(WaitFor(waitFile, waitText)); }
+            try { WaitFor(waitFile, waitText); }
             finally { service.Kill(); service.WaitForExit(); }
         }
     }

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
-using System.Threading;
 using AdvanceBackup;
 using CalmeFen;
 using CalmeFen.SQLServer;
@@ -12,32 +10,18 @@ using Xunit;
 // SQL Server work of CalmeFen on the stand-in "SQL Server" (stubs/SQLSrvBackup, stubs/id_sqlbackup):
 // the folder $SQLSERVER_STANDIN_ROOT/TESTSQL holding the databases Sales (data and log) and Hr.
 // RestoreDB calls Application.DoEvents, so the restore tests need an X display (xvfb-run in CI).
-public class SqlServerTests : IDisposable
+public class SqlServerTests : InstallFolderTest
 {
-    readonly string localAppPathFile = Path.GetDirectoryName(typeof(Util).Assembly.Location) + "/IBLocalAppPath.txt";
-    readonly string oldLocalAppPath;
-    readonly string root = Path.Combine(Path.GetTempPath(), "sqlserver-" + Guid.NewGuid().ToString("N"));
-    readonly string local, server;
+    readonly string server;
 
-    public SqlServerTests()
+    public SqlServerTests() : base("sqlserver")
     {
-        local = Path.Combine(root, "local");
         server = Path.Combine(root, "servers", "TESTSQL");
-        Directory.CreateDirectory(Path.Combine(local, "IBCOMMON"));
         Directory.CreateDirectory(server);
         File.WriteAllText(Path.Combine(server, "Sales.mdf"), "sales data");
         File.WriteAllText(Path.Combine(server, "Sales_log.ldf"), "sales log");
         File.WriteAllText(Path.Combine(server, "Hr.mdf"), "hr data");
         Environment.SetEnvironmentVariable("SQLSERVER_STANDIN_ROOT", Path.Combine(root, "servers"));
-        oldLocalAppPath = File.Exists(localAppPathFile) ? File.ReadAllText(localAppPathFile, Encoding.Unicode) : null;
-        File.WriteAllText(localAppPathFile, local + "\\", Encoding.Unicode);
-    }
-
-    public void Dispose()
-    {
-        if (oldLocalAppPath != null) File.WriteAllText(localAppPathFile, oldLocalAppPath, Encoding.Unicode);
-        else File.Delete(localAppPathFile);
-        Directory.Delete(root, true);
     }
 
     // Backs up the databases as the engine does and waits for the set's "completed"; returns the dump folder.
@@ -46,8 +30,7 @@ public class SqlServerTests : IDisposable
         string dest = Path.Combine(root, "backup");
         new SQLServerClass().BackupSQLServer("TESTSQL", "", "", dest, databases.ToList());
         string status = Path.Combine(dest, SQLServerClass.SQL_BKP_FOLDER, "VaultStatus.txt");
-        for (int i = 0; i < 600 && !(File.Exists(status) && File.ReadAllText(status).Contains("completed")); i++) Thread.Sleep(100);
-        Assert.Contains("completed", File.ReadAllText(status));
+        WaitFor(status, "completed");
         return dest + "\\" + SQLServerClass.SQL_BKP_FOLDER;
     }
 

@@ -1,6 +1,4 @@
-using System;
 using System.Collections;
-using System.IO;
 
 
 namespace AdvanceBackup
@@ -11,8 +9,6 @@ namespace AdvanceBackup
     /// </summary>
     class ExchangeServer2007
     {
-        private static string IB_ID_EXCHBKP64EXE = "id_exchbkp64.exe";
-
         /// <summary>
         /// Returns 1 when version 2007 is set up and its Information Store service is installed,
         /// else 0.
@@ -26,8 +22,7 @@ namespace AdvanceBackup
 
         public void FillExchangeTreefor2007(ref string ServerName, ref Hashtable m_ExchangeDB)
         {
-            string appPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
-            new ExchangeServer().FillStoreTree(appPath + "\\" + IB_ID_EXCHBKP64EXE, ref ServerName, ref m_ExchangeDB);
+            new ExchangeServer().FillStoreTree(ExchangeServer.HelperPath(2007), ref ServerName, ref m_ExchangeDB);
         }
     }
 }

@@ -288,35 +288,28 @@ namespace CalmeFen
         /// <summary>Reads the whole of sPath + sFile as ASCII (a byte order mark wins); false when it can't.</summary>
         public bool Read_File_ASCII(string sPath, string sFile, ref string sContent)
         {
-            try
-            {
-                using (StreamReader reader = new StreamReader(sPath + sFile, Encoding.ASCII, true))
-                {
-                    sContent = reader.ReadToEnd();
-                }
-                return true;
-            }
-            catch (Exception ex)
-            {
-                VaultPluginTrace("Error in Util.Read_File_ASCII: " + ex.ToString());
-                return false;
-            }
+            return ReadASCII(sPath + sFile, false, ref sContent);
         }
 
         /// <summary>Reads the first line of sPath + sFile as ASCII (a byte order mark wins).</summary>
         public bool Read_File_Line_ASCII(string sPath, string sFile, ref string sLine)
         {
+            return ReadASCII(sPath + sFile, true, ref sLine);
+        }
+
+        private static bool ReadASCII(string sFile, bool bFirstLine, ref string sText)
+        {
             try
             {
-                using (StreamReader reader = new StreamReader(sPath + sFile, Encoding.ASCII, true))
+                using (StreamReader reader = new StreamReader(sFile, Encoding.ASCII, true))
                 {
-                    sLine = reader.ReadLine() ?? string.Empty;
+                    sText = bFirstLine ? reader.ReadLine() ?? string.Empty : reader.ReadToEnd();
                 }
                 return true;
             }
             catch (Exception ex)
             {
-                VaultPluginTrace("Error in Util.Read_File_Line_ASCII: " + ex.ToString());
+                VaultPluginTrace("Error in Util.ReadASCII: " + ex.ToString());
                 return false;
             }
         }
