@@ -1,9 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using CalmeFen;
@@ -13,39 +13,41 @@ using Xunit;
 
 // Exchange work of CalmeFen on the stand-in "Exchange" (stubs/ExchDBBkp, stubs/ExchHelpers): a folder
 // SRV1\DB1 (mailboxes alice, bob) and SRV1\DB2, version 2010 by its setup key in the (Mono) registry.
-// Needs an X display (WinForms) and the local slapd of stubs/ldap for the brick-level test.
-public class ExchangeTests : IDisposable
+// Needs an X display (WinForms) and the local slapd of stubs/ldap for the brick-level test; it is
+// started here (as .ci/run does) when it does not answer.
+public class ExchangeTests : InstallFolderTest
 {
     const string SetupKey2010 = @"SOFTWARE\Microsoft\ExchangeServer\v14\Setup";
-    readonly string localAppPathFile = Path.GetDirectoryName(typeof(Util).Assembly.Location) + "/IBLocalAppPath.txt";
-    readonly string oldLocalAppPath;
-    readonly string root = Path.Combine(Path.GetTempPath(), "exchange-" + Guid.NewGuid().ToString("N"));
-    readonly string local, exchange, ini;
+    readonly string exchange, ini;
 
-    public ExchangeTests()
+    static ExchangeTests()
     {
-        local = Path.Combine(root, "local");
+        ProcessStartInfo search = new ProcessStartInfo("ldapsearch", "-x -H ldap://RootDSE -b \"\" -s base defaultNamingContext") { UseShellExecute = false, RedirectStandardOutput = true };
+        using (Process p = Process.Start(search))
+            if (p.StandardOutput.ReadToEnd().Contains("defaultNamingContext:")) return;
+        // slapd.conf names its files relative to the repository root, the folder above out/.
+        ProcessStartInfo slapd = new ProcessStartInfo("/usr/sbin/slapd", "-h ldap://127.0.0.1:389/ -f stubs/ldap/slapd.conf") { UseShellExecute = false, WorkingDirectory = Path.GetDirectoryName(install) };
+        using (Process p = Process.Start(slapd)) p.WaitForExit();
+    }
+
+    public ExchangeTests() : base("exchange")
+    {
         exchange = Path.Combine(root, "exchange");
         ini = Path.Combine(local, "IBCOMMON", "brivedor.ini");
-        Directory.CreateDirectory(Path.Combine(local, "IBCOMMON"));
         foreach (string mail in new[] { "DB1/alice/Inbox/m1.eml", "DB1/bob/Inbox/m2.eml", "DB1/DB1.edb", "DB2/DB2.edb" })
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(exchange, "SRV1", mail)));
             File.WriteAllText(Path.Combine(exchange, "SRV1", mail), mail);
         }
         Environment.SetEnvironmentVariable("EXCHANGE_STANDIN_DIR", exchange);
-        oldLocalAppPath = File.Exists(localAppPathFile) ? File.ReadAllText(localAppPathFile, Encoding.Unicode) : null;
-        File.WriteAllText(localAppPathFile, local + "\\", Encoding.Unicode);
         using (RegistryKey key = Registry.LocalMachine.CreateSubKey(SetupKey2010))
             key.SetValue("MsiProductMajor", 14);
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
         Registry.LocalMachine.DeleteSubKeyTree(SetupKey2010, false);
-        if (oldLocalAppPath != null) File.WriteAllText(localAppPathFile, oldLocalAppPath, Encoding.Unicode);
-        else File.Delete(localAppPathFile);
-        Directory.Delete(root, true);
+        base.Dispose();
     }
 
     static string ReadIni(string file, string key)
@@ -55,18 +57,12 @@ public class ExchangeTests : IDisposable
         return value;
     }
 
-    static void WaitFor(string file, string text)
-    {
-        for (int i = 0; i < 600 && !(File.Exists(file) && File.ReadAllText(file).Contains(text)); i++) Thread.Sleep(100);
-        Assert.Contains(text, File.ReadAllText(file));
-    }
-
     // As the tray leaves it: ExchVersion from LoadExchangeServer, the set's databases separated by '\b'.
-    string Backup(string dest)
+    string Backup(string dest, string version = "2010", string databases = "DB1\bDB2")
     {
-        new Util("", "").WriteUserProfile("", ini, "BriveDor", "ExchVersion", "2010");
+        new Util("", "").WriteUserProfile("", ini, "BriveDor", "ExchVersion", version);
         string set = Path.Combine(root, "set.txt");
-        File.WriteAllText(set, "DB1\bDB2");
+        File.WriteAllText(set, databases);
         new AdvBackupInterfaces().BackupExchangeServer(dest, set);
         string folder = Path.Combine(dest, "BriveDorExchBackupset");
         WaitFor(Path.Combine(folder, "VaultStatus.txt"), "completed");
@@ -80,6 +76,21 @@ public class ExchangeTests : IDisposable
         Assert.Equal("DB1/DB1.edb", File.ReadAllText(Path.Combine(folder, "DB1", "DB1.edb")));
         Assert.True(File.Exists(Path.Combine(folder, "DB2", "DB2.edb")));
         Assert.Equal("DB1#DB2#", File.ReadAllText(Path.Combine(local, "IBCOMMON", "exchange_bkpstatus.txt")));
+    }
+
+    [Fact]
+    public void BackupExchangeServer_2007_LeavesTheStoreAsAnEdbInTheBackupFolder()
+    {
+        string store = Path.Combine(root, "exchange2007", "SRV1", "SG1", "STORE1");
+        Directory.CreateDirectory(store);
+        byte[] data = new byte[20000];
+        new Random().NextBytes(data);
+        File.WriteAllBytes(Path.Combine(store, "priv1.edb"), data);
+        Environment.SetEnvironmentVariable("EXCHANGE_STANDIN_DIR", Path.Combine(root, "exchange2007"));
+        string folder = Backup(Path.Combine(root, "dest"), "2007", "SRV1\\SG1\\STORE1");
+        // Before 2010 DoExchangeBackup counts an .edb over 10 KB in the backup folder (listed in exmeta.dat) as success.
+        WaitFor(Path.Combine(folder, "exmeta.dat"), "STORE1.edb>>");
+        Assert.True(new FileInfo(Path.Combine(folder, "STORE1.edb")).Length > 10240);
     }
 
     [Fact]

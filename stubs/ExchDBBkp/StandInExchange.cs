@@ -4,7 +4,8 @@
 //   <dir>\<Server>\<Database>\            a 2010/2013 mailbox database; its files are the store files,
 //   <dir>\<Server>\<Database>\<Mailbox>\  each subfolder is a mailbox holding its items.
 //   Before 2010 a storage group level sits between: <dir>\<Server>\<StorageGroup>\<Store>\<Mailbox>\.
-// A mailbox backup (".pst") is a zip of the mailbox folder.
+// A mailbox backup (".pst") is a zip of the mailbox folder; before 2010 a store's backup is
+// "<store>.edb", the store folder packed the same way.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -87,7 +88,8 @@ namespace ExchDBBkp
         }
 
         /// <summary>
-        /// Copies each named database into dest\name\ until the cancel file reads "3", records the
+        /// Copies each named database into dest\name\ (before 2010: packs each store into
+        /// dest\name.edb) until the cancel file reads "3", records the
         /// server, version and databases in dest\ExchBackupINI.ini and returns the names backed up.
         /// </summary>
         public static List<string> Backup(IEnumerable<string> names, string dest, long version, string cancelFile)
@@ -101,7 +103,8 @@ namespace ExchDBBkp
                 if (Cancelled(cancelFile)) break;
                 string db = FindDatabase(name, version);
                 if (db == null) continue;
-                CopyTree(db, Path.Combine(dest, Path.GetFileName(db)));
+                if (version >= 2010) CopyTree(db, Path.Combine(dest, Path.GetFileName(db)));
+                else Pack(db, Path.Combine(dest, Path.GetFileName(db) + ".edb"));
                 done.Add(Path.GetFileName(db));
                 server = ServerOf(db, version);
                 string group = Path.GetFileName(Path.GetDirectoryName(db));
@@ -125,27 +128,26 @@ namespace ExchDBBkp
         /// Puts each named database of the backup in backupFolder back into the Exchange folder (on
         /// server, or the server the backup names). Writes failureFile when one cannot be restored.
         /// </summary>
-        public static bool Restore(IEnumerable<string> names, string backupFolder, string server, long version, string failureFile)
+        public static void Restore(IEnumerable<string> names, string backupFolder, string server, long version, string failureFile)
         {
             backupFolder = Norm(backupFolder);
             if (string.IsNullOrEmpty(server)) server = IniRead(Path.Combine(backupFolder, "ExchBackupINI.ini"), "EXCHINFO", "ExchServer");
             var failed = new List<string>();
             foreach (string name in names.Select(n => n.Trim()).Where(n => n.Length > 0))
             {
-                string source = Path.Combine(backupFolder, name);
+                string source = Path.Combine(backupFolder, version >= 2010 ? name : name + ".edb");
                 string target = FindDatabase(name, version);
                 if (target == null && version >= 2010 && server.Length > 0 && Directory.Exists(Path.Combine(Root, server)))
                     target = Path.Combine(Root, server, name);
-                if (!Directory.Exists(source) || target == null) { failed.Add(name); continue; }
-                CopyTree(source, target);
+                if (!(Directory.Exists(source) || File.Exists(source)) || target == null) { failed.Add(name); continue; }
+                if (version >= 2010) CopyTree(source, target); else Unpack(source, target);
             }
             if (failed.Count > 0)
                 File.WriteAllText(failureFile, "Unable to restore: " + string.Join(", ", failed));
-            return failed.Count == 0;
         }
 
-        /// <summary>Packs the mailbox folder into pst (a zip of its items).</summary>
-        public static void PackMailbox(string mailbox, string pst)
+        /// <summary>Packs the folder (a mailbox, or a store before 2010) into pst (a zip of its items).</summary>
+        public static void Pack(string mailbox, string pst)
         {
             pst = Norm(pst);
             Directory.CreateDirectory(Path.GetDirectoryName(pst));
@@ -153,8 +155,8 @@ namespace ExchDBBkp
             ZipFile.CreateFromDirectory(mailbox, pst);
         }
 
-        /// <summary>Unpacks pst into the mailbox folder, replacing items of the same name.</summary>
-        public static void UnpackMailbox(string pst, string mailbox)
+        /// <summary>Unpacks pst into the folder, replacing items of the same name.</summary>
+        public static void Unpack(string pst, string mailbox)
         {
             using (ZipArchive zip = ZipFile.OpenRead(Norm(pst)))
                 foreach (ZipArchiveEntry entry in zip.Entries)

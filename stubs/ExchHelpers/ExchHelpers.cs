@@ -9,8 +9,8 @@
 //     ClusterRestore <mailbox> <pst>  restore one mailbox from its .pst
 //   id_exchbkp.exe / id_exchbkp64.exe  (Exchange 2000-2003 / 2007)
 //     0                       list server, storage groups and stores into <local>\ExchTreeInfo.ini
-//     1<dest>                 back up the stores in IBCOMMON\TmpExchangeBackupSet.txt to dest\BriveDorExchBackupset\
-//     2<ini> <server>         restore the store named in the backup ini's [EXCHRESTORE] Database
+//     1<dest>                 back up the stores in IBCOMMON\TmpExchangeBackupSet.txt to dest\BriveDorExchBackupset\<store>.edb
+//     2<ini> <server>         restore the store (or each store of the storage group) named in the backup ini's [EXCHRESTORE] Database
 //   id_exchbrick.exe  (brick level before 2010)
 //     12                      back up per IBCOMMON\ExchBrickBKSet.txt into IDExchBrick.ini EXCHBRICK_ONLINE\IDExchBrickBkset\
 //     ClusterRestore <mailbox> <pst>, or no argument: restore per IBCOMMON\ExchBrickRstSet.txt and IDExchBrick.ini EXCHRESTORE
@@ -52,7 +52,8 @@ static class ExchHelpers
         else if (mode.StartsWith("2"))
         {
             string ini = StandInExchange.Norm(mode.Substring(1));
-            StandInExchange.Restore(new[] { StandInExchange.IniRead(ini, "EXCHRESTORE", "Database") }, Path.GetDirectoryName(ini), args.Length > 1 ? args[1] : null, version, StandInExchange.Common("restorefailure.txt"));
+            string database = StandInExchange.IniRead(ini, "EXCHRESTORE", "Database"), stores = StandInExchange.IniRead(ini, "EXCHINFO", database);
+            StandInExchange.Restore(stores.Length > 0 ? stores.Split('#') : new[] { database }, Path.GetDirectoryName(ini), args.Length > 1 ? args[1] : null, version, StandInExchange.Common("restorefailure.txt"));
         }
         else if (mode == "ClusterBackup") BrickBackup(File.ReadAllText(StandInExchange.Norm(args[1])), null);
         else if (mode == "12") BrickBackup(File.ReadAllText(StandInExchange.Common("ExchBrickBKSet.txt")),
@@ -136,7 +137,7 @@ static class ExchHelpers
                 if (record[3] != "1")
                     foreach (string folder in StandInExchange.Names(staging).Where(f => !folders.Contains(f, StringComparer.OrdinalIgnoreCase)))
                         Directory.Delete(Path.Combine(staging, folder), true);
-                StandInExchange.PackMailbox(staging, Path.Combine(dest, Path.GetFileName(db), mailbox + ".pst"));
+                StandInExchange.Pack(staging, Path.Combine(dest, Path.GetFileName(db), mailbox + ".pst"));
                 Directory.Delete(staging, true);
             }
         }
@@ -160,6 +161,6 @@ static class ExchHelpers
             File.WriteAllText(StandInExchange.Common("Restorefailure.txt"), "Unable to restore mailbox " + mailbox + " from " + pst);
             return;
         }
-        StandInExchange.UnpackMailbox(pst, target);
+        StandInExchange.Unpack(pst, target);
     }
 }

@@ -14,22 +14,10 @@ namespace AdvanceBackup
     class ExchangeServer
     {
         public long sExchangeVersion;
-        public string IBLocalpath;
+        public string IBLocalpath = CalmeFen.Util.GetLocalPath();
         private static string IB_ID_EXCHBKPEXE = "id_exchbkp.exe";
         private static string IB_ID_EXCHBKP64EXE = "id_exchbkp64.exe";
         private const string EXCHINFO = "EXCHINFO";
-
-        public ExchangeServer()
-        {
-            try
-            {
-                IBLocalpath = CalmeFen.Util.GetLocalPath();
-            }
-            catch (Exception ex)
-            {
-                CalmeFen.Util.VaultPluginTrace("Error in ExchangeServer.ExchangeServer: " + ex.ToString());
-            }
-        }
 
         private static RegistryKey OpenLocalMachine(string subKey)
         {
@@ -91,7 +79,8 @@ namespace AdvanceBackup
             return 0;
         }
 
-        private static string HelperPath(long version)
+        /// <summary>The helper beside the program: id_exchbkp64.exe for 2007, else id_exchbkp.exe.</summary>
+        internal static string HelperPath(long version)
         {
             string appPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
             return appPath + "\\" + (version == 2007 ? IB_ID_EXCHBKP64EXE : IB_ID_EXCHBKPEXE);
