@@ -37,11 +37,10 @@ public class ProgramTests : InstallFolderTest
         }
     }
 
-    // Runs the service on SQLAuthInput.xml as the tray writes it, until waitFile holds waitText.
+    // Runs the service on SQLAuthInput.xml written by the tray's writer, as SQLLoginView writes it, until waitFile holds waitText.
     void RunEvteTec(string serverName, string waitFile, string waitText)
     {
-        File.WriteAllText(Path.Combine(local, "SQLAuthInput.xml"), "<?xml version=\"1.0\" standalone=\"yes\"?>\r\n<Vault>\r\n  <SQL>\r\n    <Servername>" + serverName
-            + "</Servername>\r\n    <Authtype>0</Authtype>\r\n    <Username>0</Username>\r\n    <Password>0</Password>\r\n  </SQL>\r\n</Vault>");
+        Assert.True(RSyncTray.XMLINFO.CreateSQLInputXML(Path.Combine(local, "SQLAuthInput.xml"), serverName, false, "", ""));
         Directory.CreateDirectory(Path.Combine(root, "servers", "TESTSQL"));
         File.WriteAllBytes(Path.Combine(root, "servers", "TESTSQL", "Sales.mdf"), new byte[3000]);
         File.WriteAllBytes(Path.Combine(root, "servers", "TESTSQL", "Sales_log.ldf"), new byte[1000]);
@@ -108,12 +107,5 @@ public class ProgramTests : InstallFolderTest
         string output = Path.Combine(local, "sqlOutput.txt");
         RunEvteTec("TESTSQL", output, "|");
         Assert.Equal("Hr|1|Sales|4|", File.ReadAllText(output));
-    }
-
-    [Fact]
-    public void EvteTec_WithoutServerName_WritesNoOutput()
-    {
-        RunEvteTec("", Path.Combine(local, "IBCOMMON", "VaultPluginTrace.txt"), "SQL Server name should not be empty.");
-        Assert.False(File.Exists(Path.Combine(local, "sqlOutput.txt")));
     }
 }

@@ -88,9 +88,12 @@ public class SqlServerTests : InstallFolderTest
     }
 
     [Fact]
-    public void ConnectToSQLServer_UnknownServer_ReportsItToTheUser()
+    public void ConnectToSQLServer_UnknownOrEmptyServer_ReportsIt()
     {
         Assert.Null(new AdvBackupInterfaces().ConnectToSQLServer("NOSUCHSQL", false, "", ""));
         Assert.Contains("does not exist or access denied", File.ReadAllText(Path.Combine(local, "SQLLoginError.txt")));
+        // SQLLoginView passes the server box as it is, empty too.
+        Assert.Null(new AdvBackupInterfaces().ConnectToSQLServer("", false, "", ""));
+        Assert.Contains("SQL Server name should not be empty.", File.ReadAllText(Path.Combine(local, "IBCOMMON", "VaultPluginTrace.txt")));
     }
 }
