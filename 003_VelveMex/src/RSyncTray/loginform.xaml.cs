@@ -136,6 +136,7 @@ namespace RSyncTray
                         string tempFilePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\IBLocalAppPath.txt";
                         string text = PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\";
                         File.WriteAllText(tempFilePath, text, Encoding.Unicode);
+                        Directory.CreateDirectory(text + "IBCOMMON");
                     }
                     catch (Exception ex)
                     {

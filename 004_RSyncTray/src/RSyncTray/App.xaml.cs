@@ -60,7 +60,8 @@ namespace RSyncTray
 
         /// <summary>
         /// Takes the last signed-in user from the stored settings (so the login form finds its
-        /// remembered fields under that user), then puts the tray icon with its menu up.
+        /// remembered fields under that user), then puts the tray icon with its menu up as logout
+        /// leaves it: nobody is logged in at start.
         /// </summary>
         protected override void OnStartup(StartupEventArgs e)
         {
@@ -73,6 +74,8 @@ namespace RSyncTray
 
             new SysTrayPopup().LaunchNotifyIconForTray();
             NotifyIcon.notifyIcon.Icon = NotifyIcon.FromImageSource("/Resources/BriveDorVault_ico.ico");
+            notifyIcon.ShowLoggedOutMenu();
+            Common.WriteLoginButtonClick("0");
             LogWriter.MakeLogEntry("[Success][ " + DateTime.Now.ToString() + " ] [Tray started]");
         }
 

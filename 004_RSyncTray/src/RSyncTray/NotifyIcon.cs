@@ -643,6 +643,25 @@ namespace RSyncTray
         }
 
 
+        /// <summary>
+        /// The logged-out menu: Login, and Preferences, View Status and View Log disabled. Set at
+        /// start and on logout.
+        /// </summary>
+        public void ShowLoggedOutMenu()
+        {
+            LoginLogoutMenuItem.Text = "Login";
+            LoginLogoutMenuItem.Image = (System.Drawing.Image)FromImageSourceToBitmap("/Resources/BriveDorVault_login.png");
+
+            App.notifyIcon.Text = "You are logged out!";
+            LoginLogoutMenuItem.Font = new System.Drawing.Font(LoginLogoutMenuItem.DropDown.Font, System.Drawing.FontStyle.Bold);
+            PreferenceMenuItem.Enabled = false;
+
+            StatusMenuItem.Enabled = false;
+
+            QuitMenuItem.Enabled = true;
+            OpenMenuItem.Enabled = false;
+        }
+
         /* Login and logout operation*/
 
         public void LoginLogoutMenuItem_Click(object sender, System.EventArgs e)
@@ -721,18 +740,7 @@ namespace RSyncTray
                 {
                     NamedPipeServer.IconToggleStop();
 
-                    LoginLogoutMenuItem.Text = "Login"; 
-                    LoginLogoutMenuItem.Image = (System.Drawing.Image)FromImageSourceToBitmap("/Resources/BriveDorVault_login.png");
-
-                    App.notifyIcon.Text = "You are logged out!";
-                    LoginLogoutMenuItem.Font = new System.Drawing.Font(LoginLogoutMenuItem.DropDown.Font, System.Drawing.FontStyle.Bold);
-                    PreferenceMenuItem.Enabled = false;
-
-                    StatusMenuItem.Enabled = false;
-                   
-
-                    QuitMenuItem.Enabled = true;
-                    OpenMenuItem.Enabled = false;
+                    ShowLoggedOutMenu();
                
 
                     App.IncludeList.Clear();
