@@ -434,7 +434,7 @@ namespace RSyncTray
                 // as one item instead of listing every child.
                 if (_model.Root.CheckState == System.Windows.Forms.CheckState.Checked)
                 {
-                    if (selectedNode != null)
+                    if (string.IsNullOrEmpty(selectedSnapshotRootPath))
                     {
                         FinalRestorePathList.Add(App.user.moduleName + "/");
                         try
@@ -1822,6 +1822,10 @@ namespace RSyncTray
                         rowCount++;
                     }
                     while (!objectQryRes.EOF());
+                }
+                if (objectQryRes != null)
+                {
+                    objectQryRes.FinalizeStmt();
                 }
                 sqlObj.CloseDB();
             }
