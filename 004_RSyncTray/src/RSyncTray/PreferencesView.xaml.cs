@@ -157,8 +157,15 @@ namespace RSyncTray
             Replace(App.IncludeList, includeList);
             Replace(App.FullPathExcludeList, excludeList);
             Replace(App.PartialPathExcludeList, patternList);
-            UserInfoXMLProcessor.writeExcludeListInXMLAsync(App.FullPathExcludeList, App.IncludeList, App.PartialPathExcludeList);
-            UserInfoXMLProcessor.writeExcludePatternList(App.PartialPathExcludeList);
+            try
+            {
+                UserInfoXMLProcessor.writeExcludeListInXMLAsync(App.FullPathExcludeList, App.IncludeList, App.PartialPathExcludeList);
+                UserInfoXMLProcessor.writeExcludePatternList(App.PartialPathExcludeList);
+            }
+            catch (Exception ex)
+            {
+                LogWriter.MakeLogEntry("[ERROR][ " + DateTime.Now.ToString() + " ] [Preferences not saved] [ " + ex.Message + " ]");
+            }
 
             if (includeChanged)
             {

@@ -413,11 +413,12 @@ namespace RSyncTray
 
         /// <summary>
         /// Returns when the Schedule Now button is visible, so the button's own Click handler opens
-        /// the dialog instead of this preview handler opening it as well.
+        /// the dialog instead of this preview handler opening it as well, and when the press is on
+        /// the tile's Restore button, so that button gets its click.
         /// </summary>
         private void SQLServer_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            if (SQLScheduleNow.Visibility == Visibility.Visible)
+            if (SQLScheduleNow.Visibility == Visibility.Visible || SQLRestore.IsMouseOver)
             {
                 return;
             }
@@ -452,7 +453,7 @@ namespace RSyncTray
 
         private void ExchangeServer_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            if (ExchangeScheduleNow.Visibility == Visibility.Visible)
+            if (ExchangeScheduleNow.Visibility == Visibility.Visible || ExchangeRestore.IsMouseOver)
             {
                 return;
             }
@@ -482,7 +483,7 @@ namespace RSyncTray
 
         private void BrickLevel_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            if (ExBrickScheduleNow.Visibility == System.Windows.Visibility.Visible)
+            if (ExBrickScheduleNow.Visibility == System.Windows.Visibility.Visible || ExBrickRestore.IsMouseOver)
             {
                 return;
             }
@@ -540,10 +541,6 @@ namespace RSyncTray
             if (buildVersion != "0" && !string.IsNullOrEmpty(buildVersion) && !string.IsNullOrEmpty(exSchemaVersionInTest) && !bExServerBrickLevelScheduleView)
             {
                 bExServerBrickLevelScheduleView = true;
-                // The editor checks the name against, and hands its result on to, the set list
-                // (App.esBackupSetView), as when it is opened from the set-list window.
-                App.esBackupSetView = new Advanced_Backup.ExServerBackupSetView();
-                App.esBackupSetView.RefreshESBackupView();
                 Advanced_Backup.ExServerBrickLevelScheduleView exView = new Advanced_Backup.ExServerBrickLevelScheduleView(exDBList, false, "", "");
                 exView.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                 if (App.progressWindow != null)
@@ -552,16 +549,6 @@ namespace RSyncTray
                     exView.ShowInTaskbar = false;
                 }
                 exView.ShowDialog();
-                App.esBackupSetView.UpdateBLBackupset(App.BLBksetname, App.BLSchTime);
-                if (App.bBLBackupNow)
-                {
-                    App.esBackupSetView.BackupNow(App.BLBksetname, App.BLSchTime, "Brick level");
-                }
-                App.BLBksetname = string.Empty;
-                App.BLSchTime = string.Empty;
-                App.bBLBackupNow = false;
-                App.esBackupSetView = null;
-                this.RefreshScheduleText();
                 bExServerBrickLevelScheduleView = false;
             }
         }
@@ -646,9 +633,6 @@ namespace RSyncTray
                 if (!this.bExServerScheduleView)
                 {
                     this.bExServerScheduleView = true;
-                    // As in ESBLBackupButton_Click, the set list takes the editor's result.
-                    App.esBackupSetView = new Advanced_Backup.ExServerBackupSetView();
-                    App.esBackupSetView.RefreshESBackupView();
                     Advanced_Backup.ExServerScheduleView view = new Advanced_Backup.ExServerScheduleView(Excdata, false, "", "");
                     view.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                     if (App.progressWindow != null)
@@ -657,16 +641,6 @@ namespace RSyncTray
                         view.ShowInTaskbar = false;
                     }
                     view.ShowDialog();
-                    App.esBackupSetView.UpdateBackupset(App.ESBksetname, App.ESSchTime);
-                    if (App.bESBackupNow)
-                    {
-                        App.esBackupSetView.BackupNow(App.ESBksetname, App.ESSchTime, "Full server");
-                    }
-                    App.ESBksetname = string.Empty;
-                    App.ESSchTime = string.Empty;
-                    App.bESBackupNow = false;
-                    App.esBackupSetView = null;
-                    this.RefreshScheduleText();
                     this.bExServerScheduleView = false;
                 }
             }
