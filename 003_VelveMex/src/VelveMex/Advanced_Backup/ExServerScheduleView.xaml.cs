@@ -380,9 +380,9 @@ namespace VelveMex.Advanced_Backup
           */ 
         public void CreateExServerBackupSetXMLFileForBelow2010()
         {
-            // Paths are collected only when the root's check state is Checked; in any other state
+            // Paths are collected when the root is checked or partly checked; when it is unchecked
             // FinalRestorePathList stays as it was.
-            if (_model.Root.CheckState == CheckState.Checked)
+            if (_model.Root.CheckState != CheckState.Unchecked)
             {
                 foreach (Aga.Controls.Tree.Node n in _model.Nodes)
                 {
@@ -461,7 +461,7 @@ namespace VelveMex.Advanced_Backup
                     }
                     if (result)
                     {
-                        RSyncTray.XMLINFO.CreateESBackupXML(PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\ESBackupset.xml", BackupLocationTB.Text, selectedDB, ly2k3data);
+                        RSyncTray.XMLINFO.CreateESBackupXML(BackupsetFilePath, BackupLocationTB.Text, selectedDB, ly2k3data);
                     }
                 }
                 else if (ly2k3data == "2010" || ly2k3data == "2013")
