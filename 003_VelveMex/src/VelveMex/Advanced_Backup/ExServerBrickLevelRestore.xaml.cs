@@ -238,7 +238,7 @@ namespace VelveMex.Advanced_Backup
                     if (File.Exists(ExchRestoreStatus))
                         File.Delete(ExchRestoreStatus);
                     AdvBackupInterfaces adv = new AdvBackupInterfaces();
-                    adv.RestoreExchBrickServer(pstFilePath, "", mailboxPath);
+                    adv.RestoreExchBrickServer(pstFilePath, mailboxPath.Replace('/', '\\'), mailboxPath);
 
                     string strReturnValue = string.Empty;
                     do
