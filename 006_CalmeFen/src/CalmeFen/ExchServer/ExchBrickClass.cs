@@ -829,6 +829,7 @@ namespace CalmeFen.ExchServer
             catch (Exception ex)
             {
                 Util.VaultPluginTrace("Error in ExchBrickClass.RestoreExchBrick: " + ex.ToString());
+                Util.VaultStatus("completed error", Util.GetLocalPath() + @"IBCOMMON\" + "VaultRstStatus.txt");
             }
         }
     }
