@@ -326,9 +326,9 @@ namespace VelveMex.Advanced_Backup
         {
             if (!bESBkpView)
             {
-                // After the dialog closes, the chosen name and time are read back from
-                // App.BLBksetname and App.BLSchTime, then cleared so a later dialog does not reuse
-                // them.
+                // After the dialog closes, the chosen name, time and run flag are read back from
+                // App.BLBksetname, App.BLSchTime and App.bBLBackupNow, then cleared so a later
+                // dialog does not reuse them.
                 ExServerBrickLevelScheduleView sWindow = new ExServerBrickLevelScheduleView(m_Exchdata, false, "", "");
                 sWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                 if (RSyncTray.App.progressWindow != null)
@@ -349,8 +349,13 @@ namespace VelveMex.Advanced_Backup
                 catch (Exception ex)
                 { }
 
+                if (RSyncTray.App.bBLBackupNow)
+                {
+                    BackupNow(RSyncTray.App.BLBksetname, RSyncTray.App.BLSchTime);
+                }
                 RSyncTray.App.BLBksetname = string.Empty;
                 RSyncTray.App.BLSchTime = string.Empty;
+                RSyncTray.App.bBLBackupNow = false;
                 bESBkpView = false;
             }
         }
@@ -369,8 +374,13 @@ namespace VelveMex.Advanced_Backup
                 }
                 sWindow.ShowDialog();
                 UpdateBackupset(RSyncTray.App.BLBksetname, RSyncTray.App.BLSchTime);
+                if (RSyncTray.App.bBLBackupNow)
+                {
+                    BackupNow(RSyncTray.App.BLBksetname, RSyncTray.App.BLSchTime);
+                }
                 RSyncTray.App.BLBksetname = string.Empty;
                 RSyncTray.App.BLSchTime = string.Empty;
+                RSyncTray.App.bBLBackupNow = false;
                 bESBkpView = false;
             }
         }
@@ -584,8 +594,13 @@ namespace VelveMex.Advanced_Backup
                     }
                     sWindow.ShowDialog();
                     UpdateBackupset(RSyncTray.App.BLBksetname, RSyncTray.App.BLSchTime);
+                    if (RSyncTray.App.bBLBackupNow)
+                    {
+                        BackupNow(RSyncTray.App.BLBksetname, RSyncTray.App.BLSchTime);
+                    }
                     RSyncTray.App.BLBksetname = string.Empty;
                     RSyncTray.App.BLSchTime = string.Empty;
+                    RSyncTray.App.bBLBackupNow = false;
                     bESBkpView = false;
                 }
             }
@@ -664,8 +679,13 @@ namespace VelveMex.Advanced_Backup
                     }
                     sWindow.ShowDialog();
                     UpdateBackupset(RSyncTray.App.BLBksetname, RSyncTray.App.BLSchTime);
+                    if (RSyncTray.App.bBLBackupNow)
+                    {
+                        BackupNow(RSyncTray.App.BLBksetname, RSyncTray.App.BLSchTime);
+                    }
                     RSyncTray.App.BLBksetname = string.Empty;
                     RSyncTray.App.BLSchTime = string.Empty;
+                    RSyncTray.App.bBLBackupNow = false;
                     bESBkpView = false;
                 }
             }
@@ -745,14 +765,19 @@ namespace VelveMex.Advanced_Backup
         }
         private void menuItem_BackupNow_Click(object sender, RoutedEventArgs e)
         {
-            if (!string.IsNullOrEmpty(ContextMenuClickedItem.BackupSetname))
+            BackupNow(ContextMenuClickedItem.BackupSetname, ContextMenuClickedItem.BkpScheduleTime);
+        }
+
+        public void BackupNow(string BackupSetname, string BkpScheduleTime)
+        {
+            if (!string.IsNullOrEmpty(BackupSetname))
             {
                 // Records the set as running interactively. RefreshBLBackupView reads this
                 // dictionary to show "Interactive backup in progress" on its row. The key is added
                 // only once, so a second click does not throw.
-                if (!RSyncTray.App.BLScheduleInfo.ContainsKey(ContextMenuClickedItem.BackupSetname))
+                if (!RSyncTray.App.BLScheduleInfo.ContainsKey(BackupSetname))
                 {
-                    RSyncTray.App.BLScheduleInfo.Add(ContextMenuClickedItem.BackupSetname, ContextMenuClickedItem.BkpScheduleTime);
+                    RSyncTray.App.BLScheduleInfo.Add(BackupSetname, BkpScheduleTime);
                 }
                
                 if (!Directory.Exists(RSyncTray.PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\ADBKP\\BL"))
@@ -768,9 +793,9 @@ namespace VelveMex.Advanced_Backup
                 string backupsetFileold = string.Empty;
                 // The interactive copy lives under ADBKP\BL\IB, kept apart from the scheduled
                 // files in ADBKP\BL.
-                scheduleFile = RSyncTray.PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\ADBKP\\BL\\IB\\" + ContextMenuClickedItem.BackupSetname + "_Schedule.xml";
-                backupsetFile = RSyncTray.PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\ADBKP\\BL\\IB\\" + ContextMenuClickedItem.BackupSetname + "_Backupset.xml";
-                backupsetFileold = RSyncTray.PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\ADBKP\\BL\\" + ContextMenuClickedItem.BackupSetname + "_Backupset.xml";
+                scheduleFile = RSyncTray.PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\ADBKP\\BL\\IB\\" + BackupSetname + "_Schedule.xml";
+                backupsetFile = RSyncTray.PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\ADBKP\\BL\\IB\\" + BackupSetname + "_Backupset.xml";
+                backupsetFileold = RSyncTray.PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\ADBKP\\BL\\" + BackupSetname + "_Backupset.xml";
                 
                 // Stale IB files are removed first, so the copy and XMLWrite below always start
                 // from the current scheduled set.
@@ -860,7 +885,7 @@ namespace VelveMex.Advanced_Backup
                 RSyncTray.XMLINFO.XMLWrite(scheduleFile, items, date, datestr);
                 // The "_INBKP" suffix makes UpdateBackupset store the entry as "IB\<name>|<stamp>"
                 // in the backup-set XML without adding a second row to the visible list.
-                UpdateBackupset(ContextMenuClickedItem.BackupSetname + "_INBKP", date);
+                UpdateBackupset(BackupSetname + "_INBKP", date);
                 RSyncTray.PreferencesView.SendAdvancedBackupStartEventToService();
             }
         }
