@@ -1044,14 +1044,8 @@ namespace VelveMex.Advanced_Backup
             #region FS backup
             if (ContextMenuClickedItem.OperationType == "Full server")
             {
-                // The stored line must match "name|schedule|creationTime" exactly. The creation
-                // time is formatted the same way as when the line was written. If the text
-                // differs, the XML line stays while the files and row are still removed.
-                string strListValue = ContextMenuClickedItem.BackupSetname
-                                  + "|"
-                                  + ContextMenuClickedItem.BkpScheduleTime
-                                  + "|"
-                                  + ContextMenuClickedItem.BackupSetCreationTime;
+                // Matched on the name, as the brick-level window deletes it too.
+                string strListValue = EList.Find(x => x.Split('|')[0] == ContextMenuClickedItem.BackupSetname);
 
                 if (EList.Contains(strListValue))
                 {

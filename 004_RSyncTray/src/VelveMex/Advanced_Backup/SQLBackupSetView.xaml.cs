@@ -504,9 +504,8 @@ namespace VelveMex.Advanced_Backup
         {
 
 
-            // The entry is matched by "name|time" exactly as it is displayed. If the displayed
-            // time differs from the stored one, the configuration line stays in place.
-            string strToremove_bkData = ContextMenuClickedItem.BackupSetname + "|" + ContextMenuClickedItem.BkpScheduleTime;
+            // The entry is matched on its name, as the brick-level window deletes it too.
+            string strToremove_bkData = _listSnapVaultTrueNames.Find(x => x.Split('|')[0] == ContextMenuClickedItem.BackupSetname);
 
             if (_listSnapVaultTrueNames.Contains(strToremove_bkData))
                 _listSnapVaultTrueNames.Remove(strToremove_bkData);
