@@ -1361,13 +1361,13 @@ namespace VelveMex.Advanced_Backup
                                     {
                                         var node6 = new Node(childdat[a]);
                                         node6.Path = "US_" + root6.Text + "\\" + node6.Text;
-                                        _model.Nodes[0].Nodes[i].Nodes.Add(node6);
+                                        root6.Nodes.Add(node6);
                                         
                                         if ((FolderData != null) && FolderData.Contains(node6.Path))
                                         {
-                                            _model.Nodes[0].Nodes[i].Nodes[_model.Nodes[0].Nodes[i].Nodes.Count - 1].CheckState = System.Windows.Forms.CheckState.Checked;
-                                            ParentCheck(_model.Nodes[0].Nodes[i].Nodes[_model.Nodes[0].Nodes[i].Nodes.Count - 1]);
-                                            ChildChecks(_model.Nodes[0].Nodes[i].Nodes[_model.Nodes[0].Nodes[i].Nodes.Count - 1]);
+                                            root6.Nodes[root6.Nodes.Count - 1].CheckState = System.Windows.Forms.CheckState.Checked;
+                                            ParentCheck(root6.Nodes[root6.Nodes.Count - 1]);
+                                            ChildChecks(root6.Nodes[root6.Nodes.Count - 1]);
                                         }
                                     }
                                 }
@@ -1413,7 +1413,7 @@ namespace VelveMex.Advanced_Backup
                                     {
                                         var node6 = new Node(childdat[a]);
                                         node6.Path = "US_" + root6.Text + "\\" + node6.Text;
-                                        _model.Nodes[0].Nodes[i].Nodes.Add(node6);
+                                        root6.Nodes.Add(node6);
                                     }
                                 }
                             }
