@@ -133,10 +133,28 @@ public class ExchangeTests : InstallFolderTest
         Assert.False(File.Exists(Path.Combine(local, "IBCOMMON", "IBWServiceLog.txt")));
 
         Directory.Delete(Path.Combine(exchange, "SRV1", "DB1", "alice", "Inbox"), true);
-        new AdvBackupInterfaces().RestoreExchBrickServer(Path.Combine(dest, "IDExchBrickBkset", "DB1", "alice.pst"), "", "alice");
+        // As ExServerBrickLevelRestore passes the mailbox's vault path.
+        new AdvBackupInterfaces().RestoreExchBrickServer(Path.Combine(dest, "IDExchBrickBkset", "DB1", "alice.pst"), "IDExchBrickBkset\\DB1\\alice", "IDExchBrickBkset/DB1/alice");
         Assert.Equal("completed", File.ReadAllText(Path.Combine(local, "IBCOMMON", "VaultRstStatus.txt")));
         Assert.False(File.Exists(Path.Combine(local, "IBCOMMON", "Restorefailure.txt")));
         Assert.True(File.Exists(Path.Combine(exchange, "SRV1", "DB1", "alice", "Inbox", "m1.eml")));
+    }
+
+    [Fact]
+    public void BrickLevelBefore2010_RestoresTheMailboxNamedInTheRestoreRecord()
+    {
+        // No setup key: Exchange 2003, mailboxes under server\storage group\store.
+        Registry.LocalMachine.DeleteSubKeyTree(SetupKey2010, false);
+        string mailbox = Path.Combine(exchange, "SRV1", "SG1", "STORE1", "carol"), dest = Path.Combine(root, "brick");
+        Directory.CreateDirectory(Path.Combine(mailbox, "Inbox"));
+        File.WriteAllText(Path.Combine(mailbox, "Inbox", "m3.eml"), "m3");
+        new Util("", "").WriteUserProfile("", ini, "BriveDor", "ExchVersion", "2003");
+        new ExchBrickClass().BackupExchBrick("US_STORE1\\carol", dest, "Inbox;");
+
+        Directory.Delete(Path.Combine(mailbox, "Inbox"), true);
+        new AdvBackupInterfaces().RestoreExchBrickServer(Path.Combine(dest, "IDExchBrickBkset", "STORE1", "carol.pst"), "IDExchBrickBkset\\STORE1\\carol", "IDExchBrickBkset/STORE1/carol");
+        Assert.Equal("completed", File.ReadAllText(Path.Combine(local, "IBCOMMON", "VaultRstStatus.txt")));
+        Assert.True(File.Exists(Path.Combine(mailbox, "Inbox", "m3.eml")));
     }
 
     [Fact]
