@@ -86,7 +86,6 @@ namespace RSyncTray
                     }
                     else
                     {
-                        this.IP = Common.GetipAddress();
                         userInfo.ipAddress = IP;
                         isLoginAllowed = true;
                         LogWriter.MakeLogEntry("[Success][ " + DateTime.Now.ToString() + " ] [" + "IP Address: " + IP + "]");
@@ -497,6 +496,7 @@ namespace RSyncTray
                         if (!longFetchedIP.Equals("error"))
                         {
                             Common.WriteipAddress(longFetchedIP);
+                            this.IP = longFetchedIP;
                             IpBox.Visibility = Visibility.Collapsed;
                             LoginPopup.Height = 380;
                         }
@@ -536,6 +536,7 @@ namespace RSyncTray
                     {
                         this.PasswordField.Password = string.Empty;
                         Common.WriteipAddress(longFetchedIP);
+                        this.IP = longFetchedIP;
                         IpBox.Visibility = Visibility.Collapsed;
                         LoginPopup.Height = 380;
                     }
