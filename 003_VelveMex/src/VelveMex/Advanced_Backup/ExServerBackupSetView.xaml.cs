@@ -1994,8 +1994,13 @@ namespace VelveMex.Advanced_Backup
                             }
                             esScheduleView.ShowDialog();
                             UpdateBackupset(RSyncTray.App.ESBksetname, RSyncTray.App.ESSchTime);
+                            if (RSyncTray.App.bESBackupNow)
+                            {
+                                BackupNow(RSyncTray.App.ESBksetname, RSyncTray.App.ESSchTime, "Full server");
+                            }
                             RSyncTray.App.ESBksetname = string.Empty;
                             RSyncTray.App.ESSchTime = string.Empty;
+                            RSyncTray.App.bESBackupNow = false;
                             bESBkpView = false;
                         }
                     }
@@ -2027,8 +2032,13 @@ namespace VelveMex.Advanced_Backup
                                 }
                                 esScheduleView.ShowDialog();
                                 UpdateBLBackupset(RSyncTray.App.BLBksetname, RSyncTray.App.BLSchTime);
+                                if (RSyncTray.App.bBLBackupNow)
+                                {
+                                    BackupNow(RSyncTray.App.BLBksetname, RSyncTray.App.BLSchTime, "Brick level");
+                                }
                                 RSyncTray.App.BLBksetname = string.Empty;
                                 RSyncTray.App.BLSchTime = string.Empty;
+                                RSyncTray.App.bBLBackupNow = false;
                                 bESBkpView = false;
                             }
                         }
