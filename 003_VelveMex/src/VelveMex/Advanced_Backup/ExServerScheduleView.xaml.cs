@@ -206,6 +206,7 @@ namespace VelveMex.Advanced_Backup
                      ExchangeTreeViewGrid.Visibility = Visibility.Visible;
                      string sDBName = IniRead("BriveDor", "ExchServerName", GetLocalPath().TrimEnd('\\') + "\\IBCOMMON" + "\\brivedor.ini");
                      FillExchangeBackupTreeView(sDBName, ExServerData);
+                     GetSelectedDBandPathFromXML();
                  }
                  else if (ly2k3data == "2010" || ly2k3data == "2013")
                  {
