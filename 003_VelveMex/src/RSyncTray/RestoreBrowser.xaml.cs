@@ -544,13 +544,36 @@ namespace RSyncTray
                 WriteRegularRestoreLog("[ Restore Completed ] [ " + DateTime.Now.ToString() + " ]");
                 WriteRegularRestoreLog("-----------------------------------------------------------------------------------------------------------------------------------------");
                 
+                // The tree, the folder last expanded and the chosen snapshot are reset first, as
+                // SnapshotClear does, so the root is listed from the module's top.
+                Application.Current.Dispatcher.Invoke(new Action(() =>
+                {
+                    _model = new TreeModel();
+                    RestoreTreeView.Model = _model;
+                    selectedNode = null;
+                    SnapShotCombo.SelectedItem = null;
+                    selectedSnapshotRootPath = string.Empty;
+                    SnapshotClear.Visibility = System.Windows.Visibility.Collapsed;
+                    SnapshotBorder.Width = 135;
+                    SnapShotHeading.Text = string.Empty;
+                    SnapShotHeading.Visibility = System.Windows.Visibility.Collapsed;
+                    SearchGrid.Visibility = System.Windows.Visibility.Visible;
+                }));
                 // Rebuilds the root listing and the snapshot combo, and blocks this thread while
                 // the listing runs.
                 LoadSnapShotComboBox();
+                Application.Current.Dispatcher.Invoke(new Action(() =>
+                {
+                    if (SnapShotCombo.Items.Count > 0)
+                    {
+                        SnapShotCombo.SelectedIndex = 0;
+                    }
+                }));
 
                 try
                 {
                     FinalRestorePathList.Clear();
+                    FinalRestoreList.Clear();
                 }
                 catch (Exception)
                 {
@@ -1627,7 +1650,7 @@ namespace RSyncTray
                         // it as the path prefix and Restore_Click uses it as the whole-snapshot
                         // restore item.
                         item.Tag = "backup/.zfs/snapshot/" + snapshot + "/" + parts[4] + "/";
-                        if (!SnapShotCombo.Items.Contains(item))
+                        if (!SnapShotCombo.Items.Cast<ComboBoxItem>().Any(existing => Equals(existing.Tag, item.Tag)))
                         {
                             SnapShotCombo.Items.Add(item);
                         }
