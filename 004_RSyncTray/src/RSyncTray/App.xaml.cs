@@ -73,7 +73,7 @@ namespace RSyncTray
             user.portNumber = Common.GetportNumber() ?? string.Empty;
 
             new SysTrayPopup().LaunchNotifyIconForTray();
-            NotifyIcon.notifyIcon.Icon = NotifyIcon.FromImageSource("/Resources/BriveDorVault_ico.ico");
+            NotifyIcon.notifyIcon.Icon = NotifyIcon.FromImageSource("/Resources/belraRo_logout.ico");
             notifyIcon.ShowLoggedOutMenu();
             Common.WriteLoginButtonClick("0");
             LogWriter.MakeLogEntry("[Success][ " + DateTime.Now.ToString() + " ] [Tray started]");
