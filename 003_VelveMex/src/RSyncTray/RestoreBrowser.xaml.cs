@@ -546,19 +546,7 @@ namespace RSyncTray
                 
                 // The tree, the folder last expanded and the chosen snapshot are reset first, as
                 // SnapshotClear does, so the root is listed from the module's top.
-                Application.Current.Dispatcher.Invoke(new Action(() =>
-                {
-                    _model = new TreeModel();
-                    RestoreTreeView.Model = _model;
-                    selectedNode = null;
-                    SnapShotCombo.SelectedItem = null;
-                    selectedSnapshotRootPath = string.Empty;
-                    SnapshotClear.Visibility = System.Windows.Visibility.Collapsed;
-                    SnapshotBorder.Width = 135;
-                    SnapShotHeading.Text = string.Empty;
-                    SnapShotHeading.Visibility = System.Windows.Visibility.Collapsed;
-                    SearchGrid.Visibility = System.Windows.Visibility.Visible;
-                }));
+                Application.Current.Dispatcher.Invoke(new Action(ClearSnapshotView));
                 // Rebuilds the root listing and the snapshot combo, and blocks this thread while
                 // the listing runs.
                 LoadSnapShotComboBox();
@@ -1675,7 +1663,11 @@ namespace RSyncTray
             }
         }
 
-        private void SnapshotClear_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        /// <summary>
+        /// Empties the tree and drops the chosen snapshot, so the next root listing starts from the
+        /// module's top.
+        /// </summary>
+        private void ClearSnapshotView()
         {
             _model = new TreeModel();
             RestoreTreeView.Model = _model;
@@ -1683,15 +1675,20 @@ namespace RSyncTray
             // Setting the selection to null and then back to index 0 both fire
             // SnapShot_SelectionChanged, and both are ignored by its index check.
             SnapShotCombo.SelectedItem = null;
-            // This rebuilds the live listing on the UI thread, after the model was replaced, so no
-            // snapshot nodes remain.
-            FetchListingForPath(App.user.moduleName + "/");
             SnapshotClear.Visibility = System.Windows.Visibility.Collapsed;
             SnapshotBorder.Width = 135;
             SnapShotHeading.Text = string.Empty;
             SnapShotHeading.Visibility = System.Windows.Visibility.Collapsed;
             SearchGrid.Visibility = System.Windows.Visibility.Visible;
             selectedSnapshotRootPath = string.Empty;
+        }
+
+        private void SnapshotClear_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            ClearSnapshotView();
+            // This rebuilds the live listing on the UI thread, after the model was replaced, so no
+            // snapshot nodes remain.
+            FetchListingForPath(App.user.moduleName + "/");
             if (SnapShotCombo.Items.Count > 0)
             {
                 SnapShotCombo.SelectedIndex = 0;
