@@ -87,6 +87,26 @@ public class SqliteTests
         sqlObj.CloseDB();
     }
 
+    static object Call(object target, string method, params object[] args)
+    {
+        return target.GetType().GetMethod(method).Invoke(target, args);
+    }
+
+    [Fact]
+    public void ScalarAndSchemaUpgrade_LeaveNoStatementOpen()
+    {
+        // The connection class behind DBWrapper; closing it fails (busy) while a statement is left unfinalized.
+        object db = Activator.CreateInstance(typeof(DBWrapper).Assembly.GetType("SqliteDatabase.CSSqliteDatabase"), true);
+        Assert.Equal(0, Call(db, "OpenDataBase", MakeIndex(new object[] { "a", "x", 1L }, new object[] { "b", "y", 2L })));
+        Assert.Equal(2, Call(db, "ExecuteScalar", "select count(*) from vaultDB;"));
+        Call(db, "ExecuteDML", "create table FILE_TABLE(a, b, c, d, e, f); insert into FILE_TABLE values (1, 2, 3, 4, 5, 6);");
+        Assert.Equal(1, Call(db, "TableExists", "FILE_TABLE", 2));
+        SqliteQueryResult res = (SqliteQueryResult)Call(db, "ExecuteQuery", "select * from FILE_TABLE;");
+        Assert.Equal(new object[] { 8, "NA" }, new object[] { res.FieldsCount, res.GetFieldValue(7) });
+        res.FinalizeStmt();
+        Assert.Equal(0, Call(db, "CloseDataBase"));
+    }
+
     [Fact]
     public void MissingIndex_OpenFailsWithoutCreatingIt()
     {

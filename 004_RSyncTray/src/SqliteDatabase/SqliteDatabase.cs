@@ -95,6 +95,7 @@ namespace SqliteDatabase
                 // the upgrade runs at most once per table.
                 if (sqlResult.FieldsCount == nColCntofTableInSchema)
                 {
+                    sqlResult.FinalizeStmt();
                     // DEFAULT 'NA' also fills every existing row. ALTER returns no rows, so
                     // ExecuteQuery reports done and gives back an owned statement.
                     strSql = string.Format("ALTER TABLE {0} ADD COLUMN BKSET_LMD char(50) DEFAULT 'NA';", quotedName);
@@ -219,10 +220,15 @@ namespace SqliteDatabase
             // An empty result returns 0, so a stored 0 cannot be told apart from no row.
             if (!queryResult.EOF())
             {
+                // Read before FinalizeStmt, because column text is no longer valid once the
+                // statement is finalized.
+                string strValue = queryResult.GetFieldValue(0);
+                queryResult.FinalizeStmt();
                 // int.Parse throws for NULL, which reads as "", and for non-integer text, e.g.
                 // "2.5".
-                return int.Parse(queryResult.GetFieldValue(0));
+                return int.Parse(strValue);
             }
+            queryResult.FinalizeStmt();
             return 0;
         }
 
