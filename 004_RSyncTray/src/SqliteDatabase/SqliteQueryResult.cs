@@ -412,6 +412,8 @@ namespace SqliteDatabase
                     //Alert Error
                     IntPtr ptrRes = SqliteDefinitions.sqlite3_errmsg(databasePtr);
                     string strLog = CSSqliteDatabase.PointerToString(ptrRes);
+                    // The statement is freed even when finalize reports an error.
+                    virtualMachinePtr = IntPtr.Zero;
                     return;
                 }
 
