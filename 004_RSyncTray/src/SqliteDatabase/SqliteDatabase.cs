@@ -25,7 +25,10 @@ namespace SqliteDatabase
             IntPtr stmt = IntPtr.Zero;
             // The length passed is the UTF-8 byte count, not string.Length, e.g. 5 for "café". If
             // compilation fails, stmt is left as a zero pointer.
-            SqliteDefinitions.sqlite3_prepare_v2(m_DB, StringToPointer(query), GetPointerLength(StringToPointer(query)), out stmt, out remainder);
+            IntPtr ptrQuery = StringToPointer(query);
+            SqliteDefinitions.sqlite3_prepare_v2(m_DB, ptrQuery, GetPointerLength(ptrQuery), out stmt, out remainder);
+            // The statement keeps its own copy of the text, so the native copy is freed here.
+            Marshal.FreeHGlobal(ptrQuery);
             return stmt;
         }
 
@@ -132,8 +135,10 @@ namespace SqliteDatabase
                 if (m_DB != IntPtr.Zero)
                 {
                     //execute the update command
-                    nErrorCode = SqliteDefinitions.sqlite3_exec(m_DB, StringToPointer(query), IntPtr.Zero, IntPtr.Zero,
+                    IntPtr ptrQuery = StringToPointer(query);
+                    nErrorCode = SqliteDefinitions.sqlite3_exec(m_DB, ptrQuery, IntPtr.Zero, IntPtr.Zero,
                         out ptrError);
+                    Marshal.FreeHGlobal(ptrQuery);
 
                     //check for errors
                     if (nErrorCode == 0)
