@@ -152,6 +152,8 @@ namespace SqliteDatabase
                     {
                         //error occurred
                         bIsSuccess = false;
+                        // The error text is allocated by SQLite and is not read here.
+                        SqliteDefinitions.sqlite3_free(ptrError);
                         // Every SQLite failure collapses to 1, the generic exception code, and the
                         // message is left empty.
                         nErrorCode = 1;

@@ -16,10 +16,8 @@ namespace SqliteDatabase
             // Formatted as "[code]: text", e.g. "[19]: constraint failed"; a null message leaves
             // "[19]: ".
             strErrMess = "[" + errorCode + "]: " + (errorMess != null ? errorMess : string.Empty);
-            if (deleteMsg && !string.IsNullOrEmpty(errorMess))
-            {
-                SqliteDefinitions.sqlite3_free(CSSqliteDatabase.StringToPointer(errorMess));
-            }
+            // errorMess is already a managed copy, so deleteMsg frees nothing here: the native
+            // message it was read from is freed by its owner with sqlite3_free.
         }
 
         public SqliteException(int errorCode, string errorMessage)
