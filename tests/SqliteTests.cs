@@ -108,6 +108,20 @@ public class SqliteTests
     }
 
     [Fact]
+    public void IsFieldNull_ByName_TellsNullFromText()
+    {
+        object db = Activator.CreateInstance(typeof(DBWrapper).Assembly.GetType("SqliteDatabase.CSSqliteDatabase"), true);
+        Call(db, "OpenDataBase", MakeIndex(new object[] { "a", "x", 1L }));
+        Call(db, "ExecuteDML", "insert into vaultDB values ('b', NULL, 2);");
+        SqliteQueryResult res = (SqliteQueryResult)Call(db, "ExecuteQuery", "select path, lmd from vaultDB order by path;");
+        object first = res.IsFieldNull("lmd");
+        res.NextRow();
+        Assert.Equal(new object[] { false, true }, new object[] { first, res.IsFieldNull("lmd") });
+        res.FinalizeStmt();
+        Call(db, "CloseDataBase");
+    }
+
+    [Fact]
     public void MissingIndex_OpenFailsWithoutCreatingIt()
     {
         string missing = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".IDr");

@@ -334,7 +334,7 @@ namespace SqliteDatabase
         /// </summary>
         /// <param name="fieldName">Field Name</param>
         /// <returns>True if null OR False if not null</returns>
-        public int IsFieldNull(string fieldName)
+        public bool IsFieldNull(string fieldName)
         {
             int n;
             CheckVM();
@@ -347,11 +347,12 @@ namespace SqliteDatabase
 
                     if (fieldName.CompareTo(szField) == 0)
                     {
-                        return n;
+                        return IsFieldNull(n);
                     }
                 }
             }
-            return (1);
+            // An unknown name reads as NULL, as in the other by-name getters.
+            return (true);
         }
 
         #region Private Methods
