@@ -205,6 +205,7 @@ namespace SqliteDatabase
                 //an error occured while executing the SQL
                 result = SqliteDefinitions.sqlite3_finalize(stmt);
                 IntPtr pError = SqliteDefinitions.sqlite3_errmsg(m_DB);
+                RSyncTray.LogWriter.MakeLogEntry("[Exception- ExecuteQuery][ " + System.DateTime.Now.ToString() + " ] [" + PointerToString(pError) + "]");
                 // After any other code the statement is already finalized, and callers see EOF
                 // true with FieldsCount 0.
                 return new SqliteQueryResult();

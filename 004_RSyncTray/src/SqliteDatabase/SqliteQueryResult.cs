@@ -394,6 +394,7 @@ namespace SqliteDatabase
                 result = SqliteDefinitions.sqlite3_finalize(virtualMachinePtr);
                 IntPtr ptrRes = SqliteDefinitions.sqlite3_errmsg(databasePtr);
                 string strLog = CSSqliteDatabase.PointerToString(ptrRes);
+                RSyncTray.LogWriter.MakeLogEntry("[Exception- NextRow][ " + System.DateTime.Now.ToString() + " ] [" + strLog + "]");
                 // The statement is gone: end the caller's row loop, and leave FinalizeStmt a no-op.
                 isEof = true;
                 virtualMachinePtr = IntPtr.Zero;
