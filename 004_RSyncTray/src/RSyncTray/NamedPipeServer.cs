@@ -1,5 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Security.AccessControl;
+using System.Security.Principal;
 using System.Text;
 using System.IO;
 using System.IO.Pipes;
@@ -61,7 +63,14 @@ namespace RSyncTray
                         SECURITY_ATTRIBUTES securityAttributes = new SECURITY_ATTRIBUTES();
                         SECURITY_DESCRIPTOR securityDescriptor;
                         SecurityNative.InitializeSecurityDescriptor(out securityDescriptor, 1);
-                        SecurityNative.SetSecurityDescriptorDacl(ref securityDescriptor, true, IntPtr.Zero, false);
+                        // Only SYSTEM (the backup service), the Administrators and the signed-in user
+                        // may open the pipe.
+                        RawAcl dacl = new RawSecurityDescriptor("D:(A;;GA;;;SY)(A;;GA;;;BA)(A;;GA;;;" + WindowsIdentity.GetCurrent().User.Value + ")").DiscretionaryAcl;
+                        byte[] daclBytes = new byte[dacl.BinaryLength];
+                        dacl.GetBinaryForm(daclBytes, 0);
+                        IntPtr daclPtr = Marshal.AllocHGlobal(daclBytes.Length);
+                        Marshal.Copy(daclBytes, 0, daclPtr, daclBytes.Length);
+                        SecurityNative.SetSecurityDescriptorDacl(ref securityDescriptor, true, daclPtr, false);
 
                         securityAttributes.lpSecurityDescriptor = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(SECURITY_DESCRIPTOR)));
                         Marshal.StructureToPtr(securityDescriptor, securityAttributes.lpSecurityDescriptor, false);
@@ -72,6 +81,10 @@ namespace RSyncTray
                         Marshal.StructureToPtr(securityAttributes, ptr, false);
 
                         hPipe = NamedPipeServerNative.CreateNamedPipe(PipeName, PipeOpenMode.PIPE_ACCESS_DUPLEX, PipeMode.PIPE_READMODE_MESSAGE | PipeMode.PIPE_TYPE_MESSAGE | PipeMode.PIPE_WAIT, 255U, BUFFER_SIZE, BUFFER_SIZE, 0U, ptr);
+                        // The pipe keeps its own copy of the security, so the buffers are freed here.
+                        Marshal.FreeHGlobal(ptr);
+                        Marshal.FreeHGlobal(securityAttributes.lpSecurityDescriptor);
+                        Marshal.FreeHGlobal(daclPtr);
 
                         if (hPipe.ToInt32() == -1)
                         {
