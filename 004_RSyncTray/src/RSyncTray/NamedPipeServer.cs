@@ -102,7 +102,9 @@ namespace RSyncTray
                         {
                             RSyncTray.LogWriter.MakeLogEntry("[ERROR] [ " + DateTime.Now.ToString() + " ] [  Error occurred while connecting to the client  ]");
                             NamedPipeServerNative.CloseHandle(hPipe);
-                            break;
+                            // A new pipe instance is made for the next client.
+                            hPipe = IntPtr.Zero;
+                            continue;
                         }
 
                         Thread ClientThread = new Thread(ReadData);
