@@ -134,18 +134,25 @@ namespace RSyncTray
                 String pipeText;
 
                 byte[] inBuffer = new byte[BUFFER_SIZE];
+                // Collects the parts of a message longer than the buffer until its last part is read.
+                MemoryStream message = new MemoryStream();
                 while (true)
                 {
                     uint bytesRead;
                     uint bufferSize = BUFFER_SIZE;
-                    if (!NamedPipeServerNative.ReadFile(hPipe, inBuffer, bufferSize,
-                        out bytesRead, IntPtr.Zero) || bytesRead == 0)
+                    bool bWholeMessage = NamedPipeServerNative.ReadFile(hPipe, inBuffer, bufferSize,
+                        out bytesRead, IntPtr.Zero);
+                    if ((!bWholeMessage && Marshal.GetLastWin32Error() != (int)NamedPipeServerNative.ERROR_MORE_DATA) || bytesRead == 0)
                     {
                         break;
                     }
+                    message.Write(inBuffer, 0, (int)bytesRead);
+                    if (!bWholeMessage)
+                        continue;
 
                     Encoding encoding1 = Encoding.Unicode;
-                    pipeText = encoding1.GetString(inBuffer, 0, ((int)bytesRead));
+                    pipeText = encoding1.GetString(message.ToArray());
+                    message.SetLength(0);
                     pipeText = pipeText.Trim('\0');
                     ProcessThePipeMessage(pipeText);
                 }
