@@ -109,7 +109,7 @@ namespace RSyncTray
 
                         Thread ClientThread = new Thread(ReadData);
 
-                        ClientThread.Start();
+                        ClientThread.Start(hPipe);
                     }
 
                     else
@@ -127,8 +127,10 @@ namespace RSyncTray
         /// <summary>
         /// Define named pipe interaction
         /// </summary>
-        private void ReadData()
+        private void ReadData(object pipe)
         {
+            // This reader's own pipe instance: hPipe may already name a newer one when it ends.
+            IntPtr hReadPipe = (IntPtr)pipe;
             try
             {
                 String pipeText;
@@ -140,7 +142,7 @@ namespace RSyncTray
                 {
                     uint bytesRead;
                     uint bufferSize = BUFFER_SIZE;
-                    bool bWholeMessage = NamedPipeServerNative.ReadFile(hPipe, inBuffer, bufferSize,
+                    bool bWholeMessage = NamedPipeServerNative.ReadFile(hReadPipe, inBuffer, bufferSize,
                         out bytesRead, IntPtr.Zero);
                     if ((!bWholeMessage && Marshal.GetLastWin32Error() != (int)NamedPipeServerNative.ERROR_MORE_DATA) || bytesRead == 0)
                     {
@@ -165,10 +167,10 @@ namespace RSyncTray
             {
                 try
                 {
-                    NamedPipeServerNative.FlushFileBuffers(hPipe);
-                    NamedPipeServerNative.DisconnectNamedPipe(hPipe);
-                    NamedPipeServerNative.CloseHandle(hPipe);
-                    hPipe = IntPtr.Zero;
+                    NamedPipeServerNative.FlushFileBuffers(hReadPipe);
+                    NamedPipeServerNative.DisconnectNamedPipe(hReadPipe);
+                    NamedPipeServerNative.CloseHandle(hReadPipe);
+                    Interlocked.CompareExchange(ref hPipe, IntPtr.Zero, hReadPipe);
                 }
                 catch (Exception exp)
                 {
@@ -186,6 +188,8 @@ namespace RSyncTray
             {
                 try
                 {
+                    // Disconnecting ends the reader's ReadFile, and the reader then closes the handle.
+                    NamedPipeServerNative.DisconnectNamedPipe(hPipe);
                     hPipe = IntPtr.Zero;
                 }
                 catch (Exception)
