@@ -255,7 +255,11 @@ namespace RSyncTray
                 oXmlTxtWriter.Close();
             }
             catch (Exception)
-            { }
+            {
+                // The caller stops the restore and reports it, so no restore runs with a missing
+                // or partial list.
+                throw;
+            }
         }
 
         /// <summary>
