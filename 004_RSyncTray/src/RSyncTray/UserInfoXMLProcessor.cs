@@ -21,8 +21,7 @@ namespace RSyncTray
     {
         /// <summary>
         /// Rewrites PathListXMLFile.xml as one ExcludeList root holding three child lists, include
-        /// folders first; any failure is swallowed, so callers get no sign that the file was not
-        /// written.
+        /// folders first; a failure to write it reaches the caller.
         /// </summary>
         public static void writeExcludeListInXMLAsync(List<ExcludeList> ExcludeFullPathList,
             List<ExcludeList> IncludeList,List<ExcludeList> ExcludePartialPathList)
@@ -74,7 +73,10 @@ namespace RSyncTray
                 oXmlTxtWriter.Close();
             }
             catch (Exception)
-            { }
+            {
+                // As in writeExcludePatternList, the caller learns that the lists were not saved.
+                throw;
+            }
         }
 
         public static void writeExcludePatternList(List<ExcludeList> PatternList)
