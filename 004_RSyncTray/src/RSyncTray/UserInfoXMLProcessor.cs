@@ -266,15 +266,14 @@ namespace RSyncTray
 
         /// <summary>
         /// Copies each PartialPath value from PathListXMLFile.xml into ExcludePatternsList.xml as
-        /// plain lines; OpenOrCreate does not truncate, so writing starts at the beginning over any
-        /// older content.
+        /// plain lines; Create empties any older content first.
         /// </summary>
         public static void ExtractPartialPathExcludeList()
         {
             String m_StrFilePath = PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\ExcludePatternsList.xml";
             String m_StrExcludeListFilePath = PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\PathListXMLFile.xml";
 
-            FileStream fs = new FileStream(m_StrFilePath, FileMode.OpenOrCreate);
+            FileStream fs = new FileStream(m_StrFilePath, FileMode.Create);
 
             try
             {
