@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using RSyncTray;
 using Xunit;
 
@@ -30,5 +33,22 @@ public class TrayTests : InstallFolderTest
         XMLINFO.XMLRead(file, out readDays, out times);
         Assert.Equal(days, readDays);
         Assert.Equal(new List<string> { "2026:12:14:09:30:00", "-1:-1:-1" }, times);
+    }
+
+    [Fact]
+    public void ScheduleDate_IsTodayUnderAnyCulture()
+    {
+        // Every day ticked: the next run is today, whatever language the system shows day names in.
+        CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+        Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            DateTime today = DateTime.Now;
+            Assert.Equal(today.Year + ":" + today.Month + ":" + today.Day, XMLINFO.CurrentScheduleDate(new List<string> { "1", "1", "1", "1", "1", "1", "1" }));
+        }
+        finally
+        {
+            Thread.CurrentThread.CurrentCulture = culture;
+        }
     }
 }

@@ -1163,7 +1163,7 @@ namespace RSyncTray
                 string Saturday = Readdays[5];
                 string Sunday = Readdays[6];
 
-                string strDay = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.DayNames[(int)System.DateTime.Now.DayOfWeek];
+                string strDay = System.Globalization.CultureInfo.InvariantCulture.DateTimeFormat.DayNames[(int)System.DateTime.Now.DayOfWeek];
                 if (strDay.ToLower() == "monday")
                 {
                     if (Monday == "1")
