@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Globalization;
 using System.IO;
 using System.Threading;
@@ -50,5 +51,15 @@ public class TrayTests : InstallFolderTest
         {
             Thread.CurrentThread.CurrentCulture = culture;
         }
+    }
+
+    [Fact]
+    public void UserInfoSection_ReadsItsValuesFromTheConfigurationFile()
+    {
+        string file = Path.Combine(local, "tray.config");
+        File.WriteAllText(file, "<configuration><configSections><section name=\"userInfo\" type=\"RSyncTray.UserInfo, RSyncTray\"/></configSections>"
+            + "<userInfo username=\"ann\" password=\"pw\" moduleName=\"backup/ann\" ipAddress=\"10.0.0.5\" portNumber=\"873\"/></configuration>");
+        UserInfo user = (UserInfo)ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = file }, ConfigurationUserLevel.None).GetSection("userInfo");
+        Assert.Equal(new[] { "ann", "pw", "backup/ann", "10.0.0.5", "873" }, new[] { user.username, user.password, user.moduleName, user.ipAddress, user.portNumber });
     }
 }

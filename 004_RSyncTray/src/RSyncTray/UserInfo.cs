@@ -9,58 +9,53 @@ using System.Configuration;
 namespace RSyncTray
 {
     /// <summary>
-    /// Connection settings section read through System.Configuration; every property is backed by a
-    /// plain field, so values are held in those fields rather than in the section's property bag.
+    /// Connection settings section read through System.Configuration; every property reads and
+    /// writes the section's property bag, where the configuration system puts the file's values.
     /// </summary>
     public class UserInfo : System.Configuration.ConfigurationSection
     {
         [ConfigurationProperty("username", IsRequired=true, IsKey=false)]
         public string username
         {
-            get { return _username; }
-            set { _username = value; }
+            get { return (string)this["username"]; }
+            set { this["username"] = value; }
         }
-        private string _username = string.Empty;
 
 
         [ConfigurationProperty("password", DefaultValue="<password>", IsRequired=true)]
         public string password
         {
-            get { return _password; }
-            set { _password = value; }
+            get { return (string)this["password"]; }
+            set { this["password"] = value; }
         }
-        private string _password = string.Empty;
 
 
         [ConfigurationProperty("moduleName", IsRequired=true)]
         public string moduleName
         {
-            get { return _moduleName; }
-            set { _moduleName = value; }
+            get { return (string)this["moduleName"]; }
+            set { this["moduleName"] = value; }
         }
-        private string _moduleName = string.Empty;
 
         [ConfigurationProperty("ipAddress", DefaultValue="192.168.1.103", IsRequired=true)]
         public string ipAddress
         {
-            get { return _ipAddress; }
-            set { _ipAddress = value; }
+            get { return (string)this["ipAddress"]; }
+            set { this["ipAddress"] = value; }
         }
-        private string _ipAddress = string.Empty;
 
 
         /// <summary>
-        /// Declared as a string while the default is the integer 8080 and the validator expects an
-        /// integer between 0 and 8080 inclusive.
+        /// A string like the other settings, so its default and validator are strings too: digits
+        /// only (empty when no port is stored), "8080" when the file gives none.
         /// </summary>
-        [ConfigurationProperty( "portNumber", DefaultValue = 8080, IsRequired = false)]
-        [IntegerValidator( MinValue = 0, MaxValue = 8080, ExcludeRange=false )]
+        [ConfigurationProperty( "portNumber", DefaultValue = "8080", IsRequired = false)]
+        [RegexStringValidator(@"^\d*$")]
         public string portNumber
         {
-            get { return _portno; }
-            set { _portno = value; }
+            get { return (string)this["portNumber"]; }
+            set { this["portNumber"] = value; }
         }
-        private string _portno = string.Empty;
 
         
     }
