@@ -769,6 +769,7 @@ namespace RSyncTray
                                 {
                                     string[] dateTimeArry = success_date.Split(new char[] { ':' });
                                     TimeSpan diff = new TimeSpan();
+                                    bException = false;
                                     if (dateTimeArry.Length == 6)
                                     {
                                          DateTime dtsuccess = new DateTime(int.Parse(dateTimeArry[0]),
@@ -1493,6 +1494,8 @@ namespace RSyncTray
                         }
                         else if (element.Value is ArrayList)
                             ret.Add(element.Key, new ArrayList(((ArrayList)element.Value)));
+                        else
+                            ret.Add(element.Key, element.Value);
                     }
                 }
                 catch (Exception ex)
