@@ -74,6 +74,11 @@ namespace RSyncTray
 
 
 
+        public static readonly DependencyProperty IconProperty = DependencyProperty.Register
+                   ("Icon", typeof(string), typeof(NotifyIcon));
+
+
+
         public static readonly DependencyProperty ShowCloseButtonProperty =
           DependencyProperty.Register("ShowTrayIcon", typeof(Visibility), typeof(NotifyIcon));
 
@@ -96,14 +101,12 @@ namespace RSyncTray
         #region Fields
 
         /// <summary>
-        /// Set only on the instance that created the tray icon, so OnPropertyChanged forwards Text
-        /// and Visibility changes from that instance alone.
+        /// Set only on the instance that created the tray icon, so OnPropertyChanged forwards Icon,
+        /// Text and Visibility changes from that instance alone.
         /// </summary>
         private bool initialized;
 
         private string BaloonTipMessage = String.Empty;
-
-        string _strImagePath = string.Empty;
 
         bool SettingDialogLaunched;
 
@@ -994,12 +997,13 @@ namespace RSyncTray
         {
             get
             {
-                return _strImagePath;
+                return (string)
+                  GetValue(IconProperty);
             }
 
             set
             {
-                _strImagePath = value;
+                SetValue(IconProperty, value);
             }
         }
 
@@ -1024,7 +1028,7 @@ namespace RSyncTray
         #region Protected Methods
 
         /// <summary>
-        /// Copies the element's Text and Visibility onto the tray icon once it is initialized.
+        /// Copies the element's Icon, Text and Visibility onto the tray icon once it is initialized.
         /// </summary>
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
