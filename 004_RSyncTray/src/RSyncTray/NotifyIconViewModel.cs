@@ -47,7 +47,10 @@ namespace RSyncTray
         {
             get
             {
-                return new DelegateCommand { CommandAction = () => Application.Current.Shutdown() };
+                // Runs the tray menu's logout, which its Login/Logout item does while it reads
+                // "Logout" (while it reads "Login", the same handler opens the login form).
+                return new DelegateCommand { CanExecuteFunc = () => NotifyIcon.LoginLogoutMenuItem.Text != "Login",
+                                             CommandAction = () => App.notifyIcon.LoginLogoutMenuItem_Click(null, System.EventArgs.Empty) };
             }
         }
 
@@ -55,7 +58,10 @@ namespace RSyncTray
         {
             get
             {
-                return new DelegateCommand { CommandAction = () => Application.Current.Shutdown() };
+                // Clicks the progress window's Pause/Resume button, which pauses or resumes by its
+                // current text.
+                return new DelegateCommand { CanExecuteFunc = () => App.progressWindow != null,
+                                             CommandAction = () => App.progressWindow.Pausebutton.RaiseEvent(new RoutedEventArgs(Button.ClickEvent)) };
             }
         }
     }
