@@ -44,6 +44,7 @@ namespace RSyncTray
         public SysTrayPopup()
         {
             InitializeComponent();
+            updateCon = UpdatePopupContent;
         }
         /// <summary>
         /// Stores the latest host description and message in the static fields so any later popup
@@ -54,13 +55,22 @@ namespace RSyncTray
         {
             Pipe_HostDesc = HostDesc;
             Pipe_Message = Msg;
-            // The delegate takes two strings but only the message is passed here, and updateCon is
-            // never assigned in this file.
-            Dispatcher.BeginInvoke(updateCon, Pipe_Message);
+            Dispatcher.BeginInvoke(updateCon, Pipe_HostDesc, Pipe_Message);
         }
         // to update contents of popup window
         private delegate void UpdateContent(string strStatusId, string strMsg);
         UpdateContent updateCon;
+        /// <summary>
+        /// Shows the host description over the message, in the status colour.
+        /// </summary>
+        private void UpdatePopupContent(string strStatusId, string strMsg)
+        {
+            TextBlock content = new TextBlock();
+            content.Text = strStatusId + "\n" + strMsg;
+            content.Foreground = new SolidColorBrush((Color)ColorConverter.ConvertFromString(Pipe_Color));
+            content.Background = Brushes.White;
+            Child = content;
+        }
         /// <summary>
         /// Replaces whatever NotifyIcon App held before with a new one; the new icon has no menu or
         /// image set here.
