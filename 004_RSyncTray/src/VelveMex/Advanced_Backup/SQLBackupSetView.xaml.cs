@@ -282,6 +282,9 @@ namespace VelveMex.Advanced_Backup
                         {
                             _listString.Clear();
                         }
+                        // An interactive run is never in the visible list, so an earlier
+                        // "IB\name" entry is replaced here rather than added to.
+                        _listString.RemoveAll(x => x.Split('|')[0] == strBkpName);
                         string strValue = strBkpName + "|" + strSchTime;
                         _listString.Add(strValue);
 
