@@ -50,10 +50,23 @@ namespace VelveMex
             }
 
             // Sending runs synchronously on the UI thread. The wait cursor covers the time spent
-            // reading files and posting, and the window closes only after that finishes.
+            // reading files and posting, and the window closes only after that finishes. A report
+            // that can't be written (a username that is no folder name, an I/O error) is shown
+            // here and the window stays open.
             Mouse.OverrideCursor = Cursors.Wait;
-            SendFeedbackMail();
-            Mouse.OverrideCursor = Cursors.Arrow;
+            try
+            {
+                SendFeedbackMail();
+            }
+            catch (Exception ex)
+            {
+                ErrorText.Text = ex.Message;
+                return;
+            }
+            finally
+            {
+                Mouse.OverrideCursor = Cursors.Arrow;
+            }
             base.Close();
         }
 
