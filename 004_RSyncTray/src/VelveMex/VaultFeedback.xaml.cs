@@ -507,12 +507,13 @@ namespace VelveMex
         private void FetchLogs(ref string logsData, string fileName, int readLenInKB = 20)
         {
             string logs_path = defaultPath + fileName;
+            System.IO.FileStream MyFile = null;
 
             try
             {
                 // FileShare.ReadWrite lets the file be opened while the application that writes it
                 // still holds it open.
-                System.IO.FileStream MyFile = new System.IO.FileStream(logs_path, System.IO.FileMode.Open, System.IO.FileAccess.Read, FileShare.ReadWrite);
+                MyFile = new System.IO.FileStream(logs_path, System.IO.FileMode.Open, System.IO.FileAccess.Read, FileShare.ReadWrite);
                 if (MyFile != null)
                 {
                     long fileSize = MyFile.Length;
@@ -526,10 +527,11 @@ namespace VelveMex
                         MyFile.Seek(-(readLenInKB * 1024), System.IO.SeekOrigin.End);
 
                         char a = Convert.ToChar(MyFile.ReadByte());
+                        MyFile.Seek(-1, SeekOrigin.Current);
 
                         // Walks backward one byte at a time. Each pass seeks back over the byte
-                        // just read, so the position moves toward the start of the file until a
-                        // '\n' or '\r' is found.
+                        // just read, so the position stays on the byte read (the first one too)
+                        // and moves toward the start of the file until a '\n' or '\r' is found.
                         while (a != '\n' && a != '\r')
                         {
                             MyFile.Seek(-1, SeekOrigin.Current);
@@ -559,6 +561,8 @@ namespace VelveMex
             catch (Exception ex)
             {
                 logsData = "";
+                if (MyFile != null)
+                    MyFile.Close();
             }
         }
 
