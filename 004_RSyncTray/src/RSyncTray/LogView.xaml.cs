@@ -342,10 +342,11 @@ namespace RSyncTray
         private void FetchLogs(ref string logsData, string fileName, int readLenInKB = 20) 
         { 
             string filePath = fileName; 
+            FileStream fs = null;
     
             try 
             { 
-                FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite); 
+                fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite); 
                 if (fs != null) 
                 { 
                     // Getting the length of file
@@ -359,8 +360,10 @@ namespace RSyncTray
                         fs.Seek(((readLenInKB*1024))*(-1), SeekOrigin.End); 
                         // Reading nearest new line from last 20KB
                         char readChar = Convert.ToChar((fs.ReadByte())); 
+                        fs.Seek(-1L, SeekOrigin.Current);
                         // The loop steps back one byte at a time, so reading a byte and seeking
-                        // back leaves the position on that byte. If no line break exists before
+                        // back leaves the position on that byte (the first one too, through the
+                        // seek above). If no line break exists before
                         // the window, seeking before offset 0 throws an IOException and the catch
                         // returns empty content.
                         while ((readChar != '\n') && (readChar != '\r')) 
@@ -389,6 +392,8 @@ namespace RSyncTray
             catch (Exception) 
             { 
                 logsData = ""; 
+                if (fs != null)
+                    fs.Close();
             } 
         }
 
