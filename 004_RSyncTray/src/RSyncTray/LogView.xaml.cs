@@ -427,8 +427,8 @@ namespace RSyncTray
 
         private void LogFileList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // The wait cursor covers the file read. It is reset to Arrow, not to null, so the
-            // override stays in place afterwards.
+            // The wait cursor covers the file read. Resetting the override to null afterwards
+            // lets each element show its own cursor again.
             Mouse.OverrideCursor = Cursors.Wait;
 
             try
@@ -443,7 +443,7 @@ namespace RSyncTray
             {
                 LogWriter.MakeLogEntry("[ERROR][ " + DateTime.Now.ToString() + " ] [Exception while LogFileList_SelectionChanged] " + ex.Message);
             }
-            Mouse.OverrideCursor=Cursors.Arrow;
+            Mouse.OverrideCursor=null;
         }
 
         /// <summary>
@@ -458,9 +458,9 @@ namespace RSyncTray
                 if (LogFileList.SelectedItem != null)
                 {
                     // Shows the shell's confirm and progress dialogs and sends the file to the
-                    // recycle bin. If the user cancels, DoNothing returns without an exception,
-                    // and the row is still removed from the list below.
-                    FileSystem.DeleteFile((LogFileList.SelectedItem as FileFolderItem).Path, UIOption.AllDialogs, RecycleOption.SendToRecycleBin, UICancelOption.DoNothing);
+                    // recycle bin. If the user cancels, ThrowException ends here in the catch, so
+                    // the row stays in the list with its file.
+                    FileSystem.DeleteFile((LogFileList.SelectedItem as FileFolderItem).Path, UIOption.AllDialogs, RecycleOption.SendToRecycleBin, UICancelOption.ThrowException);
 
                     LogFileList.Items.Remove(LogFileList.SelectedItem);
                     LogFileContent.Text = string.Empty;
