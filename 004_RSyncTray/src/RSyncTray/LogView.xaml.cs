@@ -342,10 +342,11 @@ namespace RSyncTray
         private void FetchLogs(ref string logsData, string fileName, int readLenInKB = 20) 
         { 
             string filePath = fileName; 
+            FileStream fs = null;
     
             try 
             { 
-                FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite); 
+                fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite); 
                 if (fs != null) 
                 { 
                     // Getting the length of file
@@ -359,8 +360,10 @@ namespace RSyncTray
                         fs.Seek(((readLenInKB*1024))*(-1), SeekOrigin.End); 
                         // Reading nearest new line from last 20KB
                         char readChar = Convert.ToChar((fs.ReadByte())); 
+                        fs.Seek(-1L, SeekOrigin.Current);
                         // The loop steps back one byte at a time, so reading a byte and seeking
-                        // back leaves the position on that byte. If no line break exists before
+                        // back leaves the position on that byte (the first one too, through the
+                        // seek above). If no line break exists before
                         // the window, seeking before offset 0 throws an IOException and the catch
                         // returns empty content.
                         while ((readChar != '\n') && (readChar != '\r')) 
@@ -389,6 +392,8 @@ namespace RSyncTray
             catch (Exception) 
             { 
                 logsData = ""; 
+                if (fs != null)
+                    fs.Close();
             } 
         }
 
@@ -422,8 +427,8 @@ namespace RSyncTray
 
         private void LogFileList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // The wait cursor covers the file read. It is reset to Arrow, not to null, so the
-            // override stays in place afterwards.
+            // The wait cursor covers the file read. Resetting the override to null afterwards
+            // lets each element show its own cursor again.
             Mouse.OverrideCursor = Cursors.Wait;
 
             try
@@ -438,7 +443,7 @@ namespace RSyncTray
             {
                 LogWriter.MakeLogEntry("[ERROR][ " + DateTime.Now.ToString() + " ] [Exception while LogFileList_SelectionChanged] " + ex.Message);
             }
-            Mouse.OverrideCursor=Cursors.Arrow;
+            Mouse.OverrideCursor=null;
         }
 
         /// <summary>
@@ -453,9 +458,9 @@ namespace RSyncTray
                 if (LogFileList.SelectedItem != null)
                 {
                     // Shows the shell's confirm and progress dialogs and sends the file to the
-                    // recycle bin. If the user cancels, DoNothing returns without an exception,
-                    // and the row is still removed from the list below.
-                    FileSystem.DeleteFile((LogFileList.SelectedItem as FileFolderItem).Path, UIOption.AllDialogs, RecycleOption.SendToRecycleBin, UICancelOption.DoNothing);
+                    // recycle bin. If the user cancels, ThrowException ends here in the catch, so
+                    // the row stays in the list with its file.
+                    FileSystem.DeleteFile((LogFileList.SelectedItem as FileFolderItem).Path, UIOption.AllDialogs, RecycleOption.SendToRecycleBin, UICancelOption.ThrowException);
 
                     LogFileList.Items.Remove(LogFileList.SelectedItem);
                     LogFileContent.Text = string.Empty;

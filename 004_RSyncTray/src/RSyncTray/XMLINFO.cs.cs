@@ -769,6 +769,7 @@ namespace RSyncTray
                                 {
                                     string[] dateTimeArry = success_date.Split(new char[] { ':' });
                                     TimeSpan diff = new TimeSpan();
+                                    bException = false;
                                     if (dateTimeArry.Length == 6)
                                     {
                                          DateTime dtsuccess = new DateTime(int.Parse(dateTimeArry[0]),
@@ -1163,7 +1164,7 @@ namespace RSyncTray
                 string Saturday = Readdays[5];
                 string Sunday = Readdays[6];
 
-                string strDay = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.DayNames[(int)System.DateTime.Now.DayOfWeek];
+                string strDay = System.Globalization.CultureInfo.InvariantCulture.DateTimeFormat.DayNames[(int)System.DateTime.Now.DayOfWeek];
                 if (strDay.ToLower() == "monday")
                 {
                     if (Monday == "1")
@@ -1493,6 +1494,8 @@ namespace RSyncTray
                         }
                         else if (element.Value is ArrayList)
                             ret.Add(element.Key, new ArrayList(((ArrayList)element.Value)));
+                        else
+                            ret.Add(element.Key, element.Value);
                     }
                 }
                 catch (Exception ex)
