@@ -158,6 +158,10 @@ namespace RSyncTray
                 }
                 else
                 {
+                    if (File.Exists(PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\temp\\pass"))
+                    {
+                        File.Delete(PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\temp\\pass");
+                    }
                     App.user.username = string.Empty;
                     if (App.progressWindow != null)
                     {
@@ -359,10 +363,10 @@ namespace RSyncTray
                 {
                     // Give the restore privilege.
                     PRIVILEGEENABLED.GiveRestorePrivilege();
-                    // Allow all access on "filePath".
+                    // Give the current user access on "filePath".
                     if (!App.SetFileAccessControl(filePath))
                     {
-                        // Failed in setting all access on "filePath".
+                        // Failed in setting the current user's access on "filePath".
                         return false;
                     }
                 }

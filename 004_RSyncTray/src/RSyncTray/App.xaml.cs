@@ -146,13 +146,13 @@ namespace RSyncTray
             }
         }
 
-        /// <summary>Gives everyone full access to the file (the rsync password file is read by other programs).</summary>
+        /// <summary>Gives the current user full access to the file (the rsync password file, read by the rsync programs the tray starts as that user). Other rights are only those it inherits from the user's data folder.</summary>
         public static bool SetFileAccessControl(string filePath)
         {
             try
             {
                 FileSecurity security = File.GetAccessControl(filePath);
-                security.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), FileSystemRights.FullControl, AccessControlType.Allow));
+                security.AddAccessRule(new FileSystemAccessRule(WindowsIdentity.GetCurrent().User, FileSystemRights.FullControl, AccessControlType.Allow));
                 File.SetAccessControl(filePath, security);
                 return true;
             }

@@ -734,8 +734,8 @@ namespace RSyncTray
             }
                 // Logout order: update the menu and tooltip, reset the stored flags, swap the
                 // icon, notify the service, kill local rsync processes, close the pipe, stop the
-                // service, then close the open windows. An exception before the window-closing
-                // block skips everything after it.
+                // service, close the open windows, then delete the rsync password file that login
+                // wrote. An exception before the window-closing block skips everything after it.
                 try
                 {
                     NamedPipeServer.IconToggleStop();
@@ -847,6 +847,11 @@ namespace RSyncTray
                     catch (Exception ex)
                     {
                         LogWriter.MakeLogEntry("[ Exception ] [ " + System.DateTime.Now.ToString() + " ] [ Exception in Logout Window Close: " + ex.ToString() + " ]");
+                    }
+
+                    if (File.Exists(PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\temp\\pass"))
+                    {
+                        File.Delete(PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\temp\\pass");
                     }
                 
                 }
