@@ -184,6 +184,8 @@ namespace RSyncTray
         private void AuthStatusTimer_Tick(object sender, EventArgs e)
         {
             this.AuthStatus.Text = string.Empty;
+            AuthStatusTimer.Stop();
+            AuthStatusTimer.Tick -= new EventHandler(AuthStatusTimer_Tick);
         }
 
         private bool AuthenticateUser(UserInfo userInfo)
@@ -245,7 +247,7 @@ namespace RSyncTray
                 }
                 else
                 {
-
+                    System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
                     AuthStatus.Text = "Error in Login";
                     return false;
                 }
