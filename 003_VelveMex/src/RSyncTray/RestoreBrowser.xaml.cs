@@ -525,7 +525,7 @@ namespace RSyncTray
                 foreach (string restoringItem in FinalRestorePathList)
                 {
                     currentRestoreFilePath = restoringItem;
-                    CallRestoreCommand(restoringItem, LocalRestoreLocation);
+                    bool restored = CallRestoreCommand(restoringItem, LocalRestoreLocation);
 
                     if (RestoreCancelled)
                     {
@@ -535,7 +535,7 @@ namespace RSyncTray
 
                         break;
                     }
-                    else 
+                    else if (restored)
                     {
                         LogWriter.MakeLogEntry("[Success][ " + DateTime.Now.ToString() + " ] " + "[Restore Completed] [ " + restoringItem + " ]");
                     }
@@ -591,7 +591,7 @@ namespace RSyncTray
             }));
         }
 
-        private void CallRestoreCommand(string restoringItem, string localPath)
+        private bool CallRestoreCommand(string restoringItem, string localPath)
         {
             String restoreCommand = string.Empty;
             try
@@ -634,9 +634,9 @@ namespace RSyncTray
                 process.BeginOutputReadLine();
                 process.BeginErrorReadLine();
                 // i counts whole seconds in which neither stream produced a line, and any line
-                // resets it to 0. After 61 silent seconds the async reads are cancelled and the
-                // loop stops waiting. dataReceived is one field shared by every rsync run in this
-                // window.
+                // resets it to 0. After 61 silent seconds the async reads are cancelled, rsync is
+                // killed and the item is reported as not restored. dataReceived is one field shared
+                // by every rsync run in this window.
                 int i = 0;
 
                 while (!process.HasExited)
@@ -656,17 +656,19 @@ namespace RSyncTray
                     {
                         process.CancelErrorRead();
                         process.CancelOutputRead();
+                        process.Kill();
                         LogWriter.MakeLogEntry("[ERROR][ " + DateTime.Now.ToString() + " ] " + "[Timeout error. Restore Failed.] ");
                         break;
                     }
                     process.Refresh();
                 }
                 process.Close();
-
+                return i <= 60;
             }
             catch (Exception exc)
             {
                 LogWriter.MakeLogEntry("[ERROR][ " + DateTime.Now.ToString() + " ] " + "[Exception in CallRestoreCommand] " + exc.ToString());
+                return false;
             }
         }
 
