@@ -170,9 +170,10 @@ namespace RSyncTray
                     System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
                     // The fetch runs only if the node has no children yet, so expanding an
                     // already-loaded folder again does not run rsync a second time. The wait
-                    // cursor set above is put back to Arrow at the end of
-                    // ParseRestoreListingOutput.
-                    listingThread = new Thread(delegate () { if (e.Node.Tag != null) { selectedNode = e.Node; string fetchPath = (e.Node.Tag as Aga.Controls.Tree.Node).Path; path = fetchPath; if (e.Node.Children.Count < 1) { FetchListingForPath(fetchPath); } } });
+                    // cursor set above is put back to Arrow when the thread is done, whether or
+                    // not it fetched. listingLock runs one expansion at a time, so selectedNode
+                    // stays this node until all of its children are added.
+                    listingThread = new Thread(delegate () { lock (listingLock) { if (e.Node.Tag != null) { selectedNode = e.Node; string fetchPath = (e.Node.Tag as Aga.Controls.Tree.Node).Path; path = fetchPath; if (e.Node.Children.Count < 1) { FetchListingForPath(fetchPath); } } Application.Current.Dispatcher.Invoke(new Action(() => { System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow; })); } });
                     listingThread.Start();
 
                 }
@@ -1091,6 +1092,7 @@ namespace RSyncTray
         #endregion
 
         Thread listingThread;
+        readonly object listingLock = new object();
 
         private void CancelRestore_MouseDown(object sender, MouseButtonEventArgs e)
         {
