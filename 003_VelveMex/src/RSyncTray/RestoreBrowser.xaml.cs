@@ -1012,7 +1012,7 @@ namespace RSyncTray
                             string folder = parts[4];
                             // Skips hidden entries whose name starts with '.', and the summary
                             // line.
-                            if (!folder.StartsWith(".") && !folder.Contains("total size"))
+                            if (!folder.StartsWith(".") && !localLine.StartsWith("total|size"))
                             {
                                 bool isFile;
                                 string size = string.Empty;
