@@ -261,7 +261,7 @@ namespace RSyncTray
                     // At root level a selected snapshot supplies the prefix, and otherwise the
                     // user's module name does.
                     ComboBoxItem selectedItem = (SnapShotCombo.SelectedItem as ComboBoxItem);
-                    if (selectedItem != null)
+                    if (selectedItem != null && selectedItem.Tag != null)
                     {
                         if (isFile)
                         {
