@@ -170,9 +170,10 @@ namespace RSyncTray
                     System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
                     // The fetch runs only if the node has no children yet, so expanding an
                     // already-loaded folder again does not run rsync a second time. The wait
-                    // cursor set above is put back to Arrow at the end of
-                    // ParseRestoreListingOutput.
-                    listingThread = new Thread(delegate () { if (e.Node.Tag != null) { selectedNode = e.Node; string fetchPath = (e.Node.Tag as Aga.Controls.Tree.Node).Path; path = fetchPath; if (e.Node.Children.Count < 1) { FetchListingForPath(fetchPath); } } });
+                    // cursor set above is put back to Arrow when the thread is done, whether or
+                    // not it fetched. listingLock runs one expansion at a time, so selectedNode
+                    // stays this node until all of its children are added.
+                    listingThread = new Thread(delegate () { lock (listingLock) { if (e.Node.Tag != null) { selectedNode = e.Node; string fetchPath = (e.Node.Tag as Aga.Controls.Tree.Node).Path; path = fetchPath; if (e.Node.Children.Count < 1) { FetchListingForPath(fetchPath); } } Application.Current.Dispatcher.Invoke(new Action(() => { System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow; })); } });
                     listingThread.Start();
 
                 }
@@ -260,7 +261,7 @@ namespace RSyncTray
                     // At root level a selected snapshot supplies the prefix, and otherwise the
                     // user's module name does.
                     ComboBoxItem selectedItem = (SnapShotCombo.SelectedItem as ComboBoxItem);
-                    if (selectedItem != null)
+                    if (selectedItem != null && selectedItem.Tag != null)
                     {
                         if (isFile)
                         {
@@ -525,7 +526,7 @@ namespace RSyncTray
                 foreach (string restoringItem in FinalRestorePathList)
                 {
                     currentRestoreFilePath = restoringItem;
-                    CallRestoreCommand(restoringItem, LocalRestoreLocation);
+                    bool restored = CallRestoreCommand(restoringItem, LocalRestoreLocation);
 
                     if (RestoreCancelled)
                     {
@@ -535,7 +536,7 @@ namespace RSyncTray
 
                         break;
                     }
-                    else 
+                    else if (restored)
                     {
                         LogWriter.MakeLogEntry("[Success][ " + DateTime.Now.ToString() + " ] " + "[Restore Completed] [ " + restoringItem + " ]");
                     }
@@ -591,7 +592,7 @@ namespace RSyncTray
             }));
         }
 
-        private void CallRestoreCommand(string restoringItem, string localPath)
+        private bool CallRestoreCommand(string restoringItem, string localPath)
         {
             String restoreCommand = string.Empty;
             try
@@ -634,9 +635,9 @@ namespace RSyncTray
                 process.BeginOutputReadLine();
                 process.BeginErrorReadLine();
                 // i counts whole seconds in which neither stream produced a line, and any line
-                // resets it to 0. After 61 silent seconds the async reads are cancelled and the
-                // loop stops waiting. dataReceived is one field shared by every rsync run in this
-                // window.
+                // resets it to 0. After 61 silent seconds the async reads are cancelled, rsync is
+                // killed and the item is reported as not restored. dataReceived is one field shared
+                // by every rsync run in this window.
                 int i = 0;
 
                 while (!process.HasExited)
@@ -656,17 +657,19 @@ namespace RSyncTray
                     {
                         process.CancelErrorRead();
                         process.CancelOutputRead();
+                        process.Kill();
                         LogWriter.MakeLogEntry("[ERROR][ " + DateTime.Now.ToString() + " ] " + "[Timeout error. Restore Failed.] ");
                         break;
                     }
                     process.Refresh();
                 }
                 process.Close();
-
+                return i <= 60;
             }
             catch (Exception exc)
             {
                 LogWriter.MakeLogEntry("[ERROR][ " + DateTime.Now.ToString() + " ] " + "[Exception in CallRestoreCommand] " + exc.ToString());
+                return false;
             }
         }
 
@@ -1009,7 +1012,7 @@ namespace RSyncTray
                             string folder = parts[4];
                             // Skips hidden entries whose name starts with '.', and the summary
                             // line.
-                            if (!folder.StartsWith(".") && !folder.Contains("total size"))
+                            if (!folder.StartsWith(".") && !localLine.StartsWith("total|size"))
                             {
                                 bool isFile;
                                 string size = string.Empty;
@@ -1089,6 +1092,7 @@ namespace RSyncTray
         #endregion
 
         Thread listingThread;
+        readonly object listingLock = new object();
 
         private void CancelRestore_MouseDown(object sender, MouseButtonEventArgs e)
         {

@@ -158,6 +158,10 @@ namespace RSyncTray
                 }
                 else
                 {
+                    if (File.Exists(PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\temp\\pass"))
+                    {
+                        File.Delete(PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\temp\\pass");
+                    }
                     App.user.username = string.Empty;
                     if (App.progressWindow != null)
                     {
@@ -180,6 +184,8 @@ namespace RSyncTray
         private void AuthStatusTimer_Tick(object sender, EventArgs e)
         {
             this.AuthStatus.Text = string.Empty;
+            AuthStatusTimer.Stop();
+            AuthStatusTimer.Tick -= new EventHandler(AuthStatusTimer_Tick);
         }
 
         private bool AuthenticateUser(UserInfo userInfo)
@@ -241,7 +247,7 @@ namespace RSyncTray
                 }
                 else
                 {
-
+                    System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
                     AuthStatus.Text = "Error in Login";
                     return false;
                 }
@@ -359,10 +365,10 @@ namespace RSyncTray
                 {
                     // Give the restore privilege.
                     PRIVILEGEENABLED.GiveRestorePrivilege();
-                    // Allow all access on "filePath".
+                    // Give the current user access on "filePath".
                     if (!App.SetFileAccessControl(filePath))
                     {
-                        // Failed in setting all access on "filePath".
+                        // Failed in setting the current user's access on "filePath".
                         return false;
                     }
                 }
