@@ -1505,8 +1505,8 @@ namespace RSyncTray
 
         public static void SetFullControlPermissionsToEveryone(string path)
         {
-            //change permissions for all user for folder
-            System.Security.Principal.SecurityIdentifier si = new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellKnownSidType.BuiltinUsersSid, null);
+            //change permissions for the signed-in user for folder (SYSTEM and Administrators keep what it inherits)
+            System.Security.Principal.SecurityIdentifier si = System.Security.Principal.WindowsIdentity.GetCurrent().User;
             System.Security.AccessControl.FileSystemAccessRule fsar = new System.Security.AccessControl.FileSystemAccessRule(si
                                                                         , System.Security.AccessControl.FileSystemRights.FullControl
                                                                         , System.Security.AccessControl.InheritanceFlags.None
@@ -1520,7 +1520,7 @@ namespace RSyncTray
             bool bModified;
             acl.ModifyAccessRule(System.Security.AccessControl.AccessControlModification.Set, fsar, out bModified);
             if (!bModified)
-                LogWriter.MakeLogEntry("[Exception][ " + DateTime.Now.ToString() + " ] [Failed to give full-control permission to all users for path] [ " + path + " ]");
+                LogWriter.MakeLogEntry("[Exception][ " + DateTime.Now.ToString() + " ] [Failed to give full-control permission to the current user for path] [ " + path + " ]");
 
             System.Security.AccessControl.FileSystemAccessRule fsarChild = new System.Security.AccessControl.FileSystemAccessRule(si
                                                                         , System.Security.AccessControl.FileSystemRights.FullControl
@@ -1531,7 +1531,7 @@ namespace RSyncTray
             bool bModified1;
             acl.ModifyAccessRule(System.Security.AccessControl.AccessControlModification.Add, fsarChild, out bModified1);
             if (!bModified1)
-                LogWriter.MakeLogEntry("[Exception][ " + DateTime.Now.ToString() + " ] [Failed to give full-control permission inheritance to all users for] [ " + path + " ]");
+                LogWriter.MakeLogEntry("[Exception][ " + DateTime.Now.ToString() + " ] [Failed to give full-control permission inheritance to the current user for] [ " + path + " ]");
 
             di.SetAccessControl(acl);
         }

@@ -319,8 +319,8 @@ namespace VelveMex.Advanced_Backup
                         if (!System.IO.Directory.Exists(path))
                         {
                             System.IO.Directory.CreateDirectory(path);
-                            // Full control for Everyone is granted only when the folder is created
-                            // here, not when it already exists.
+                            // Full control for the signed-in user is granted only when the folder is
+                            // created here, not when it already exists.
                             RSyncTray.XMLINFO.SetFullControlPermissionsToEveryone(path);
                         }
                     }
