@@ -775,7 +775,7 @@ namespace VelveMex.Advanced_Backup
                         }
                         PreferencesView.SendAdvancedBackupStartEventToService();
                         NextBackupTime = XMLINFO.GetBrickNextBackupTime();
-                        if (App.progressWindow != null)
+                        if (App.progressWindow != null && NextBackupTime != string.Empty)
                         {
                             Dictionary<string, string> bricklevelbackupdate = new Dictionary<string, string>();
                             Dictionary<string, string> exchangelevelbackupdate = new Dictionary<string, string>();
@@ -848,7 +848,7 @@ namespace VelveMex.Advanced_Backup
                             App.progressWindow.ExchangeScheduleNow.Visibility = Visibility.Hidden;
                             App.progressWindow.ExServerMessage.Visibility = Visibility.Visible;
                         }
-                        else
+                        else if (App.progressWindow != null)
                         {
                             App.progressWindow.ESNextBackupTime.Text = string.Empty;
                             App.progressWindow.ExServerMessage.Visibility = Visibility.Visible;

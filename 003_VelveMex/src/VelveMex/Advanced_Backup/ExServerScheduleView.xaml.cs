@@ -1768,7 +1768,7 @@ namespace VelveMex.Advanced_Backup
                     }
                     PreferencesView.SendAdvancedBackupStartEventToService();
                     string ESNextBackupTime = RSyncTray.XMLINFO.GetESNextBackupTime();
-                    if(App.progressWindow != null)
+                    if(App.progressWindow != null && ESNextBackupTime != string.Empty)
                     {
                         Dictionary<string, string> ESDicvalues = new Dictionary<string, string>();
                         XMLINFO.ReadLastSuccessDate("EX", ref ESDicvalues);
@@ -1827,7 +1827,7 @@ namespace VelveMex.Advanced_Backup
                         App.progressWindow.ExchangeScheduleNow.Visibility = Visibility.Hidden;
                         App.progressWindow.ExServerMessage.Visibility = Visibility.Hidden;
                     }
-                    else
+                    else if (App.progressWindow != null)
                     {
                         App.progressWindow.ESNextBackupTime.Text = string.Empty;
                         App.progressWindow.ExServerMessage.Visibility = Visibility.Visible;
