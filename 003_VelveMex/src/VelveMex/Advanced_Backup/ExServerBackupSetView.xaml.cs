@@ -266,7 +266,7 @@ namespace VelveMex.Advanced_Backup
                         // This check sits outside the name filter, so it also runs for placeholder
                         // and "IB\\" entries. Those match no row and change nothing.
                         string ScheduleText = string.Empty;
-                        App.BLScheduleInfo.TryGetValue(Exclist.BackupSetname, out ScheduleText);
+                        App.BLScheduleInfo.TryGetValue(Exclist.BackupSetname ?? string.Empty, out ScheduleText);
                         if (!string.IsNullOrEmpty(ScheduleText) && App.esBackupSetView != null)
                         {
                             App.esBackupSetView.BrickLevelbkpList.Where(aa => aa.BackupSetname == Exclist.BackupSetname).ToList().ForEach(ss =>

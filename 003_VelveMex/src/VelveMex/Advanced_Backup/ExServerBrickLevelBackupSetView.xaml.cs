@@ -149,9 +149,9 @@ namespace VelveMex.Advanced_Backup
                     }
 
                     // This runs for every entry, including skipped ones, whose sld.BackupSetname
-                    // is still null. TryGetValue on a null key throws ArgumentNullException.
+                    // is still null. They are looked up as an empty name, which matches nothing.
                     string date = string.Empty;
-                    RSyncTray.App.BLScheduleInfo.TryGetValue(sld.BackupSetname, out date);
+                    RSyncTray.App.BLScheduleInfo.TryGetValue(sld.BackupSetname ?? string.Empty, out date);
                     // This changes rows in the list held by App.blBackupSetView, which may be a
                     // different window instance from this one.
                     if(!string.IsNullOrEmpty(date) && RSyncTray.App.blBackupSetView!=null)
