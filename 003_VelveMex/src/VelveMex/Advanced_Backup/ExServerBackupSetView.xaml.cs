@@ -929,13 +929,13 @@ namespace VelveMex.Advanced_Backup
         }
 
         /// <summary>
-        /// Context-menu restore for ContextMenuClickedItem. A null item here throws, because no row
-        /// has been pressed yet.
+        /// Context-menu restore for ContextMenuClickedItem. While no row has been pressed yet the
+        /// item is null and nothing is opened.
         /// </summary>
         private void menuItem_Restore_Click(object sender, RoutedEventArgs e)
         {
             // call restore window
-            if (!string.IsNullOrEmpty(ContextMenuClickedItem.BackupSetname))
+            if (ContextMenuClickedItem != null && !string.IsNullOrEmpty(ContextMenuClickedItem.BackupSetname))
             {
                 // call restore window
                 if (ContextMenuClickedItem.OperationType == "Full server" && !isRestoreClicked)

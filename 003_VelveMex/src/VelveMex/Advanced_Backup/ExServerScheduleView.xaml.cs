@@ -2099,7 +2099,8 @@ namespace VelveMex.Advanced_Backup
 
            ExchangeServerDatabase ObjES = ExchangeServerDatabaseListView.SelectedItem as ExchangeServerDatabase;
 
-           strSelectedItem = ObjES.Databases;
+           if (ObjES != null)
+               strSelectedItem = ObjES.Databases;
         }
     }
 }
