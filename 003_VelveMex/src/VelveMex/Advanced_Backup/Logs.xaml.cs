@@ -149,9 +149,9 @@ namespace VelveMex.Advanced_Backup
                 LogListView.SelectedItem = (sender as FrameworkElement).DataContext;
                 if (LogListView.SelectedItem != null)
                 {
-                    // Shows the shell's confirmation and progress dialogs. If this throws, the row
-                    // below is not removed.
-                    FileSystem.DeleteFile((LogListView.SelectedItem as LogsListData).LogFilePath, UIOption.AllDialogs, RecycleOption.SendToRecycleBin, UICancelOption.DoNothing);
+                    // Shows the shell's confirmation and progress dialogs. If this throws, as it
+                    // does when the user cancels, the row below is not removed.
+                    FileSystem.DeleteFile((LogListView.SelectedItem as LogsListData).LogFilePath, UIOption.AllDialogs, RecycleOption.SendToRecycleBin, UICancelOption.ThrowException);
                     LogListView.Items.Remove(LogListView.SelectedItem);
                     // Once the selected row is removed, SelectedItem is null and the selection
                     // handler loads nothing, so stale text is cleared here.
