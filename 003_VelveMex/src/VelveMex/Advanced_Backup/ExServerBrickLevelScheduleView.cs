@@ -924,6 +924,7 @@ namespace VelveMex.Advanced_Backup
             catch (Exception ex)
             {
                 LogWriter.MakeLogEntry("[Exception][ " + DateTime.Now.ToString() + " ] " + "[Exception - CreateRestoreFile]" + " [ " + ex.Message + " ]");
+                Isvalid = false;
             }
             return Isvalid;
         }

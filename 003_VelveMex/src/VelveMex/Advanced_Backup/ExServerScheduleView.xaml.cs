@@ -498,9 +498,9 @@ namespace VelveMex.Advanced_Backup
             catch(Exception ex)
             {
                 LogWriter.MakeLogEntry("[Exception][ " + DateTime.Now.ToString() + " ] [Exception - PrepareExchangeBackupList] [ " + ex.Message + " ]");
+                result = false;
             }
-            // On an exception the log entry is written and the result is still whatever it held,
-            // which is true unless it was set false before the failure.
+            // On an exception the log entry is written and false is returned.
             return result;
         }
         /* FunctionName: CreateExbkpSetFile
