@@ -672,13 +672,19 @@ namespace VelveMex.Advanced_Backup
                 Thread.Sleep(3000);
 
                 WriteESBLRestoreLog("[ Download Initiated ] [ " + System.DateTime.Now.ToString() + " ] [ Vault Path: " + ESBLActualPath + " ]", ExBLBackupSetNameLog);
+                bool downloaded = true;
                 foreach (string restorePath in this.FinalRestorePathList)
                 {
-                    CallRestoreCommand(restorePath, this.LocalRestoreLocation);
+                    downloaded = CallRestoreCommand(restorePath, this.LocalRestoreLocation);
                     
                     if (RestoreCancelled == true)
                     {
                         LogWriter.MakeLogEntry("[Success][ " + System.DateTime.Now.ToString() + " ] [Restore Cancelled by user] ");
+                        break;
+                    }
+                    else if (!downloaded)
+                    {
+                        LogWriter.MakeLogEntry("[ERROR][ " + System.DateTime.Now.ToString() + " ] [Restore Failed] [ " + restorePath + " ]");
                         break;
                     }
                     else                    
@@ -692,7 +698,7 @@ namespace VelveMex.Advanced_Backup
                     System.IO.File.Delete(PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\RestoreListFile.txt");
                 PreferencesView.SendEventToService();
                 LogWriter.MakeLogEntry("[Success][ " + System.DateTime.Now.ToString() + " ] [Restore parameter updated in config file] ");
-                if (RestoreCancelled == false)
+                if (RestoreCancelled == false && downloaded)
                 {
                     WriteESBLRestoreLog("[ Restore Initiated ] [ " + System.DateTime.Now.ToString() + " ]", ExBLBackupSetNameLog);
                     Dictionary<string, string> pstFilesMap = new Dictionary<string, string>();
@@ -761,7 +767,7 @@ namespace VelveMex.Advanced_Backup
             WriteESBLRestoreLog("-----------------------------------------------------------------------------------------------------------------------------------------", ExBLBackupSetNameLog);
         }
 
-        private void CallRestoreCommand(string restoringItem, string localPath)
+        private bool CallRestoreCommand(string restoringItem, string localPath)
         {
             try
             {
@@ -818,6 +824,7 @@ namespace VelveMex.Advanced_Backup
                     {
                         p.CancelErrorRead();
                         p.CancelOutputRead();
+                        p.Kill();
                         LogWriter.MakeLogEntry("[ERROR][ " + System.DateTime.Now.ToString() + " ] [Timeout error. Restore Failed.] ");
                         break;
                     }
@@ -825,10 +832,12 @@ namespace VelveMex.Advanced_Backup
                 }
 
                 p.Close();
+                return count <= 60;
             }
             catch (Exception ex)
             {
                 LogWriter.MakeLogEntry("[ERROR][ " + System.DateTime.Now.ToString() + " ] [Exception in CallRestoreCommand] " + ex.ToString());
+                return false;
             }
         }
 
