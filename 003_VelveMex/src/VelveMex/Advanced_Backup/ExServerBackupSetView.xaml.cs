@@ -505,13 +505,14 @@ namespace VelveMex.Advanced_Backup
                         List<string> BList = new List<string>();
 
                         RSyncTray.XMLINFO.ReadBackupSetsInfoFromXML(out SList, out EList, out BList);
-                        // An existing entry is not removed here. Calling this twice for the same
-                        // new "IB\\" name leaves two lines in BList.
+                        // An earlier line of the same name, such as the "IB\\" line of an
+                        // earlier Backup Now, is replaced.
                         if (BList.Count != 0 && BList[0] == "0")
                         {
                             BList.Clear();
                         }
                         string converedValue = (strBkpName + "|" + strSchTime + "|" + ExBksetObj.BackupSetCreationTime.ToString());
+                        BList.RemoveAll(x => x.Split('|')[0] == strBkpName);
                         BList.Add(converedValue);
 
                         if (SList.Count <= 0)
@@ -737,13 +738,14 @@ namespace VelveMex.Advanced_Backup
                         List<string> BList = new List<string>();
 
                         RSyncTray.XMLINFO.ReadBackupSetsInfoFromXML(out SList, out EList, out BList);
-                        // An interactive run adds a new EList line each time. Nothing here removes
-                        // an earlier line for the same "IB\\" name.
+                        // An earlier line of the same name, such as the "IB\\" line of an
+                        // earlier Backup Now, is replaced.
                         if (EList.Count != 0 && EList[0] == "0")
                         {
                             EList.Clear();
                         }
                         string converedValue = (strBkpName + "|" + strSchTime + "|" + ExBksetObj.BackupSetCreationTime.ToString());
+                        EList.RemoveAll(x => x.Split('|')[0] == strBkpName);
                         EList.Add(converedValue);
 
                         if (SList.Count <= 0)

@@ -299,6 +299,9 @@ namespace VelveMex.Advanced_Backup
                             if (backupsetNameInXmlL[0] == "0")
                                 backupsetNameInXmlL.Clear();
                         string bksets = strBkpName + "|" + strSchTime + "|" + DateTime.Now.ToString("yyyyMMddHHmmss");
+                        // An earlier line of the same name, such as the "IB\" line of an earlier
+                        // Backup Now, is replaced.
+                        backupsetNameInXmlL.RemoveAll(x => x.Split('|')[0] == strBkpName);
                         backupsetNameInXmlL.Add(bksets);
                         if (backupsetNameL.Count <= 0)
                             backupsetNameL.Add("0");
