@@ -1719,9 +1719,9 @@ namespace VelveMex.Advanced_Backup
                 {
                     if (firstLaunch)
                     {
-                        // The result is assigned only on the first call. After that the stored App
-                        // flag from that first check is reused.
-                        RSyncTray.App.exchangeServerpresent = IsExchangeServerConfigured();
+                        // The check sets the App flag from brivedor.ini on the first call. After
+                        // that the stored flag from that first check is reused.
+                        IsExchangeServerConfigured();
                     }
                     if (RSyncTray.App.exchangeServerpresent)
                     {
@@ -1764,7 +1764,7 @@ namespace VelveMex.Advanced_Backup
                     // App.ExchangeServerCheckBL.
                     if (firstBLLaunch)
                     {
-                        RSyncTray.App.ExchangeServerCheckBL = IsEsBrickLevelConfigured();
+                        IsEsBrickLevelConfigured();
                     }
                     if (RSyncTray.App.ExchangeServerCheckBL)
                     {
