@@ -266,7 +266,7 @@ namespace VelveMex.Advanced_Backup
                         // This check sits outside the name filter, so it also runs for placeholder
                         // and "IB\\" entries. Those match no row and change nothing.
                         string ScheduleText = string.Empty;
-                        App.BLScheduleInfo.TryGetValue(Exclist.BackupSetname, out ScheduleText);
+                        App.BLScheduleInfo.TryGetValue(Exclist.BackupSetname ?? string.Empty, out ScheduleText);
                         if (!string.IsNullOrEmpty(ScheduleText) && App.esBackupSetView != null)
                         {
                             App.esBackupSetView.BrickLevelbkpList.Where(aa => aa.BackupSetname == Exclist.BackupSetname).ToList().ForEach(ss =>
@@ -505,13 +505,14 @@ namespace VelveMex.Advanced_Backup
                         List<string> BList = new List<string>();
 
                         RSyncTray.XMLINFO.ReadBackupSetsInfoFromXML(out SList, out EList, out BList);
-                        // An existing entry is not removed here. Calling this twice for the same
-                        // new "IB\\" name leaves two lines in BList.
+                        // An earlier line of the same name, such as the "IB\\" line of an
+                        // earlier Backup Now, is replaced.
                         if (BList.Count != 0 && BList[0] == "0")
                         {
                             BList.Clear();
                         }
                         string converedValue = (strBkpName + "|" + strSchTime + "|" + ExBksetObj.BackupSetCreationTime.ToString());
+                        BList.RemoveAll(x => x.Split('|')[0] == strBkpName);
                         BList.Add(converedValue);
 
                         if (SList.Count <= 0)
@@ -737,13 +738,14 @@ namespace VelveMex.Advanced_Backup
                         List<string> BList = new List<string>();
 
                         RSyncTray.XMLINFO.ReadBackupSetsInfoFromXML(out SList, out EList, out BList);
-                        // An interactive run adds a new EList line each time. Nothing here removes
-                        // an earlier line for the same "IB\\" name.
+                        // An earlier line of the same name, such as the "IB\\" line of an
+                        // earlier Backup Now, is replaced.
                         if (EList.Count != 0 && EList[0] == "0")
                         {
                             EList.Clear();
                         }
                         string converedValue = (strBkpName + "|" + strSchTime + "|" + ExBksetObj.BackupSetCreationTime.ToString());
+                        EList.RemoveAll(x => x.Split('|')[0] == strBkpName);
                         EList.Add(converedValue);
 
                         if (SList.Count <= 0)
@@ -929,13 +931,13 @@ namespace VelveMex.Advanced_Backup
         }
 
         /// <summary>
-        /// Context-menu restore for ContextMenuClickedItem. A null item here throws, because no row
-        /// has been pressed yet.
+        /// Context-menu restore for ContextMenuClickedItem. While no row has been pressed yet the
+        /// item is null and nothing is opened.
         /// </summary>
         private void menuItem_Restore_Click(object sender, RoutedEventArgs e)
         {
             // call restore window
-            if (!string.IsNullOrEmpty(ContextMenuClickedItem.BackupSetname))
+            if (ContextMenuClickedItem != null && !string.IsNullOrEmpty(ContextMenuClickedItem.BackupSetname))
             {
                 // call restore window
                 if (ContextMenuClickedItem.OperationType == "Full server" && !isRestoreClicked)
@@ -1717,9 +1719,9 @@ namespace VelveMex.Advanced_Backup
                 {
                     if (firstLaunch)
                     {
-                        // The result is assigned only on the first call. After that the stored App
-                        // flag from that first check is reused.
-                        RSyncTray.App.exchangeServerpresent = IsExchangeServerConfigured();
+                        // The check sets the App flag from brivedor.ini on the first call. After
+                        // that the stored flag from that first check is reused.
+                        IsExchangeServerConfigured();
                     }
                     if (RSyncTray.App.exchangeServerpresent)
                     {
@@ -1762,7 +1764,7 @@ namespace VelveMex.Advanced_Backup
                     // App.ExchangeServerCheckBL.
                     if (firstBLLaunch)
                     {
-                        RSyncTray.App.ExchangeServerCheckBL = IsEsBrickLevelConfigured();
+                        IsEsBrickLevelConfigured();
                     }
                     if (RSyncTray.App.ExchangeServerCheckBL)
                     {

@@ -149,9 +149,9 @@ namespace VelveMex.Advanced_Backup
                     }
 
                     // This runs for every entry, including skipped ones, whose sld.BackupSetname
-                    // is still null. TryGetValue on a null key throws ArgumentNullException.
+                    // is still null. They are looked up as an empty name, which matches nothing.
                     string date = string.Empty;
-                    RSyncTray.App.BLScheduleInfo.TryGetValue(sld.BackupSetname, out date);
+                    RSyncTray.App.BLScheduleInfo.TryGetValue(sld.BackupSetname ?? string.Empty, out date);
                     // This changes rows in the list held by App.blBackupSetView, which may be a
                     // different window instance from this one.
                     if(!string.IsNullOrEmpty(date) && RSyncTray.App.blBackupSetView!=null)
@@ -299,6 +299,9 @@ namespace VelveMex.Advanced_Backup
                             if (backupsetNameInXmlL[0] == "0")
                                 backupsetNameInXmlL.Clear();
                         string bksets = strBkpName + "|" + strSchTime + "|" + DateTime.Now.ToString("yyyyMMddHHmmss");
+                        // An earlier line of the same name, such as the "IB\" line of an earlier
+                        // Backup Now, is replaced.
+                        backupsetNameInXmlL.RemoveAll(x => x.Split('|')[0] == strBkpName);
                         backupsetNameInXmlL.Add(bksets);
                         if (backupsetNameL.Count <= 0)
                             backupsetNameL.Add("0");

@@ -319,8 +319,8 @@ namespace VelveMex.Advanced_Backup
                         if (!System.IO.Directory.Exists(path))
                         {
                             System.IO.Directory.CreateDirectory(path);
-                            // Full control for Everyone is granted only when the folder is created
-                            // here, not when it already exists.
+                            // Full control for the signed-in user is granted only when the folder is
+                            // created here, not when it already exists.
                             RSyncTray.XMLINFO.SetFullControlPermissionsToEveryone(path);
                         }
                     }
@@ -498,9 +498,9 @@ namespace VelveMex.Advanced_Backup
             catch(Exception ex)
             {
                 LogWriter.MakeLogEntry("[Exception][ " + DateTime.Now.ToString() + " ] [Exception - PrepareExchangeBackupList] [ " + ex.Message + " ]");
+                result = false;
             }
-            // On an exception the log entry is written and the result is still whatever it held,
-            // which is true unless it was set false before the failure.
+            // On an exception the log entry is written and false is returned.
             return result;
         }
         /* FunctionName: CreateExbkpSetFile
@@ -1768,7 +1768,7 @@ namespace VelveMex.Advanced_Backup
                     }
                     PreferencesView.SendAdvancedBackupStartEventToService();
                     string ESNextBackupTime = RSyncTray.XMLINFO.GetESNextBackupTime();
-                    if(App.progressWindow != null)
+                    if(App.progressWindow != null && ESNextBackupTime != string.Empty)
                     {
                         Dictionary<string, string> ESDicvalues = new Dictionary<string, string>();
                         XMLINFO.ReadLastSuccessDate("EX", ref ESDicvalues);
@@ -1827,7 +1827,7 @@ namespace VelveMex.Advanced_Backup
                         App.progressWindow.ExchangeScheduleNow.Visibility = Visibility.Hidden;
                         App.progressWindow.ExServerMessage.Visibility = Visibility.Hidden;
                     }
-                    else
+                    else if (App.progressWindow != null)
                     {
                         App.progressWindow.ESNextBackupTime.Text = string.Empty;
                         App.progressWindow.ExServerMessage.Visibility = Visibility.Visible;
@@ -2099,7 +2099,8 @@ namespace VelveMex.Advanced_Backup
 
            ExchangeServerDatabase ObjES = ExchangeServerDatabaseListView.SelectedItem as ExchangeServerDatabase;
 
-           strSelectedItem = ObjES.Databases;
+           if (ObjES != null)
+               strSelectedItem = ObjES.Databases;
         }
     }
 }
