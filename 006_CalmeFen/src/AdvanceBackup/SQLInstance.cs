@@ -529,7 +529,8 @@ namespace AdvanceBackup
         }
         /// <summary>
         /// This blocks the calling thread until the process exits, polling every millisecond, with
-        /// no timeout. Standard output is redirected but never read.
+        /// no timeout. Standard output is redirected and read to its end, so a full pipe cannot
+        /// stall the process.
         /// </summary>
         public void ShellExecuteforSQlExchange(string Executepath, string sCmdLine)
         {
@@ -542,6 +543,7 @@ namespace AdvanceBackup
                 cmdSI.RedirectStandardOutput = true;
                 Process cmdP = Process.Start(cmdSI);
                 StreamReader strOut = cmdP.StandardOutput;
+                strOut.ReadToEnd();
                 do
                 {
                     System.Threading.Thread.Sleep(1);
@@ -567,6 +569,7 @@ namespace AdvanceBackup
                 cmdSI.RedirectStandardOutput = true;
                 Process cmdP = Process.Start(cmdSI);
                 StreamReader strOut = cmdP.StandardOutput;
+                strOut.ReadToEnd();
                 do
                 {
                     System.Threading.Thread.Sleep(1);
@@ -590,6 +593,7 @@ namespace AdvanceBackup
                 cmdSI.RedirectStandardOutput = true;
                 Process cmdP = Process.Start(cmdSI);
                 StreamReader strOut = cmdP.StandardOutput;
+                strOut.ReadToEnd();
                 do
                 {
                     System.Threading.Thread.Sleep(1);

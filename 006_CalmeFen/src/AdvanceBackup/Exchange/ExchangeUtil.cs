@@ -43,16 +43,19 @@ namespace AdvanceBackup.Exchange
                 psiExchange.UseShellExecute = false;
                 psiExchange.ErrorDialog = false;
                 psiExchange.CreateNoWindow = true;
-                // Output is redirected but never read, so output larger than the pipe buffer can
-                // stall the child while this loop waits.
+                // Output is redirected and read to its end, so output larger than the pipe buffer
+                // cannot stall the child while this loop waits.
                 psiExchange.RedirectStandardOutput = true;
-                Process pExchange = Process.Start(psiExchange);
-                StreamReader srExchange = pExchange.StandardOutput;
-                do
+                using (Process pExchange = Process.Start(psiExchange))
                 {
-                    // Polls every millisecond for the exit rather than waiting on the process.
-                    Thread.Sleep(1);
-                } while (!pExchange.HasExited);
+                    StreamReader srExchange = pExchange.StandardOutput;
+                    srExchange.ReadToEnd();
+                    do
+                    {
+                        // Polls every millisecond for the exit rather than waiting on the process.
+                        Thread.Sleep(1);
+                    } while (!pExchange.HasExited);
+                }
             }
             catch (Exception ex)
             {
