@@ -510,7 +510,7 @@ namespace CalmeFen.ExchServer
             {
                 // Runs the tool hidden and without a shell. Verb only applies when UseShellExecute
                 // is true, so it has no effect here.
-                System.Diagnostics.Process cliProcess = System.Diagnostics.Process.Start(new ProcessStartInfo(executablepath.Trim('"'), cmdlineargs)
+                using (System.Diagnostics.Process cliProcess = System.Diagnostics.Process.Start(new ProcessStartInfo(executablepath.Trim('"'), cmdlineargs)
                 {
                     UseShellExecute = false,
                     ErrorDialog = false,
@@ -518,25 +518,26 @@ namespace CalmeFen.ExchServer
                     RedirectStandardOutput = false,
                     Verb = "runas",
                     WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden
-                });
-
-                // Polls once a second until the tool exits. A "3" in the terminate file kills the
-                // process. The status file gets "3" only when the backup type is "Exchange Brick
-                // Level", and callers here pass "Exchange Server".
-                do
+                }))
                 {
-                    Thread.Sleep(1000);
-                    string terCode = string.Empty;
-                    ObjFileOp.ReadUTF8file(Util.GetLocalPath(), termFile, ref terCode, -1);
-                    if (terCode.Trim() == "3")
+                    // Polls once a second until the tool exits. A "3" in the terminate file kills the
+                    // process. The status file gets "3" only when the backup type is "Exchange Brick
+                    // Level", and callers here pass "Exchange Server".
+                    do
                     {
-                        if (backupType == "Exchange Brick Level")
+                        Thread.Sleep(1000);
+                        string terCode = string.Empty;
+                        ObjFileOp.ReadUTF8file(Util.GetLocalPath(), termFile, ref terCode, -1);
+                        if (terCode.Trim() == "3")
                         {
-                            Util.WriteExchangeStatus(Util.GetLocalPath() + "\\" + IBCOMMON + "\\" + EXCH_STATUS_FILE, "3");
+                            if (backupType == "Exchange Brick Level")
+                            {
+                                Util.WriteExchangeStatus(Util.GetLocalPath() + "\\" + IBCOMMON + "\\" + EXCH_STATUS_FILE, "3");
+                            }
+                            cliProcess.Kill();
                         }
-                        cliProcess.Kill();
-                    }
-                } while (!cliProcess.HasExited);
+                    } while (!cliProcess.HasExited);
+                }
 
             }
             catch (Exception exc)
