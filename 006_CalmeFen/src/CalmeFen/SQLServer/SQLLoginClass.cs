@@ -138,6 +138,7 @@ namespace CalmeFen.SQLServer
                     }
                 }
                 sError = string.Empty;
+                Databases = null;
                 // A new instance is made on every call so that names and credentials from an
                 // earlier server do not carry over.
                 objSqlInst = new AdvanceBackup.SQLInstance();
