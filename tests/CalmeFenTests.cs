@@ -1,6 +1,7 @@
 using System.IO;
 using System.Text;
 using CalmeFen;
+using CalmeFen.Utility;
 using Xunit;
 
 public class CalmeFenTests : InstallFolderTest
@@ -52,5 +53,11 @@ public class CalmeFenTests : InstallFolderTest
         sValue = "old";
         util.ReadUserProfile(sFolder, "missing.ini", "IBEXCHINFO", "EXCHANGE", ref sValue);
         Assert.Equal(string.Empty, sValue);
+    }
+
+    [Fact]
+    public void ResourceIndexer_KeyNotLoadedGivesEmptyString()
+    {
+        Assert.Equal(string.Empty, ResourceDictionary.Resources["NoSuchResourceKey"]);
     }
 }

@@ -28,6 +28,7 @@ namespace CalmeFen.Utility
             {
                 string keyValue = string.Empty;
                 rDictionary.TryGetValue(key, out keyValue);
+                keyValue = (keyValue == null) ? string.Empty : keyValue;
                 return keyValue;
             }
             // The setter only replaces keys that already exist; new keys are ignored.
