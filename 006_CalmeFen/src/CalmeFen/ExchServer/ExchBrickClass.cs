@@ -777,9 +777,9 @@ namespace CalmeFen.ExchServer
 
                 try
                 {
-                    File.CreateText(sAppPath + @"\" + IBCOMMON + @"\" + @"Session\" + BRICKRESTORE);
+                    File.CreateText(sAppPath + @"\" + IBCOMMON + @"\" + @"Session\" + BRICKRESTORE).Dispose();
                 }
-                catch (Exception ex) { }
+                catch (Exception ex) { Util.VaultPluginTrace("Error in ExchBrickClass.RestoreExchBrick: " + ex.ToString()); }
 
                 // Marks the restore as running. The "0" that the backup writes at the end is not
                 // written here.
