@@ -653,7 +653,6 @@ namespace AdvanceBackup
                         {
                             SQLInstanceList.Add(Environment.MachineName + "\\" + sInstanceName);
                         }
-                        SQLInstanceList.Add(row["InstanceName"].ToString());
                     }
                 }
             }
