@@ -466,7 +466,7 @@ namespace AdvanceBackup
                     else
                     {
                         tmpDmp.sDMPLogName = "";
-                        tmpDmp.sDMPLogName = "";
+                        tmpDmp.sDMPLogPath = "";
                     }
                     Pathstr = IniReadValue(DBname, "RstData", AppPath + "\\IBCOMMON\\IBSQLRestoreDetails.ini");
                     if (Pathstr != "")
@@ -490,7 +490,7 @@ namespace AdvanceBackup
                     else
                     {
                         tmpDmp.sRstLogName = "";
-                        tmpDmp.sRstLogName = "";
+                        tmpDmp.sRstLogPath = "";
                     }
                     tmpDmp.sRstDataBaseName = DBname;
                     m_Dmplist.Add(tmpDmp);
