@@ -163,8 +163,8 @@ namespace AdvanceBackup
                         ServerName = ExchInfo;
                         ExchInfo = "";
                         oUtility.ReadUserProfile(Applocation, "ExchTreeInfo.ini", "IBEXCHINFO", "EXCHDatabaseNames", ref   ExchInfo);
-                        // Hashtable.Add throws on a duplicate key. That exception is caught and
-                        // only traced, so a table that already holds this key stays unchanged.
+                        // Hashtable.Add throws on a duplicate key. That exception is caught, traced
+                        // and put in sError, so a table that already holds this key stays unchanged.
                         m_ExchangeDB.Add("EXCHDatabaseNames", ExchInfo);
                     }
                     else
@@ -176,12 +176,13 @@ namespace AdvanceBackup
             catch (Exception ex)
             {
                 CalmeFen.Util.VaultPluginTrace("Error in ExchangeServer2010.Fillexchangetreeview: " + ex.ToString());
+                sError = ex.Message;
             }
         }
 
         /// <summary>
         /// Runs the helper with "4" and fills server names plus each server's database entries. It
-        /// returns true even when an exception was caught.
+        /// returns false when an exception was caught.
         /// </summary>
         public bool FillMailboxfortree(ref List<string> SRName, ref Hashtable m_ExchangeInfo)
         {
@@ -283,7 +284,7 @@ namespace AdvanceBackup
 
 
 
-            return true;
+            return false;
         }
 
         public long ExchVersion { get; set; }
