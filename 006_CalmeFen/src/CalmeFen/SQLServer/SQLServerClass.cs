@@ -80,13 +80,15 @@ namespace CalmeFen.SQLServer
         }
 
         /// <summary>
-        /// Runs on the worker thread. If no instance was saved first, a fresh SQLInstance is made,
-        /// so the set name is built from whatever ServerName that object holds.
+        /// Runs on the worker thread with the instance saved when the backup started, so a later
+        /// ParseSQLDMP on this object does not change its server. If none was passed, a fresh
+        /// SQLInstance is made, so the set name is built from whatever ServerName that object holds.
         /// </summary>
         private void bgSQLBackup_DoWork(object sender, DoWorkEventArgs e)
         {
             try
             {
+                AdvanceBackup.SQLInstance objSqlInst = e.Argument as AdvanceBackup.SQLInstance;
                 if (objSqlInst == null)
                 {
                     objSqlInst = new AdvanceBackup.SQLInstance();
@@ -321,7 +323,7 @@ namespace CalmeFen.SQLServer
                     bShowCompletedMsgBox = true;
 
                     // Start Backup now
-                    bgSQLBackup.RunWorkerAsync();
+                    bgSQLBackup.RunWorkerAsync(objSqlInst);
                 }
             }
             catch (Exception excp)
@@ -398,8 +400,8 @@ namespace CalmeFen.SQLServer
 		********************************************************/
 		private AdvanceBackup.DMPDetails LoadSelectedDMPFiles(string dmpFile,string Servername,string Username,string Password)
 		{
-			// This replaces the shared objSqlInst, so a later background backup uses these
-			// credentials and this server name.
+			// This replaces the shared objSqlInst; a background backup already started keeps the
+			// instance it was given.
 			try
 			{
 				objSqlInst = new AdvanceBackup.SQLInstance();
