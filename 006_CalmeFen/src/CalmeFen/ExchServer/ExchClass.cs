@@ -685,14 +685,15 @@ namespace CalmeFen.ExchServer
                 int.TryParse(strExchverion, out exch_version);
                 string elmeraexchname = string.Empty;
                 string cmdlinearg = string.Empty;
+                backUpPath = string.Empty;
 
                 switch (exch_version)
                 {
                     case 2003:
                     case 2000:
                     case 2007:
-                        // backUpPath is static, so it is shared by every ExchClass instance and
-                        // keeps its last value between runs.
+                        // backUpPath is static, so it is shared by every ExchClass instance; it is
+                        // emptied before the switch, so a version matching no case stops the run.
                         backUpPath = tempLocation + "\\" + this.ELMERAIDRIVEEXCHBACKUPSET + "\\";
 
                         string exchBackupFilename = exch_version == 2007 ? EXCH_2007_EXE : (exch_version == 2003 || exch_version == 2000) ? EXCH_2003_EXE : string.Empty;
@@ -725,8 +726,9 @@ namespace CalmeFen.ExchServer
                         break;
                 }
 
-                // A path of three characters or fewer is a drive root such as "C:\". The backup
-                // folder must never be created or written there, so the run stops instead.
+                // A path of three characters or fewer is a drive root such as "C:\", or empty when
+                // the version matched no case. The backup folder must never be created or written
+                // there, so the run stops instead.
                 if (backUpPath.Length <= 3)
                 {
                     Util.VaultPluginTrace("Exchange backup path is - " + backUpPath + " which is at the root of drive. Hence returning.");
