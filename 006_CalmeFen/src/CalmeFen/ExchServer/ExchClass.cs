@@ -510,7 +510,7 @@ namespace CalmeFen.ExchServer
             {
                 // Runs the tool hidden and without a shell. Verb only applies when UseShellExecute
                 // is true, so it has no effect here.
-                System.Diagnostics.Process cliProcess = System.Diagnostics.Process.Start(new ProcessStartInfo(executablepath.Trim('"'), cmdlineargs)
+                using (System.Diagnostics.Process cliProcess = System.Diagnostics.Process.Start(new ProcessStartInfo(executablepath.Trim('"'), cmdlineargs)
                 {
                     UseShellExecute = false,
                     ErrorDialog = false,
@@ -518,25 +518,26 @@ namespace CalmeFen.ExchServer
                     RedirectStandardOutput = false,
                     Verb = "runas",
                     WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden
-                });
-
-                // Polls once a second until the tool exits. A "3" in the terminate file kills the
-                // process. The status file gets "3" only when the backup type is "Exchange Brick
-                // Level", and callers here pass "Exchange Server".
-                do
+                }))
                 {
-                    Thread.Sleep(1000);
-                    string terCode = string.Empty;
-                    ObjFileOp.ReadUTF8file(Util.GetLocalPath(), termFile, ref terCode, -1);
-                    if (terCode.Trim() == "3")
+                    // Polls once a second until the tool exits. A "3" in the terminate file kills the
+                    // process. The status file gets "3" only when the backup type is "Exchange Brick
+                    // Level", and callers here pass "Exchange Server".
+                    do
                     {
-                        if (backupType == "Exchange Brick Level")
+                        Thread.Sleep(1000);
+                        string terCode = string.Empty;
+                        ObjFileOp.ReadUTF8file(Util.GetLocalPath(), termFile, ref terCode, -1);
+                        if (terCode.Trim() == "3")
                         {
-                            Util.WriteExchangeStatus(Util.GetLocalPath() + "\\" + IBCOMMON + "\\" + EXCH_STATUS_FILE, "3");
+                            if (backupType == "Exchange Brick Level")
+                            {
+                                Util.WriteExchangeStatus(Util.GetLocalPath() + "\\" + IBCOMMON + "\\" + EXCH_STATUS_FILE, "3");
+                            }
+                            cliProcess.Kill();
                         }
-                        cliProcess.Kill();
-                    }
-                } while (!cliProcess.HasExited);
+                    } while (!cliProcess.HasExited);
+                }
 
             }
             catch (Exception exc)
@@ -684,14 +685,15 @@ namespace CalmeFen.ExchServer
                 int.TryParse(strExchverion, out exch_version);
                 string elmeraexchname = string.Empty;
                 string cmdlinearg = string.Empty;
+                backUpPath = string.Empty;
 
                 switch (exch_version)
                 {
                     case 2003:
                     case 2000:
                     case 2007:
-                        // backUpPath is static, so it is shared by every ExchClass instance and
-                        // keeps its last value between runs.
+                        // backUpPath is static, so it is shared by every ExchClass instance; it is
+                        // emptied before the switch, so a version matching no case stops the run.
                         backUpPath = tempLocation + "\\" + this.ELMERAIDRIVEEXCHBACKUPSET + "\\";
 
                         string exchBackupFilename = exch_version == 2007 ? EXCH_2007_EXE : (exch_version == 2003 || exch_version == 2000) ? EXCH_2003_EXE : string.Empty;
@@ -724,8 +726,9 @@ namespace CalmeFen.ExchServer
                         break;
                 }
 
-                // A path of three characters or fewer is a drive root such as "C:\". The backup
-                // folder must never be created or written there, so the run stops instead.
+                // A path of three characters or fewer is a drive root such as "C:\", or empty when
+                // the version matched no case. The backup folder must never be created or written
+                // there, so the run stops instead.
                 if (backUpPath.Length <= 3)
                 {
                     Util.VaultPluginTrace("Exchange backup path is - " + backUpPath + " which is at the root of drive. Hence returning.");
