@@ -32,7 +32,9 @@ public class ProgramTests : InstallFolderTest
     {
         using (Process p = Start("mono", "\"" + install + "/AdvBackup.exe\" " + args, settings))
         {
-            Assert.True(p.WaitForExit(120000));
+            bool exited = p.WaitForExit(120000);
+            if (!exited) p.Kill();
+            Assert.True(exited);
             Assert.Equal(0, p.ExitCode);
         }
     }
@@ -80,6 +82,17 @@ public class ProgramTests : InstallFolderTest
         string[] log = File.ReadAllLines(Path.Combine(baseFolder, "Log", "AdvBackup.txt"));
         Assert.Contains(log, l => l.EndsWith(": After calling  BackupExchangeServer."));
         Assert.EndsWith(": End...", log[log.Length - 1]);
+    }
+
+    [Fact]
+    public void AdvBackup0_WithNoExchangeFound_EndsAndMarksTheBackupFailed()
+    {
+        string dest = Path.Combine(root, "dest"), set = Path.Combine(root, "set.txt");
+        // As LoadExchangeServer leaves it when no Exchange is installed.
+        new Util("", "").WriteUserProfile("", Path.Combine(local, "IBCOMMON", "brivedor.ini"), "BriveDor", "ExchVersion", "0");
+        File.WriteAllText(set, "DB1");
+        RunAdvBackup("0 \"" + dest + "\" \"" + set + "\" \"" + dest + "\\BriveDorExchBackupset\\VaultStatus.txt\" \"" + baseFolder + "\"");
+        Assert.Equal("completed error", File.ReadAllText(Path.Combine(dest, "BriveDorExchBackupset", "VaultStatus.txt")));
     }
 
     [Fact]

@@ -69,8 +69,9 @@ namespace AdvBackup
                     Thread.Sleep(10000);
                     
                     // Completion is found only when the backup log's text contains "completed" in
-                    // any case; there is no timeout, so the process waits forever if the file
-                    // never appears or never holds that word.
+                    // any case; the back end writes "completed error" there when the backup fails,
+                    // so that ends the wait as well. There is no timeout, so the process waits
+                    // forever if the file named is not the back end's status file.
                     bool bCompleted = false;
                     do
                     {

@@ -43,9 +43,9 @@ namespace CalmeFen
 
         /// <summary>
         /// Backs up the Exchange stores listed in sRefFile (the backup set text) to sPath. The
-        /// backup runs in the background and ends by writing "completed" to
-        /// sPath\BriveDorExchBackupset\VaultStatus.txt (2010/2013; the 2000-2007 tools get their
-        /// own subfolder the same way).
+        /// backup runs in the background and ends by writing "completed" ("completed error" when it
+        /// fails) to sPath\BriveDorExchBackupset\VaultStatus.txt (2010/2013; the 2000-2007 tools
+        /// get their own subfolder the same way).
         /// </summary>
         public void BackupExchangeServer(string sPath, string sRefFile)
         {

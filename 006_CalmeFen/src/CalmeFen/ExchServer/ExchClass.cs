@@ -71,11 +71,13 @@ namespace CalmeFen.ExchServer
                 Util ObjFileOp = new Util(Util.GetLocalPath(), g_sAppPath);
                 ObjFileOp.WriteUserProfile(Util.GetLocalPath(), "\\" + IBCOMMON + "\\" + this.IBWININI, ELMERAIDRIVE, "APIEXCHANGE", path);
                 // The set is written as ASCII to the fixed file that the backup tools and
-                // DoExchangeBackup read. If the write fails, no backup starts.
+                // DoExchangeBackup read. If the write fails, no backup starts and the vault status
+                // says "completed error".
                 if (!ObjFileOp.WriteFile(Util.GetLocalPath() + "\\" + IBCOMMON + "\\", EXCH_BKPSET_FILE, backupSetContent, Encoding.ASCII))
                 {
                     Util.VaultPluginTrace("Error while writing backupset");
                     Util.VaultPluginTrace("Error while writing backupset");
+                    VaultStatusError(path.TrimEnd('\\') + "\\" + this.ELMERAIDRIVEEXCHBACKUPSET + "\\");
                     return;
                 }
 
@@ -88,7 +90,25 @@ namespace CalmeFen.ExchServer
             catch (Exception exp)
             {
                 Util.VaultPluginTrace("Error in ExchClass.BackupExchange: " + exp.ToString());
+                VaultStatusError(path.TrimEnd('\\') + "\\" + this.ELMERAIDRIVEEXCHBACKUPSET + "\\");
             }
+        }
+
+        /// <summary>
+        /// Writes "completed error" to VaultStatus.txt in the backup set folder (ending in '\'),
+        /// where AdvBackup waits for the end of the backup, when the backup fails before its
+        /// "completed". The folder is created first, as the run may have deleted it.
+        /// </summary>
+        private static void VaultStatusError(string sBackupsetFolder)
+        {
+            try
+            {
+                Directory.CreateDirectory(sBackupsetFolder);
+            }
+            catch
+            {
+            }
+            Util.VaultStatus("completed error", sBackupsetFolder + "VaultStatus.txt");
         }
 
         private void bgExchangeBackup_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
@@ -725,10 +745,12 @@ namespace CalmeFen.ExchServer
                 }
 
                 // A path of three characters or fewer is a drive root such as "C:\". The backup
-                // folder must never be created or written there, so the run stops instead.
+                // folder must never be created or written there, so the run stops instead and is
+                // marked failed in the backup set folder. An unknown version leaves it empty.
                 if (backUpPath.Length <= 3)
                 {
                     Util.VaultPluginTrace("Exchange backup path is - " + backUpPath + " which is at the root of drive. Hence returning.");
+                    VaultStatusError(exchConfigPath);
                     return false;
                 }
                 try
@@ -893,6 +915,7 @@ namespace CalmeFen.ExchServer
             catch (Exception ex)
             {
                 Util.VaultPluginTrace("Error in ExchClass.DoExchangeBackup: " + ex.ToString());
+                VaultStatusError(exchConfigPath);
                 return false;
             }
         }
