@@ -125,9 +125,9 @@ namespace AdvBackup
                     string result = proc.StandardOutput.ReadToEnd();
                     Log("Cmd output: %s" + result);
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
-
+                    Log("Exception: while running diskshadow. msg: " + e.Message);
                 }
             }
 
