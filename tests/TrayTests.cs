@@ -1,9 +1,11 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using RSyncTray;
 using Xunit;
 
-// The tray's set and schedule files, written and read back through XMLINFO as its windows do.
+// The tray's set and schedule files, written and read back through XMLINFO as its windows do, and its
+// settings file.
 public class TrayTests : InstallFolderTest
 {
     public TrayTests() : base("tray")
@@ -30,5 +32,17 @@ public class TrayTests : InstallFolderTest
         XMLINFO.XMLRead(file, out readDays, out times);
         Assert.Equal(days, readDays);
         Assert.Equal(new List<string> { "2026:12:14:09:30:00", "-1:-1:-1" }, times);
+    }
+
+    [Fact]
+    public void ConfigWrite_ReportsWhetherTheValueWasStored()
+    {
+        // The settings writer is internal to the tray: reached as its facade reaches it.
+        MethodInfo write = typeof(XMLINFO).Assembly.GetType("RSyncTray.ConfigurationReaderWriter+MainReaderWriterofConfigurationFiles").GetMethod("Write");
+        string file = Path.Combine(local, "UserDetails.config");
+        Assert.Equal(true, write.Invoke(null, new object[] { file, "Paused", "1" }));
+        // While another program holds the file, the value cannot be saved.
+        using (new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            Assert.Equal(false, write.Invoke(null, new object[] { file, "Paused", "0" }));
     }
 }

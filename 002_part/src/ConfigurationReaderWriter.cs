@@ -15,11 +15,11 @@ class ConfigurationReaderWriter
     public class CommonSettingsConfigurationReaderWriter
     { 
         //CurrentMethod_1_1 : Writes Username to Config file
-        public static void WriteUsername(string Username)
+        public static bool WriteUsername(string Username)
         {
             // Each facade method forwards unchanged to ConfigurationWhereandWhat, which is private
             // to this class, so outside callers can only reach the config through this facade.
-            ConfigurationWhereandWhat.WriteUsername(Username);
+            return ConfigurationWhereandWhat.WriteUsername(Username);
         }
 
         //CurrentMethod_1_2 : Reads Username from Config file
@@ -29,9 +29,9 @@ class ConfigurationReaderWriter
         }
 
         //CurrentMethod_1_3 : Writes modulename to Config file
-        public static void WritemoduleName(string moduleName)
+        public static bool WritemoduleName(string moduleName)
         {
-            ConfigurationWhereandWhat.WritemoduleName(moduleName);
+            return ConfigurationWhereandWhat.WritemoduleName(moduleName);
         }
 
         public static string GetmoduleName()
@@ -39,9 +39,9 @@ class ConfigurationReaderWriter
             return ConfigurationWhereandWhat.GetmoduleName();
         }
 
-        public static void WriteportNumber(string portNumber)
+        public static bool WriteportNumber(string portNumber)
         {
-            ConfigurationWhereandWhat.WriteportNumber(portNumber);
+            return ConfigurationWhereandWhat.WriteportNumber(portNumber);
         }
 
         public static string GetportNumber()
@@ -49,9 +49,9 @@ class ConfigurationReaderWriter
             return ConfigurationWhereandWhat.GetportNumber();
         }
 
-        public static void WriteipAddress(string ipAddress)
+        public static bool WriteipAddress(string ipAddress)
         {
-            ConfigurationWhereandWhat.WriteipAddress(ipAddress);
+            return ConfigurationWhereandWhat.WriteipAddress(ipAddress);
         }
 
         public static string GetipAddress()
@@ -60,9 +60,9 @@ class ConfigurationReaderWriter
         }
 
         //CurrentMethod_1_4 : Writes Password to Config file
-        public static void WritePassword(string Password)
+        public static bool WritePassword(string Password)
         {
-           ConfigurationWhereandWhat.WritePassword(Password);
+           return ConfigurationWhereandWhat.WritePassword(Password);
         }
 
         //CurrentMethod_1_5 : Reads Password from Config file
@@ -73,9 +73,9 @@ class ConfigurationReaderWriter
             return ConfigurationWhereandWhat.GetPassword();
         }
 
-        public static void WriteInitBackupStatus(string status)
+        public static bool WriteInitBackupStatus(string status)
         {
-            ConfigurationWhereandWhat.WriteInitBackupStatus(status);
+            return ConfigurationWhereandWhat.WriteInitBackupStatus(status);
         }
 
         public static string GetInitBackupStatus()
@@ -83,9 +83,9 @@ class ConfigurationReaderWriter
             return ConfigurationWhereandWhat.GetInitBackupStatus();
         }
 
-        public static void WriteBackupInProgress(string BackupInProgress)
+        public static bool WriteBackupInProgress(string BackupInProgress)
         {
-            ConfigurationWhereandWhat.WriteBackupInProgress(BackupInProgress);
+            return ConfigurationWhereandWhat.WriteBackupInProgress(BackupInProgress);
         }
 
         public static string GetBackupInProgress()
@@ -93,9 +93,9 @@ class ConfigurationReaderWriter
             return ConfigurationWhereandWhat.GetBackupInProgress();
         }
 
-        public static void WriteRestoreInProgress(string RestoreInProgress)
+        public static bool WriteRestoreInProgress(string RestoreInProgress)
         {
-            ConfigurationWhereandWhat.WriteRestoreInProgress(RestoreInProgress);
+            return ConfigurationWhereandWhat.WriteRestoreInProgress(RestoreInProgress);
         }
 
         public static string GetRestoreInProgress()
@@ -103,9 +103,9 @@ class ConfigurationReaderWriter
             return ConfigurationWhereandWhat.GetRestoreInProgress();
         }
 
-        public static void WritePaused(string Paused)
+        public static bool WritePaused(string Paused)
         {
-            ConfigurationWhereandWhat.WritePaused(Paused);
+            return ConfigurationWhereandWhat.WritePaused(Paused);
         }
 
         public static string GetPaused()
@@ -113,9 +113,9 @@ class ConfigurationReaderWriter
             return ConfigurationWhereandWhat.GetPaused();
         }
 
-        public static void WriteincListChanged(string status)
+        public static bool WriteincListChanged(string status)
         {
-            ConfigurationWhereandWhat.WriteincListChanged(status);
+            return ConfigurationWhereandWhat.WriteincListChanged(status);
         }
 
         public static string GetincListChanged()
@@ -123,9 +123,9 @@ class ConfigurationReaderWriter
             return ConfigurationWhereandWhat.GetincListChanged();
         }
 
-        public static void WriteexcListChanged(string status)
+        public static bool WriteexcListChanged(string status)
         {
-            ConfigurationWhereandWhat.WriteexcListChanged(status);
+            return ConfigurationWhereandWhat.WriteexcListChanged(status);
         }
 
         public static string GetexcListChanged()
@@ -133,9 +133,9 @@ class ConfigurationReaderWriter
             return ConfigurationWhereandWhat.GetexcListChanged();
         }
 
-        public static void WriteLoggedIn(string status)
+        public static bool WriteLoggedIn(string status)
         {
-            ConfigurationWhereandWhat.WriteLoggedIn(status);
+            return ConfigurationWhereandWhat.WriteLoggedIn(status);
         }
 
         public static string GetLoggedIn()
@@ -143,11 +143,11 @@ class ConfigurationReaderWriter
             return ConfigurationWhereandWhat.GetLoggedIn();
         }
 
-        public static void WriteUsernameToCommonConfig(string username)
+        public static bool WriteUsernameToCommonConfig(string username)
         {
             // Targets the common config file rather than the per-user one, so this value is shared
             // by every user of the machine.
-            ConfigurationWhereandWhat.WriteUsernameToCommonConfig(username);
+            return ConfigurationWhereandWhat.WriteUsernameToCommonConfig(username);
         }
 
         public static string GetUsernameFromCommonConfig()
@@ -156,9 +156,9 @@ class ConfigurationReaderWriter
         }
 
         //CurrentMethod_1_6 : Writes ScheduleTime to Config file
-        public static void WriteSchTime(string strSchTime)
+        public static bool WriteSchTime(string strSchTime)
         {
-            ConfigurationWhereandWhat.WriteSchTime(strSchTime);
+            return ConfigurationWhereandWhat.WriteSchTime(strSchTime);
         }
 
         //CurrentMethod_1_6 : Reads ScheduleTime from Config file
@@ -175,9 +175,9 @@ class ConfigurationReaderWriter
         }
 
         
-        public static void WriteStartIntBackup(string strData)
+        public static bool WriteStartIntBackup(string strData)
         {
-            ConfigurationWhereandWhat.WriteStartIntBackup(strData);
+            return ConfigurationWhereandWhat.WriteStartIntBackup(strData);
         }
 
         public static string GetStartIntBackup()
@@ -185,9 +185,9 @@ class ConfigurationReaderWriter
             return ConfigurationWhereandWhat.GetStartIntBackup();
         }
 
-        public static void WriteEnableSchBackup(string strData)
+        public static bool WriteEnableSchBackup(string strData)
         {
-            ConfigurationWhereandWhat.WriteEnableSchBackup(strData);
+            return ConfigurationWhereandWhat.WriteEnableSchBackup(strData);
         }
 
         public static string GetEnableSchBackup()
@@ -195,9 +195,9 @@ class ConfigurationReaderWriter
             return ConfigurationWhereandWhat.GetEnableSchBackup();
         }
 
-        public static void WriteScheduleBackup(string strData)
+        public static bool WriteScheduleBackup(string strData)
         {
-            ConfigurationWhereandWhat.WriteScheduleBackup(strData);
+            return ConfigurationWhereandWhat.WriteScheduleBackup(strData);
         }
 
         public static string GetScheduleBackup()
@@ -205,9 +205,9 @@ class ConfigurationReaderWriter
             return ConfigurationWhereandWhat.GetScheduleBackup();
         }
 
-        public static void WriteRememberMeChecked(string strChecked)
+        public static bool WriteRememberMeChecked(string strChecked)
         {
-            ConfigurationWhereandWhat.WriteRememberMeChecked(strChecked);
+            return ConfigurationWhereandWhat.WriteRememberMeChecked(strChecked);
         }
 
         public static string GetRememberMeChecked()
@@ -215,14 +215,14 @@ class ConfigurationReaderWriter
             return ConfigurationWhereandWhat.GetRememberMeChecked();
         }
 
-        public static void WriteLoginButtonClick(string status)
+        public static bool WriteLoginButtonClick(string status)
         {
-            ConfigurationWhereandWhat.WriteLoginButtonClick(status);
+            return ConfigurationWhereandWhat.WriteLoginButtonClick(status);
         }
 
-        public static void WriteUserSelectedRestorePath(string strPath)
+        public static bool WriteUserSelectedRestorePath(string strPath)
         {
-            ConfigurationWhereandWhat.WriteUserSelectedRestorePath(strPath);
+            return ConfigurationWhereandWhat.WriteUserSelectedRestorePath(strPath);
         }
 
         public static string GetUserSelectedRestorePath()
@@ -273,7 +273,8 @@ class ConfigurationReaderWriter
         //End Of CurrentMethod_2_1 : read/write from/to .config in C# applications
 
         //CurrentMethod_2_2 : Writes to .config  for C# applications
-        public static void Write(string Configurationfilepath, string keyTobeModified, string valueOftheKey)
+        //Returns false when the file could not be saved (locked, read-only, bad path), so the value was not stored
+        public static bool Write(string Configurationfilepath, string keyTobeModified, string valueOftheKey)
         {
             //ExeConfigurationFileMap = maps logical config sections to specific configuration file on disk.
             try
@@ -296,10 +297,12 @@ class ConfigurationReaderWriter
 
                 fileMap = null;
                 config = null;
+                return true;
             }
 
             catch (Exception Ex)
             {
+                return false;
             }
         }
         //End Of CurrentMethod_2_2 : Writes to .config  for C# applications
@@ -309,11 +312,11 @@ class ConfigurationReaderWriter
     private class ConfigurationWhereandWhat
     {
         //CurrentMethod_3_1 : Writes Username to the user config file
-        public static void WriteUsername(string Username)
+        public static bool WriteUsername(string Username)
         {
               // Most keys live in the per-user config file and are named by the ConfigugrationKeys
               // member's text, so renaming an enum member orphans the values already stored.
-              MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(),ConfigugrationKeys.Username.ToString() , Username);
+              return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(),ConfigugrationKeys.Username.ToString() , Username);
         }
         //end of CurrentMethod_3_1 
 
@@ -324,9 +327,9 @@ class ConfigurationReaderWriter
             return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.Username.ToString());
         }
 
-        public static void WritemoduleName(string moduleName)
+        public static bool WritemoduleName(string moduleName)
         {
-            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.moduleName.ToString(), moduleName);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.moduleName.ToString(), moduleName);
         }
 
         public static string GetmoduleName()
@@ -334,9 +337,9 @@ class ConfigurationReaderWriter
             return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.moduleName.ToString());
         }
 
-        public static void WriteportNumber(string portNumber)
+        public static bool WriteportNumber(string portNumber)
         {
-            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.portNumber.ToString(), portNumber);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.portNumber.ToString(), portNumber);
         }
 
         public static string GetportNumber()
@@ -344,9 +347,9 @@ class ConfigurationReaderWriter
             return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.portNumber.ToString());
         }
 
-        public static void WriteipAddress(string ipAddress)
+        public static bool WriteipAddress(string ipAddress)
         {
-            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.ipAddress.ToString(), ipAddress);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.ipAddress.ToString(), ipAddress);
         }
 
         public static string GetipAddress()
@@ -354,9 +357,9 @@ class ConfigurationReaderWriter
             return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.ipAddress.ToString());
         }
 
-        public static void WriteBackupInProgress(string BackupInProgress)
+        public static bool WriteBackupInProgress(string BackupInProgress)
         {
-            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.BackupInProgress.ToString(), BackupInProgress);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.BackupInProgress.ToString(), BackupInProgress);
         }
 
         //CurrentMethod_3_1 : Gets BackupInProgress from the user config file
@@ -366,10 +369,10 @@ class ConfigurationReaderWriter
         }
 
         //CurrentMethod_3_1 : Encrypts and Writes Password to the user config file
-        public static void WritePassword(string Password)
+        public static bool WritePassword(string Password)
         {
             // Only the encrypted form of the password ever reaches the file.
-            MainReaderWriterofConfigurationFiles.Write(
+            return MainReaderWriterofConfigurationFiles.Write(
                                PathOfConfigFiles.UserConfigurationFilePath(),
                                ConfigugrationKeys.Password.ToString(),
                                EncryptionDecryption.Encrypt(Password));
@@ -386,9 +389,9 @@ class ConfigurationReaderWriter
             return EncryptionDecryption.Decrypt(MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.Password.ToString()));
         }
 
-        public static void WritePaused(string Paused)
+        public static bool WritePaused(string Paused)
         {
-            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.Paused.ToString(), Paused);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.Paused.ToString(), Paused);
         }
 
         public static string  GetPaused()
@@ -396,9 +399,9 @@ class ConfigurationReaderWriter
             return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.Paused.ToString());
         }
 
-        public static void WriteInitBackupStatus(string status)
+        public static bool WriteInitBackupStatus(string status)
         {
-            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.InitBackupStatus.ToString(), status);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.InitBackupStatus.ToString(), status);
         }
 
         public static string GetInitBackupStatus()
@@ -408,9 +411,9 @@ class ConfigurationReaderWriter
 
 
 
-        public static void WriteRestoreInProgress(string RestoreInProgress)
+        public static bool WriteRestoreInProgress(string RestoreInProgress)
         {
-            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.RestoreInProgress.ToString(), RestoreInProgress);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.RestoreInProgress.ToString(), RestoreInProgress);
         }
 
         public static string GetRestoreInProgress()
@@ -418,9 +421,9 @@ class ConfigurationReaderWriter
             return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.RestoreInProgress.ToString());
         }
 
-        public static void WriteincListChanged(string status)
+        public static bool WriteincListChanged(string status)
         {
-            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.incListChanged.ToString(), status);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.incListChanged.ToString(), status);
         }
 
         public static string GetincListChanged()
@@ -428,9 +431,9 @@ class ConfigurationReaderWriter
             return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.incListChanged.ToString());
         }
 
-        public static void WriteexcListChanged(string status)
+        public static bool WriteexcListChanged(string status)
         {
-            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.excListChanged.ToString(), status);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.excListChanged.ToString(), status);
         }
 
         public static string GetexcListChanged()
@@ -438,9 +441,9 @@ class ConfigurationReaderWriter
             return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.excListChanged.ToString());
         }
 
-        public static void WriteLoggedIn(string status)
+        public static bool WriteLoggedIn(string status)
         {
-            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.LoggedIn.ToString(), status);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.LoggedIn.ToString(), status);
         }
 
         public static string GetLoggedIn()
@@ -448,9 +451,9 @@ class ConfigurationReaderWriter
             return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.LoggedIn.ToString());
         }
 
-        public static void WriteUsernameToCommonConfig(string Username)
+        public static bool WriteUsernameToCommonConfig(string Username)
         {
-            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.CommonConfigurationFilePath(), ConfigugrationKeys.Username.ToString(), Username);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.CommonConfigurationFilePath(), ConfigugrationKeys.Username.ToString(), Username);
         }
 
         public static string GetUsernameFromCommonConfig()
@@ -459,11 +462,11 @@ class ConfigurationReaderWriter
         }
 
         //CurrentMethod_3_1 : Writes Scheduletime to the user config file
-        public static void WriteSchTime(string strSchTime)
+        public static bool WriteSchTime(string strSchTime)
         {
             // The schedule time is stored under the key "schPrevious", not under a name that
             // matches the method.
-            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.schPrevious.ToString() , strSchTime);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.schPrevious.ToString() , strSchTime);
         }
 
         //CurrentMethod_3_1 : Gets Scheduletime from the user config file
@@ -472,9 +475,9 @@ class ConfigurationReaderWriter
             return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.schPrevious.ToString());
         }
 
-        public static void WriteStartIntBackup(string strSchTime)
+        public static bool WriteStartIntBackup(string strSchTime)
         {
-            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.StartIntBackup.ToString(), strSchTime);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.StartIntBackup.ToString(), strSchTime);
         }
 
         public static string GetStartIntBackup()
@@ -482,9 +485,9 @@ class ConfigurationReaderWriter
             return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.StartIntBackup.ToString());
         }
 
-        public static void WriteEnableSchBackup(string strData)
+        public static bool WriteEnableSchBackup(string strData)
         {
-            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.EnableSchBackup.ToString(), strData);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.EnableSchBackup.ToString(), strData);
         }
 
         public static string GetEnableSchBackup()
@@ -492,9 +495,9 @@ class ConfigurationReaderWriter
             return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.EnableSchBackup.ToString());
         }
 
-        public static void WriteScheduleBackup(string strStatus)
+        public static bool WriteScheduleBackup(string strStatus)
         {
-            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.ScheduleBackup.ToString(), strStatus);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.ScheduleBackup.ToString(), strStatus);
         }
 
         public static string GetScheduleBackup()
@@ -502,9 +505,9 @@ class ConfigurationReaderWriter
             return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.ScheduleBackup.ToString());
         }
 
-        public static void WriteRememberMeChecked(string strChecked)
+        public static bool WriteRememberMeChecked(string strChecked)
         {
-            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.RememberMeChecked.ToString(), strChecked);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.RememberMeChecked.ToString(), strChecked);
         }
 
         public static string GetRememberMeChecked()
@@ -512,14 +515,14 @@ class ConfigurationReaderWriter
             return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.RememberMeChecked.ToString());
         }
 
-        public static void WriteLoginButtonClick(string status)
+        public static bool WriteLoginButtonClick(string status)
         {
-            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.LoginButtonClick.ToString(), status);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.LoginButtonClick.ToString(), status);
         }
 
-        public static void WriteUserSelectedRestorePath(string strPath)
+        public static bool WriteUserSelectedRestorePath(string strPath)
         {
-            MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.UserSelectedRestorePath.ToString(), strPath);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.UserSelectedRestorePath.ToString(), strPath);
         }
 
         public static string GetUserSelectedRestorePath()
