@@ -3,11 +3,13 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using RSyncTray;
 using Xunit;
 
-// The tray's set and schedule files, written and read back through XMLINFO as its windows do.
+// The tray's set and schedule files, written and read back through XMLINFO as its windows do, and its
+// settings file.
 public class TrayTests : InstallFolderTest
 {
     public TrayTests() : base("tray")
@@ -58,8 +60,20 @@ public class TrayTests : InstallFolderTest
     {
         string file = Path.Combine(local, "tray.config");
         File.WriteAllText(file, "<configuration><configSections><section name=\"userInfo\" type=\"RSyncTray.UserInfo, RSyncTray\"/></configSections>"
-            + "<userInfo username=\"ann\" password=\"pw\" moduleName=\"backup/ann\" ipAddress=\"10.0.0.5\" portNumber=\"873\"/></configuration>");
+            + "<userInfo username=\"ann\" password=\"pw\" moduleName=\"backup/ann\" ipAddress=\"127.0.0.1\" portNumber=\"873\"/></configuration>");
         UserInfo user = (UserInfo)ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = file }, ConfigurationUserLevel.None).GetSection("userInfo");
-        Assert.Equal(new[] { "ann", "pw", "backup/ann", "10.0.0.5", "873" }, new[] { user.username, user.password, user.moduleName, user.ipAddress, user.portNumber });
+        Assert.Equal(new[] { "ann", "pw", "backup/ann", "127.0.0.1", "873" }, new[] { user.username, user.password, user.moduleName, user.ipAddress, user.portNumber });
+    }
+
+    [Fact]
+    public void ConfigWrite_ReportsWhetherTheValueWasStored()
+    {
+        // The settings writer is internal to the tray: reached as its facade reaches it.
+        MethodInfo write = typeof(XMLINFO).Assembly.GetType("RSyncTray.ConfigurationReaderWriter+MainReaderWriterofConfigurationFiles").GetMethod("Write");
+        string file = Path.Combine(local, "UserDetails.config");
+        Assert.Equal(true, write.Invoke(null, new object[] { file, "Paused", "1" }));
+        // While another program holds the file, the value cannot be saved.
+        using (new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            Assert.Equal(false, write.Invoke(null, new object[] { file, "Paused", "0" }));
     }
 }
