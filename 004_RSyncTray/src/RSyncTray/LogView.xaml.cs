@@ -363,9 +363,8 @@ namespace RSyncTray
                         fs.Seek(-1L, SeekOrigin.Current);
                         // The loop steps back one byte at a time, so reading a byte and seeking
                         // back leaves the position on that byte (the first one too, through the
-                        // seek above). If no line break exists before
-                        // the window, seeking before offset 0 throws an IOException and the catch
-                        // returns empty content.
+                        // seek above). If no line break exists before the window, seeking before
+                        // offset 0 throws an IOException and the catch returns empty content.
                         while ((readChar != '\n') && (readChar != '\r')) 
                         { 
                             fs.Seek(-1L, SeekOrigin.Current); 
