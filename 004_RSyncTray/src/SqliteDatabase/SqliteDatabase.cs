@@ -319,7 +319,10 @@ namespace SqliteDatabase
             {
                 // sqlite3_open usually hands back a handle even on failure, which is used here
                 // only to read the error text.
-                result = SqliteDefinitions.sqlite3_open(StringToPointer(databasePath), out m_DB);
+                IntPtr ptrPath = StringToPointer(databasePath);
+                result = SqliteDefinitions.sqlite3_open(ptrPath, out m_DB);
+                // The connection keeps its own copy of the path, so the native copy is freed here.
+                Marshal.FreeHGlobal(ptrPath);
                 if (result != 0)
                 {
                     string strErr = null;//retrive error msg
