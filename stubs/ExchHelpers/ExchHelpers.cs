@@ -1,4 +1,4 @@
-// Stand-in for the Exchange helper programs that 006_CalmeFen starts beside CalmeFen.dll. One
+// Stand-in for the Exchange helper programs that CalmeFen starts beside CalmeFen.dll. One
 // program, built under each name; the name says which helper it is:
 //   id_exchbkp2010.exe / id_exchbkp2013.exe  (Exchange 2010 / 2013)
 //     0                       list server and databases into <local>\ExchTreeInfo.ini [IBEXCHINFO]

@@ -1,6 +1,6 @@
 /*
  * Stand-in for SQLSrvBackup.dll, the native SQL Server access DLL that
- * 006_CalmeFen/src/AdvanceBackup/SQLInstance.cs P/Invokes (GetDatabaseList, GetFilePaths).
+ * CalmeFen/AdvanceBackup/SQLInstance.cs P/Invokes (GetDatabaseList, GetFilePaths).
  * Built by gcc as libSQLSrvBackup.so; CalmeFen.dll.config maps SQLSrvBackup.dll to it for Mono.
  *
  * A "SQL Server" here is a folder: $SQLSERVER_STANDIN_ROOT\<server name> on this machine.

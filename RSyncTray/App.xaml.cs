@@ -20,7 +20,7 @@ namespace RSyncTray
     {
         /// <summary>The backup engine service at the other end of the pipe TwoTierBackupPipe.</summary>
         public const string ServiceName = "AllaRiaService";
-        /// <summary>The SQL helper service (005_EvteTec): lists the SQL Server databases while it starts.</summary>
+        /// <summary>The SQL helper service (EvteTec): lists the SQL Server databases while it starts.</summary>
         public const string SQLServiceName = "EvteTec";
         static readonly TimeSpan ServiceWaitTime = TimeSpan.FromSeconds(30);
 
