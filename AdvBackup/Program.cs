@@ -81,9 +81,8 @@ namespace AdvBackup
                             if (sText.ToLower().Contains("completed"))
                                 bCompleted = true;
                         }
-                        // Polls every 5100 ms (10000 / 2 + 100), re-reading the whole log file
-                        // each time.
-                        Thread.Sleep(10000 / 2 + 100);
+                        // Polls every 5100 ms, re-reading the whole log file each time.
+                        Thread.Sleep(5100);
                     } while (!bCompleted);
                     
                     Log("End...");
