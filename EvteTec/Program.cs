@@ -14,7 +14,7 @@ namespace EvteTec
             ServiceBase[] ServicesToRun;
             ServicesToRun = new ServiceBase[]
 			{
-				new Service1()
+				new EvteTecService()
 			};
             // Hands control to the service control manager, which calls OnStart.
             ServiceBase.Run(ServicesToRun);

@@ -11,9 +11,9 @@ using CalmeFen.SQLServer;
 
 namespace EvteTec
 {
-    public partial class Service1 : ServiceBase
+    public partial class EvteTecService : ServiceBase
     {
-        public Service1()
+        public EvteTecService()
         {
             InitializeComponent();
         }

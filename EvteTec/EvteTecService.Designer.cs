@@ -3,7 +3,7 @@ using System.ServiceProcess;
 
 namespace EvteTec
 {
-    partial class Service1
+    partial class EvteTecService
     {
         /// <summary> 
         /// Required designer variable.
