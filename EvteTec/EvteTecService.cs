@@ -27,7 +27,7 @@ namespace EvteTec
                 string localPath = GetLocalPath();
                 // Trimming a trailing backslash keeps exactly one separator in the joined paths.
                 string localPartPath = localPath.TrimEnd('\\');
-                string filePath = localPartPath + "\\" + "SQLAuthInput.xml";
+                string filePath = localPartPath + "\\SQLAuthInput.xml";
 
                 DataSet ds = new DataSet();
                 ds.ReadXml(filePath);
@@ -71,7 +71,7 @@ namespace EvteTec
 
                 // Every Authtype other than "0", including an empty one, selects SSO
                 // authentication.
-                bool isSSOAuth = authtype == "0" ? false : true;
+                bool isSSOAuth = authtype != "0";
 
                 //Retrieving databases
                 AdvBackupInterfaces advInterfaces = new AdvBackupInterfaces();
@@ -82,7 +82,7 @@ namespace EvteTec
                 // stays as it was.
                 if (dbList != null && dbList.Count > 0)
                 {
-                    string tmpPath = localPartPath + "\\" + "sqlOutput.txt";
+                    string tmpPath = localPartPath + "\\sqlOutput.txt";
                     StringBuilder strBuilder = new StringBuilder(200);
                     // Each database adds "name|size|", so two databases give "db1|10|db2|20|".
                     foreach (DatabaseDetail db in dbList)
@@ -120,7 +120,7 @@ namespace EvteTec
         private string GetLocalPath()
         {
             string localAppDataDir = string.Empty;
-            string appPath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + "\\" + @"IBLocalAppPath.txt";
+            string appPath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + "\\IBLocalAppPath.txt";
 
             try
             {
