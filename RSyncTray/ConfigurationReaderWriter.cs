@@ -11,10 +11,10 @@ namespace RSyncTray
 /// </summary>
 class ConfigurationReaderWriter
 {
-    //CurrentMethod_1 : Reads and Writes to config files like username,password are those configurations
+    // Reads and Writes to config files like username,password are those configurations
     public class CommonSettingsConfigurationReaderWriter
     { 
-        //CurrentMethod_1_1 : Writes Username to Config file
+        // Writes Username to Config file
         public static bool WriteUsername(string Username)
         {
             // Each facade method forwards unchanged to ConfigurationWhereandWhat, which is private
@@ -22,13 +22,13 @@ class ConfigurationReaderWriter
             return ConfigurationWhereandWhat.WriteUsername(Username);
         }
 
-        //CurrentMethod_1_2 : Reads Username from Config file
+        // Reads Username from Config file
         public static string GetUsername()
         {
             return ConfigurationWhereandWhat.GetUsername();
         }
 
-        //CurrentMethod_1_3 : Writes modulename to Config file
+        // Writes modulename to Config file
         public static bool WritemoduleName(string moduleName)
         {
             return ConfigurationWhereandWhat.WritemoduleName(moduleName);
@@ -59,13 +59,13 @@ class ConfigurationReaderWriter
             return ConfigurationWhereandWhat.GetipAddress();
         }
 
-        //CurrentMethod_1_4 : Writes Password to Config file
+        // Writes Password to Config file
         public static bool WritePassword(string Password)
         {
            return ConfigurationWhereandWhat.WritePassword(Password);
         }
 
-        //CurrentMethod_1_5 : Reads Password from Config file
+        // Reads Password from Config file
         public static string GetPassword()
         {
             // Returns the decrypted password; the encrypted form is what sits in the user config
@@ -155,13 +155,13 @@ class ConfigurationReaderWriter
             return ConfigurationWhereandWhat.GetUsernameFromCommonConfig();
         }
 
-        //CurrentMethod_1_6 : Writes ScheduleTime to Config file
+        // Writes ScheduleTime to Config file
         public static bool WriteSchTime(string strSchTime)
         {
             return ConfigurationWhereandWhat.WriteSchTime(strSchTime);
         }
 
-        //CurrentMethod_1_6 : Reads ScheduleTime from Config file
+        // Reads ScheduleTime from Config file
         public static string GetSchTime()
         {
             // An unset or empty schedule time comes back as "0", so callers never get null or ""
@@ -231,10 +231,10 @@ class ConfigurationReaderWriter
         }
     }
 
-    //CurrentMethod_2 : read/write from/to .config for C# applications
+    // read/write from/to .config for C# applications
     public class MainReaderWriterofConfigurationFiles
     {
-        //CurrentMethod_2_1 : Returns the value stored under a key inside a .config file
+        // Returns the value stored under a key inside a .config file
         //Input : 1. Configurationfilepath
         //        2. keyTobeRead : This is the key stored inside the .config file
         public static string Read(string Configurationfilepath, string keyTobeRead)
@@ -270,9 +270,8 @@ class ConfigurationReaderWriter
                 return null;
             }
         }
-        //End Of CurrentMethod_2_1 : read/write from/to .config in C# applications
 
-        //CurrentMethod_2_2 : Writes to .config  for C# applications
+        // Writes to .config  for C# applications
         //Returns false when the file could not be saved (locked, read-only, bad path), so the value was not stored
         public static bool Write(string Configurationfilepath, string keyTobeModified, string valueOftheKey)
         {
@@ -305,23 +304,21 @@ class ConfigurationReaderWriter
                 return false;
             }
         }
-        //End Of CurrentMethod_2_2 : Writes to .config  for C# applications
     }
 
-    //CurrentMethod_3 : Gets and writes configuration values in the user and common config files
+    // Gets and writes configuration values in the user and common config files
     private class ConfigurationWhereandWhat
     {
-        //CurrentMethod_3_1 : Writes Username to the user config file
+        // Writes Username to the user config file
         public static bool WriteUsername(string Username)
         {
               // Most keys live in the per-user config file and are named by the ConfigugrationKeys
               // member's text, so renaming an enum member orphans the values already stored.
               return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(),ConfigugrationKeys.Username.ToString() , Username);
         }
-        //end of CurrentMethod_3_1 
 
 
-        //CurrentMethod_3_1 : Gets Username from the user config file
+        // Gets Username from the user config file
         public static string GetUsername()
         {
             return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.Username.ToString());
@@ -362,13 +359,13 @@ class ConfigurationReaderWriter
             return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.BackupInProgress.ToString(), BackupInProgress);
         }
 
-        //CurrentMethod_3_1 : Gets BackupInProgress from the user config file
+        // Gets BackupInProgress from the user config file
         public static string GetBackupInProgress()
         {
             return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.BackupInProgress.ToString());
         }
 
-        //CurrentMethod_3_1 : Encrypts and Writes Password to the user config file
+        // Encrypts and Writes Password to the user config file
         public static bool WritePassword(string Password)
         {
             // Only the encrypted form of the password ever reaches the file.
@@ -378,10 +375,9 @@ class ConfigurationReaderWriter
                                EncryptionDecryption.Encrypt(Password));
                
         }
-        //end of CurrentMethod_3_1 
 
 
-        //CurrentMethod_3_1 : Decrypts and Gets Password from the user config file
+        // Decrypts and Gets Password from the user config file
         public static string GetPassword()
         {
             // A missing key, unreadable file or read failure gives null, and that null is passed
@@ -461,7 +457,7 @@ class ConfigurationReaderWriter
             return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.CommonConfigurationFilePath(), ConfigugrationKeys.Username.ToString());
         }
 
-        //CurrentMethod_3_1 : Writes Scheduletime to the user config file
+        // Writes Scheduletime to the user config file
         public static bool WriteSchTime(string strSchTime)
         {
             // The schedule time is stored under the key "schPrevious", not under a name that
@@ -469,7 +465,7 @@ class ConfigurationReaderWriter
             return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.schPrevious.ToString() , strSchTime);
         }
 
-        //CurrentMethod_3_1 : Gets Scheduletime from the user config file
+        // Gets Scheduletime from the user config file
         public static string GetSchTime()
         {
             return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.schPrevious.ToString());

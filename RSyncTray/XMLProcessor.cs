@@ -6,7 +6,7 @@ using RSyncTray;
 /// </summary>
 class XMLProcessor
 {
-// CurrentMethod_1 : This method initializes the class
+// This method initializes the class
 public static void InitialiseClass()
 {
     userInfoFile = PathOfConfigFiles.UserFolderPath() + UserInfo.userName + "\\UserSettings.xml";
@@ -16,7 +16,6 @@ public static void InitialiseClass()
     AdvanceBackupListFile = PathOfConfigFiles.UserFolderPath() + UserInfo.userName + "\\AdvanceBackupListFile.txt";
     RestoreListFile = PathOfConfigFiles.UserFolderPath() + UserInfo.userName + "\\RestoreListFile.txt";
 }        
-// End OF CurrentMethod_1 : This method initializes the class
     public static string userInfoFile;
 public static string ExcludeListFile;
 public static string ExcludePatternFile;
