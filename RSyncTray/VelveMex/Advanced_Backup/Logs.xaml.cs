@@ -12,7 +12,7 @@ using System.Windows.Input;
 namespace VelveMex.Advanced_Backup
 {
     /// <summary>
-    /// Interaction logic for SQLLogs.xaml
+    /// Interaction logic for Logs.xaml
     /// </summary>
     public partial class Logs : Window
     {

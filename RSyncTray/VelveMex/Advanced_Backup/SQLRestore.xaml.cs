@@ -13,7 +13,7 @@ using CalmeFen.SQLServer;
 namespace VelveMex.Advanced_Backup
 {
     /// <summary>
-    /// Interaction logic for SQLRestoreView.xaml: the restore window of the advanced backups. As
+    /// Interaction logic for SQLRestore.xaml: the restore window of the advanced backups. As
     /// SQLRestore it restores SQL Server dump files (SQLServerClass.ParseSQLDMP / RestoreDB); as
     /// ExServerRestore (its subclass) the same view restores a full-server Exchange backup through
     /// its Exchange list (ExchClass.DoExchangeRestore).
