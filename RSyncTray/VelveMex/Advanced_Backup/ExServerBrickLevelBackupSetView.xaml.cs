@@ -58,21 +58,21 @@ namespace VelveMex.Advanced_Backup
         public string IniRead(string section, string key, string sFilePath)
         {
             // Values longer than 254 characters are cut off by the 255-character buffer.
-            StringBuilder retry = new StringBuilder(255);
-            GetPrivateProfileString(section, key, "", retry, 255, sFilePath);
-            return retry.ToString();
+            StringBuilder retVal = new StringBuilder(255);
+            GetPrivateProfileString(section, key, "", retVal, 255, sFilePath);
+            return retVal.ToString();
         }
         public String GetLocalPath()
         {
             String LocalAppPath = String.Empty;
             // The file is looked up beside the program and read as UTF-16. A missing
             // or unreadable file yields an empty string.
-            string YYY1 = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\IBLocalAppPath.txt";
+            string localAppPathFile = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\IBLocalAppPath.txt";
             try
             {
-                if (System.IO.File.Exists(YYY1))
+                if (System.IO.File.Exists(localAppPathFile))
                 {
-                    LocalAppPath = System.IO.File.ReadAllText(YYY1, System.Text.Encoding.Unicode);
+                    LocalAppPath = System.IO.File.ReadAllText(localAppPathFile, System.Text.Encoding.Unicode);
                 }
             }
             catch { LocalAppPath = String.Empty; }
@@ -96,13 +96,13 @@ namespace VelveMex.Advanced_Backup
         /// </summary>
         public void RefreshBLBackupView()
         {
-            List<string> backupsetNameL, backupsetEncryptionVersionL, backupsetNameInXmlL;
-            RSyncTray.XMLINFO.ReadBackupSetsInfoFromXML(out backupsetNameL, out backupsetEncryptionVersionL, out backupsetNameInXmlL);
-            if (backupsetNameInXmlL.Count() > 0)
+            List<string> sqlSets, exchangeSets, brickLevelSets;
+            RSyncTray.XMLINFO.ReadBackupSetsInfoFromXML(out sqlSets, out exchangeSets, out brickLevelSets);
+            if (brickLevelSets.Count() > 0)
             {
                 Dictionary<string, string> keyValuePairs = new Dictionary<string, string>();
                 RSyncTray.XMLINFO.ReadLastSuccessDate("BL", ref keyValuePairs);
-                foreach (string bksetEntry in backupsetNameInXmlL)
+                foreach (string bksetEntry in brickLevelSets)
                 {
                     string[] bksetName = bksetEntry.Split('|');
                     BrickLevelExchangeBackupSetListData sld = new BrickLevelExchangeBackupSetListData();
@@ -206,13 +206,13 @@ namespace VelveMex.Advanced_Backup
                         {
                             ss.BkpScheduleTime = strSchTime;
                             isFound = true;
-                            List<string> backupsetNameL;
-                            List<string> backupsetEncryptionVersionL;
-                            List<string> backupsetNameInXmlL;
+                            List<string> sqlSets;
+                            List<string> exchangeSets;
+                            List<string> brickLevelSets;
                             bool isAlreadyPresent = false;
                             string toBeDeleted = string.Empty;
-                            RSyncTray.XMLINFO.ReadBackupSetsInfoFromXML(out backupsetNameL, out backupsetEncryptionVersionL, out backupsetNameInXmlL);
-                            foreach (string bksetName in backupsetNameInXmlL)
+                            RSyncTray.XMLINFO.ReadBackupSetsInfoFromXML(out sqlSets, out exchangeSets, out brickLevelSets);
+                            foreach (string bksetName in brickLevelSets)
                             {
                                 // The last matching entry wins. Only that one is removed before
                                 // the new entry is appended, so the order of entries changes.
@@ -224,24 +224,24 @@ namespace VelveMex.Advanced_Backup
                             }
                             if (isAlreadyPresent)
                             {
-                                backupsetNameInXmlL.Remove(toBeDeleted);
+                                brickLevelSets.Remove(toBeDeleted);
                             }
                             // A lone "0" entry marks an empty list and must be dropped before real
                             // entries are added.
-                            if (backupsetNameInXmlL.Count != 0)
-                                if (backupsetNameInXmlL[0] == "0")
-                                    backupsetNameInXmlL.Clear();
+                            if (brickLevelSets.Count != 0)
+                                if (brickLevelSets[0] == "0")
+                                    brickLevelSets.Clear();
                             // The stored creation time is kept (empty if the old line had none).
                             string bkps = strBkpName + "|" + strSchTime + "|" + (toBeDeleted + "||").Split('|')[2];
-                            backupsetNameInXmlL.Add(bkps);
-                            // Empty name or version lists are padded with "0" before writing,
+                            brickLevelSets.Add(bkps);
+                            // Empty SQL or Exchange lists are padded with "0" before writing,
                             // mirroring the empty marker read back above.
-                            if (backupsetNameL.Count <= 0)
-                                backupsetNameL.Add("0");
-                            if (backupsetEncryptionVersionL.Count <= 0)
-                                backupsetEncryptionVersionL.Add("0");
+                            if (sqlSets.Count <= 0)
+                                sqlSets.Add("0");
+                            if (exchangeSets.Count <= 0)
+                                exchangeSets.Add("0");
 
-                            RSyncTray.XMLINFO.WriteBackupSetNameIntoXML(backupsetNameL, backupsetEncryptionVersionL, backupsetNameInXmlL);
+                            RSyncTray.XMLINFO.WriteBackupSetNameIntoXML(sqlSets, exchangeSets, brickLevelSets);
                             // The service is notified only when an existing set is rescheduled.
                             // The new-set path below writes the XML without notifying.
                             RSyncTray.PreferencesView.SendAdvancedBackupStartEventToService();
@@ -291,24 +291,24 @@ namespace VelveMex.Advanced_Backup
                         {
                             BrickLevelbkpList.Add(slist);
                         }
-                        List<string> backupsetNameL;
-                        List<string> backupsetEncryptionVersionL;
-                        List<string> backupsetNameInXmlL;
-                        RSyncTray.XMLINFO.ReadBackupSetsInfoFromXML(out backupsetNameL, out backupsetEncryptionVersionL, out backupsetNameInXmlL);
-                        if (backupsetNameInXmlL.Count != 0)
-                            if (backupsetNameInXmlL[0] == "0")
-                                backupsetNameInXmlL.Clear();
+                        List<string> sqlSets;
+                        List<string> exchangeSets;
+                        List<string> brickLevelSets;
+                        RSyncTray.XMLINFO.ReadBackupSetsInfoFromXML(out sqlSets, out exchangeSets, out brickLevelSets);
+                        if (brickLevelSets.Count != 0)
+                            if (brickLevelSets[0] == "0")
+                                brickLevelSets.Clear();
                         string bksets = strBkpName + "|" + strSchTime + "|" + DateTime.Now.ToString("yyyyMMddHHmmss");
                         // An earlier line of the same name, such as the "IB\" line of an earlier
                         // Backup Now, is replaced.
-                        backupsetNameInXmlL.RemoveAll(x => x.Split('|')[0] == strBkpName);
-                        backupsetNameInXmlL.Add(bksets);
-                        if (backupsetNameL.Count <= 0)
-                            backupsetNameL.Add("0");
-                        if (backupsetEncryptionVersionL.Count <= 0)
-                            backupsetEncryptionVersionL.Add("0");
+                        brickLevelSets.RemoveAll(x => x.Split('|')[0] == strBkpName);
+                        brickLevelSets.Add(bksets);
+                        if (sqlSets.Count <= 0)
+                            sqlSets.Add("0");
+                        if (exchangeSets.Count <= 0)
+                            exchangeSets.Add("0");
 
-                        RSyncTray.XMLINFO.WriteBackupSetNameIntoXML(backupsetNameL, backupsetEncryptionVersionL, backupsetNameInXmlL);
+                        RSyncTray.XMLINFO.WriteBackupSetNameIntoXML(sqlSets, exchangeSets, brickLevelSets);
                         ExchangeServerListView.Visibility = Visibility.Visible;
                         AddBkpSetTB.Visibility = Visibility.Hidden;
                         AddBkpSetTB_Dummy.Visibility = Visibility.Hidden;
@@ -530,17 +530,17 @@ namespace VelveMex.Advanced_Backup
 
         private void menuItem_Delete_Click(object sender, RoutedEventArgs e)
         {
-            List<string> backupsetNameL;
-            List<string> backupsetEncryptionVersionL;
-            List<string> backupsetNameInXmlL;
-            RSyncTray.XMLINFO.ReadBackupSetsInfoFromXML(out backupsetNameL, out backupsetEncryptionVersionL, out backupsetNameInXmlL);
+            List<string> sqlSets;
+            List<string> exchangeSets;
+            List<string> brickLevelSets;
+            RSyncTray.XMLINFO.ReadBackupSetsInfoFromXML(out sqlSets, out exchangeSets, out brickLevelSets);
             if (ContextMenuClickedItem != null)
             {
                 // The XML entry "name|schedule|creationTime" is matched on its name.
-                string bksetToRemove = backupsetNameInXmlL.Find(x => x.Split('|')[0] == ContextMenuClickedItem.BackupSetname);
-                if (backupsetNameInXmlL.Contains(bksetToRemove))
+                string bksetToRemove = brickLevelSets.Find(x => x.Split('|')[0] == ContextMenuClickedItem.BackupSetname);
+                if (brickLevelSets.Contains(bksetToRemove))
                 {
-                    backupsetNameInXmlL.Remove(bksetToRemove);
+                    brickLevelSets.Remove(bksetToRemove);
                     RSyncTray.XMLINFO.DeleteFromAdvBackupStatusXML("BL", ContextMenuClickedItem.BackupSetname);
                 }
 
@@ -555,7 +555,7 @@ namespace VelveMex.Advanced_Backup
                     System.IO.File.Delete(scheduleFile);
                 }   
 
-                RSyncTray.XMLINFO.WriteBackupSetNameIntoXML(backupsetNameL, backupsetEncryptionVersionL, backupsetNameInXmlL);
+                RSyncTray.XMLINFO.WriteBackupSetNameIntoXML(sqlSets, exchangeSets, brickLevelSets);
                 if (BrickLevelbkpList.Exists(x => x.BackupSetname == ContextMenuClickedItem.BackupSetname))
                 {
                     BrickLevelbkpList.RemoveAll(x => x.BackupSetname == ContextMenuClickedItem.BackupSetname);
@@ -564,7 +564,7 @@ namespace VelveMex.Advanced_Backup
                 ExchangeServerListView.ItemsSource = BrickLevelbkpList;
                 // The empty-state prompts depend on the XML entry count, not on the count of
                 // visible rows.
-                if (backupsetNameInXmlL.Count == 0)
+                if (brickLevelSets.Count == 0)
                 {
                     ExchangeServerListView.Visibility = Visibility.Hidden;
                     AddBkpSetTB.Visibility = Visibility.Visible;
