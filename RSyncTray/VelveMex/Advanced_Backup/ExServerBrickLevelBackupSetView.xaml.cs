@@ -418,16 +418,16 @@ namespace VelveMex.Advanced_Backup
                 System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
                 // Deleting ExchBrickData.txt and blanking ExchVersion forces LoadExchBrickServer
                 // to rewrite both. A stale ini value therefore cannot pass the check below.
-                string temp = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\ExchBrickData.txt";
-                String temp1 = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\brivedor.ini";
+                string brickDataFile = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\ExchBrickData.txt";
+                String iniFile = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\brivedor.ini";
 
                 try
                 {
-                    if (System.IO.File.Exists(temp))
+                    if (System.IO.File.Exists(brickDataFile))
                     {
-                        System.IO.File.Delete(temp);
+                        System.IO.File.Delete(brickDataFile);
                     }
-                    IniWrite("BriveDor", "ExchVersion", string.Empty, temp1);
+                    IniWrite("BriveDor", "ExchVersion", string.Empty, iniFile);
                 }
                 catch { }
 
@@ -436,11 +436,11 @@ namespace VelveMex.Advanced_Backup
 
                 // "0", an empty version or an empty server name means no reachable server, and
                 // then no restore window opens.
-                String expversion = IniRead("BriveDor", "ExchVersion", GetLocalPath() + "\\IBCOMMON\\brivedor.ini");
+                String exchVersion = IniRead("BriveDor", "ExchVersion", GetLocalPath() + "\\IBCOMMON\\brivedor.ini");
                 String sExchServerName = IniRead("BriveDor", "ExchServerName", GetLocalPath() + "\\IBCOMMON\\brivedor.ini");
                 System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
 
-                if (expversion != "0" && !String.IsNullOrEmpty(expversion) && !String.IsNullOrEmpty(sExchServerName))
+                if (exchVersion != "0" && !String.IsNullOrEmpty(exchVersion) && !String.IsNullOrEmpty(sExchServerName))
                 {
                     ExServerBrickLevelRestore restoreWindow = new ExServerBrickLevelRestore(m_Exchdata, true, ContextMenuClickedItem.BackupSetname);
                     restoreWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
@@ -492,28 +492,28 @@ namespace VelveMex.Advanced_Backup
                 isRestoreClicked = true;
 
                 System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
-                string temp = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\ExchBrickData.txt";
-                String temp1 = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\brivedor.ini";
+                string brickDataFile = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\ExchBrickData.txt";
+                String iniFile = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\brivedor.ini";
 
                 try
                 {
-                    if (System.IO.File.Exists(temp))
+                    if (System.IO.File.Exists(brickDataFile))
                     {
-                        System.IO.File.Delete(temp);
+                        System.IO.File.Delete(brickDataFile);
                     }
-                    IniWrite("BriveDor", "ExchVersion", string.Empty, temp1);
+                    IniWrite("BriveDor", "ExchVersion", string.Empty, iniFile);
                 }
                 catch { }
 
                 AdvBackupInterfaces ds = new AdvBackupInterfaces();
                 System.Collections.Hashtable mailboxserverslist = ds.LoadExchBrickServer();
 
-                String expversion = IniRead("BriveDor", "ExchVersion", GetLocalPath() + "\\IBCOMMON\\brivedor.ini");
+                String exchVersion = IniRead("BriveDor", "ExchVersion", GetLocalPath() + "\\IBCOMMON\\brivedor.ini");
                 String sExchServerName = IniRead("BriveDor", "ExchServerName", GetLocalPath() + "\\IBCOMMON\\brivedor.ini");
 
                 System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
 
-                if (expversion != "0" && !String.IsNullOrEmpty(expversion) && !String.IsNullOrEmpty(sExchServerName))
+                if (exchVersion != "0" && !String.IsNullOrEmpty(exchVersion) && !String.IsNullOrEmpty(sExchServerName))
                 {
                     ExServerBrickLevelRestore restoreWindow = new ExServerBrickLevelRestore(mailboxserverslist, false, "");
                     restoreWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
@@ -627,27 +627,27 @@ namespace VelveMex.Advanced_Backup
             if (!string.IsNullOrEmpty(ContextMenuClickedItem.BackupSetname))
             {
                 System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
-                string temp = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\ExchBrickData.txt";
-                String temp1 = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\brivedor.ini";
+                string brickDataFile = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\ExchBrickData.txt";
+                String iniFile = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\brivedor.ini";
 
                 try
                 {
-                    if (System.IO.File.Exists(temp))
+                    if (System.IO.File.Exists(brickDataFile))
                     {
-                        System.IO.File.Delete(temp);
+                        System.IO.File.Delete(brickDataFile);
                     }
-                    IniWrite("BriveDor", "ExchVersion", string.Empty, temp1);
+                    IniWrite("BriveDor", "ExchVersion", string.Empty, iniFile);
                 }
                 catch { }
 
                 AdvBackupInterfaces ds = new AdvBackupInterfaces();
                 ds.LoadExchBrickServer();
 
-                String expversion = IniRead("BriveDor", "ExchVersion", GetLocalPath() + "\\IBCOMMON\\brivedor.ini");
+                String exchVersion = IniRead("BriveDor", "ExchVersion", GetLocalPath() + "\\IBCOMMON\\brivedor.ini");
                 String sExchServerName = IniRead("BriveDor", "ExchServerName", GetLocalPath() + "\\IBCOMMON\\brivedor.ini");
                 System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
 
-                if (expversion != "0" && !String.IsNullOrEmpty(expversion) && !String.IsNullOrEmpty(sExchServerName))
+                if (exchVersion != "0" && !String.IsNullOrEmpty(exchVersion) && !String.IsNullOrEmpty(sExchServerName))
                 {
                     ExServerBrickLevelRestore restoreWindow = new ExServerBrickLevelRestore(m_Exchdata, true, ContextMenuClickedItem.BackupSetname);
                     restoreWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
@@ -703,16 +703,16 @@ namespace VelveMex.Advanced_Backup
             if (firstLaunch)
             {
                 firstLaunch = false;
-                string temp = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\ExchBrickData.txt";
-                String temp1 = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\brivedor.ini";
+                string brickDataFile = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\ExchBrickData.txt";
+                String iniFile = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\brivedor.ini";
 
                 try
                 {
-                    if (System.IO.File.Exists(temp))
+                    if (System.IO.File.Exists(brickDataFile))
                     {
-                        System.IO.File.Delete(temp);
+                        System.IO.File.Delete(brickDataFile);
                     }
-                    IniWrite("BriveDor", "ExchVersion", string.Empty, temp1);
+                    IniWrite("BriveDor", "ExchVersion", string.Empty, iniFile);
                 }
                 catch { }
                 
@@ -727,9 +727,9 @@ namespace VelveMex.Advanced_Backup
                 m_Exchdata = ds.LoadExchBrickServer();
 
 
-                String expversion = IniRead("BriveDor", "ExchVersion", GetLocalPath() + "\\IBCOMMON\\brivedor.ini");
+                String exchVersion = IniRead("BriveDor", "ExchVersion", GetLocalPath() + "\\IBCOMMON\\brivedor.ini");
                 String sExchServerName = IniRead("BriveDor", "ExchServerName", GetLocalPath() + "\\IBCOMMON\\brivedor.ini");
-                if (expversion != "0" && !String.IsNullOrEmpty(expversion) && !String.IsNullOrEmpty(sExchServerName))
+                if (exchVersion != "0" && !String.IsNullOrEmpty(exchVersion) && !String.IsNullOrEmpty(sExchServerName))
                 {
                     ExchangeServerCheckBL = true;
                     AddToBackupset.Visibility = Visibility.Visible;
