@@ -428,12 +428,12 @@ namespace VelveMex.Advanced_Backup
                             }
                         }
 
-                        string yearName = string.Empty;
-                        string monthName = string.Empty;
-                        string dayName = string.Empty;
-                        string hour = string.Empty;
-                        string min = string.Empty;
-                        string sec = string.Empty;
+                        string monthDigits = string.Empty;
+                        string dayDigits = string.Empty;
+                        string hourDigits = string.Empty;
+                        string minuteDigits = string.Empty;
+                        string secondDigits = string.Empty;
+                        string emptySuffix = string.Empty;
 
                         // Builds the creation time as a digit string, year then month, day, hour,
                         // minute and second each padded to two digits. For example, 18 Nov 2015
@@ -441,55 +441,55 @@ namespace VelveMex.Advanced_Backup
                         // a plain numeric sort orders sets by age.
                         if (DateTime.Now.Month.ToString().Length == 1)
                         {
-                            yearName = "0" + DateTime.Now.Month.ToString();
+                            monthDigits = "0" + DateTime.Now.Month.ToString();
                         }
                         else
                         {
-                            yearName = DateTime.Now.Month.ToString();
+                            monthDigits = DateTime.Now.Month.ToString();
                         }
 
                         if (DateTime.Now.Day.ToString().Length == 1)
                         {
-                            monthName = "0" + DateTime.Now.Day.ToString();
+                            dayDigits = "0" + DateTime.Now.Day.ToString();
                         }
                         else
                         {
-                            monthName = DateTime.Now.Day.ToString();
+                            dayDigits = DateTime.Now.Day.ToString();
                         }
 
                         if (DateTime.Now.Hour.ToString().Length == 1)
                         {
-                            dayName = "0" + DateTime.Now.Hour.ToString();
+                            hourDigits = "0" + DateTime.Now.Hour.ToString();
                         }
                         else
                         {
-                            dayName = DateTime.Now.Hour.ToString();
+                            hourDigits = DateTime.Now.Hour.ToString();
                         }
 
                         if (DateTime.Now.Minute.ToString().Length == 1)
                         {
-                            hour = "0" + DateTime.Now.Minute.ToString();
+                            minuteDigits = "0" + DateTime.Now.Minute.ToString();
                         }
                         else
                         {
-                            hour = DateTime.Now.Minute.ToString();
+                            minuteDigits = DateTime.Now.Minute.ToString();
                         }
                         if (DateTime.Now.Second.ToString().Length == 1)
                         {
-                            min = "0" + DateTime.Now.Second.ToString();
+                            secondDigits = "0" + DateTime.Now.Second.ToString();
                         }
                         else
                         {
-                            min = DateTime.Now.Second.ToString();
+                            secondDigits = DateTime.Now.Second.ToString();
                         }
 
                         string strCurrentTime = DateTime.Now.Year.ToString()
-                                                + yearName
-                                                + monthName
-                                                + dayName
-                                                + hour
-                                                + min
-                                                + sec;
+                                                + monthDigits
+                                                + dayDigits
+                                                + hourDigits
+                                                + minuteDigits
+                                                + secondDigits
+                                                + emptySuffix;
                         ExBksetObj.OperationType = "Brick level";
                         ExBksetObj.BackupSetCreationTime = Convert.ToDouble(strCurrentTime);
                         ExBksetObj.BkpScheduleTime = strSchTime;
@@ -665,66 +665,66 @@ namespace VelveMex.Advanced_Backup
                             }
                         }
 
-                        string yearName = string.Empty;
-                        string monthName = string.Empty;
-                        string dayName = string.Empty;
-                        string hour = string.Empty;
-                        string min = string.Empty;
-                        string sec = string.Empty;
+                        string monthDigits = string.Empty;
+                        string dayDigits = string.Empty;
+                        string hourDigits = string.Empty;
+                        string minuteDigits = string.Empty;
+                        string secondDigits = string.Empty;
+                        string emptySuffix = string.Empty;
 
                         // Same digit-string creation time as in UpdateBLBackupset; for example,
                         // 20151118090507 for 18 Nov 2015 09:05:07.
                         if (DateTime.Now.Month.ToString().Length == 1)
                         {
-                            yearName = "0" + DateTime.Now.Month.ToString();
+                            monthDigits = "0" + DateTime.Now.Month.ToString();
                         }
                         else
                         {
-                            yearName = DateTime.Now.Month.ToString();
+                            monthDigits = DateTime.Now.Month.ToString();
                         }
 
                         if (DateTime.Now.Day.ToString().Length == 1)
                         {
-                            monthName = "0" + DateTime.Now.Day.ToString();
+                            dayDigits = "0" + DateTime.Now.Day.ToString();
                         }
                         else
                         {
-                            monthName = DateTime.Now.Day.ToString();
+                            dayDigits = DateTime.Now.Day.ToString();
                         }
 
                         if (DateTime.Now.Hour.ToString().Length == 1)
                         {
-                            dayName = "0" + DateTime.Now.Hour.ToString();
+                            hourDigits = "0" + DateTime.Now.Hour.ToString();
                         }
                         else
                         {
-                            dayName = DateTime.Now.Hour.ToString();
+                            hourDigits = DateTime.Now.Hour.ToString();
                         }
 
                         if (DateTime.Now.Minute.ToString().Length == 1)
                         {
-                            hour = "0" + DateTime.Now.Minute.ToString();
+                            minuteDigits = "0" + DateTime.Now.Minute.ToString();
                         }
                         else
                         {
-                            hour = DateTime.Now.Minute.ToString();
+                            minuteDigits = DateTime.Now.Minute.ToString();
                         }
                         if (DateTime.Now.Second.ToString().Length == 1)
                         {
-                            min = "0" + DateTime.Now.Second.ToString();
+                            secondDigits = "0" + DateTime.Now.Second.ToString();
                         }
                         else
                         {
-                            min = DateTime.Now.Second.ToString();
+                            secondDigits = DateTime.Now.Second.ToString();
                         }
 
                         string strCurrentTime = DateTime.Now.Year.ToString()
-                                                + yearName
-                                                + monthName
-                                                + dayName
-                                                + hour
-                                                + min
-                                                + sec;
+                                                + monthDigits
+                                                + dayDigits
+                                                + hourDigits
+                                                + minuteDigits
+                                                + secondDigits
+                                                + emptySuffix;
                         ExBksetObj.OperationType = "Full server";
                         ExBksetObj.BackupSetCreationTime = Convert.ToDouble(strCurrentTime);
                         ExBksetObj.BkpScheduleTime = strSchTime;
