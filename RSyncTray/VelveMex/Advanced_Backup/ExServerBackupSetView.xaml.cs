@@ -321,13 +321,13 @@ namespace VelveMex.Advanced_Backup
                     bool isupdate = false;
                     bool IsInBkp = false;
 
-                    foreach (ExchangeBackupSetListData strBksetname in BrickLevelbkpList)
+                    foreach (ExchangeBackupSetListData existingSet in BrickLevelbkpList)
                     {
                         // Existing set: the schedule is changed in place and the creation time is
                         // kept, so its position in the list does not move.
-                        if (strBksetname.BackupSetname == strBkpName)
+                        if (existingSet.BackupSetname == strBkpName)
                         {
-                            strBksetname.BkpScheduleTime = strSchTime;
+                            existingSet.BkpScheduleTime = strSchTime;
                             isupdate = true;
 
                             //Update backup set info
@@ -360,7 +360,7 @@ namespace VelveMex.Advanced_Backup
                             {
                                 BList.Clear();
                             }
-                            string strConvertedValue = (strBkpName + "|" + strSchTime + "|" + strBksetname.BackupSetCreationTime.ToString());
+                            string strConvertedValue = (strBkpName + "|" + strSchTime + "|" + existingSet.BackupSetCreationTime.ToString());
                             BList.Add(strConvertedValue);
 
                             // Empty sibling lists are written as "0", which keeps the placeholder
@@ -511,9 +511,9 @@ namespace VelveMex.Advanced_Backup
                         {
                             BList.Clear();
                         }
-                        string converedValue = (strBkpName + "|" + strSchTime + "|" + ExBksetObj.BackupSetCreationTime.ToString());
+                        string convertedValue = (strBkpName + "|" + strSchTime + "|" + ExBksetObj.BackupSetCreationTime.ToString());
                         BList.RemoveAll(x => x.Split('|')[0] == strBkpName);
-                        BList.Add(converedValue);
+                        BList.Add(convertedValue);
 
                         if (SList.Count <= 0)
                         {
@@ -568,11 +568,11 @@ namespace VelveMex.Advanced_Backup
                     bool isupdate = false;
                     bool IsInBkp = false;
 
-                    foreach (ExchangeBackupSetListData strBksetname in ExServerbkpList)
+                    foreach (ExchangeBackupSetListData existingSet in ExServerbkpList)
                     {
-                        if (strBksetname.BackupSetname == strBkpName)
+                        if (existingSet.BackupSetname == strBkpName)
                         {
-                            strBksetname.BkpScheduleTime = strSchTime;
+                            existingSet.BkpScheduleTime = strSchTime;
                             isupdate = true;
 
                             //Update backup set info
@@ -602,7 +602,7 @@ namespace VelveMex.Advanced_Backup
                             {
                                 EList.Clear();
                             }
-                            string strConvertedValue = (strBkpName + "|" + strSchTime + "|" + strBksetname.BackupSetCreationTime.ToString());
+                            string strConvertedValue = (strBkpName + "|" + strSchTime + "|" + existingSet.BackupSetCreationTime.ToString());
                             EList.Add(strConvertedValue);
 
                             if (SList.Count <= 0)
@@ -744,9 +744,9 @@ namespace VelveMex.Advanced_Backup
                         {
                             EList.Clear();
                         }
-                        string converedValue = (strBkpName + "|" + strSchTime + "|" + ExBksetObj.BackupSetCreationTime.ToString());
+                        string convertedValue = (strBkpName + "|" + strSchTime + "|" + ExBksetObj.BackupSetCreationTime.ToString());
                         EList.RemoveAll(x => x.Split('|')[0] == strBkpName);
-                        EList.Add(converedValue);
+                        EList.Add(convertedValue);
 
                         if (SList.Count <= 0)
                         {
