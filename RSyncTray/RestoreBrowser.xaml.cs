@@ -59,7 +59,7 @@ namespace RSyncTray
         /// <summary>
         /// Built when the window is created, so App.user must already be set at that point.
         /// </summary>
-        String RegularRestorePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\BriveDorVault\" + App.user.username.Trim() + @"\Log";
+        String RegularRestoreLogFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\BriveDorVault\" + App.user.username.Trim() + @"\Log";
         public string SelectedImagePath { get; set; }
 
         public event PropertyChangedEventHandler PropertyChanged = delegate { };
@@ -120,16 +120,16 @@ namespace RSyncTray
         /// </summary>
         private void WriteRegularRestoreLog(string log)
         {
-            if (!string.IsNullOrEmpty(RegularRestorePath))
+            if (!string.IsNullOrEmpty(RegularRestoreLogFolder))
             {
                 string filePath = string.Empty;
 
-                filePath = RegularRestorePath + "\\Restore " + DateTime.Now.ToString("M-d-yyyy", System.Globalization.CultureInfo.InvariantCulture) + ".txt";
-                FileInfo tempDB = new FileInfo(filePath);
+                filePath = RegularRestoreLogFolder + "\\Restore " + DateTime.Now.ToString("M-d-yyyy", System.Globalization.CultureInfo.InvariantCulture) + ".txt";
+                FileInfo logFile = new FileInfo(filePath);
                 // Creates the Log folder the first time a day's file is written.
-                if (!tempDB.Exists)
+                if (!logFile.Exists)
                 {
-                    System.IO.Directory.CreateDirectory(tempDB.Directory.FullName);
+                    System.IO.Directory.CreateDirectory(logFile.Directory.FullName);
                 }
 
                 try
@@ -142,9 +142,9 @@ namespace RSyncTray
                     }
                     else
                     {
-                        System.IO.StreamWriter File = System.IO.File.CreateText(filePath);
-                        File.WriteLine(log);
-                        File.Close();
+                        System.IO.StreamWriter fileStreamCreate = System.IO.File.CreateText(filePath);
+                        fileStreamCreate.WriteLine(log);
+                        fileStreamCreate.Close();
                     }
                 }
                 catch (Exception)
@@ -1787,7 +1787,7 @@ namespace RSyncTray
             }
         }
 
-        void ShowDialog1(Window window)
+        void ShowCentered(Window window)
         {
             window.WindowStartupLocation = WindowStartupLocation.CenterScreen;
             window.Show();
@@ -1953,25 +1953,25 @@ namespace RSyncTray
             startInfo.Arguments = rsyncFolderListCommand;
             startInfo.FileName = System.AppDomain.CurrentDomain.BaseDirectory + "rsync_l.exe";
 
-            Process test = new Process();
-            test.StartInfo = startInfo;
-            test.Start();
+            Process listingProcess = new Process();
+            listingProcess.StartInfo = startInfo;
+            listingProcess.Start();
             int i = 0;
 
             // Polls every 100 ms and kills the listing after 21 polls, about 2.1 s, whether or not
             // it has finished.
-            while (!test.HasExited)
+            while (!listingProcess.HasExited)
             {
                 i++;
                 System.Threading.Thread.Sleep(100);
                 
                 if (i > 20)
                 {
-                    test.Kill();
+                    listingProcess.Kill();
                     break;
                 }
             }
-            test.Close();
+            listingProcess.Close();
             #endregion
             LogWriter.MakeLogEntry("[ " + DateTime.Now.ToString() + " ] " + "[DummyListingCall Exited] ");
         }
