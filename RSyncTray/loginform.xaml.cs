@@ -490,8 +490,8 @@ namespace RSyncTray
             try
             {
                 RememberMeEnabled = Convert.ToBoolean(Common.GetRememberMeChecked());
-                string longFetchedIP = TryToFetchIP();
-                LogWriter.MakeLogEntry("[Success][ " + DateTime.Now.ToString() + " ] [" + "Final  IP address value: " + longFetchedIP + " ]");
+                string fetchedIP = TryToFetchIP();
+                LogWriter.MakeLogEntry("[Success][ " + DateTime.Now.ToString() + " ] [" + "Final  IP address value: " + fetchedIP + " ]");
                 if (RememberMeEnabled)
                 {
                     UsernameField.Text = Common.GetUsername();
@@ -499,19 +499,19 @@ namespace RSyncTray
                     if (!UsernameField.Text.Equals(string.Empty))
                     {
                         this.PasswordField.Password = Common.GetPassword();
-                        if (!longFetchedIP.Equals("error"))
+                        if (!fetchedIP.Equals("error"))
                         {
-                            Common.WriteipAddress(longFetchedIP);
-                            this.IP = longFetchedIP;
+                            Common.WriteipAddress(fetchedIP);
+                            this.IP = fetchedIP;
                             IpBox.Visibility = Visibility.Collapsed;
                             LoginPopup.Height = 380;
                         }
                         else
                         {
-                            string gg = Common.GetipAddress();
-                            if (gg != null)
+                            string savedIp = Common.GetipAddress();
+                            if (savedIp != null)
                             {
-                                string[] octets = gg.Split('.');
+                                string[] octets = savedIp.Split('.');
                                 if (octets != null)
                                 {
                                     if (octets.Count() == 4)
@@ -538,11 +538,11 @@ namespace RSyncTray
                 }
                 else
                 {
-                    if (!longFetchedIP.Equals("error"))
+                    if (!fetchedIP.Equals("error"))
                     {
                         this.PasswordField.Password = string.Empty;
-                        Common.WriteipAddress(longFetchedIP);
-                        this.IP = longFetchedIP;
+                        Common.WriteipAddress(fetchedIP);
+                        this.IP = fetchedIP;
                         IpBox.Visibility = Visibility.Collapsed;
                         LoginPopup.Height = 380;
                     }
