@@ -1105,7 +1105,7 @@ namespace RSyncTray
                 // only the one this window started.
                 foreach (Process p in Process.GetProcesses())
                 {
-                    if (p.ProcessName.ToString() == "rsync_r")
+                    if (p.ProcessName == "rsync_r")
                     {
                         if (p != null && !(p.HasExited))
                         {

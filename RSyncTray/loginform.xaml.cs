@@ -66,7 +66,7 @@ namespace RSyncTray
                     {
                         if (!TextOctet1.Text.Equals(string.Empty) && !TextOctet2.Text.Equals(string.Empty) && !TextOctet3.Text.Equals(string.Empty) && !TextOctet4.Text.Equals(string.Empty))
                         {
-                            this.IP = TextOctet1.Text.ToString() + "." + TextOctet2.Text.ToString() + "." + TextOctet3.Text.ToString() + "." + TextOctet4.Text.ToString();
+                            this.IP = TextOctet1.Text + "." + TextOctet2.Text + "." + TextOctet3.Text + "." + TextOctet4.Text;
                             if (IsIpV4AddressValid(IP))
                             {
                                 userInfo.ipAddress = IP;
@@ -285,7 +285,7 @@ namespace RSyncTray
                 if (e.Data.Contains("auth failed"))
                 {
                     this.authResult = e.Data;
-                    LogWriter.MakeLogEntry("[ERROR][ " + System.DateTime.Now.ToString() + " ] [" + "Login Failed" + "] [ " + e.Data.ToString() + " ]");
+                    LogWriter.MakeLogEntry("[ERROR][ " + System.DateTime.Now.ToString() + " ] [" + "Login Failed" + "] [ " + e.Data + " ]");
 
                 }
                 if (App.progressWindow != null)

@@ -204,8 +204,7 @@ namespace VelveMex.Advanced_Backup
             {
                 // Reads the whole file at once. On failure the previous text stays visible and
                 // only a log entry is written.
-                string temp = File.ReadAllText(aPath);
-                LogFileContent.Text = temp;
+                LogFileContent.Text = File.ReadAllText(aPath);
 
             }
             catch (Exception ex)
