@@ -200,11 +200,11 @@ namespace VelveMex.Advanced_Backup
                 {
                     bool isFound = false;
                     bool isIBBkp = false;
-                    foreach (BrickLevelExchangeBackupSetListData ss in BrickLevelbkpList)
+                    foreach (BrickLevelExchangeBackupSetListData existingSet in BrickLevelbkpList)
                     {
-                        if (ss.BackupSetname == strBkpName)
+                        if (existingSet.BackupSetname == strBkpName)
                         {
-                            ss.BkpScheduleTime = strSchTime;
+                            existingSet.BkpScheduleTime = strSchTime;
                             isFound = true;
                             List<string> sqlSets;
                             List<string> exchangeSets;
@@ -255,41 +255,41 @@ namespace VelveMex.Advanced_Backup
                     {
                         Dictionary<string, string> keyValuePairs = new Dictionary<string, string>();
                         RSyncTray.XMLINFO.ReadLastSuccessDate("BL", ref keyValuePairs);
-                        BrickLevelExchangeBackupSetListData slist = new BrickLevelExchangeBackupSetListData();
-                        slist.BackupSetname = strBkpName;
+                        BrickLevelExchangeBackupSetListData newSet = new BrickLevelExchangeBackupSetListData();
+                        newSet.BackupSetname = strBkpName;
                         // "_INBKP" names come from Backup Now. The key is rewritten to "IB\<name>"
                         // for both the last-result lookup and the XML entry.
                         if (strBkpName.Contains("_INBKP"))
                         {
                             isIBBkp = true;
-                            strBkpName = "IB\\" + slist.BackupSetname.Replace("_INBKP", string.Empty);
+                            strBkpName = "IB\\" + newSet.BackupSetname.Replace("_INBKP", string.Empty);
                         }
                         string LastSuccessInfo = string.Empty;
-                        slist.ListHeight = 30;
+                        newSet.ListHeight = 30;
                         if (keyValuePairs.TryGetValue(strBkpName, out LastSuccessInfo))
                         {
                             string[] SplitString = LastSuccessInfo.Split('|');
                             if (SplitString[0].Trim() == "1")
                             {
-                                slist.BkpSetIcon = "/Resources/ideVault_ico_right.png";
+                                newSet.BkpSetIcon = "/Resources/ideVault_ico_right.png";
                             }
                             else if (SplitString[0].Trim() == "0")
                             {
-                                slist.BkpSetIcon = "/Resources/ideVault_ico_wrong.png";
+                                newSet.BkpSetIcon = "/Resources/ideVault_ico_wrong.png";
                             }
                             if (!string.IsNullOrEmpty(SplitString[1].Trim()))
                             {
-                                slist.BkpScheduleTimeWithState = SplitString[1].Trim();
-                                slist.ListHeight = 50;
-                                slist.SuccessInfoVisibility = Visibility.Visible;
+                                newSet.BkpScheduleTimeWithState = SplitString[1].Trim();
+                                newSet.ListHeight = 50;
+                                newSet.SuccessInfoVisibility = Visibility.Visible;
                             }
                         }
-                        slist.BkpScheduleTime = strSchTime;
+                        newSet.BkpScheduleTime = strSchTime;
                         // Interactive runs are not shown as rows. Their state shows on the
                         // existing row instead.
                         if (!isIBBkp)
                         {
-                            BrickLevelbkpList.Add(slist);
+                            BrickLevelbkpList.Add(newSet);
                         }
                         List<string> sqlSets;
                         List<string> exchangeSets;
