@@ -71,7 +71,7 @@ namespace VelveMex.Advanced_Backup
             RestoreSQLDBGrid.Visibility = Visibility.Collapsed;
             // A full-server restore puts the stores back on the server they were backed up from.
             RestoreLocationTB.Visibility = Visibility.Collapsed;
-            BrowseResotreExSDB.Visibility = Visibility.Collapsed;
+            BrowseRestoreExSDB.Visibility = Visibility.Collapsed;
             ExSDBRestoreListView.SelectionMode = SelectionMode.Extended;
             Restore.IsEnabled = false;
             if (IsEdit && !string.IsNullOrEmpty(Backupsetname))
@@ -219,7 +219,7 @@ namespace VelveMex.Advanced_Backup
             return dumps[dumpPath];
         }
 
-        private void BrowseResotreExSDB_Click(object sender, RoutedEventArgs e)
+        private void BrowseRestoreExSDB_Click(object sender, RoutedEventArgs e)
         {
             string folder = BrowseFolder("Select the restore location");
             if (folder != null)
