@@ -13,7 +13,7 @@ using CalmeFen.SQLServer;
 namespace VelveMex.Advanced_Backup
 {
     /// <summary>
-    /// Interaction logic for SQLRestoreView.xaml: the restore window of the advanced backups. As
+    /// Interaction logic for SQLRestore.xaml: the restore window of the advanced backups. As
     /// SQLRestore it restores SQL Server dump files (SQLServerClass.ParseSQLDMP / RestoreDB); as
     /// ExServerRestore (its subclass) the same view restores a full-server Exchange backup through
     /// its Exchange list (ExchClass.DoExchangeRestore).
@@ -71,7 +71,7 @@ namespace VelveMex.Advanced_Backup
             RestoreSQLDBGrid.Visibility = Visibility.Collapsed;
             // A full-server restore puts the stores back on the server they were backed up from.
             RestoreLocationTB.Visibility = Visibility.Collapsed;
-            BrowseResotreExSDB.Visibility = Visibility.Collapsed;
+            BrowseRestoreExSDB.Visibility = Visibility.Collapsed;
             ExSDBRestoreListView.SelectionMode = SelectionMode.Extended;
             Restore.IsEnabled = false;
             if (IsEdit && !string.IsNullOrEmpty(Backupsetname))
@@ -219,7 +219,7 @@ namespace VelveMex.Advanced_Backup
             return dumps[dumpPath];
         }
 
-        private void BrowseResotreExSDB_Click(object sender, RoutedEventArgs e)
+        private void BrowseRestoreExSDB_Click(object sender, RoutedEventArgs e)
         {
             string folder = BrowseFolder("Select the restore location");
             if (folder != null)
