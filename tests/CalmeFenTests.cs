@@ -13,7 +13,7 @@ public class CalmeFenTests : InstallFolderTest
     [Fact]
     public void GetLocalPath_ReadsWhatTheTrayWritesBesideTheProgram()
     {
-        // As loginform.xaml.cs writes it: UTF-16, ending in a backslash.
+        // As LoginForm.xaml.cs writes it: UTF-16, ending in a backslash.
         File.WriteAllText(localAppPathFile, "C:\\Users\\Ärni\\AppData\\BriveDorVault\\ärni\\", Encoding.Unicode);
         Assert.Equal("C:\\Users\\Ärni\\AppData\\BriveDorVault\\ärni\\", Util.GetLocalPath());
         File.Delete(localAppPathFile);
