@@ -1258,7 +1258,7 @@ namespace VelveMex.Advanced_Backup
         {
             try
             {
-                string Path555 = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\ExchBrickData.txt";
+                string brickDataFile = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\ExchBrickData.txt";
                 string iniFilePath = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\brivedor.ini";
                 string Version = IniRead("BriveDor", "ExchVersion", iniFilePath);
                 string server = IniRead("BriveDor", "ExchServerName", iniFilePath);
@@ -1276,9 +1276,9 @@ namespace VelveMex.Advanced_Backup
                     {
                         LogWriter.MakeLogEntry("[LoadBrickLevelTreeView][ " + DateTime.Now.ToString() + " ] " + "[Hashtable null so calling LoadExchBrickServer() ] ");
                         System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
-                        AdvBackupInterfaces DPData1InBrickLevel = new AdvBackupInterfaces();
-                        Hashtable m_Exchdata1 = DPData1InBrickLevel.LoadExchBrickServer();
-                        FillExchBrickTreeView(server, m_Exchdata1);
+                        AdvBackupInterfaces advBackup = new AdvBackupInterfaces();
+                        Hashtable brickData = advBackup.LoadExchBrickServer();
+                        FillExchBrickTreeView(server, brickData);
                         System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
                     }
                 }
@@ -1331,44 +1331,44 @@ namespace VelveMex.Advanced_Backup
                 }
                 
                 _model = new TreeModel();
-                Node rtnd8 = new Node(sServerName);
-                rtnd8.Path = sServerName;
-                _model.Nodes.Add(rtnd8);
+                Node serverNode = new Node(sServerName);
+                serverNode.Path = sServerName;
+                _model.Nodes.Add(serverNode);
 
                 if (m_Exchdata.Count > 0)
                 {
-                    String[] getdata6 = m_Exchdata[sServerName].ToString().Split('\b');
-                    for (int i = 0; i < getdata6.Count(); i++)
+                    String[] dbNames = m_Exchdata[sServerName].ToString().Split('\b');
+                    for (int i = 0; i < dbNames.Count(); i++)
                     {
-                        if (getdata6[i] != string.Empty)
+                        if (dbNames[i] != string.Empty)
                         {
-                            var root6 = new Node(getdata6[i]);
-                            root6.Path = "MB_" + root6.Text;
-                            _model.Nodes[0].Nodes.Add(root6);
+                            var dbNode = new Node(dbNames[i]);
+                            dbNode.Path = "MB_" + dbNode.Text;
+                            _model.Nodes[0].Nodes.Add(dbNode);
                             
-                            if ((FolderData != null) && FolderData.Contains(root6.Path))
+                            if ((FolderData != null) && FolderData.Contains(dbNode.Path))
                             {
                                 _model.Nodes[0].Nodes[_model.Nodes[0].Nodes.Count - 1].CheckState = System.Windows.Forms.CheckState.Checked;
                                 ParentCheck(_model.Nodes[0].Nodes[_model.Nodes[0].Nodes.Count - 1]);
                                 ChildChecks(_model.Nodes[0].Nodes[_model.Nodes[0].Nodes.Count - 1]);
                             }
                             
-                            if (m_Exchdata[getdata6[i]] != null)
+                            if (m_Exchdata[dbNames[i]] != null)
                             {
-                                String[] childdat = m_Exchdata[getdata6[i]].ToString().Split('\b');
-                                for (int a = 0; a < childdat.Count(); a++)
+                                String[] mailboxNames = m_Exchdata[dbNames[i]].ToString().Split('\b');
+                                for (int a = 0; a < mailboxNames.Count(); a++)
                                 {
-                                    if (childdat[a] != string.Empty)
+                                    if (mailboxNames[a] != string.Empty)
                                     {
-                                        var node6 = new Node(childdat[a]);
-                                        node6.Path = "US_" + root6.Text + "\\" + node6.Text;
-                                        root6.Nodes.Add(node6);
+                                        var mailboxNode = new Node(mailboxNames[a]);
+                                        mailboxNode.Path = "US_" + dbNode.Text + "\\" + mailboxNode.Text;
+                                        dbNode.Nodes.Add(mailboxNode);
                                         
-                                        if ((FolderData != null) && FolderData.Contains(node6.Path))
+                                        if ((FolderData != null) && FolderData.Contains(mailboxNode.Path))
                                         {
-                                            root6.Nodes[root6.Nodes.Count - 1].CheckState = System.Windows.Forms.CheckState.Checked;
-                                            ParentCheck(root6.Nodes[root6.Nodes.Count - 1]);
-                                            ChildChecks(root6.Nodes[root6.Nodes.Count - 1]);
+                                            dbNode.Nodes[dbNode.Nodes.Count - 1].CheckState = System.Windows.Forms.CheckState.Checked;
+                                            ParentCheck(dbNode.Nodes[dbNode.Nodes.Count - 1]);
+                                            ChildChecks(dbNode.Nodes[dbNode.Nodes.Count - 1]);
                                         }
                                     }
                                 }
@@ -1392,29 +1392,29 @@ namespace VelveMex.Advanced_Backup
             try
             {
                 _model = new TreeModel();
-                Node rtnd8 = new Node(sServerName);
-                rtnd8.Path = sServerName;
-                _model.Nodes.Add(rtnd8);
+                Node serverNode = new Node(sServerName);
+                serverNode.Path = sServerName;
+                _model.Nodes.Add(serverNode);
                 if (m_Exchdata.Count > 0)
                 {
-                    String[] getdata6 = m_Exchdata[sServerName].ToString().Split('#');
-                    for (int i = 0; i < getdata6.Count(); i++)
+                    String[] dbNames = m_Exchdata[sServerName].ToString().Split('#');
+                    for (int i = 0; i < dbNames.Count(); i++)
                     {
-                        if (getdata6[i] != string.Empty)
+                        if (dbNames[i] != string.Empty)
                         {
-                            var root6 = new Node(getdata6[i]);
-                            root6.Path = "MB_" + root6.Text;
-                            _model.Nodes[0].Nodes.Add(root6);
-                            if (m_Exchdata[getdata6[i]] != null)
+                            var dbNode = new Node(dbNames[i]);
+                            dbNode.Path = "MB_" + dbNode.Text;
+                            _model.Nodes[0].Nodes.Add(dbNode);
+                            if (m_Exchdata[dbNames[i]] != null)
                             {
-                                String[] childdat = m_Exchdata[getdata6[i]].ToString().Split('#');
-                                for (int a = 0; a < childdat.Count(); a++)
+                                String[] mailboxNames = m_Exchdata[dbNames[i]].ToString().Split('#');
+                                for (int a = 0; a < mailboxNames.Count(); a++)
                                 {
-                                    if (childdat[a] != string.Empty)
+                                    if (mailboxNames[a] != string.Empty)
                                     {
-                                        var node6 = new Node(childdat[a]);
-                                        node6.Path = "US_" + root6.Text + "\\" + node6.Text;
-                                        root6.Nodes.Add(node6);
+                                        var mailboxNode = new Node(mailboxNames[a]);
+                                        mailboxNode.Path = "US_" + dbNode.Text + "\\" + mailboxNode.Text;
+                                        dbNode.Nodes.Add(mailboxNode);
                                     }
                                 }
                             }
