@@ -781,27 +781,27 @@ namespace VelveMex.Advanced_Backup
                             Dictionary<string, string> exchangelevelbackupdate = new Dictionary<string, string>();
                             XMLINFO.ReadLastSuccessDate("BL", ref bricklevelbackupdate);
                             XMLINFO.ReadLastSuccessDate("EX", ref exchangelevelbackupdate);
-                            bool alliBigbrickSuccess = true;
-                            bool alliBigbricksuccess = true;
+                            bool noneFailed = true;
+                            bool allFailed = true;
                             foreach (string datevalue in bricklevelbackupdate.Values)
                             {
                                 String[] successstatus = datevalue.Split('|');
                                 if (successstatus[0].Trim() == "1")
                                 {
-                                    alliBigbricksuccess = false;
+                                    allFailed = false;
                                 }
                                 else if (successstatus[0].Trim() == "0")
                                 {
-                                    alliBigbrickSuccess = false;
+                                    noneFailed = false;
                                 }
                             }
-                            if (alliBigbrickSuccess)
+                            if (noneFailed)
                             {
                                 App.progressWindow.ESBrickNextBackupTime.Text = "Next scheduled job: " + NextBackupTime;
                                 App.progressWindow.AllBLBackupFailedText.Visibility = Visibility.Hidden;
                                 App.progressWindow.SomeBLBackupFailedText.Visibility = Visibility.Hidden;
                             }
-                            else if (alliBigbricksuccess)
+                            else if (allFailed)
                             {
                                 App.progressWindow.ESBrickNextBackupTime.Text = string.Empty;
                                 App.progressWindow.AllBLBackupFailedText.Visibility = Visibility.Visible;
@@ -820,20 +820,20 @@ namespace VelveMex.Advanced_Backup
                                 String[] successstatus = datevalue.Split('|');
                                 if (successstatus[0].Trim() == "1")
                                 {
-                                    alliBigbricksuccess = false;
+                                    allFailed = false;
                                 }
                                 else if (successstatus[0].Trim() == "0")
                                 {
-                                    alliBigbrickSuccess = false;
+                                    noneFailed = false;
                                 }
                             }
-                            if (alliBigbrickSuccess)
+                            if (noneFailed)
                             {
                                 App.progressWindow.ESNextBackupTime.Text = "Next scheduled job: " + NextBackupTime;
                                 App.progressWindow.AllExBackupFailedText.Visibility = Visibility.Hidden;
                                 App.progressWindow.SomeExBackupFailedText.Visibility = Visibility.Hidden;
                             }
-                            else if (alliBigbricksuccess)
+                            else if (allFailed)
                             {
                                 App.progressWindow.ESNextBackupTime.Text = string.Empty;
                                 App.progressWindow.AllExBackupFailedText.Visibility = Visibility.Visible;
