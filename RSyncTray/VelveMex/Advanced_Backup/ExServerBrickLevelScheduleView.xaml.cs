@@ -84,7 +84,7 @@ namespace VelveMex.Advanced_Backup
         public string CutoffTimeValue = string.Empty;
 
         private bool expandOrCollapseEventFired;
-        public List<string> FinalRestorePathList = new List<string>();
+        public List<string> SelectedBackupPaths = new List<string>();
         public Dictionary<string, bool> FinalRestoreList = new Dictionary<string, bool>();
 
         private bool IsBkpSetEdit;
@@ -410,16 +410,16 @@ namespace VelveMex.Advanced_Backup
         {
             try
             {
-                String inlayLogFile = GetLocalPath() + "\\IBCOMMON\\clusterMailtrace.txt";
-                String outlayLogFile = GetLocalPath() + "\\IBCOMMON\\BrickLevelBackup.txt";
-                if (File.Exists(outlayLogFile))
+                String traceLogFile = GetLocalPath() + "\\IBCOMMON\\clusterMailtrace.txt";
+                String logCopyFile = GetLocalPath() + "\\IBCOMMON\\BrickLevelBackup.txt";
+                if (File.Exists(logCopyFile))
                 {
-                    File.Delete(outlayLogFile);
+                    File.Delete(logCopyFile);
                 }
-                if (File.Exists(inlayLogFile))
+                if (File.Exists(traceLogFile))
                 {
-                    File.Copy(inlayLogFile, outlayLogFile);
-                    System.Diagnostics.Process.Start(outlayLogFile);
+                    File.Copy(traceLogFile, logCopyFile);
+                    System.Diagnostics.Process.Start(logCopyFile);
                 }
                 else
                 {
@@ -546,20 +546,20 @@ namespace VelveMex.Advanced_Backup
         {
             try
             {
-                bool isValidbkpset = false;
+                bool backupSetNameExists = false;
                 try
                 {
                     if (App.esBackupSetView.BrickLevelbkpList.Count() > 0 && App.esBackupSetView.BrickLevelbkpList.Exists(x => x.BackupSetname == "BL_" + BackupsetDB.Text.ToString()))
                     {
                         System.Windows.MessageBox.Show("Backupset name already exists", "BriveDor Vault", MessageBoxButton.OK);
-                        isValidbkpset = true;
+                        backupSetNameExists = true;
                     }
                 }
                 catch (Exception kk)
                 {
                     LogWriter.MakeLogEntry("[Exception - First try][ " + DateTime.Now.ToString() + " ] " + "[Exception - Update_Click]" + " [ " + kk.Message + " ]");
                 }
-                if (!isValidbkpset)
+                if (!backupSetNameExists)
                 {
                     if (!Directory.Exists(PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\ADBKP\\BL"))
                     {
@@ -693,11 +693,11 @@ namespace VelveMex.Advanced_Backup
                         LogWriter.MakeLogEntry("[Vault Service - Status - ServerBackup More][ " + DateTime.Now.ToString() + " ] " + "[service Started - BL backup] ");
                     }
 
-                    FinalRestorePathList.Clear();
+                    SelectedBackupPaths.Clear();
                     FinalRestoreList.Clear();
 
                     bool Isvalid = false;
-                    Isvalid = CreateRestoreFile(BackupSetFilePath);
+                    Isvalid = CreateBackupSetFile(BackupSetFilePath);
                     if ((SchduleValues.Contains("1") && Isvalid) == true)
                     {
                         if (XMLINFO.IsXMLFileExist(ScheduleFilePath) == true)
@@ -882,19 +882,19 @@ namespace VelveMex.Advanced_Backup
 
         #region CreateBackupSetFile
 
-        public bool CreateRestoreFile(String BackupSetFilePath)
+        public bool CreateBackupSetFile(String BackupSetFilePath)
         {
             bool Isvalid = true;
             try
             {
                 foreach (var node in _model.Nodes)
                 {
-                    EnumerateAndFetchRestorePaths(node);
+                    EnumerateAndFetchBackupPaths(node);
                 }
                 String hdnFolder = "Inbox;Outbox;Deleted Items;Sent Items;Calender;Drafts;Contacts;Journals;Tasks;Notes;Folders;";
                 String Paths = string.Empty;
 
-                foreach (string s in FinalRestorePathList)
+                foreach (string s in SelectedBackupPaths)
                 {
                     Paths = Paths + "|" + s;
                 }
@@ -929,7 +929,7 @@ namespace VelveMex.Advanced_Backup
             return Isvalid;
         }
 
-        public void EnumerateAndFetchRestorePaths(Node node)
+        public void EnumerateAndFetchBackupPaths(Node node)
         {
             foreach (Node child in node.Nodes)
             {
@@ -937,17 +937,17 @@ namespace VelveMex.Advanced_Backup
                 {
                     if (child.Path.Split('\\').Count() != 1)
                     {
-                        FinalRestorePathList.Add(child.Path);
+                        SelectedBackupPaths.Add(child.Path);
                     }
                     else
                     {
-                        EnumerateAndFetchRestorePaths(child);
+                        EnumerateAndFetchBackupPaths(child);
                     }
                 }
 
                 if (child.CheckState == System.Windows.Forms.CheckState.Indeterminate && child.Path.Contains("SG_") || child.CheckState == System.Windows.Forms.CheckState.Indeterminate && child.Path.Contains("MB_"))
                 {
-                    EnumerateAndFetchRestorePaths(child);
+                    EnumerateAndFetchBackupPaths(child);
                 }
             }
         }
@@ -1297,13 +1297,13 @@ namespace VelveMex.Advanced_Backup
             try
             {
                 string filename = PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\ADBKP\\BL\\" + BackupsetDB.Text + "_Backupset.xml";
-                string headders = string.Empty;
-                string resdata = string.Empty;
+                string savedPaths = string.Empty;
+                string savedBackupLocation = string.Empty;
                 string[] FolderData = null;
-                XMLINFO.ExBrickBackusetXMLRead(filename, out resdata, out headders);
-                if (!String.IsNullOrEmpty(resdata))
+                XMLINFO.ExBrickBackusetXMLRead(filename, out savedBackupLocation, out savedPaths);
+                if (!String.IsNullOrEmpty(savedBackupLocation))
                 {
-                    BackupLocationTB.Text = resdata;
+                    BackupLocationTB.Text = savedBackupLocation;
                 }
                 else
                 {
@@ -1325,9 +1325,9 @@ namespace VelveMex.Advanced_Backup
                     BackupLocationTB.Text = defaultbkplocation;
                 }
 
-                if (!String.IsNullOrEmpty(headders))
+                if (!String.IsNullOrEmpty(savedPaths))
                 {
-                    FolderData = headders.Split('|');
+                    FolderData = savedPaths.Split('|');
                 }
                 
                 _model = new TreeModel();
@@ -1565,10 +1565,10 @@ namespace VelveMex.Advanced_Backup
                 LogWriter.MakeLogEntry("[Vault Service - Status - ServerBackup More][ " + DateTime.Now.ToString() + " ] " + "[service Started - BL backup] ");
             }
 
-            FinalRestorePathList.Clear();
+            SelectedBackupPaths.Clear();
             FinalRestoreList.Clear();
 
-            if (CreateRestoreFile(BackupSetFilePath) == true)
+            if (CreateBackupSetFile(BackupSetFilePath) == true)
             {
                 XMLINFO.XMLWrite(ScheduleFilePath, SchduleValues, StartTimeValue, CutoffTimeValue);
                 StartTime.IsEnabled = true;
