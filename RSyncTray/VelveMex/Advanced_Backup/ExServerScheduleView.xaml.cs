@@ -48,7 +48,7 @@ namespace VelveMex.Advanced_Backup
          private Aga.Controls.Tree.TreeModel _model = new Aga.Controls.Tree.TreeModel();
          List<ExchangeServerDatabase> dblist = new List<ExchangeServerDatabase>();
          public string strSelectedItem = string.Empty;
-         public List<string> FinalRestorePathList = new List<string>();
+         public List<string> SelectedBackupPaths = new List<string>();
          public Dictionary<string, bool> FinalRestoreList = new Dictionary<string, bool>();
          Hashtable ExServerData;
          public string ESCurrentBackupset = string.Empty;
@@ -197,23 +197,23 @@ namespace VelveMex.Advanced_Backup
          {
              try
              {
-                 string ly2k3data = IniRead("BriveDor", "ExchVersion", GetLocalPath().TrimEnd('\\') + "\\IBCOMMON" + "\\brivedor.ini");
+                 string exchVersion = IniRead("BriveDor", "ExchVersion", GetLocalPath().TrimEnd('\\') + "\\IBCOMMON" + "\\brivedor.ini");
                  // Versions 2003 and 2007 show the storage-group tree, and 2010 and 2013 show the
                  // flat database list. Any other value changes neither view.
-                 if (ly2k3data == "2003" || ly2k3data == "2007")
+                 if (exchVersion == "2003" || exchVersion == "2007")
                  {
                      ExchangeServerDatabaseListView.Visibility = Visibility.Hidden;
                      ExchangeTreeViewGrid.Visibility = Visibility.Visible;
-                     string sDBName = IniRead("BriveDor", "ExchServerName", GetLocalPath().TrimEnd('\\') + "\\IBCOMMON" + "\\brivedor.ini");
-                     FillExchangeBackupTreeView(sDBName, ExServerData);
+                     string sServerName = IniRead("BriveDor", "ExchServerName", GetLocalPath().TrimEnd('\\') + "\\IBCOMMON" + "\\brivedor.ini");
+                     FillExchangeBackupTreeView(sServerName, ExServerData);
                      GetSelectedDBandPathFromXML();
                  }
-                 else if (ly2k3data == "2010" || ly2k3data == "2013")
+                 else if (exchVersion == "2010" || exchVersion == "2013")
                  {
-                     string sDBName = IniRead("BriveDor", "ExchServerName", GetLocalPath().TrimEnd('\\') + "\\IBCOMMON" + "\\brivedor.ini");
+                     string sServerName = IniRead("BriveDor", "ExchServerName", GetLocalPath().TrimEnd('\\') + "\\IBCOMMON" + "\\brivedor.ini");
                      ExchangeServerDatabaseListView.Visibility = Visibility.Visible;
                      ExchangeTreeViewGrid.Visibility = Visibility.Hidden;
-                     FillExchangeBackupListView(sDBName, ExServerData);
+                     FillExchangeBackupListView(sServerName, ExServerData);
                  }
              }
              catch (Exception ex)
@@ -238,7 +238,7 @@ namespace VelveMex.Advanced_Backup
 
                 Aga.Controls.Tree.Node p = new Aga.Controls.Tree.Node(sServerName);
                 // Paths start with "F_" or "D_" and end with a backslash.
-                // EnumerateAndFetchRestorePaths relies on this prefix and on the number of
+                // EnumerateAndFetchBackupPaths relies on this prefix and on the number of
                 // backslash-separated parts.
                 p.Path = "F_" + sServerName + @"\";
                 _model.Nodes.Add(p);
@@ -374,30 +374,30 @@ namespace VelveMex.Advanced_Backup
                 LogWriter.MakeLogEntry("[Exception][ " + DateTime.Now.ToString() + " ] [Exception - FillExchangeBackupListView] [ " + ex.Message + " ]");
             }
         }
-        /* FunctionName: CreateExServerBackupSetXMLFileForBelow2010
+        /* FunctionName: CollectSelectedPathsBelow2010
           * Description : collect the selected exchange servername with databases (if exv is 2000, 2003 or 2007)
           * Input Parameters :-
           * OutPut Parameters: -
           */ 
-        public void CreateExServerBackupSetXMLFileForBelow2010()
+        public void CollectSelectedPathsBelow2010()
         {
             // Paths are collected when the root is checked or partly checked; when it is unchecked
-            // FinalRestorePathList stays as it was.
+            // SelectedBackupPaths stays as it was.
             if (_model.Root.CheckState != CheckState.Unchecked)
             {
                 foreach (Aga.Controls.Tree.Node n in _model.Nodes)
                 {
-                    EnumerateAndFetchRestorePaths(n);
+                    EnumerateAndFetchBackupPaths(n);
                 }
             }
         }
 
-        /* FunctionName: EnumerateAndFetchRestorePaths
+        /* FunctionName: EnumerateAndFetchBackupPaths
          * Description : used to select all databases when selected servername in exchange backup section (2k3 or 2k7).
          * Input Parameters :Node node
          * OutPut Parameters: -
          */ 
-        public void EnumerateAndFetchRestorePaths(Aga.Controls.Tree.Node node)
+        public void EnumerateAndFetchBackupPaths(Aga.Controls.Tree.Node node)
         {
             try
             {
@@ -412,18 +412,18 @@ namespace VelveMex.Advanced_Backup
                         // into instead of being collected; deeper checked nodes are added whole.
                         if (n.Path.Split('\\').Count() != 3)
                         {
-                            this.FinalRestorePathList.Add(n.Path);
+                            this.SelectedBackupPaths.Add(n.Path);
                         }
                         else
                         {
-                            EnumerateAndFetchRestorePaths(n);
+                            EnumerateAndFetchBackupPaths(n);
                         }
                     }
                     // Partly checked nodes are descended into so that only their checked
                     // descendants are collected.
                     if (n.CheckState == CheckState.Indeterminate && (n.Path.Contains("F_") || n.Path.Contains("D_")))
                     {
-                        EnumerateAndFetchRestorePaths(n);
+                        EnumerateAndFetchBackupPaths(n);
                     }
                 }
             }
@@ -443,29 +443,29 @@ namespace VelveMex.Advanced_Backup
             try
             {
                 string selectedDB = string.Empty;
-                string ly2k3data = IniRead("BriveDor", "ExchVersion", GetLocalPath() + "\\IBCOMMON" + "\\brivedor.ini");
-                if (ly2k3data == "2000" || ly2k3data == "2003" || ly2k3data == "2007" )
+                string exchVersion = IniRead("BriveDor", "ExchVersion", GetLocalPath() + "\\IBCOMMON" + "\\brivedor.ini");
+                if (exchVersion == "2000" || exchVersion == "2003" || exchVersion == "2007" )
                 {
-                    CreateExServerBackupSetXMLFileForBelow2010();
+                    CollectSelectedPathsBelow2010();
                     // The result is false when no tree paths were collected, and the XML is then
                     // not written.
-                    if (this.FinalRestorePathList.Count() <= 0)
+                    if (this.SelectedBackupPaths.Count() <= 0)
                     {
                         result = false;
                     }
                     // Each path is added with a leading "|", so two paths give "|a|b". Readers
                     // that split on '|' get an empty first element.
-                    foreach (string str in this.FinalRestorePathList)
+                    foreach (string str in this.SelectedBackupPaths)
                     {
                         selectedDB = selectedDB + "|" + str.ToString();
                         
                     }
                     if (result)
                     {
-                        RSyncTray.XMLINFO.CreateESBackupXML(BackupsetFilePath, BackupLocationTB.Text, selectedDB, ly2k3data);
+                        RSyncTray.XMLINFO.CreateESBackupXML(BackupsetFilePath, BackupLocationTB.Text, selectedDB, exchVersion);
                     }
                 }
-                else if (ly2k3data == "2010" || ly2k3data == "2013")
+                else if (exchVersion == "2010" || exchVersion == "2013")
                 {
                     foreach (string str in SelectedItems)
                     {
@@ -489,9 +489,9 @@ namespace VelveMex.Advanced_Backup
                         // Because every selected item adds a "|", selectedDB is non-empty whenever
                         // this branch runs; "0" is written only if it were empty.
                         if(!string.IsNullOrEmpty(selectedDB))
-                        RSyncTray.XMLINFO.CreateESBackupXML(BackupsetFilePath , BackupLocationTB.Text, selectedDB, ly2k3data);
+                        RSyncTray.XMLINFO.CreateESBackupXML(BackupsetFilePath , BackupLocationTB.Text, selectedDB, exchVersion);
                         else
-                        RSyncTray.XMLINFO.CreateESBackupXML(BackupsetFilePath, BackupLocationTB.Text, "0", ly2k3data); 
+                        RSyncTray.XMLINFO.CreateESBackupXML(BackupsetFilePath, BackupLocationTB.Text, "0", exchVersion); 
                     }
                 }               
             }
@@ -1680,13 +1680,13 @@ namespace VelveMex.Advanced_Backup
                     LogWriter.MakeLogEntry("[Vault Service - Status - ServerBackup More][ " + DateTime.Now.ToString() + " ] [service Started - ExServer backup] ");
                 }
 
-                bool iEsFlagtocontinue1 = false;
+                bool databasesSelected = false;
                 // The backup set XML is written before the schedule check. When no day is selected
                 // it may already have been rewritten even though the schedule is not saved.
-                iEsFlagtocontinue1 = PrepareExchangeBackupList(strBackupset);
+                databasesSelected = PrepareExchangeBackupList(strBackupset);
                 // A schedule is written only when at least one day flag is "1" and the database
                 // selection succeeded.
-                if (scheduleDays.Contains("1") & iEsFlagtocontinue1)
+                if (scheduleDays.Contains("1") & databasesSelected)
                 {
                     if (RSyncTray.XMLINFO.IsXMLFileExist(strScheduleBackUp))
                     {
@@ -2031,8 +2031,8 @@ namespace VelveMex.Advanced_Backup
         private void Thumb_DragDelta(object sender, DragDeltaEventArgs e)
         {
             GridViewColumnHeader header = (e.OriginalSource as Thumb).TemplatedParent as GridViewColumnHeader;
-            var strConte = header.Content.ToString();
-            if (strConte == "Daily Schedule")
+            var headerText = header.Content.ToString();
+            if (headerText == "Daily Schedule")
             {
                 header.Column.Width = 100;
             }
