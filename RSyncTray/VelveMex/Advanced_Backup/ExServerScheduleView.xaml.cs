@@ -613,7 +613,7 @@ namespace VelveMex.Advanced_Backup
                             string HourType = string.Empty;
                             if (_hour == "-1")
                             {
-                                this.CuttonOffTime.Value = DateTime.Now;
+                                this.CutOffTime.Value = DateTime.Now;
                                 return;
                             }
                             int Scheduledhour = Convert.ToInt32(_hour);
@@ -633,21 +633,21 @@ namespace VelveMex.Advanced_Backup
                                     if (!String.IsNullOrEmpty(Scheduledhour.ToString()))
                                     {
                                         DateTime d = Convert.ToDateTime(Scheduledhour + ":" + _minute + ":" + _second);
-                                        CuttonOffTime.Value = d;
-                                        CuttofTimeCheckbox.IsChecked = true;
+                                        CutOffTime.Value = d;
+                                        CutOffTimeCheckbox.IsChecked = true;
                                         
                                     }
                                 }
                                 catch (Exception ex)
                                 {
-                                    CuttonOffTime.Value = DateTime.Now;
-                                    CuttofTimeCheckbox.IsChecked = true;
+                                    CutOffTime.Value = DateTime.Now;
+                                    CutOffTimeCheckbox.IsChecked = true;
                                 }
                             }
                             else
                             {
-                                CuttonOffTime.Value = DateTime.Now;
-                                CuttofTimeCheckbox.IsChecked = true;
+                                CutOffTime.Value = DateTime.Now;
+                                CutOffTimeCheckbox.IsChecked = true;
                             }
                         }
                     }
@@ -744,7 +744,7 @@ namespace VelveMex.Advanced_Backup
             else
             {
                 // A set with no schedule file yet starts both pickers at the current time.
-                CuttonOffTime.Value = DateTime.Now;
+                CutOffTime.Value = DateTime.Now;
                 StartTime.Value = DateTime.Now;
             }
         }
@@ -1253,12 +1253,12 @@ namespace VelveMex.Advanced_Backup
             }
         }
 
-        /* FunctionName: CuttofTimeCheckbox_Click
+        /* FunctionName: CutOffTimeCheckbox_Click
          * Description : Enable or disable the cut-off time
          * Input Parameters :-
          * OutPut Parameters: -
          */
-        private void CuttofTimeCheckbox_Click(object sender, RoutedEventArgs e)
+        private void CutOffTimeCheckbox_Click(object sender, RoutedEventArgs e)
         {
             // bCutOff is recomputed from the checkbox again in Update_Click, so this value matters
             // only between clicks.
@@ -1621,39 +1621,39 @@ namespace VelveMex.Advanced_Backup
                 string TempTime = RSyncTray.XMLINFO.CurrentScheduleDate(scheduleDays);
                 StartTimeValue = TempTime + ":" + _hour + ":" + _minute + ":" + _second;
 
-                bCutOff = CuttofTimeCheckbox.IsChecked.Value;
+                bCutOff = CutOffTimeCheckbox.IsChecked.Value;
                 if (bCutOff)
                 {
                     string cutoffhour = string.Empty;
                     string cutoffminute = string.Empty;
                     string cutoffsecond = string.Empty;
 
-                    if (Math.Floor(CuttonOffTime.InternalValue.TimeOfDay.TotalHours).ToString().Length == 1)
+                    if (Math.Floor(CutOffTime.InternalValue.TimeOfDay.TotalHours).ToString().Length == 1)
                     {
-                        var _temphour = CuttonOffTime.InternalValue.TimeOfDay.TotalHours.ToString().Substring(0, 1);
+                        var _temphour = CutOffTime.InternalValue.TimeOfDay.TotalHours.ToString().Substring(0, 1);
                         cutoffhour = "0" + _temphour;
                     }
                     else
                     {
-                        cutoffhour = CuttonOffTime.InternalValue.TimeOfDay.TotalHours.ToString().Substring(0, 2);
+                        cutoffhour = CutOffTime.InternalValue.TimeOfDay.TotalHours.ToString().Substring(0, 2);
                     }
 
-                    if (CuttonOffTime.InternalValue.Minute.ToString().Length == 1)
+                    if (CutOffTime.InternalValue.Minute.ToString().Length == 1)
                     {
-                        cutoffminute = "0" + CuttonOffTime.InternalValue.Minute.ToString();
+                        cutoffminute = "0" + CutOffTime.InternalValue.Minute.ToString();
                     }
                     else
                     {
-                        cutoffminute = CuttonOffTime.InternalValue.Minute.ToString();
+                        cutoffminute = CutOffTime.InternalValue.Minute.ToString();
                     }
 
-                    if (CuttonOffTime.InternalValue.Second.ToString().Length == 1)
+                    if (CutOffTime.InternalValue.Second.ToString().Length == 1)
                     {
-                        cutoffsecond = "0" + CuttonOffTime.InternalValue.Second.ToString();
+                        cutoffsecond = "0" + CutOffTime.InternalValue.Second.ToString();
                     }
                     else
                     {
-                        cutoffsecond = CuttonOffTime.InternalValue.Second.ToString();
+                        cutoffsecond = CutOffTime.InternalValue.Second.ToString();
                     }
 
                     CutoffTimeValue = cutoffhour + ":" + cutoffminute + ":" + cutoffsecond;
@@ -2003,7 +2003,7 @@ namespace VelveMex.Advanced_Backup
         /// These key handlers store the control's ToString text; Update_Click and RunNow_Click
         /// overwrite both values before saving.
         /// </summary>
-        private void CuttonOffTime_KeyUp(object sender, KeyEventArgs e)
+        private void CutOffTime_KeyUp(object sender, KeyEventArgs e)
         {
             CutoffTimeValue = sender.ToString();    
         }
