@@ -641,7 +641,7 @@ namespace VelveMex.Advanced_Backup
                     DatesToBackup = XMLINFO.CurrentScheduleDate(SchduleValues);
                     // Cutoff time values
                     StartTimeValue = DatesToBackup + ":" + hrs + ":" + min + ":" + sec;
-                    bCutOff = (bool)CutOffTime.IsChecked;
+                    bCutOff = (bool)CutOffTimeCheckbox.IsChecked;
                     if (bCutOff)
                     {
                         string cutHrs = string.Empty;
@@ -1046,19 +1046,19 @@ namespace VelveMex.Advanced_Backup
                                 {
                                     DateTime endtime = Convert.ToDateTime(ihrs + ":" + min + ":" + sec);
                                     CutOffTimeControl.Value = endtime;
-                                    CutOffTime.IsChecked = true;
+                                    CutOffTimeCheckbox.IsChecked = true;
                                 }
                             }
                             catch (Exception ex)
                             {
                                 CutOffTimeControl.Value = DateTime.Now;
-                                CutOffTime.IsChecked = true;
+                                CutOffTimeCheckbox.IsChecked = true;
                             }
                         }
                         else
                         {
                             CutOffTimeControl.Value = DateTime.Now;
-                            CutOffTime.IsChecked = true;
+                            CutOffTimeCheckbox.IsChecked = true;
                         }
                     }
                 }
