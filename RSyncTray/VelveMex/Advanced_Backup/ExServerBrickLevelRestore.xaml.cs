@@ -36,7 +36,7 @@ namespace VelveMex.Advanced_Backup
         private string ExBLBackupSetName = string.Empty;
         private string ExBLBackupSetNameLog = string.Empty;
         private string ESBLActualPath = string.Empty;
-        string ESBLRestorePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\BriveDorVault\\" + RSyncTray.App.user.username.Trim() + "\\Adv Log";
+        string ESBLRestoreLogFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\BriveDorVault\\" + RSyncTray.App.user.username.Trim() + "\\Adv Log";
         public List<string> FinalRestorePathList = new List<string>();
         string strPstName = string.Empty;
 
@@ -198,16 +198,16 @@ namespace VelveMex.Advanced_Backup
            
         }
 
-        private void LaunchRestoreThread(string pstFilePath, string mailboxPath)
+        private void RestorePstToMailbox(string pstFilePath, string mailboxPath)
         {
 
             try
             {
-                string BackupFailureFile = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\BriveDorVault\\" + RSyncTray.App.user.username.Trim() + "\\IBCOMMON\\Restorefailure.txt";
+                string RestoreFailureFile = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\BriveDorVault\\" + RSyncTray.App.user.username.Trim() + "\\IBCOMMON\\Restorefailure.txt";
                 try
                 {
-                    if (File.Exists(BackupFailureFile))
-                        File.Delete(BackupFailureFile);
+                    if (File.Exists(RestoreFailureFile))
+                        File.Delete(RestoreFailureFile);
                 }
                 catch (Exception exbackfailed)
                 {
@@ -258,7 +258,7 @@ namespace VelveMex.Advanced_Backup
                         }
                     } while (!strReturnValue.Contains("completed"));
                     
-                    if (File.Exists(BackupFailureFile))
+                    if (File.Exists(RestoreFailureFile))
                         strReturnValue = "completed error";
 
                     Application.Current.Dispatcher.Invoke(new Action(delegate
@@ -383,7 +383,7 @@ namespace VelveMex.Advanced_Backup
                         LocalRestoreLocation = strTempRestorePath;
                         this.FinalRestorePathList.Add(sel_Node.Path);
                         ESBLActualPath = sel_Node.Path;
-                        Thread NewOperationThread = new Thread(LaunchRestoreThread1);
+                        Thread NewOperationThread = new Thread(DownloadAndRestore);
                         NewOperationThread.IsBackground = true;
                         NewOperationThread.Start();
                     }
@@ -447,7 +447,7 @@ namespace VelveMex.Advanced_Backup
                         LocalRestoreLocation = strTempRestorePath;
                         this.FinalRestorePathList.Add(strSelectedMailPath);
                         ESBLActualPath = sel_Node.Path;
-                        Thread NewOperationThread = new Thread(LaunchRestoreThread1);
+                        Thread NewOperationThread = new Thread(DownloadAndRestore);
                         NewOperationThread.IsBackground = true;
                         NewOperationThread.Start();
                     }
@@ -645,7 +645,7 @@ namespace VelveMex.Advanced_Backup
             {
                 LogWriter.MakeLogEntry("[Success][ " + System.DateTime.Now.ToString() + " ] [Fetched Restore Items. Launching Restore.] ");
                 this.LocalRestoreLocation = RestorePath.Text;
-                Thread NewOperationThread = new Thread(LaunchRestoreThread1);
+                Thread NewOperationThread = new Thread(DownloadAndRestore);
                 NewOperationThread.IsBackground = true;
                 NewOperationThread.Start();
             }
@@ -655,7 +655,7 @@ namespace VelveMex.Advanced_Backup
             }
         }
 
-        private void LaunchRestoreThread1()
+        private void DownloadAndRestore()
         {
             Application.Current.Dispatcher.Invoke(new Action(delegate
             {
@@ -729,9 +729,9 @@ namespace VelveMex.Advanced_Backup
                             WaitForRestore.Visibility = System.Windows.Visibility.Visible;
                         }
                     }));
-                    foreach (KeyValuePair<string, string> psnFile in pstFilesMap)
+                    foreach (KeyValuePair<string, string> pstFile in pstFilesMap)
                     {
-                        LaunchRestoreThread(psnFile.Key, psnFile.Value);
+                        RestorePstToMailbox(pstFile.Key, pstFile.Value);
                     }
 
                     Application.Current.Dispatcher.Invoke(new Action(delegate
@@ -1011,10 +1011,10 @@ namespace VelveMex.Advanced_Backup
 
         private void WriteESBLRestoreLog(string log, string backupSetName)
         {
-            if (!string.IsNullOrEmpty(ESBLRestorePath))
+            if (!string.IsNullOrEmpty(ESBLRestoreLogFolder))
             {
                 string logFileName = string.Empty;
-                logFileName = ESBLRestorePath + "\\" + "Restore " + backupSetName + " " + System.DateTime.Now.ToString("M-d-yyyy", System.Globalization.CultureInfo.InvariantCulture) + ".txt";
+                logFileName = ESBLRestoreLogFolder + "\\" + "Restore " + backupSetName + " " + System.DateTime.Now.ToString("M-d-yyyy", System.Globalization.CultureInfo.InvariantCulture) + ".txt";
                 System.IO.FileInfo fileStatus = new FileInfo(logFileName);
                 if (!fileStatus.Exists)
                 {
