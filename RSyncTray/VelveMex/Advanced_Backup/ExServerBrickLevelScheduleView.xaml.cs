@@ -101,7 +101,7 @@ namespace VelveMex.Advanced_Backup
         {
             InitializeComponent();
             XMLINFO.HashTableClone(m_ExchDBdata, ref m_Exchdata);
-            DispalySchduleData();
+            DisplayScheduleData();
             BLCurrentBkpSet = CurrentbkpSetname;
             IsBkpSetEdit = isEdit;
             BLCurrentBkpSetTime = CurrentBkpSetTime;
@@ -954,7 +954,7 @@ namespace VelveMex.Advanced_Backup
 
         #endregion CreateBackupSetFile
 
-        public void GetSchduleDaysFromXML()
+        public void GetScheduleDaysFromXML()
         {
             string NextBackupTimeStart = string.Empty;
             List<string> SchduleValues;
@@ -1159,7 +1159,7 @@ namespace VelveMex.Advanced_Backup
             }
         }
 
-        public void DispalySchduleData()
+        public void DisplayScheduleData()
         {
             List<ExchangeServerDatabase> ManageSchduleView = new List<ExchangeServerDatabase>();
 
@@ -1199,7 +1199,7 @@ namespace VelveMex.Advanced_Backup
             try
             {
                 this._model = new TreeModel();
-                GetSchduleDaysFromXML();
+                GetScheduleDaysFromXML();
                 LoadBrickLevelTreeView();
             }
             catch (Exception ex)

@@ -62,7 +62,7 @@ namespace VelveMex.Advanced_Backup
          public ExServerScheduleView(Hashtable Excdata, bool isEdit = false , string CurrentbkpSetname = "",string CurrentbkpsetTime = "")
          {
              InitializeComponent();
-             DispalySchduleData();
+             DisplayScheduleData();
              IsBkpSetEdit = isEdit;
              // The handler is registered with handledEventsToo set to true, so it also runs for
              // drag events the header thumbs have already handled. Column resizing in the schedule
@@ -532,12 +532,12 @@ namespace VelveMex.Advanced_Backup
             }
         }
 
-        /* FunctionName: GetSchduleDaysFromXML
+        /* FunctionName: GetScheduleDaysFromXML
          * Description : Get exchange server schedule days from XML
          * Input Parameters :-
          * OutPut Parameters: -
          */ 
-        public void GetSchduleDaysFromXML()
+        public void GetScheduleDaysFromXML()
         {          
             if (File.Exists(PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\ADBKP\\ES" + @"\" + BackupsetDB.Text + @"_Schedule.xml"))
             {
@@ -806,12 +806,12 @@ namespace VelveMex.Advanced_Backup
             }
         }
 
-        /* FunctionName: DispalySchduleData
+        /* FunctionName: DisplayScheduleData
           * Description : Binding the days in listbox
           * Input Parameters :-
           * OutPut Parameters: -
           */ 
-        public void DispalySchduleData()
+        public void DisplayScheduleData()
         {
             List<ExchangeServerDatabase> lst = new List<ExchangeServerDatabase>();
             ExchangeServerDatabase objES = new ExchangeServerDatabase();
@@ -1573,7 +1573,7 @@ namespace VelveMex.Advanced_Backup
                     
 
                 // The seven flags are in Monday-to-Sunday order, the same order
-                // GetSchduleDaysFromXML reads back.
+                // GetScheduleDaysFromXML reads back.
                 List<string> scheduleDays = new List<string>();
                 scheduleDays.Add(nMonday.ToString());
                 scheduleDays.Add(nTuesday.ToString());
@@ -1617,7 +1617,7 @@ namespace VelveMex.Advanced_Backup
                     _second = StartTime.InternalValue.Second.ToString();
                 }
                 // The start value is the prefix from CurrentScheduleDate plus ":HH:mm:ss".
-                // GetSchduleDaysFromXML expects six ':'-separated parts in total.
+                // GetScheduleDaysFromXML expects six ':'-separated parts in total.
                 string TempTime = RSyncTray.XMLINFO.CurrentScheduleDate(scheduleDays);
                 StartTimeValue = TempTime + ":" + _hour + ":" + _minute + ":" + _second;
 
@@ -1990,7 +1990,7 @@ namespace VelveMex.Advanced_Backup
                 // tree the constructor built stays. This runs on Loaded rather than in the
                 // constructor because the weekday checkboxes exist only once the list's visual
                 // tree is built.
-                GetSchduleDaysFromXML();
+                GetScheduleDaysFromXML();
                 
             }
             catch (Exception ex)
