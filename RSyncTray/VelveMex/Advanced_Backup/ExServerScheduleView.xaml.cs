@@ -98,9 +98,9 @@ namespace VelveMex.Advanced_Backup
             // 39-59.
             if (BackupLocation.Text.Length > 42)
              {
-                 string backupdatabasename = BackupLocation.Text.Trim();
-                 string realbackupdatabasename = backupdatabasename.Substring(0, 20) + "..." + backupdatabasename.Substring(backupdatabasename.Length - 21, 21);
-                 BackupLocation.Text = realbackupdatabasename.Trim();
+                 string fullPath = BackupLocation.Text.Trim();
+                 string shortPath = fullPath.Substring(0, 20) + "..." + fullPath.Substring(fullPath.Length - 21, 21);
+                 BackupLocation.Text = shortPath.Trim();
              }
 
              // The incoming table is cloned before the databases are loaded, so the fill methods
@@ -122,9 +122,9 @@ namespace VelveMex.Advanced_Backup
                 BackupLocation.ToolTip = BackupLocation.Text.Trim();
                 if (BackupLocation.Text.Length > 42)
                 {
-                    string backupdatabasename = BackupLocation.Text.Trim();
-                    string realbackupdatabasename = backupdatabasename.Substring(0, 20) + "..." + backupdatabasename.Substring(backupdatabasename.Length - 21, 21);
-                    BackupLocation.Text = realbackupdatabasename.Trim();
+                    string fullPath = BackupLocation.Text.Trim();
+                    string shortPath = fullPath.Substring(0, 20) + "..." + fullPath.Substring(fullPath.Length - 21, 21);
+                    BackupLocation.Text = shortPath.Trim();
                 }
             }
         }
