@@ -741,24 +741,24 @@ namespace VelveMex.Advanced_Backup
                             {
                                 TempSelectedDays = TempSelectedDays + ",SUN";
                             }
-                            int isInt = 0;
-                            bool result = Int32.TryParse(hrs, out isInt);
+                            int hour = 0;
+                            bool result = Int32.TryParse(hrs, out hour);
 
-                            string strhrs = String.Empty;
+                            string amPm = String.Empty;
                             if (result)
                             {
-                                if (isInt > 11)
+                                if (hour > 11)
                                 {
-                                    if (isInt != 12)
+                                    if (hour != 12)
                                     {
-                                        isInt = isInt - 12;
-                                        hrs = isInt.ToString();
+                                        hour = hour - 12;
+                                        hrs = hour.ToString();
                                     }
-                                    strhrs = "PM";
+                                    amPm = "PM";
                                 }
                                 else
                                 {
-                                    strhrs = "AM";
+                                    amPm = "AM";
                                 }
                             }
                             string strtemp = TempSelectedDays.TrimStart(',');
@@ -771,7 +771,7 @@ namespace VelveMex.Advanced_Backup
                                 App.BLBksetname = "BL_" + BackupsetDB.Text.ToString();
                                 XMLINFO.AddToAdvBackupStatusXML("BL", App.BLBksetname);
                             }
-                            App.BLSchTime = hrs + ":" + min + ":" + sec + " " + strhrs + "  " + strtemp;
+                            App.BLSchTime = hrs + ":" + min + ":" + sec + " " + amPm + "  " + strtemp;
                         }
                         PreferencesView.SendAdvancedBackupStartEventToService();
                         NextBackupTime = XMLINFO.GetBrickNextBackupTime();
@@ -977,23 +977,23 @@ namespace VelveMex.Advanced_Backup
                         String sec = SchdtimeValues[5];
 
                         int ihrs = Convert.ToInt32(hrs);
-                        string strhrs = string.Empty;
+                        string amPm = string.Empty;
 
                         if (ihrs > 12)
                         {
                             hrs = (ihrs - 12).ToString();
-                            strhrs = "PM";
+                            amPm = "PM";
                         }
                         else if (ihrs == 12)
                         {
-                            strhrs = "PM";
+                            amPm = "PM";
                         }
                         else
                         {
-                            strhrs = "AM";
+                            amPm = "AM";
                         }
 
-                        NextBackupTime.Text = "Your next scheduled job will start on : " + hrs + ":" + min + ":" + sec + " " + strhrs;
+                        NextBackupTime.Text = "Your next scheduled job will start on : " + hrs + ":" + min + ":" + sec + " " + amPm;
                         if (!String.IsNullOrEmpty(ihrs + ":" + min + ":" + sec))
                         {
                             try
@@ -1031,7 +1031,7 @@ namespace VelveMex.Advanced_Backup
                         }
 
                         int ihrs = Convert.ToInt32(hrs);
-                        string strhrs = string.Empty;
+                        string amPm = string.Empty;
 
                         if (ihrs > 12)
                         {
