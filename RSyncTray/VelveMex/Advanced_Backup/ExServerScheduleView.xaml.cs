@@ -48,7 +48,7 @@ namespace VelveMex.Advanced_Backup
          private Aga.Controls.Tree.TreeModel _model = new Aga.Controls.Tree.TreeModel();
          List<ExchangeServerDatabase> dblist = new List<ExchangeServerDatabase>();
          public string strSelectedItem = string.Empty;
-         public List<string> FinalRestorePathList = new List<string>();
+         public List<string> SelectedBackupPaths = new List<string>();
          public Dictionary<string, bool> FinalRestoreList = new Dictionary<string, bool>();
          Hashtable ExServerData;
          public string ESCurrentBackupset = string.Empty;
@@ -62,7 +62,7 @@ namespace VelveMex.Advanced_Backup
          public ExServerScheduleView(Hashtable Excdata, bool isEdit = false , string CurrentbkpSetname = "",string CurrentbkpsetTime = "")
          {
              InitializeComponent();
-             DispalySchduleData();
+             DisplayScheduleData();
              IsBkpSetEdit = isEdit;
              // The handler is registered with handledEventsToo set to true, so it also runs for
              // drag events the header thumbs have already handled. Column resizing in the schedule
@@ -98,9 +98,9 @@ namespace VelveMex.Advanced_Backup
             // 39-59.
             if (BackupLocation.Text.Length > 42)
              {
-                 string backupdatabasename = BackupLocation.Text.Trim();
-                 string realbackupdatabasename = backupdatabasename.Substring(0, 20) + "..." + backupdatabasename.Substring(backupdatabasename.Length - 21, 21);
-                 BackupLocation.Text = realbackupdatabasename.Trim();
+                 string fullPath = BackupLocation.Text.Trim();
+                 string shortPath = fullPath.Substring(0, 20) + "..." + fullPath.Substring(fullPath.Length - 21, 21);
+                 BackupLocation.Text = shortPath.Trim();
              }
 
              // The incoming table is cloned before the databases are loaded, so the fill methods
@@ -122,9 +122,9 @@ namespace VelveMex.Advanced_Backup
                 BackupLocation.ToolTip = BackupLocation.Text.Trim();
                 if (BackupLocation.Text.Length > 42)
                 {
-                    string backupdatabasename = BackupLocation.Text.Trim();
-                    string realbackupdatabasename = backupdatabasename.Substring(0, 20) + "..." + backupdatabasename.Substring(backupdatabasename.Length - 21, 21);
-                    BackupLocation.Text = realbackupdatabasename.Trim();
+                    string fullPath = BackupLocation.Text.Trim();
+                    string shortPath = fullPath.Substring(0, 20) + "..." + fullPath.Substring(fullPath.Length - 21, 21);
+                    BackupLocation.Text = shortPath.Trim();
                 }
             }
         }
@@ -197,23 +197,23 @@ namespace VelveMex.Advanced_Backup
          {
              try
              {
-                 string ly2k3data = IniRead("BriveDor", "ExchVersion", GetLocalPath().TrimEnd('\\') + "\\IBCOMMON" + "\\brivedor.ini");
+                 string exchVersion = IniRead("BriveDor", "ExchVersion", GetLocalPath().TrimEnd('\\') + "\\IBCOMMON" + "\\brivedor.ini");
                  // Versions 2003 and 2007 show the storage-group tree, and 2010 and 2013 show the
                  // flat database list. Any other value changes neither view.
-                 if (ly2k3data == "2003" || ly2k3data == "2007")
+                 if (exchVersion == "2003" || exchVersion == "2007")
                  {
                      ExchangeServerDatabaseListView.Visibility = Visibility.Hidden;
                      ExchangeTreeViewGrid.Visibility = Visibility.Visible;
-                     string sDBName = IniRead("BriveDor", "ExchServerName", GetLocalPath().TrimEnd('\\') + "\\IBCOMMON" + "\\brivedor.ini");
-                     FillExchangeBackupTreeView(sDBName, ExServerData);
+                     string sServerName = IniRead("BriveDor", "ExchServerName", GetLocalPath().TrimEnd('\\') + "\\IBCOMMON" + "\\brivedor.ini");
+                     FillExchangeBackupTreeView(sServerName, ExServerData);
                      GetSelectedDBandPathFromXML();
                  }
-                 else if (ly2k3data == "2010" || ly2k3data == "2013")
+                 else if (exchVersion == "2010" || exchVersion == "2013")
                  {
-                     string sDBName = IniRead("BriveDor", "ExchServerName", GetLocalPath().TrimEnd('\\') + "\\IBCOMMON" + "\\brivedor.ini");
+                     string sServerName = IniRead("BriveDor", "ExchServerName", GetLocalPath().TrimEnd('\\') + "\\IBCOMMON" + "\\brivedor.ini");
                      ExchangeServerDatabaseListView.Visibility = Visibility.Visible;
                      ExchangeTreeViewGrid.Visibility = Visibility.Hidden;
-                     FillExchangeBackupListView(sDBName, ExServerData);
+                     FillExchangeBackupListView(sServerName, ExServerData);
                  }
              }
              catch (Exception ex)
@@ -238,7 +238,7 @@ namespace VelveMex.Advanced_Backup
 
                 Aga.Controls.Tree.Node p = new Aga.Controls.Tree.Node(sServerName);
                 // Paths start with "F_" or "D_" and end with a backslash.
-                // EnumerateAndFetchRestorePaths relies on this prefix and on the number of
+                // EnumerateAndFetchBackupPaths relies on this prefix and on the number of
                 // backslash-separated parts.
                 p.Path = "F_" + sServerName + @"\";
                 _model.Nodes.Add(p);
@@ -374,30 +374,30 @@ namespace VelveMex.Advanced_Backup
                 LogWriter.MakeLogEntry("[Exception][ " + DateTime.Now.ToString() + " ] [Exception - FillExchangeBackupListView] [ " + ex.Message + " ]");
             }
         }
-        /* FunctionName: CreateExServerBackupSetXMLFileForBelow2010
+        /* FunctionName: CollectSelectedPathsBelow2010
           * Description : collect the selected exchange servername with databases (if exv is 2000, 2003 or 2007)
           * Input Parameters :-
           * OutPut Parameters: -
           */ 
-        public void CreateExServerBackupSetXMLFileForBelow2010()
+        public void CollectSelectedPathsBelow2010()
         {
             // Paths are collected when the root is checked or partly checked; when it is unchecked
-            // FinalRestorePathList stays as it was.
+            // SelectedBackupPaths stays as it was.
             if (_model.Root.CheckState != CheckState.Unchecked)
             {
                 foreach (Aga.Controls.Tree.Node n in _model.Nodes)
                 {
-                    EnumerateAndFetchRestorePaths(n);
+                    EnumerateAndFetchBackupPaths(n);
                 }
             }
         }
 
-        /* FunctionName: EnumerateAndFetchRestorePaths
+        /* FunctionName: EnumerateAndFetchBackupPaths
          * Description : used to select all databases when selected servername in exchange backup section (2k3 or 2k7).
          * Input Parameters :Node node
          * OutPut Parameters: -
          */ 
-        public void EnumerateAndFetchRestorePaths(Aga.Controls.Tree.Node node)
+        public void EnumerateAndFetchBackupPaths(Aga.Controls.Tree.Node node)
         {
             try
             {
@@ -412,18 +412,18 @@ namespace VelveMex.Advanced_Backup
                         // into instead of being collected; deeper checked nodes are added whole.
                         if (n.Path.Split('\\').Count() != 3)
                         {
-                            this.FinalRestorePathList.Add(n.Path);
+                            this.SelectedBackupPaths.Add(n.Path);
                         }
                         else
                         {
-                            EnumerateAndFetchRestorePaths(n);
+                            EnumerateAndFetchBackupPaths(n);
                         }
                     }
                     // Partly checked nodes are descended into so that only their checked
                     // descendants are collected.
                     if (n.CheckState == CheckState.Indeterminate && (n.Path.Contains("F_") || n.Path.Contains("D_")))
                     {
-                        EnumerateAndFetchRestorePaths(n);
+                        EnumerateAndFetchBackupPaths(n);
                     }
                 }
             }
@@ -443,29 +443,29 @@ namespace VelveMex.Advanced_Backup
             try
             {
                 string selectedDB = string.Empty;
-                string ly2k3data = IniRead("BriveDor", "ExchVersion", GetLocalPath() + "\\IBCOMMON" + "\\brivedor.ini");
-                if (ly2k3data == "2000" || ly2k3data == "2003" || ly2k3data == "2007" )
+                string exchVersion = IniRead("BriveDor", "ExchVersion", GetLocalPath() + "\\IBCOMMON" + "\\brivedor.ini");
+                if (exchVersion == "2000" || exchVersion == "2003" || exchVersion == "2007" )
                 {
-                    CreateExServerBackupSetXMLFileForBelow2010();
+                    CollectSelectedPathsBelow2010();
                     // The result is false when no tree paths were collected, and the XML is then
                     // not written.
-                    if (this.FinalRestorePathList.Count() <= 0)
+                    if (this.SelectedBackupPaths.Count() <= 0)
                     {
                         result = false;
                     }
                     // Each path is added with a leading "|", so two paths give "|a|b". Readers
                     // that split on '|' get an empty first element.
-                    foreach (string str in this.FinalRestorePathList)
+                    foreach (string str in this.SelectedBackupPaths)
                     {
                         selectedDB = selectedDB + "|" + str.ToString();
                         
                     }
                     if (result)
                     {
-                        RSyncTray.XMLINFO.CreateESBackupXML(BackupsetFilePath, BackupLocationTB.Text, selectedDB, ly2k3data);
+                        RSyncTray.XMLINFO.CreateESBackupXML(BackupsetFilePath, BackupLocationTB.Text, selectedDB, exchVersion);
                     }
                 }
-                else if (ly2k3data == "2010" || ly2k3data == "2013")
+                else if (exchVersion == "2010" || exchVersion == "2013")
                 {
                     foreach (string str in SelectedItems)
                     {
@@ -489,9 +489,9 @@ namespace VelveMex.Advanced_Backup
                         // Because every selected item adds a "|", selectedDB is non-empty whenever
                         // this branch runs; "0" is written only if it were empty.
                         if(!string.IsNullOrEmpty(selectedDB))
-                        RSyncTray.XMLINFO.CreateESBackupXML(BackupsetFilePath , BackupLocationTB.Text, selectedDB, ly2k3data);
+                        RSyncTray.XMLINFO.CreateESBackupXML(BackupsetFilePath , BackupLocationTB.Text, selectedDB, exchVersion);
                         else
-                        RSyncTray.XMLINFO.CreateESBackupXML(BackupsetFilePath, BackupLocationTB.Text, "0", ly2k3data); 
+                        RSyncTray.XMLINFO.CreateESBackupXML(BackupsetFilePath, BackupLocationTB.Text, "0", exchVersion); 
                     }
                 }               
             }
@@ -532,12 +532,12 @@ namespace VelveMex.Advanced_Backup
             }
         }
 
-        /* FunctionName: GetSchduleDaysFromXML
+        /* FunctionName: GetScheduleDaysFromXML
          * Description : Get exchange server schedule days from XML
          * Input Parameters :-
          * OutPut Parameters: -
          */ 
-        public void GetSchduleDaysFromXML()
+        public void GetScheduleDaysFromXML()
         {          
             if (File.Exists(PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\ADBKP\\ES" + @"\" + BackupsetDB.Text + @"_Schedule.xml"))
             {
@@ -613,7 +613,7 @@ namespace VelveMex.Advanced_Backup
                             string HourType = string.Empty;
                             if (_hour == "-1")
                             {
-                                this.CuttonOffTime.Value = DateTime.Now;
+                                this.CutOffTime.Value = DateTime.Now;
                                 return;
                             }
                             int Scheduledhour = Convert.ToInt32(_hour);
@@ -633,21 +633,21 @@ namespace VelveMex.Advanced_Backup
                                     if (!String.IsNullOrEmpty(Scheduledhour.ToString()))
                                     {
                                         DateTime d = Convert.ToDateTime(Scheduledhour + ":" + _minute + ":" + _second);
-                                        CuttonOffTime.Value = d;
-                                        CuttofTimeCheckbox.IsChecked = true;
+                                        CutOffTime.Value = d;
+                                        CutOffTimeCheckbox.IsChecked = true;
                                         
                                     }
                                 }
                                 catch (Exception ex)
                                 {
-                                    CuttonOffTime.Value = DateTime.Now;
-                                    CuttofTimeCheckbox.IsChecked = true;
+                                    CutOffTime.Value = DateTime.Now;
+                                    CutOffTimeCheckbox.IsChecked = true;
                                 }
                             }
                             else
                             {
-                                CuttonOffTime.Value = DateTime.Now;
-                                CuttofTimeCheckbox.IsChecked = true;
+                                CutOffTime.Value = DateTime.Now;
+                                CutOffTimeCheckbox.IsChecked = true;
                             }
                         }
                     }
@@ -744,7 +744,7 @@ namespace VelveMex.Advanced_Backup
             else
             {
                 // A set with no schedule file yet starts both pickers at the current time.
-                CuttonOffTime.Value = DateTime.Now;
+                CutOffTime.Value = DateTime.Now;
                 StartTime.Value = DateTime.Now;
             }
         }
@@ -806,12 +806,12 @@ namespace VelveMex.Advanced_Backup
             }
         }
 
-        /* FunctionName: DispalySchduleData
+        /* FunctionName: DisplayScheduleData
           * Description : Binding the days in listbox
           * Input Parameters :-
           * OutPut Parameters: -
           */ 
-        public void DispalySchduleData()
+        public void DisplayScheduleData()
         {
             List<ExchangeServerDatabase> lst = new List<ExchangeServerDatabase>();
             ExchangeServerDatabase objES = new ExchangeServerDatabase();
@@ -1253,12 +1253,12 @@ namespace VelveMex.Advanced_Backup
             }
         }
 
-        /* FunctionName: CuttofTimeCheckbox_Click
+        /* FunctionName: CutOffTimeCheckbox_Click
          * Description : Enable or disable the cut-off time
          * Input Parameters :-
          * OutPut Parameters: -
          */
-        private void CuttofTimeCheckbox_Click(object sender, RoutedEventArgs e)
+        private void CutOffTimeCheckbox_Click(object sender, RoutedEventArgs e)
         {
             // bCutOff is recomputed from the checkbox again in Update_Click, so this value matters
             // only between clicks.
@@ -1573,7 +1573,7 @@ namespace VelveMex.Advanced_Backup
                     
 
                 // The seven flags are in Monday-to-Sunday order, the same order
-                // GetSchduleDaysFromXML reads back.
+                // GetScheduleDaysFromXML reads back.
                 List<string> scheduleDays = new List<string>();
                 scheduleDays.Add(nMonday.ToString());
                 scheduleDays.Add(nTuesday.ToString());
@@ -1617,43 +1617,43 @@ namespace VelveMex.Advanced_Backup
                     _second = StartTime.InternalValue.Second.ToString();
                 }
                 // The start value is the prefix from CurrentScheduleDate plus ":HH:mm:ss".
-                // GetSchduleDaysFromXML expects six ':'-separated parts in total.
+                // GetScheduleDaysFromXML expects six ':'-separated parts in total.
                 string TempTime = RSyncTray.XMLINFO.CurrentScheduleDate(scheduleDays);
                 StartTimeValue = TempTime + ":" + _hour + ":" + _minute + ":" + _second;
 
-                bCutOff = CuttofTimeCheckbox.IsChecked.Value;
+                bCutOff = CutOffTimeCheckbox.IsChecked.Value;
                 if (bCutOff)
                 {
                     string cutoffhour = string.Empty;
                     string cutoffminute = string.Empty;
                     string cutoffsecond = string.Empty;
 
-                    if (Math.Floor(CuttonOffTime.InternalValue.TimeOfDay.TotalHours).ToString().Length == 1)
+                    if (Math.Floor(CutOffTime.InternalValue.TimeOfDay.TotalHours).ToString().Length == 1)
                     {
-                        var _temphour = CuttonOffTime.InternalValue.TimeOfDay.TotalHours.ToString().Substring(0, 1);
+                        var _temphour = CutOffTime.InternalValue.TimeOfDay.TotalHours.ToString().Substring(0, 1);
                         cutoffhour = "0" + _temphour;
                     }
                     else
                     {
-                        cutoffhour = CuttonOffTime.InternalValue.TimeOfDay.TotalHours.ToString().Substring(0, 2);
+                        cutoffhour = CutOffTime.InternalValue.TimeOfDay.TotalHours.ToString().Substring(0, 2);
                     }
 
-                    if (CuttonOffTime.InternalValue.Minute.ToString().Length == 1)
+                    if (CutOffTime.InternalValue.Minute.ToString().Length == 1)
                     {
-                        cutoffminute = "0" + CuttonOffTime.InternalValue.Minute.ToString();
+                        cutoffminute = "0" + CutOffTime.InternalValue.Minute.ToString();
                     }
                     else
                     {
-                        cutoffminute = CuttonOffTime.InternalValue.Minute.ToString();
+                        cutoffminute = CutOffTime.InternalValue.Minute.ToString();
                     }
 
-                    if (CuttonOffTime.InternalValue.Second.ToString().Length == 1)
+                    if (CutOffTime.InternalValue.Second.ToString().Length == 1)
                     {
-                        cutoffsecond = "0" + CuttonOffTime.InternalValue.Second.ToString();
+                        cutoffsecond = "0" + CutOffTime.InternalValue.Second.ToString();
                     }
                     else
                     {
-                        cutoffsecond = CuttonOffTime.InternalValue.Second.ToString();
+                        cutoffsecond = CutOffTime.InternalValue.Second.ToString();
                     }
 
                     CutoffTimeValue = cutoffhour + ":" + cutoffminute + ":" + cutoffsecond;
@@ -1680,13 +1680,13 @@ namespace VelveMex.Advanced_Backup
                     LogWriter.MakeLogEntry("[Vault Service - Status - ServerBackup More][ " + DateTime.Now.ToString() + " ] [service Started - ExServer backup] ");
                 }
 
-                bool iEsFlagtocontinue1 = false;
+                bool databasesSelected = false;
                 // The backup set XML is written before the schedule check. When no day is selected
                 // it may already have been rewritten even though the schedule is not saved.
-                iEsFlagtocontinue1 = PrepareExchangeBackupList(strBackupset);
+                databasesSelected = PrepareExchangeBackupList(strBackupset);
                 // A schedule is written only when at least one day flag is "1" and the database
                 // selection succeeded.
-                if (scheduleDays.Contains("1") & iEsFlagtocontinue1)
+                if (scheduleDays.Contains("1") & databasesSelected)
                 {
                     if (RSyncTray.XMLINFO.IsXMLFileExist(strScheduleBackUp))
                     {
@@ -1990,7 +1990,7 @@ namespace VelveMex.Advanced_Backup
                 // tree the constructor built stays. This runs on Loaded rather than in the
                 // constructor because the weekday checkboxes exist only once the list's visual
                 // tree is built.
-                GetSchduleDaysFromXML();
+                GetScheduleDaysFromXML();
                 
             }
             catch (Exception ex)
@@ -2003,7 +2003,7 @@ namespace VelveMex.Advanced_Backup
         /// These key handlers store the control's ToString text; Update_Click and RunNow_Click
         /// overwrite both values before saving.
         /// </summary>
-        private void CuttonOffTime_KeyUp(object sender, KeyEventArgs e)
+        private void CutOffTime_KeyUp(object sender, KeyEventArgs e)
         {
             CutoffTimeValue = sender.ToString();    
         }
@@ -2031,8 +2031,8 @@ namespace VelveMex.Advanced_Backup
         private void Thumb_DragDelta(object sender, DragDeltaEventArgs e)
         {
             GridViewColumnHeader header = (e.OriginalSource as Thumb).TemplatedParent as GridViewColumnHeader;
-            var strConte = header.Content.ToString();
-            if (strConte == "Daily Schedule")
+            var headerText = header.Content.ToString();
+            if (headerText == "Daily Schedule")
             {
                 header.Column.Width = 100;
             }

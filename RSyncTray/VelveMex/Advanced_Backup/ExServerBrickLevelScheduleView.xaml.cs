@@ -84,7 +84,7 @@ namespace VelveMex.Advanced_Backup
         public string CutoffTimeValue = string.Empty;
 
         private bool expandOrCollapseEventFired;
-        public List<string> FinalRestorePathList = new List<string>();
+        public List<string> SelectedBackupPaths = new List<string>();
         public Dictionary<string, bool> FinalRestoreList = new Dictionary<string, bool>();
 
         private bool IsBkpSetEdit;
@@ -101,7 +101,7 @@ namespace VelveMex.Advanced_Backup
         {
             InitializeComponent();
             XMLINFO.HashTableClone(m_ExchDBdata, ref m_Exchdata);
-            DispalySchduleData();
+            DisplayScheduleData();
             BLCurrentBkpSet = CurrentbkpSetname;
             IsBkpSetEdit = isEdit;
             BLCurrentBkpSetTime = CurrentBkpSetTime;
@@ -410,16 +410,16 @@ namespace VelveMex.Advanced_Backup
         {
             try
             {
-                String inlayLogFile = GetLocalPath() + "\\IBCOMMON\\clusterMailtrace.txt";
-                String outlayLogFile = GetLocalPath() + "\\IBCOMMON\\BrickLevelBackup.txt";
-                if (File.Exists(outlayLogFile))
+                String traceLogFile = GetLocalPath() + "\\IBCOMMON\\clusterMailtrace.txt";
+                String logCopyFile = GetLocalPath() + "\\IBCOMMON\\BrickLevelBackup.txt";
+                if (File.Exists(logCopyFile))
                 {
-                    File.Delete(outlayLogFile);
+                    File.Delete(logCopyFile);
                 }
-                if (File.Exists(inlayLogFile))
+                if (File.Exists(traceLogFile))
                 {
-                    File.Copy(inlayLogFile, outlayLogFile);
-                    System.Diagnostics.Process.Start(outlayLogFile);
+                    File.Copy(traceLogFile, logCopyFile);
+                    System.Diagnostics.Process.Start(logCopyFile);
                 }
                 else
                 {
@@ -546,20 +546,20 @@ namespace VelveMex.Advanced_Backup
         {
             try
             {
-                bool isValidbkpset = false;
+                bool backupSetNameExists = false;
                 try
                 {
                     if (App.esBackupSetView.BrickLevelbkpList.Count() > 0 && App.esBackupSetView.BrickLevelbkpList.Exists(x => x.BackupSetname == "BL_" + BackupsetDB.Text.ToString()))
                     {
                         System.Windows.MessageBox.Show("Backupset name already exists", "BriveDor Vault", MessageBoxButton.OK);
-                        isValidbkpset = true;
+                        backupSetNameExists = true;
                     }
                 }
                 catch (Exception kk)
                 {
                     LogWriter.MakeLogEntry("[Exception - First try][ " + DateTime.Now.ToString() + " ] " + "[Exception - Update_Click]" + " [ " + kk.Message + " ]");
                 }
-                if (!isValidbkpset)
+                if (!backupSetNameExists)
                 {
                     if (!Directory.Exists(PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\ADBKP\\BL"))
                     {
@@ -641,7 +641,7 @@ namespace VelveMex.Advanced_Backup
                     DatesToBackup = XMLINFO.CurrentScheduleDate(SchduleValues);
                     // Cutoff time values
                     StartTimeValue = DatesToBackup + ":" + hrs + ":" + min + ":" + sec;
-                    bCutOff = (bool)CutOffTime.IsChecked;
+                    bCutOff = (bool)CutOffTimeCheckbox.IsChecked;
                     if (bCutOff)
                     {
                         string cutHrs = string.Empty;
@@ -693,11 +693,11 @@ namespace VelveMex.Advanced_Backup
                         LogWriter.MakeLogEntry("[Vault Service - Status - ServerBackup More][ " + DateTime.Now.ToString() + " ] " + "[service Started - BL backup] ");
                     }
 
-                    FinalRestorePathList.Clear();
+                    SelectedBackupPaths.Clear();
                     FinalRestoreList.Clear();
 
                     bool Isvalid = false;
-                    Isvalid = CreateRestoreFile(BackupSetFilePath);
+                    Isvalid = CreateBackupSetFile(BackupSetFilePath);
                     if ((SchduleValues.Contains("1") && Isvalid) == true)
                     {
                         if (XMLINFO.IsXMLFileExist(ScheduleFilePath) == true)
@@ -741,24 +741,24 @@ namespace VelveMex.Advanced_Backup
                             {
                                 TempSelectedDays = TempSelectedDays + ",SUN";
                             }
-                            int isInt = 0;
-                            bool result = Int32.TryParse(hrs, out isInt);
+                            int hour = 0;
+                            bool result = Int32.TryParse(hrs, out hour);
 
-                            string strhrs = String.Empty;
+                            string amPm = String.Empty;
                             if (result)
                             {
-                                if (isInt > 11)
+                                if (hour > 11)
                                 {
-                                    if (isInt != 12)
+                                    if (hour != 12)
                                     {
-                                        isInt = isInt - 12;
-                                        hrs = isInt.ToString();
+                                        hour = hour - 12;
+                                        hrs = hour.ToString();
                                     }
-                                    strhrs = "PM";
+                                    amPm = "PM";
                                 }
                                 else
                                 {
-                                    strhrs = "AM";
+                                    amPm = "AM";
                                 }
                             }
                             string strtemp = TempSelectedDays.TrimStart(',');
@@ -771,7 +771,7 @@ namespace VelveMex.Advanced_Backup
                                 App.BLBksetname = "BL_" + BackupsetDB.Text.ToString();
                                 XMLINFO.AddToAdvBackupStatusXML("BL", App.BLBksetname);
                             }
-                            App.BLSchTime = hrs + ":" + min + ":" + sec + " " + strhrs + "  " + strtemp;
+                            App.BLSchTime = hrs + ":" + min + ":" + sec + " " + amPm + "  " + strtemp;
                         }
                         PreferencesView.SendAdvancedBackupStartEventToService();
                         NextBackupTime = XMLINFO.GetBrickNextBackupTime();
@@ -781,27 +781,27 @@ namespace VelveMex.Advanced_Backup
                             Dictionary<string, string> exchangelevelbackupdate = new Dictionary<string, string>();
                             XMLINFO.ReadLastSuccessDate("BL", ref bricklevelbackupdate);
                             XMLINFO.ReadLastSuccessDate("EX", ref exchangelevelbackupdate);
-                            bool alliBigbrickSuccess = true;
-                            bool alliBigbricksuccess = true;
+                            bool noneFailed = true;
+                            bool allFailed = true;
                             foreach (string datevalue in bricklevelbackupdate.Values)
                             {
                                 String[] successstatus = datevalue.Split('|');
                                 if (successstatus[0].Trim() == "1")
                                 {
-                                    alliBigbricksuccess = false;
+                                    allFailed = false;
                                 }
                                 else if (successstatus[0].Trim() == "0")
                                 {
-                                    alliBigbrickSuccess = false;
+                                    noneFailed = false;
                                 }
                             }
-                            if (alliBigbrickSuccess)
+                            if (noneFailed)
                             {
                                 App.progressWindow.ESBrickNextBackupTime.Text = "Next scheduled job: " + NextBackupTime;
                                 App.progressWindow.AllBLBackupFailedText.Visibility = Visibility.Hidden;
                                 App.progressWindow.SomeBLBackupFailedText.Visibility = Visibility.Hidden;
                             }
-                            else if (alliBigbricksuccess)
+                            else if (allFailed)
                             {
                                 App.progressWindow.ESBrickNextBackupTime.Text = string.Empty;
                                 App.progressWindow.AllBLBackupFailedText.Visibility = Visibility.Visible;
@@ -820,20 +820,20 @@ namespace VelveMex.Advanced_Backup
                                 String[] successstatus = datevalue.Split('|');
                                 if (successstatus[0].Trim() == "1")
                                 {
-                                    alliBigbricksuccess = false;
+                                    allFailed = false;
                                 }
                                 else if (successstatus[0].Trim() == "0")
                                 {
-                                    alliBigbrickSuccess = false;
+                                    noneFailed = false;
                                 }
                             }
-                            if (alliBigbrickSuccess)
+                            if (noneFailed)
                             {
                                 App.progressWindow.ESNextBackupTime.Text = "Next scheduled job: " + NextBackupTime;
                                 App.progressWindow.AllExBackupFailedText.Visibility = Visibility.Hidden;
                                 App.progressWindow.SomeExBackupFailedText.Visibility = Visibility.Hidden;
                             }
-                            else if (alliBigbricksuccess)
+                            else if (allFailed)
                             {
                                 App.progressWindow.ESNextBackupTime.Text = string.Empty;
                                 App.progressWindow.AllExBackupFailedText.Visibility = Visibility.Visible;
@@ -882,19 +882,19 @@ namespace VelveMex.Advanced_Backup
 
         #region CreateBackupSetFile
 
-        public bool CreateRestoreFile(String BackupSetFilePath)
+        public bool CreateBackupSetFile(String BackupSetFilePath)
         {
             bool Isvalid = true;
             try
             {
                 foreach (var node in _model.Nodes)
                 {
-                    EnumerateAndFetchRestorePaths(node);
+                    EnumerateAndFetchBackupPaths(node);
                 }
                 String hdnFolder = "Inbox;Outbox;Deleted Items;Sent Items;Calender;Drafts;Contacts;Journals;Tasks;Notes;Folders;";
                 String Paths = string.Empty;
 
-                foreach (string s in FinalRestorePathList)
+                foreach (string s in SelectedBackupPaths)
                 {
                     Paths = Paths + "|" + s;
                 }
@@ -929,7 +929,7 @@ namespace VelveMex.Advanced_Backup
             return Isvalid;
         }
 
-        public void EnumerateAndFetchRestorePaths(Node node)
+        public void EnumerateAndFetchBackupPaths(Node node)
         {
             foreach (Node child in node.Nodes)
             {
@@ -937,24 +937,24 @@ namespace VelveMex.Advanced_Backup
                 {
                     if (child.Path.Split('\\').Count() != 1)
                     {
-                        FinalRestorePathList.Add(child.Path);
+                        SelectedBackupPaths.Add(child.Path);
                     }
                     else
                     {
-                        EnumerateAndFetchRestorePaths(child);
+                        EnumerateAndFetchBackupPaths(child);
                     }
                 }
 
                 if (child.CheckState == System.Windows.Forms.CheckState.Indeterminate && child.Path.Contains("SG_") || child.CheckState == System.Windows.Forms.CheckState.Indeterminate && child.Path.Contains("MB_"))
                 {
-                    EnumerateAndFetchRestorePaths(child);
+                    EnumerateAndFetchBackupPaths(child);
                 }
             }
         }
 
         #endregion CreateBackupSetFile
 
-        public void GetSchduleDaysFromXML()
+        public void GetScheduleDaysFromXML()
         {
             string NextBackupTimeStart = string.Empty;
             List<string> SchduleValues;
@@ -977,23 +977,23 @@ namespace VelveMex.Advanced_Backup
                         String sec = SchdtimeValues[5];
 
                         int ihrs = Convert.ToInt32(hrs);
-                        string strhrs = string.Empty;
+                        string amPm = string.Empty;
 
                         if (ihrs > 12)
                         {
                             hrs = (ihrs - 12).ToString();
-                            strhrs = "PM";
+                            amPm = "PM";
                         }
                         else if (ihrs == 12)
                         {
-                            strhrs = "PM";
+                            amPm = "PM";
                         }
                         else
                         {
-                            strhrs = "AM";
+                            amPm = "AM";
                         }
 
-                        NextBackupTime.Text = "Your next scheduled job will start on : " + hrs + ":" + min + ":" + sec + " " + strhrs;
+                        NextBackupTime.Text = "Your next scheduled job will start on : " + hrs + ":" + min + ":" + sec + " " + amPm;
                         if (!String.IsNullOrEmpty(ihrs + ":" + min + ":" + sec))
                         {
                             try
@@ -1031,7 +1031,7 @@ namespace VelveMex.Advanced_Backup
                         }
 
                         int ihrs = Convert.ToInt32(hrs);
-                        string strhrs = string.Empty;
+                        string amPm = string.Empty;
 
                         if (ihrs > 12)
                         {
@@ -1046,19 +1046,19 @@ namespace VelveMex.Advanced_Backup
                                 {
                                     DateTime endtime = Convert.ToDateTime(ihrs + ":" + min + ":" + sec);
                                     CutOffTimeControl.Value = endtime;
-                                    CutOffTime.IsChecked = true;
+                                    CutOffTimeCheckbox.IsChecked = true;
                                 }
                             }
                             catch (Exception ex)
                             {
                                 CutOffTimeControl.Value = DateTime.Now;
-                                CutOffTime.IsChecked = true;
+                                CutOffTimeCheckbox.IsChecked = true;
                             }
                         }
                         else
                         {
                             CutOffTimeControl.Value = DateTime.Now;
-                            CutOffTime.IsChecked = true;
+                            CutOffTimeCheckbox.IsChecked = true;
                         }
                     }
                 }
@@ -1159,7 +1159,7 @@ namespace VelveMex.Advanced_Backup
             }
         }
 
-        public void DispalySchduleData()
+        public void DisplayScheduleData()
         {
             List<ExchangeServerDatabase> ManageSchduleView = new List<ExchangeServerDatabase>();
 
@@ -1199,7 +1199,7 @@ namespace VelveMex.Advanced_Backup
             try
             {
                 this._model = new TreeModel();
-                GetSchduleDaysFromXML();
+                GetScheduleDaysFromXML();
                 LoadBrickLevelTreeView();
             }
             catch (Exception ex)
@@ -1258,7 +1258,7 @@ namespace VelveMex.Advanced_Backup
         {
             try
             {
-                string Path555 = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\ExchBrickData.txt";
+                string brickDataFile = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\ExchBrickData.txt";
                 string iniFilePath = GetLocalPath().TrimEnd('\\') + "\\IBCOMMON\\brivedor.ini";
                 string Version = IniRead("BriveDor", "ExchVersion", iniFilePath);
                 string server = IniRead("BriveDor", "ExchServerName", iniFilePath);
@@ -1276,9 +1276,9 @@ namespace VelveMex.Advanced_Backup
                     {
                         LogWriter.MakeLogEntry("[LoadBrickLevelTreeView][ " + DateTime.Now.ToString() + " ] " + "[Hashtable null so calling LoadExchBrickServer() ] ");
                         System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
-                        AdvBackupInterfaces DPData1InBrickLevel = new AdvBackupInterfaces();
-                        Hashtable m_Exchdata1 = DPData1InBrickLevel.LoadExchBrickServer();
-                        FillExchBrickTreeView(server, m_Exchdata1);
+                        AdvBackupInterfaces advBackup = new AdvBackupInterfaces();
+                        Hashtable brickData = advBackup.LoadExchBrickServer();
+                        FillExchBrickTreeView(server, brickData);
                         System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
                     }
                 }
@@ -1297,13 +1297,13 @@ namespace VelveMex.Advanced_Backup
             try
             {
                 string filename = PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\ADBKP\\BL\\" + BackupsetDB.Text + "_Backupset.xml";
-                string headders = string.Empty;
-                string resdata = string.Empty;
+                string savedPaths = string.Empty;
+                string savedBackupLocation = string.Empty;
                 string[] FolderData = null;
-                XMLINFO.ExBrickBackusetXMLRead(filename, out resdata, out headders);
-                if (!String.IsNullOrEmpty(resdata))
+                XMLINFO.ExBrickBackusetXMLRead(filename, out savedBackupLocation, out savedPaths);
+                if (!String.IsNullOrEmpty(savedBackupLocation))
                 {
-                    BackupLocationTB.Text = resdata;
+                    BackupLocationTB.Text = savedBackupLocation;
                 }
                 else
                 {
@@ -1325,50 +1325,50 @@ namespace VelveMex.Advanced_Backup
                     BackupLocationTB.Text = defaultbkplocation;
                 }
 
-                if (!String.IsNullOrEmpty(headders))
+                if (!String.IsNullOrEmpty(savedPaths))
                 {
-                    FolderData = headders.Split('|');
+                    FolderData = savedPaths.Split('|');
                 }
                 
                 _model = new TreeModel();
-                Node rtnd8 = new Node(sServerName);
-                rtnd8.Path = sServerName;
-                _model.Nodes.Add(rtnd8);
+                Node serverNode = new Node(sServerName);
+                serverNode.Path = sServerName;
+                _model.Nodes.Add(serverNode);
 
                 if (m_Exchdata.Count > 0)
                 {
-                    String[] getdata6 = m_Exchdata[sServerName].ToString().Split('\b');
-                    for (int i = 0; i < getdata6.Count(); i++)
+                    String[] dbNames = m_Exchdata[sServerName].ToString().Split('\b');
+                    for (int i = 0; i < dbNames.Count(); i++)
                     {
-                        if (getdata6[i] != string.Empty)
+                        if (dbNames[i] != string.Empty)
                         {
-                            var root6 = new Node(getdata6[i]);
-                            root6.Path = "MB_" + root6.Text;
-                            _model.Nodes[0].Nodes.Add(root6);
+                            var dbNode = new Node(dbNames[i]);
+                            dbNode.Path = "MB_" + dbNode.Text;
+                            _model.Nodes[0].Nodes.Add(dbNode);
                             
-                            if ((FolderData != null) && FolderData.Contains(root6.Path))
+                            if ((FolderData != null) && FolderData.Contains(dbNode.Path))
                             {
                                 _model.Nodes[0].Nodes[_model.Nodes[0].Nodes.Count - 1].CheckState = System.Windows.Forms.CheckState.Checked;
                                 ParentCheck(_model.Nodes[0].Nodes[_model.Nodes[0].Nodes.Count - 1]);
                                 ChildChecks(_model.Nodes[0].Nodes[_model.Nodes[0].Nodes.Count - 1]);
                             }
                             
-                            if (m_Exchdata[getdata6[i]] != null)
+                            if (m_Exchdata[dbNames[i]] != null)
                             {
-                                String[] childdat = m_Exchdata[getdata6[i]].ToString().Split('\b');
-                                for (int a = 0; a < childdat.Count(); a++)
+                                String[] mailboxNames = m_Exchdata[dbNames[i]].ToString().Split('\b');
+                                for (int a = 0; a < mailboxNames.Count(); a++)
                                 {
-                                    if (childdat[a] != string.Empty)
+                                    if (mailboxNames[a] != string.Empty)
                                     {
-                                        var node6 = new Node(childdat[a]);
-                                        node6.Path = "US_" + root6.Text + "\\" + node6.Text;
-                                        root6.Nodes.Add(node6);
+                                        var mailboxNode = new Node(mailboxNames[a]);
+                                        mailboxNode.Path = "US_" + dbNode.Text + "\\" + mailboxNode.Text;
+                                        dbNode.Nodes.Add(mailboxNode);
                                         
-                                        if ((FolderData != null) && FolderData.Contains(node6.Path))
+                                        if ((FolderData != null) && FolderData.Contains(mailboxNode.Path))
                                         {
-                                            root6.Nodes[root6.Nodes.Count - 1].CheckState = System.Windows.Forms.CheckState.Checked;
-                                            ParentCheck(root6.Nodes[root6.Nodes.Count - 1]);
-                                            ChildChecks(root6.Nodes[root6.Nodes.Count - 1]);
+                                            dbNode.Nodes[dbNode.Nodes.Count - 1].CheckState = System.Windows.Forms.CheckState.Checked;
+                                            ParentCheck(dbNode.Nodes[dbNode.Nodes.Count - 1]);
+                                            ChildChecks(dbNode.Nodes[dbNode.Nodes.Count - 1]);
                                         }
                                     }
                                 }
@@ -1392,29 +1392,29 @@ namespace VelveMex.Advanced_Backup
             try
             {
                 _model = new TreeModel();
-                Node rtnd8 = new Node(sServerName);
-                rtnd8.Path = sServerName;
-                _model.Nodes.Add(rtnd8);
+                Node serverNode = new Node(sServerName);
+                serverNode.Path = sServerName;
+                _model.Nodes.Add(serverNode);
                 if (m_Exchdata.Count > 0)
                 {
-                    String[] getdata6 = m_Exchdata[sServerName].ToString().Split('#');
-                    for (int i = 0; i < getdata6.Count(); i++)
+                    String[] dbNames = m_Exchdata[sServerName].ToString().Split('#');
+                    for (int i = 0; i < dbNames.Count(); i++)
                     {
-                        if (getdata6[i] != string.Empty)
+                        if (dbNames[i] != string.Empty)
                         {
-                            var root6 = new Node(getdata6[i]);
-                            root6.Path = "MB_" + root6.Text;
-                            _model.Nodes[0].Nodes.Add(root6);
-                            if (m_Exchdata[getdata6[i]] != null)
+                            var dbNode = new Node(dbNames[i]);
+                            dbNode.Path = "MB_" + dbNode.Text;
+                            _model.Nodes[0].Nodes.Add(dbNode);
+                            if (m_Exchdata[dbNames[i]] != null)
                             {
-                                String[] childdat = m_Exchdata[getdata6[i]].ToString().Split('#');
-                                for (int a = 0; a < childdat.Count(); a++)
+                                String[] mailboxNames = m_Exchdata[dbNames[i]].ToString().Split('#');
+                                for (int a = 0; a < mailboxNames.Count(); a++)
                                 {
-                                    if (childdat[a] != string.Empty)
+                                    if (mailboxNames[a] != string.Empty)
                                     {
-                                        var node6 = new Node(childdat[a]);
-                                        node6.Path = "US_" + root6.Text + "\\" + node6.Text;
-                                        root6.Nodes.Add(node6);
+                                        var mailboxNode = new Node(mailboxNames[a]);
+                                        mailboxNode.Path = "US_" + dbNode.Text + "\\" + mailboxNode.Text;
+                                        dbNode.Nodes.Add(mailboxNode);
                                     }
                                 }
                             }
@@ -1565,10 +1565,10 @@ namespace VelveMex.Advanced_Backup
                 LogWriter.MakeLogEntry("[Vault Service - Status - ServerBackup More][ " + DateTime.Now.ToString() + " ] " + "[service Started - BL backup] ");
             }
 
-            FinalRestorePathList.Clear();
+            SelectedBackupPaths.Clear();
             FinalRestoreList.Clear();
 
-            if (CreateRestoreFile(BackupSetFilePath) == true)
+            if (CreateBackupSetFile(BackupSetFilePath) == true)
             {
                 XMLINFO.XMLWrite(ScheduleFilePath, SchduleValues, StartTimeValue, CutoffTimeValue);
                 StartTime.IsEnabled = true;
