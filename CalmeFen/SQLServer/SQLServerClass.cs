@@ -202,7 +202,7 @@ namespace CalmeFen.SQLServer
 
                     foreach (string sDbName in arrDatabase)
                     {
-                        string strDatabaseName = string.Empty;
+                        string sCmdArgs = string.Empty;
                         string strTraceFile = "SQLBackupTraceFile.txt";
                         string strErrLog = "SQLErrorBackupFile.txt";
                         string strLogName = "SQLBackupLog.txt";
@@ -230,11 +230,11 @@ namespace CalmeFen.SQLServer
                         // server, [db], user, password, output folder, status folder, then four
                         // file names and three empty arguments. Each database name is bracketed,
                         // and that bracketed name is also the name of the dump file.
-                        strDatabaseName = string.Format(" {0} {1} {2} {3} {4} {5} {6} {7} {8} {9} {10}  \"\" \"\" \"\"", "1", QuoteArgument(sServerName), QuoteArgument("[" + sDbName + "]"), QuoteArgument(sUserName), QuoteArgument(sPassword), QuoteArgument(sBackupPath), QuoteArgument(sOnlineServicePath), strLogName, strErrLog, sStatusFile, strTraceFile);
+                        sCmdArgs = string.Format(" {0} {1} {2} {3} {4} {5} {6} {7} {8} {9} {10}  \"\" \"\" \"\"", "1", QuoteArgument(sServerName), QuoteArgument("[" + sDbName + "]"), QuoteArgument(sUserName), QuoteArgument(sPassword), QuoteArgument(sBackupPath), QuoteArgument(sOnlineServicePath), strLogName, strErrLog, sStatusFile, strTraceFile);
 
                         // The password is masked before tracing. This matches only because the
                         // quoted form is the same one used on the command line.
-                        objUtil.Write_Trace("SQL Cmdline : " + strDatabaseName.Replace(QuoteArgument(sPassword), "****"));
+                        objUtil.Write_Trace("SQL Cmdline : " + sCmdArgs.Replace(QuoteArgument(sPassword), "****"));
 
                         //get the localized time
                         string curjobname = string.Empty;
@@ -244,7 +244,7 @@ namespace CalmeFen.SQLServer
                         Util.VaultPluginTrace("Started backup of database '" + sDbName + "' to '" + sBackupDataPath + "' ");
                         objUtil.Write_Log(strlogname, "Started backup of database '" + sDbName + "' to '" + sBackupDataPath + "' ", 0);
                         Util.WriteSessionTrace("Started backup of database '" + sDbName + "' to '" + sBackupDataPath + "' ");
-                        Util.ExecuteShellforSQLExchange(outputCmd, strDatabaseName, "SQL Server");
+                        Util.ExecuteShellforSQLExchange(outputCmd, sCmdArgs, "SQL Server");
                         //a missing dump file is treated as an error
                         if (File.Exists(sBackupDataPath + "\\[" + sDbName + "].dmp"))
                         {
@@ -549,23 +549,23 @@ namespace CalmeFen.SQLServer
                         if (dbFile.ToLower() == dmpDetails.sDMPName.ToLower())
                         {
                             int intIndex = 0;
-                            string fIndex = string.Empty;
-                            string RpIndex = string.Empty, DpIndex = string.Empty;
+                            string sDumpDbName = string.Empty;
+                            string sRstLogPath = string.Empty, sRstDataPath = string.Empty;
                             string sDMPDataPath = string.Empty, sDMPLogPath = string.Empty;
 
                             // dbFile must contain a backslash. Otherwise LastIndexOf returns -1
                             // and Substring throws, which ends the whole restore.
                             intIndex = dbFile.LastIndexOf('\\');
                             sPath = dbFile.Substring(0, intIndex);
-                            fIndex = dbFile.Substring(intIndex + 1);
-                            fIndex = fIndex.Replace(".dmp", "");
+                            sDumpDbName = dbFile.Substring(intIndex + 1);
+                            sDumpDbName = sDumpDbName.Replace(".dmp", "");
 
                             //Generate different command line arugument based on different condition
                             if (!string.IsNullOrEmpty(dmpDetails.sRstLogPath))
-                                RpIndex = dmpDetails.sRstLogPath.Substring(0, dmpDetails.sRstLogPath.LastIndexOf('\\'));
+                                sRstLogPath = dmpDetails.sRstLogPath.Substring(0, dmpDetails.sRstLogPath.LastIndexOf('\\'));
 
                             if (!string.IsNullOrEmpty(dmpDetails.sRstDataPath))
-                                DpIndex = dmpDetails.sRstDataPath.Substring(0, dmpDetails.sRstDataPath.LastIndexOf('\\'));
+                                sRstDataPath = dmpDetails.sRstDataPath.Substring(0, dmpDetails.sRstDataPath.LastIndexOf('\\'));
 
                             if (!string.IsNullOrEmpty(dmpDetails.sDMPDataPath))
                                 sDMPDataPath = dmpDetails.sDMPDataPath.Substring(0, dmpDetails.sDMPDataPath.LastIndexOf('\\'));
@@ -574,19 +574,19 @@ namespace CalmeFen.SQLServer
                                 sDMPLogPath = dmpDetails.sDMPLogPath.Substring(0, dmpDetails.sDMPLogPath.LastIndexOf('\\'));
 
                             //check the destination db file is same as in the db file, then no need to create a new short dump file
-                            if ((fIndex.ToLower() == dmpDetails.sRstDataBaseName.ToLower()) && (sDMPDataPath.ToLower() == DpIndex.ToLower()) && (sDMPLogPath.ToLower() == RpIndex.ToLower()) || (string.IsNullOrEmpty(sDMPDataPath)) || (string.IsNullOrEmpty(sDMPLogPath)))
+                            if ((sDumpDbName.ToLower() == dmpDetails.sRstDataBaseName.ToLower()) && (sDMPDataPath.ToLower() == sRstDataPath.ToLower()) && (sDMPLogPath.ToLower() == sRstLogPath.ToLower()) || (string.IsNullOrEmpty(sDMPDataPath)) || (string.IsNullOrEmpty(sDMPLogPath)))
                             {
                                 sOnlyCmdArgs = "2 " + QuoteArgument(sServerName) + " " + QuoteArgument(dmpDetails.sRstDataBaseName) + " " + QuoteArgument(sUserName) + " " + QuoteArgument(sPassword) + " " + QuoteArgument(sPath) + " " + QuoteArgument(strFolder) + " " + strlogname + " " + strErrLog + " " + strstatus + " " + strTrace + " " + '"' + '"' + " " + '"' + '"' + " " + '"' + '"';
                             }
                             else
                             {
-                                if (DpIndex.EndsWith("\\"))
-                                    DpIndex = DpIndex.Substring(0, DpIndex.LastIndexOf("\\"));
+                                if (sRstDataPath.EndsWith("\\"))
+                                    sRstDataPath = sRstDataPath.Substring(0, sRstDataPath.LastIndexOf("\\"));
 
-                                if (RpIndex.EndsWith("\\"))
-                                    RpIndex = RpIndex.Substring(0, RpIndex.LastIndexOf("\\"));
+                                if (sRstLogPath.EndsWith("\\"))
+                                    sRstLogPath = sRstLogPath.Substring(0, sRstLogPath.LastIndexOf("\\"));
 
-                                sOnlyCmdArgs = "5 " + QuoteArgument(sServerName) + " " + QuoteArgument(fIndex) + " " + QuoteArgument(sUserName) + " " + QuoteArgument(sPassword) + " " + QuoteArgument(sPath) + " " + QuoteArgument(strFolder) + " " + strlogname + " " + strErrLog + " " + strstatus + " " + strTrace + " " + QuoteArgument(dmpDetails.sRstDataBaseName) + " " + QuoteArgument(DpIndex) + " " + QuoteArgument(RpIndex);
+                                sOnlyCmdArgs = "5 " + QuoteArgument(sServerName) + " " + QuoteArgument(sDumpDbName) + " " + QuoteArgument(sUserName) + " " + QuoteArgument(sPassword) + " " + QuoteArgument(sPath) + " " + QuoteArgument(strFolder) + " " + strlogname + " " + strErrLog + " " + strstatus + " " + strTrace + " " + QuoteArgument(dmpDetails.sRstDataBaseName) + " " + QuoteArgument(sRstDataPath) + " " + QuoteArgument(sRstLogPath);
                             }
 
                             string strRestoreErrorFile = "";
