@@ -145,7 +145,7 @@ namespace CalmeFen.ExchServer
             Hashtable hasht = new Hashtable();
             try
             {
-                string ex = string.Empty;
+                string strServerName = string.Empty;
                 string g_sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
                 Util ObjFileOp = new Util(Util.GetLocalPath(), g_sAppPath);
                 Application.DoEvents();
@@ -155,7 +155,7 @@ namespace CalmeFen.ExchServer
                     this.objExchangeServer = new ExchangeServer();
                 }
 
-                this.objExchangeServer.FillExchangeview(ref ex, ref hasht);
+                this.objExchangeServer.FillExchangeview(ref strServerName, ref hasht);
 
                 // The server name is saved only when at least one store was found. An empty table
                 // instead marks the Information Store service as not running.
@@ -165,7 +165,7 @@ namespace CalmeFen.ExchServer
                     {
                         // A failure to save the server name returns null rather than the table,
                         // which callers treat as a load failure.
-                        ObjFileOp.WriteUserProfile(Util.GetLocalPath(), "\\" + IBCOMMON + "\\" + this.IBWININI, this.ELMERAIDRIVE, "ExchServerName", Convert.ToString(ex));
+                        ObjFileOp.WriteUserProfile(Util.GetLocalPath(), "\\" + IBCOMMON + "\\" + this.IBWININI, this.ELMERAIDRIVE, "ExchServerName", Convert.ToString(strServerName));
                     }
                     catch (Exception exc)
                     {
@@ -606,7 +606,7 @@ namespace CalmeFen.ExchServer
             string strPath = g_sAppPath;
             Util ObjFileOp = new Util(Util.GetLocalPath(), g_sAppPath);
 
-            bool condition = false;
+            bool clearBackupFolder = false;
             string exchConfigPath = string.Empty;
             bool IsBackupSucceed = false;
             try
@@ -635,30 +635,30 @@ namespace CalmeFen.ExchServer
                 }
 
 
-                string vssOptionsPath = string.Empty;
-                ObjFileOp.ReadUserProfile(exchConfigPath, EXCH_BKPINI, "EXCHDB_BACKUP", "VSS_CANCEL", ref vssOptionsPath);
+                string vssOption = string.Empty;
+                ObjFileOp.ReadUserProfile(exchConfigPath, EXCH_BKPINI, "EXCHDB_BACKUP", "VSS_CANCEL", ref vssOption);
                 // VSS_CANCEL = "yes" means the previous run was cancelled, so the old folder is
                 // always cleared. Otherwise VSS_NOSPLIT = "yes" keeps the existing folder. Any
                 // other value clears it.
-                if (vssOptionsPath.Trim().ToLower() == "yes")
+                if (vssOption.Trim().ToLower() == "yes")
                 {
-                    condition = true;
+                    clearBackupFolder = true;
                 }
                 else
                 {
-                    vssOptionsPath = string.Empty;
-                    ObjFileOp.ReadUserProfile(exchConfigPath, EXCH_BKPINI, "EXCHDB_BACKUP", "VSS_NOSPLIT", ref vssOptionsPath);
-                    if (vssOptionsPath.Trim().ToLower() == "yes")
+                    vssOption = string.Empty;
+                    ObjFileOp.ReadUserProfile(exchConfigPath, EXCH_BKPINI, "EXCHDB_BACKUP", "VSS_NOSPLIT", ref vssOption);
+                    if (vssOption.Trim().ToLower() == "yes")
                     {
-                        condition = false;
+                        clearBackupFolder = false;
                     }
                     else
                     {
-                        condition = true;
+                        clearBackupFolder = true;
                     }
                 }
 
-                if (condition)
+                if (clearBackupFolder)
                 {
                     // Checks the same root-of-drive rule before the backup set folder is deleted.
                     // Without it, "C:\" plus an empty folder name could lead to the contents of a
