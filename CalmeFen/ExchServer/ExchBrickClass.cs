@@ -410,7 +410,7 @@ namespace CalmeFen.ExchServer
         {
             try
             {
-                string svalue = string.Empty;
+                string sExchServerName = string.Empty;
                 string sExchVersion = string.Empty;
                 string sAppPath = Path.GetDirectoryName(
                     Assembly.GetExecutingAssembly().Location).TrimEnd(new[] { '\\' });
@@ -422,7 +422,7 @@ namespace CalmeFen.ExchServer
                 // Both values come from the ini file that LoadExchBrick wrote. If they were never
                 // written, they stay empty and the last branch below is taken.
                 objUtil.ReadUserProfile(LocalAppPath + @"\" + IBCOMMON + @"\", IBWINIDRIVEINI, ELMERAIDRIVE, "ExchVersion", ref sExchVersion);
-                objUtil.ReadUserProfile(LocalAppPath + @"\" + IBCOMMON + @"\", IBWINIDRIVEINI, ELMERAIDRIVE, "ExchServerName", ref svalue);
+                objUtil.ReadUserProfile(LocalAppPath + @"\" + IBCOMMON + @"\", IBWINIDRIVEINI, ELMERAIDRIVE, "ExchServerName", ref sExchServerName);
                 long.TryParse(sExchVersion, out ExchVersion);
 
                 DirectoryEntry myDESearcher;
@@ -479,7 +479,7 @@ namespace CalmeFen.ExchServer
                 }
                 // Replaces the machine name set above with the Exchange server name from the ini
                 // file.
-                ev.sServerName = svalue;
+                ev.sServerName = sExchServerName;
                 ev.sUsersname = UsersNames;
 
                 // 2013 is written as 2010 in the record, so the helper treats both the same way.
@@ -563,7 +563,7 @@ namespace CalmeFen.ExchServer
                 string sBackupId = "";
                 Util.CreateTimeStampFile(ref sBackupId);
 
-                string sFolderSelectType = EXCHBRICKBKSET;
+                string sBrickBkSetFile = EXCHBRICKBKSET;
                 // 2010 and 2013 run their helper twice, first to initialise and then with the path
                 // of the settings record for the cluster backup.
                 if (sExchVersion == "2010")
@@ -571,7 +571,7 @@ namespace CalmeFen.ExchServer
                     sCommand = "InitiateBkRs";
                     Util.ExecuteShellforSQLExchange(string.Format("\"{0}{1}\"", sPATH, "id_exchbkp2010.exe"), sCommand, "Exchange Brick Level");
 
-                    string outpath = LocalAppPath + "\\IBCOMMON\\" + sFolderSelectType;
+                    string outpath = LocalAppPath + "\\IBCOMMON\\" + sBrickBkSetFile;
                     sCommand = "ClusterBackup " + "\"" + outpath + "\"";
 
                     Util.ExecuteShellforSQLExchange(string.Format("\"{0}{1}\"", sPATH, "id_exchbkp2010.exe"), sCommand, "Exchange Brick Level");
@@ -581,7 +581,7 @@ namespace CalmeFen.ExchServer
                     sCommand = "InitiateBkRs";
                     Util.ExecuteShellforSQLExchange(string.Format("\"{0}{1}\"", sPATH, "id_exchbkp2013.exe"), sCommand, "Exchange Brick Level");
 
-                    string outpath = LocalAppPath + "\\IBCOMMON\\" + sFolderSelectType;
+                    string outpath = LocalAppPath + "\\IBCOMMON\\" + sBrickBkSetFile;
                     sCommand = "ClusterBackup " + "\"" + outpath + "\"";
 
                     Util.ExecuteShellforSQLExchange(string.Format("\"{0}{1}\"", sPATH, "id_exchbkp2013.exe"), sCommand, "Exchange Brick Level");
@@ -602,13 +602,13 @@ namespace CalmeFen.ExchServer
                 // traced and do not stop the completion trace below.
                 try
                 {
-                    string loglinebkp = "IBWServiceLog.txt";
-                    string sLogFilebkp = string.Empty;
-                    string LogLineGetsetsRdp = "https://www.vendor.example/online-backup-exchange-server/exchange_brickrights";
+                    string sServiceLogFile = "IBWServiceLog.txt";
+                    string sLogLine = string.Empty;
+                    string sBrickRightsLink = "https://www.vendor.example/online-backup-exchange-server/exchange_brickrights";
 
-                    if (File.Exists(LocalAppPath + "\\" + IBCOMMON + "\\" + loglinebkp))
+                    if (File.Exists(LocalAppPath + "\\" + IBCOMMON + "\\" + sServiceLogFile))
                     {
-                        string[] lines1 = File.ReadAllLines(LocalAppPath + "\\" + IBCOMMON + "\\" + loglinebkp);
+                        string[] lines1 = File.ReadAllLines(LocalAppPath + "\\" + IBCOMMON + "\\" + sServiceLogFile);
 
                         if (lines1.Length > 0)
                         {
@@ -616,9 +616,9 @@ namespace CalmeFen.ExchServer
                             {
                                 if (line.Contains("Unable to perform Exchange Brick Level Mailbox backup operation for the mailbox"))
                                 {
-                                    sLogFilebkp = line.Substring(line.IndexOf("Unable to perform Exchange Brick Level Mailbox backup operation for the mailbox"));
-                                    sLogFilebkp = sLogFilebkp.Replace("http://www.vendor.example/online-backup-exchange-server/ibwin_new_ex_brickrights.htm", LogLineGetsetsRdp);
-                                    Util.WriteSessionTrace(sLogFilebkp);
+                                    sLogLine = line.Substring(line.IndexOf("Unable to perform Exchange Brick Level Mailbox backup operation for the mailbox"));
+                                    sLogLine = sLogLine.Replace("http://www.vendor.example/online-backup-exchange-server/ibwin_new_ex_brickrights.htm", sBrickRightsLink);
+                                    Util.WriteSessionTrace(sLogLine);
                                 }
                             }
                         }
@@ -646,7 +646,7 @@ namespace CalmeFen.ExchServer
         {
             try
             {
-                string svalue = string.Empty;
+                string sExchServerName = string.Empty;
                 string sExchVersion = string.Empty;
                 string sAppPath = Path.GetDirectoryName(
                     Assembly.GetExecutingAssembly().Location).TrimEnd(new[] { '\\' });
@@ -657,7 +657,7 @@ namespace CalmeFen.ExchServer
                 Util objUtil = new Util(LocalAppPath, sAppPath);
 
                 objUtil.ReadUserProfile(LocalAppPath + @"\" + IBCOMMON + @"\", IBWINIDRIVEINI, ELMERAIDRIVE, "ExchVersion", ref sExchVersion);
-                objUtil.ReadUserProfile(LocalAppPath + @"\" + IBCOMMON + @"\", IBWINIDRIVEINI, ELMERAIDRIVE, "ExchServerName", ref svalue);
+                objUtil.ReadUserProfile(LocalAppPath + @"\" + IBCOMMON + @"\", IBWINIDRIVEINI, ELMERAIDRIVE, "ExchServerName", ref sExchServerName);
                 long.TryParse(sExchVersion, out ExchVersion);
 
                 DirectoryEntry myDESearcher;
@@ -754,15 +754,15 @@ namespace CalmeFen.ExchServer
                 DateTime dt = System.DateTime.Now;
                 // The timestamp has two spaces and uses hyphens in the time, so it can be part of
                 // a file name. For example, "03-05-2024  14-07-09".
-                string sStrtIt = string.Format("{0:MM-dd-yyyy  HH-mm-ss}", dt);
+                string sStartTime = string.Format("{0:MM-dd-yyyy  HH-mm-ss}", dt);
 
                 objUtil.Write_Trace("Started Exchange Server brick level Restore");
 
                 objUtil.WriteUserProfile(LocalAppPath + @"\" + IBCOMMON + @"\", EXCHBRICKINI, ELMERAIDRIVE, "EXCHRESTORE", sPstFile);
-                objUtil.WriteUserProfile(LocalAppPath + @"\" + IBCOMMON + @"\", EXCHBRICKINI, ELMERAIDRIVE, "SessionLog", LocalAppPath + "\\IBCOMMON\\Session\\" + "IDExchBrick" + sStrtIt);
+                objUtil.WriteUserProfile(LocalAppPath + @"\" + IBCOMMON + @"\", EXCHBRICKINI, ELMERAIDRIVE, "SessionLog", LocalAppPath + "\\IBCOMMON\\Session\\" + "IDExchBrick" + sStartTime);
                 objUtil.WriteUserProfile(LocalAppPath + @"\" + IBCOMMON + @"\", EXCHBRICKINI, ELMERAIDRIVE, "MainSessionLog", LocalAppPath + @"\IBCOMMON\Session\");
 
-                string exeregpath = string.Empty;
+                string sRestoreCmdArgs = string.Empty;
 
                 if (sExchVersion != "2013" && sExchVersion != "2010")
                 {
@@ -796,7 +796,7 @@ namespace CalmeFen.ExchServer
                 {
                     // The mailbox and PST path are each quoted so that names with spaces reach the
                     // helper as single arguments.
-                    exeregpath = "ClusterRestore \"" + strRestoreMailBox + "\" \"" + sPstFile + "\"";
+                    sRestoreCmdArgs = "ClusterRestore \"" + strRestoreMailBox + "\" \"" + sPstFile + "\"";
 
                     if (sExchVersion == "2013")
                     {
@@ -804,17 +804,17 @@ namespace CalmeFen.ExchServer
                         // Initialisation and restore are two separate helper runs, with a brief
                         // pause between them.
                         Thread.Sleep(10);
-                        Util.ExecuteShellforSQLExchange(string.Format("\"{0}{1}\"", sAppPath + @"\", "id_exchbkp2013.exe"), exeregpath, string.Empty);
+                        Util.ExecuteShellforSQLExchange(string.Format("\"{0}{1}\"", sAppPath + @"\", "id_exchbkp2013.exe"), sRestoreCmdArgs, string.Empty);
                     }
                     else if (sExchVersion == "2010")
                     {
                         Util.ExecuteShellforSQLExchange(string.Format("\"{0}{1}\"", sAppPath + @"\", "id_exchbkp2010.exe"), "InitiateBkRs", string.Empty);
                         Thread.Sleep(10);
-                        Util.ExecuteShellforSQLExchange(string.Format("\"{0}{1}\"", sAppPath + @"\", "id_exchbkp2010.exe"), exeregpath, string.Empty);
+                        Util.ExecuteShellforSQLExchange(string.Format("\"{0}{1}\"", sAppPath + @"\", "id_exchbkp2010.exe"), sRestoreCmdArgs, string.Empty);
                     }
                     else
                     {
-                        Util.ExecuteShellforSQLExchange(string.Format("\"{0}{1}\"", sAppPath + @"\", "id_exchbrick.exe"), exeregpath, string.Empty);
+                        Util.ExecuteShellforSQLExchange(string.Format("\"{0}{1}\"", sAppPath + @"\", "id_exchbrick.exe"), sRestoreCmdArgs, string.Empty);
                     }
                 }
                 else
