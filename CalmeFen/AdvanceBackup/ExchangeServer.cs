@@ -13,7 +13,7 @@ namespace AdvanceBackup
     /// </summary>
     class ExchangeServer
     {
-        public long sExchangeVersion;
+        public long ExchangeVersion;
         public string IBLocalpath = CalmeFen.Util.GetLocalPath();
         private static string IB_ID_EXCHBKPEXE = "id_exchbkp.exe";
         private static string IB_ID_EXCHBKP64EXE = "id_exchbkp64.exe";
@@ -34,26 +34,26 @@ namespace AdvanceBackup
         }
 
         /// <summary>
-        /// Sets sExchangeVersion from the setup keys: v15 is 2013, v14 is 2010, v8.0 is 2007, and
+        /// Sets ExchangeVersion from the setup keys: v15 is 2013, v14 is 2010, v8.0 is 2007, and
         /// the older setup key's "Services Version" 65 is 2003 and 60 is 2000. 0 when none is found.
         /// </summary>
         public void GetExchangeVersionInfo()
         {
-            sExchangeVersion = 0;
+            ExchangeVersion = 0;
             try
             {
                 if (KeyExists(@"SOFTWARE\Microsoft\ExchangeServer\v15\Setup"))
-                    sExchangeVersion = 2013;
+                    ExchangeVersion = 2013;
                 else if (KeyExists(@"SOFTWARE\Microsoft\ExchangeServer\v14\Setup"))
-                    sExchangeVersion = 2010;
+                    ExchangeVersion = 2010;
                 else if (KeyExists(@"SOFTWARE\Microsoft\Exchange\v8.0\Setup"))
-                    sExchangeVersion = 2007;
+                    ExchangeVersion = 2007;
                 else
                 {
                     using (RegistryKey key = OpenLocalMachine(@"SOFTWARE\Microsoft\Exchange\Setup"))
                     {
                         int servicesVersion = key == null ? 0 : Convert.ToInt32(key.GetValue("Services Version", 0));
-                        sExchangeVersion = servicesVersion == 65 ? 2003 : servicesVersion == 60 ? 2000 : 0;
+                        ExchangeVersion = servicesVersion == 65 ? 2003 : servicesVersion == 60 ? 2000 : 0;
                     }
                 }
             }

@@ -17,7 +17,7 @@ namespace AdvanceBackup
         {
             ExchangeServer objExchangeServer = new ExchangeServer();
             objExchangeServer.GetExchangeVersionInfo();
-            return objExchangeServer.sExchangeVersion == 2007 ? objExchangeServer.IsExchange() : 0;
+            return objExchangeServer.ExchangeVersion == 2007 ? objExchangeServer.IsExchange() : 0;
         }
 
         public void FillExchangeTreefor2007(ref string ServerName, ref Hashtable m_ExchangeDB)

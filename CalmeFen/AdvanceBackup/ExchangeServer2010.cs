@@ -300,7 +300,7 @@ namespace AdvanceBackup
                 {
                     ExchangeServer m_objexchserver = new ExchangeServer();
                     m_objexchserver.GetExchangeVersionInfo();
-                    ExchVersion = m_objexchserver.sExchangeVersion;
+                    ExchVersion = m_objexchserver.ExchangeVersion;
                 }
                 if(ExchVersion == 2013)
                     return IB_ID_EXCHBKP2013EXE;

@@ -107,7 +107,7 @@ namespace CalmeFen.ExchServer
 
                 objExchangeServer = new ExchangeServer();
                 objExchangeServer.GetExchangeVersionInfo();
-                ExchVersion = objExchangeServer.sExchangeVersion;
+                ExchVersion = objExchangeServer.ExchangeVersion;
 
                 // Clears the server name and version first, so a failed detection does not leave
                 // values from an earlier run for the backup and restore steps to read.

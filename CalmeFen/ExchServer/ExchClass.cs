@@ -33,7 +33,7 @@ namespace CalmeFen.ExchServer
         private System.ComponentModel.BackgroundWorker bgExchangeBackup;
         private ExchangeServer objExchangeServer;
         private ExchangeServer2010 objExchangeServer2010;
-        private long sExchangeVersion;
+        private long lExchangeVersion;
         private bool isMISrunning;
         private string IBWININI = "brivedor.ini";
         private string ELMERAIDRIVE = "BriveDor";
@@ -282,13 +282,13 @@ namespace CalmeFen.ExchServer
                 string g_sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
                 Util ObjFileOp = new Util(Util.GetLocalPath(), g_sAppPath);
                 ObjFileOp.Read_File_ASCII(Util.GetLocalPath() + "\\" + IBCOMMON + "\\", EXCH_BKPSET_FILE, ref storedValues);
-                if (sExchangeVersion == 2003 || sExchangeVersion == 2007 || sExchangeVersion == 2000)
+                if (lExchangeVersion == 2003 || lExchangeVersion == 2007 || lExchangeVersion == 2000)
                 {
                     // Older versions store one entry per line, each ending in a backslash.
                     string[] splitVal = storedValues.Split(new string[] { "\\\r\n" }, StringSplitOptions.RemoveEmptyEntries);
 
                 }
-                else if (sExchangeVersion == 2010 || sExchangeVersion == 2013)
+                else if (lExchangeVersion == 2010 || lExchangeVersion == 2013)
                 {
                     // 2010/2013 entries are separated by character 8.
                     string[] splitVal = storedValues.Split(new string[] { "" + (char)8 + "" }, StringSplitOptions.RemoveEmptyEntries);
@@ -308,7 +308,7 @@ namespace CalmeFen.ExchServer
                 string g_sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
                 Util ObjFileOp = new Util(Util.GetLocalPath(), g_sAppPath);
                 string strValues = string.Empty;
-                if (sExchangeVersion == 2000 || sExchangeVersion == 2003 || sExchangeVersion == 2007)
+                if (lExchangeVersion == 2000 || lExchangeVersion == 2003 || lExchangeVersion == 2007)
                 {
                     // Re-joins the entries with a trailing backslash on every line. For example,
                     // "A\r\nB" becomes "A\\\r\nB\\\r\n", matching the format that the reader above
@@ -375,11 +375,11 @@ namespace CalmeFen.ExchServer
                 }
 
                 this.objExchangeServer.GetExchangeVersionInfo();
-                sExchangeVersion = this.objExchangeServer.sExchangeVersion;
-                ObjFileOp.WriteUserProfile(Util.GetLocalPath(), "\\" + IBCOMMON + "\\" + this.IBWININI, this.ELMERAIDRIVE, "ExchVersion", Convert.ToString(sExchangeVersion));
+                lExchangeVersion = this.objExchangeServer.ExchangeVersion;
+                ObjFileOp.WriteUserProfile(Util.GetLocalPath(), "\\" + IBCOMMON + "\\" + this.IBWININI, this.ELMERAIDRIVE, "ExchVersion", Convert.ToString(lExchangeVersion));
 
                 // Version 0 means no Exchange installation was detected.
-                if (this.sExchangeVersion == 0)
+                if (this.lExchangeVersion == 0)
                 {
                     MessageBox.Show("Unable to continue with the Exchange Server backup operation. Ensure that Exchange Server is installed on your computer.", Util.MsgBoxCaption);
                     Util.VaultPluginTrace("Unable to continue with the Exchange Server backup operation. Ensure that Exchange Server is installed on your computer.");
@@ -387,10 +387,10 @@ namespace CalmeFen.ExchServer
                 }
                 // 2013 reuses the 2010 class. The detected version is passed in so the right
                 // behaviour is chosen.
-                if (this.sExchangeVersion == 2010 || sExchangeVersion == 2013)
+                if (this.lExchangeVersion == 2010 || lExchangeVersion == 2013)
                 {
                     this.objExchangeServer2010 = new ExchangeServer2010();
-                    this.objExchangeServer2010.ExchVersion = sExchangeVersion;
+                    this.objExchangeServer2010.ExchVersion = lExchangeVersion;
                 }
                 if (bBackup)
                 {
@@ -404,7 +404,7 @@ namespace CalmeFen.ExchServer
 
                     ObjFileOp = new Util(Util.GetLocalPath(), g_sAppPath);
 
-                    if (sExchangeVersion == 2003)
+                    if (lExchangeVersion == 2003)
                     {
                         long retVal = this.objExchangeServer.IsExchange();
                         if (retVal == 0)
@@ -440,7 +440,7 @@ namespace CalmeFen.ExchServer
                     }
 
 
-                    else if (sExchangeVersion == 2007)
+                    else if (lExchangeVersion == 2007)
                     {
                         AdvanceBackup.ExchangeServer2007 ex2007 = new AdvanceBackup.ExchangeServer2007();
                         long retVal = ex2007.IsExchange();
@@ -469,7 +469,7 @@ namespace CalmeFen.ExchServer
                             return null;
                         }
                     }
-                    else if (sExchangeVersion == 2010 || sExchangeVersion == 2013)
+                    else if (lExchangeVersion == 2010 || lExchangeVersion == 2013)
                     {
                         isMISrunning = true;
 
@@ -492,7 +492,7 @@ namespace CalmeFen.ExchServer
 
                     }
                     // Runs after detection because the separator it splits on depends on
-                    // sExchangeVersion.
+                    // lExchangeVersion.
                     this.SetStoredValues();
                 }
                 else
@@ -948,7 +948,7 @@ namespace CalmeFen.ExchServer
                         this.objExchangeServer = new ExchangeServer();
                     }
                     this.objExchangeServer.ReadExchnageBackupIni(args[0].ToString() + "\\" + EXCH_BKPINI, ref strExchSrvName, ref exchVersion, ref m_Exchdata);
-                    long.TryParse(exchVersion, out sExchangeVersion);
+                    long.TryParse(exchVersion, out lExchangeVersion);
 
                     System.Collections.IDictionaryEnumerator iEn = m_Exchdata.GetEnumerator();
                     string strDataCollection = string.Empty;
@@ -963,7 +963,7 @@ namespace CalmeFen.ExchServer
                     Util.VaultPluginTrace("Started ExchangeServer restore operation.");
                     // Uses the version read from the ini. If it is missing, no restore runs and
                     // the result is false.
-                    if (sExchangeVersion == 2007 || sExchangeVersion == 2000 || sExchangeVersion == 2003)
+                    if (lExchangeVersion == 2007 || lExchangeVersion == 2000 || lExchangeVersion == 2003)
                     {
                         string[] selectedDatabases = args[2] as string[];
                         if (selectedDatabases != null)
@@ -973,17 +973,17 @@ namespace CalmeFen.ExchServer
                                 // Each selected database gets its own profile and restore call.
                                 // executeRestore and InformationStore are reset to 0 so one
                                 // database's flags do not carry into the next.
-                                this.objExchangeServer.WriteExchangeProfile(ref m_Exchdata, args[0].ToString() + "\\", exchData, (int)this.sExchangeVersion, ref executeRestore, ref InformationStore);
-                                Util.VaultPluginTrace("args[1].ToString(): " + args[1].ToString() + " args[0].ToString(): " + args[0].ToString() + " EXCH_BKPINI: " + EXCH_BKPINI + " sExchangeVersion: " + sExchangeVersion + " database: " + exchData);
+                                this.objExchangeServer.WriteExchangeProfile(ref m_Exchdata, args[0].ToString() + "\\", exchData, (int)this.lExchangeVersion, ref executeRestore, ref InformationStore);
+                                Util.VaultPluginTrace("args[1].ToString(): " + args[1].ToString() + " args[0].ToString(): " + args[0].ToString() + " EXCH_BKPINI: " + EXCH_BKPINI + " sExchangeVersion: " + lExchangeVersion + " database: " + exchData);
                                 // Successfull is overwritten on each pass, so it reflects only the
                                 // last database restored.
-                                Successfull = this.objExchangeServer.ExchSrvrRestore(args[1].ToString(), args[0].ToString() + "\\" + EXCH_BKPINI, this.sExchangeVersion);
+                                Successfull = this.objExchangeServer.ExchSrvrRestore(args[1].ToString(), args[0].ToString() + "\\" + EXCH_BKPINI, this.lExchangeVersion);
                                 executeRestore = 0;
                                 InformationStore = 0;
                             }
                         }
                     }
-                    else if (sExchangeVersion == 2010 || sExchangeVersion == 2013)
+                    else if (lExchangeVersion == 2010 || lExchangeVersion == 2013)
                     {
                         // For 2010/2013, args[1] must be a List<string>. Any other type gives null
                         // items.
