@@ -303,12 +303,12 @@ namespace AdvanceBackup
                                 // an earlier one, so the last "D" and the last "L" line win.
                                 if (ss.Length == 3)
                                 {
-                                    if (ss[2].ToString().Trim('\r') == "D")
+                                    if (ss[2].Trim('\r') == "D")
                                     {
                                         tmpDmp.sDMPDataName = ss[0];
                                         tmpDmp.sDMPDataPath = ss[1];
                                     }
-                                    if (ss[2].ToString().Trim('\r') == "L")
+                                    if (ss[2].Trim('\r') == "L")
                                     {
                                         tmpDmp.sDMPLogName = ss[0];
                                         tmpDmp.sDMPLogPath = ss[1];
@@ -350,12 +350,12 @@ namespace AdvanceBackup
                                 if (ss.Length == 3)
                                 {
 
-                                    if (ss[2].ToString().Trim('\r') == "data only")
+                                    if (ss[2].Trim('\r') == "data only")
                                     {
                                         tmpDmp.sRstDataName = ss[0];
                                         tmpDmp.sRstDataPath = ss[1];
                                     }
-                                    if (ss[2].ToString().Trim('\r') == "log only")
+                                    if (ss[2].Trim('\r') == "log only")
                                     {
                                         tmpDmp.sRstLogName = ss[0];
                                         tmpDmp.sRstLogPath = ss[1];
@@ -748,7 +748,7 @@ namespace AdvanceBackup
                         {
                             while (dbReader.Read() == true)
                             {
-                                DBNameList.Add((string)dbReader["DATABASE_NAME"].ToString() + (char)'\b' + dbReader["DATABASE_SIZE"].ToString());
+                                DBNameList.Add(dbReader["DATABASE_NAME"].ToString() + '\b' + dbReader["DATABASE_SIZE"].ToString());
                             }
                         }
                     }

@@ -437,7 +437,7 @@ namespace CalmeFen.ExchServer
                     // three-character "DC=" prefix from each part. For example, "DC=corp,DC=local"
                     // becomes "corp.local". A part shorter than three characters makes Substring
                     // throw, and the outer catch then ends the backup.
-                    sDomainName = string.Join(".", sValue.Cast<string>().Select(str => str.Substring(3)).ToArray());
+                    sDomainName = string.Join(".", sValue.Select(str => str.Substring(3)).ToArray());
                 }
 
                 Brick_Value ev;
@@ -668,7 +668,7 @@ namespace CalmeFen.ExchServer
                 if (string.IsNullOrEmpty(defaultNamingContext) == false)
                 {
                     sValue = defaultNamingContext.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
-                    sDomainName = string.Join(".", sValue.Cast<string>().Select(str => str.Substring(3)).ToArray());
+                    sDomainName = string.Join(".", sValue.Select(str => str.Substring(3)).ToArray());
                 }
 
                 Brick_Value ev;

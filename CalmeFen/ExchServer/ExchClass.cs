@@ -165,7 +165,7 @@ namespace CalmeFen.ExchServer
                     {
                         // A failure to save the server name returns null rather than the table,
                         // which callers treat as a load failure.
-                        ObjFileOp.WriteUserProfile(Util.GetLocalPath(), "\\" + IBCOMMON + "\\" + this.IBWININI, this.ELMERAIDRIVE, "ExchServerName", Convert.ToString(strServerName));
+                        ObjFileOp.WriteUserProfile(Util.GetLocalPath(), "\\" + IBCOMMON + "\\" + this.IBWININI, this.ELMERAIDRIVE, "ExchServerName", strServerName);
                     }
                     catch (Exception exc)
                     {
@@ -206,7 +206,7 @@ namespace CalmeFen.ExchServer
                 {
                     try
                     {
-                        ObjFileOp.WriteUserProfile(Util.GetLocalPath(), "\\" + IBCOMMON + "\\" + this.IBWININI, this.ELMERAIDRIVE, "ExchServerName", Convert.ToString(strServerName));
+                        ObjFileOp.WriteUserProfile(Util.GetLocalPath(), "\\" + IBCOMMON + "\\" + this.IBWININI, this.ELMERAIDRIVE, "ExchServerName", strServerName);
                     }
                     catch (Exception exc)
                     {
@@ -249,7 +249,7 @@ namespace CalmeFen.ExchServer
                 {
                     try
                     {
-                        ObjFileOp.WriteUserProfile(Util.GetLocalPath(), "\\" + IBCOMMON + "\\" + this.IBWININI, this.ELMERAIDRIVE, "ExchServerName", Convert.ToString(strServerName));
+                        ObjFileOp.WriteUserProfile(Util.GetLocalPath(), "\\" + IBCOMMON + "\\" + this.IBWININI, this.ELMERAIDRIVE, "ExchServerName", strServerName);
                     }
                     catch (Exception exc)
                     {

@@ -119,7 +119,7 @@ namespace GarviNix.Utility
             // Only lines containing "=" are kept; the value is the text between the first and
             // second "=". For example, "a=b=c" gives key "a" and value "b". A duplicate key makes
             // ToDictionary throw, and an unreadable file gives an empty dictionary.
-            IEnumerable<string> strValues = fileContent.Split(new char[] { '\r', '\n' }).Cast<string>();
+            IEnumerable<string> strValues = fileContent.Split(new char[] { '\r', '\n' });
             {
                 Dictionary<string, string> dict = strValues.Where(keyvalue => keyvalue.Contains("="))
                                                           .ToList()
