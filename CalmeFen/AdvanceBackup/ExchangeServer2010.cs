@@ -22,8 +22,7 @@ namespace AdvanceBackup
         {
             try
             {
-                string appPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
-                Applocation = appPath;
+                Applocation = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
                 IBLocalpath = GetLocalpath();
                 // Applocation ends up as the local path read from IBLocalAppPath.txt, not the
                 // assembly folder; the tree methods look for ExchTreeInfo.ini there. If the read

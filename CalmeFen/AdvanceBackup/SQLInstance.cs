@@ -215,8 +215,7 @@ namespace AdvanceBackup
                 tutil.Write_Trace("SQL Cmdline : " + (string.IsNullOrEmpty(Password) ? cmdline : cmdline.Replace(Password, "*****")));
                 string szLogFile = "";
                 Util.CreateTimeStampFile(ref szLogFile);
-                int iTerminated = 0;
-                tutil.Write_Log(szLogFile, "Started backup of database '" + Database + "' to '" + sTempHome + "' ", iTerminated);
+                tutil.Write_Log(szLogFile, "Started backup of database '" + Database + "' to '" + sTempHome + "' ", 0);
             }
             catch (Exception ex)
             {
@@ -230,11 +229,9 @@ namespace AdvanceBackup
         {
             try
             {
-                bool bIsSucceeded = false;
                 // The helper writes the database list to AppPath + OutputLog, which
                 // GetDatabaseList then reads.
-                bIsSucceeded = GetDatabaseList(ServerName, Username, Password, Error, AppPath, OutputLog, ErrorLog, TraceFile);
-                return bIsSucceeded;
+                return GetDatabaseList(ServerName, Username, Password, Error, AppPath, OutputLog, ErrorLog, TraceFile);
             }
             catch (Exception ex)
             {
@@ -417,7 +414,7 @@ namespace AdvanceBackup
                 // A value longer than the buffer is cut short. A missing key or section returns an
                 // empty string.
                 StringBuilder temp = new StringBuilder(1055);
-                int i = GetPrivateProfileString(Section, Key, "", temp, 1055, path);
+                GetPrivateProfileString(Section, Key, "", temp, 1055, path);
                 return temp.ToString();
             }
             catch (Exception ex)
@@ -613,7 +610,7 @@ namespace AdvanceBackup
         {
             try
             {
-                bool bIsSucceeded = GetFilePaths(sServerName, sDataBase, sUsername, sPassword, sError, sAppPath, sOutputLog, sErrorLog, sTraceFile, iType);
+                GetFilePaths(sServerName, sDataBase, sUsername, sPassword, sError, sAppPath, sOutputLog, sErrorLog, sTraceFile, iType);
             }
             catch (Exception ex)
             {

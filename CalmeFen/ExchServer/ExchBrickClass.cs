@@ -170,9 +170,7 @@ namespace CalmeFen.ExchServer
                     {
                         // The 2007 path needs the separate MAPI/CDO library, so it stops here when
                         // that library is missing.
-                        bool flag = ExchangeMapicdocheck();
-
-                        if (flag == false)
+                        if (ExchangeMapicdocheck() == false)
                         {
                             string msg = "Install 'ExchangeMapiCDO' setup to perform the brick level backup / restore operation.\n\n" +
                                 "http://www.microsoft.com/en-in/download/details.aspx?id";
@@ -692,9 +690,7 @@ namespace CalmeFen.ExchServer
                 // semicolon are part of what the helper parses.
                 ev.sFoldersname = "Inbox;Outbox;Deleted Items;Sent Items;Calender;Drafts;Contacts;Journals;Tasks;Notes;Folders;";
 
-                string UsersNames = string.Empty;
-                UsersNames = "US_" + SelNodeFullPath.Substring(SelNodeFullPath.IndexOf('\\') + 1) + ";";
-                ev.sUsersname = UsersNames;
+                ev.sUsersname = "US_" + SelNodeFullPath.Substring(SelNodeFullPath.IndexOf('\\') + 1) + ";";
 
                 strRestoreMailBox = SelectedNodeText;
 

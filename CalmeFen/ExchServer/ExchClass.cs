@@ -406,8 +406,7 @@ namespace CalmeFen.ExchServer
 
                     if (lExchangeVersion == 2003)
                     {
-                        long retVal = this.objExchangeServer.IsExchange();
-                        if (retVal == 0)
+                        if (this.objExchangeServer.IsExchange() == 0)
                         {
                             Util.VaultPluginTrace("Unable to continue with the Exchange Server backup operation. Ensure that Exchange Server is installed on your computer.");
                             return null;
@@ -443,8 +442,7 @@ namespace CalmeFen.ExchServer
                     else if (lExchangeVersion == 2007)
                     {
                         AdvanceBackup.ExchangeServer2007 ex2007 = new AdvanceBackup.ExchangeServer2007();
-                        long retVal = ex2007.IsExchange();
-                        if (retVal == 0)
+                        if (ex2007.IsExchange() == 0)
                         {
                             MessageBox.Show("Unable to continue with the Exchange Server backup operation. Ensure that Exchange Server is installed on your computer.", Util.MsgBoxCaption);
                             Util.VaultPluginTrace("Unable to continue with the Exchange Server backup operation. Ensure that Exchange Server is installed on your computer.");

@@ -45,8 +45,7 @@ namespace CalmeFen.SQLServer
                 Util IDUtil = new Util(Util.GetLocalPath(), AppPath); ;
                 // The instance names come from the registry. Null is returned only when something
                 // above throws.
-                string[] saSQLinstance = objSqlInst.GetSQLInstances();
-                return saSQLinstance;
+                return objSqlInst.GetSQLInstances();
             }
             catch (Exception ex)
             {

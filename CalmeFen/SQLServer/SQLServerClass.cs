@@ -422,8 +422,7 @@ namespace CalmeFen.SQLServer
 				// header details from it. Returns null on any error.
 				objSqlInst.Database = dmpFile;
 				
-                AdvanceBackup.DMPDetails dmpDetails = objSqlInst.GetFilelistfromfile();
-				return dmpDetails;
+                return objSqlInst.GetFilelistfromfile();
 				
 			}
 			catch(Exception ex)
@@ -447,9 +446,7 @@ namespace CalmeFen.SQLServer
             try
             {
                 // Get and Display DMP file Details
-                AdvanceBackup.DMPDetails dmpDetails = LoadSelectedDMPFiles(strPath,Servername,Username,Password);
-
-                return dmpDetails;
+                return LoadSelectedDMPFiles(strPath,Servername,Username,Password);
             }
             catch (Exception excp)
             {
