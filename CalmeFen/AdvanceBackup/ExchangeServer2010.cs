@@ -297,9 +297,9 @@ namespace AdvanceBackup
             {
                 if (ExchVersion == 0)
                 {
-                    ExchangeServer m_objexchserver = new ExchangeServer();
-                    m_objexchserver.GetExchangeVersionInfo();
-                    ExchVersion = m_objexchserver.ExchangeVersion;
+                    ExchangeServer objExchangeServer = new ExchangeServer();
+                    objExchangeServer.GetExchangeVersionInfo();
+                    ExchVersion = objExchangeServer.ExchangeVersion;
                 }
                 if(ExchVersion == 2013)
                     return IB_ID_EXCHBKP2013EXE;

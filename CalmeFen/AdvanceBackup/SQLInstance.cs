@@ -161,13 +161,13 @@ namespace AdvanceBackup
                 string sTempHome = "";
                 string sHome = "";
                 string sAssemblyPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
-                Util tutil = new Util(LocalAppPath, sAssemblyPath);
+                Util objUtil = new Util(LocalAppPath, sAssemblyPath);
                 string inival = "";
-                tutil.ReadUserProfile(LocalAppPath, IBWININI, ELMERAIDRIVE, "SerNM", ref inival);
+                objUtil.ReadUserProfile(LocalAppPath, IBWININI, ELMERAIDRIVE, "SerNM", ref inival);
                 ServerName = inival;
-                tutil.ReadUserProfile(LocalAppPath, IBWININI, ELMERAIDRIVE, "SqlUN", ref inival);
+                objUtil.ReadUserProfile(LocalAppPath, IBWININI, ELMERAIDRIVE, "SqlUN", ref inival);
                 Username = inival;
-                tutil.ReadUserProfile(LocalAppPath, IBWININI, ELMERAIDRIVE, "SqlPS", ref inival);
+                objUtil.ReadUserProfile(LocalAppPath, IBWININI, ELMERAIDRIVE, "SqlPS", ref inival);
                 Password = inival;
                 TraceFile = "SQLBackupTraceFile.txt";
                 ErrorLog = "SQLErrorBackupFile.txt";
@@ -193,7 +193,7 @@ namespace AdvanceBackup
                 // Each server can have its own temp folder under the key "SQLTEMP" followed by the
                 // server name. When that key is empty, IDSQLBackup under the assembly folder is
                 // used.
-                tutil.ReadUserProfile(LocalAppPath, IBWININI, ELMERAIDRIVE, "SQLTEMP" + ServerName, ref inival);
+                objUtil.ReadUserProfile(LocalAppPath, IBWININI, ELMERAIDRIVE, "SQLTEMP" + ServerName, ref inival);
                 sTempHome = inival;
                 if (sTempHome == "")
                 {
@@ -212,10 +212,10 @@ namespace AdvanceBackup
                 cmdline = @"""" + sHome + IB_ID_SQLBACKUPEXE + " " + @"""" + "1 " + @"""" + ServerName + @"""" + " " + @"""" + "[" + Database + "]" + @"""" + " " + Username + " " + Password + " " + @"""" + sTempHome + @"""" + " " + @"""" + AppPath + @"""" + " " + OutputLog + " " + ErrorLog + " " + outputFileName + " " + TraceFile + "  " + @"""""" + " " + @"""""" + " " + @"""""";
                 // The password text is replaced with asterisks before the command line reaches the
                 // trace.
-                tutil.Write_Trace("SQL Cmdline : " + (string.IsNullOrEmpty(Password) ? cmdline : cmdline.Replace(Password, "*****")));
+                objUtil.Write_Trace("SQL Cmdline : " + (string.IsNullOrEmpty(Password) ? cmdline : cmdline.Replace(Password, "*****")));
                 string szLogFile = "";
                 Util.CreateTimeStampFile(ref szLogFile);
-                tutil.Write_Log(szLogFile, "Started backup of database '" + Database + "' to '" + sTempHome + "' ", 0);
+                objUtil.Write_Log(szLogFile, "Started backup of database '" + Database + "' to '" + sTempHome + "' ", 0);
             }
             catch (Exception ex)
             {
