@@ -76,11 +76,11 @@ namespace CalmeFen.ExchServer
         {
             objExchangeServer = new ExchangeServer();
 
-            string g_sAppPath = Path.GetDirectoryName(
+            string sAppPath = Path.GetDirectoryName(
                     Assembly.GetExecutingAssembly().Location).TrimEnd(new[] { '\\' });
 
             LocalAppPath = Util.GetLocalPath();
-            Util objUtil = new Util(LocalAppPath, g_sAppPath);
+            Util objUtil = new Util(LocalAppPath, sAppPath);
 
             EXCHBRICKDATAFILE = LocalAppPath + @"\IBCOMMON\ExchBrickData.txt";
         }
@@ -97,11 +97,11 @@ namespace CalmeFen.ExchServer
 
             try
             {
-                string g_sAppPath = Path.GetDirectoryName(
+                string sAppPath = Path.GetDirectoryName(
                     Assembly.GetExecutingAssembly().Location).TrimEnd(new[] { '\\' });
 
                 LocalAppPath = Util.GetLocalPath();
-                Util objUtil = new Util(LocalAppPath, g_sAppPath);
+                Util objUtil = new Util(LocalAppPath, sAppPath);
 
                 EXCHBRICKDATAFILE = LocalAppPath + @"\IBCOMMON\ExchBrickData.txt";
 
@@ -286,10 +286,10 @@ namespace CalmeFen.ExchServer
 
                 objExchangeServer.FillExchangeview(ref sExchServerName, ref m_Exchdata);
 
-                string g_sAppPath = Path.GetDirectoryName(
+                string sAppPath = Path.GetDirectoryName(
                     Assembly.GetExecutingAssembly().Location).TrimEnd(new[] { '\\' });
 
-                objUtil = new Util(Util.GetLocalPath(), g_sAppPath);
+                objUtil = new Util(Util.GetLocalPath(), sAppPath);
 
                 // An empty result is the only signal of a stopped store here. An exception leaves
                 // the flag untouched.
@@ -322,10 +322,10 @@ namespace CalmeFen.ExchServer
                 string sExchServerName = string.Empty;
                 ExchangeServer2007 obj2007 = new ExchangeServer2007();
 
-                string g_sAppPath = Path.GetDirectoryName(
+                string sAppPath = Path.GetDirectoryName(
                     Assembly.GetExecutingAssembly().Location).TrimEnd(new[] { '\\' });
 
-                objUtil = new Util(Util.GetLocalPath(), g_sAppPath);
+                objUtil = new Util(Util.GetLocalPath(), sAppPath);
 
                 obj2007.FillExchangeTreefor2007(ref sExchServerName, ref m_Exchdata);
 
@@ -360,11 +360,11 @@ namespace CalmeFen.ExchServer
 
                 obj2010.FillMailboxfortree(ref Servernames, ref m_Exchdata);
 
-                string g_sAppPath = Path.GetDirectoryName(
+                string sAppPath = Path.GetDirectoryName(
                     Assembly.GetExecutingAssembly().Location).TrimEnd(new[] { '\\' });
 
                 LocalAppPath = Util.GetLocalPath();
-                objUtil = new Util(LocalAppPath, g_sAppPath);
+                objUtil = new Util(LocalAppPath, sAppPath);
 
                 // More than one server is treated as a cluster. The flag is kept both in this
                 // instance and in the ini file, and RestoreExchBrick later reads the instance

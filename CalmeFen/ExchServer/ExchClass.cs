@@ -67,8 +67,8 @@ namespace CalmeFen.ExchServer
                 // The destination and version are written before the backup set, so the worker
                 // reads current values.
                 AdvanceBackup.Exchange.ExchangeUtil.WriteDestinationAndVersion(path);
-                string g_sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
-                Util ObjFileOp = new Util(Util.GetLocalPath(), g_sAppPath);
+                string sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
+                Util ObjFileOp = new Util(Util.GetLocalPath(), sAppPath);
                 ObjFileOp.WriteUserProfile(Util.GetLocalPath(), "\\" + IBCOMMON + "\\" + this.IBWININI, ELMERAIDRIVE, "APIEXCHANGE", path);
                 // The set is written as ASCII to the fixed file that the backup tools and
                 // DoExchangeBackup read. If the write fails, no backup starts and the vault status
@@ -146,8 +146,8 @@ namespace CalmeFen.ExchServer
             try
             {
                 string strServerName = string.Empty;
-                string g_sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
-                Util ObjFileOp = new Util(Util.GetLocalPath(), g_sAppPath);
+                string sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
+                Util ObjFileOp = new Util(Util.GetLocalPath(), sAppPath);
                 Application.DoEvents();
 
                 if (this.objExchangeServer == null)
@@ -198,8 +198,8 @@ namespace CalmeFen.ExchServer
                 objExchangeServer2007.FillExchangeTreefor2007(ref strServerName, ref htbl);
 
 
-                string g_sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
-                Util ObjFileOp = new Util(Util.GetLocalPath(), g_sAppPath);
+                string sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
+                Util ObjFileOp = new Util(Util.GetLocalPath(), sAppPath);
 
 
                 if (htbl.Count > 0)
@@ -236,8 +236,8 @@ namespace CalmeFen.ExchServer
                 string strError = "";
                 Application.DoEvents();
 
-                string g_sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
-                Util ObjFileOp = new Util(Util.GetLocalPath(), g_sAppPath);
+                string sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
+                Util ObjFileOp = new Util(Util.GetLocalPath(), sAppPath);
                 if (this.objExchangeServer2010 == null)
                 {
                     this.objExchangeServer2010 = new ExchangeServer2010();
@@ -279,8 +279,8 @@ namespace CalmeFen.ExchServer
             try
             {
                 string storedValues = string.Empty;
-                string g_sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
-                Util ObjFileOp = new Util(Util.GetLocalPath(), g_sAppPath);
+                string sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
+                Util ObjFileOp = new Util(Util.GetLocalPath(), sAppPath);
                 ObjFileOp.Read_File_ASCII(Util.GetLocalPath() + "\\" + IBCOMMON + "\\", EXCH_BKPSET_FILE, ref storedValues);
                 if (lExchangeVersion == 2003 || lExchangeVersion == 2007 || lExchangeVersion == 2000)
                 {
@@ -305,8 +305,8 @@ namespace CalmeFen.ExchServer
         {
             try
             {
-                string g_sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
-                Util ObjFileOp = new Util(Util.GetLocalPath(), g_sAppPath);
+                string sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
+                Util ObjFileOp = new Util(Util.GetLocalPath(), sAppPath);
                 string strValues = string.Empty;
                 if (lExchangeVersion == 2000 || lExchangeVersion == 2003 || lExchangeVersion == 2007)
                 {
@@ -359,8 +359,8 @@ namespace CalmeFen.ExchServer
             try
             {
 
-                string g_sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
-                Util ObjFileOp = new Util(Util.GetLocalPath(), g_sAppPath);
+                string sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
+                Util ObjFileOp = new Util(Util.GetLocalPath(), sAppPath);
                 string storedValues = string.Empty;
 
                 // Clears the stored version and server name before detection, so a failed
@@ -402,7 +402,7 @@ namespace CalmeFen.ExchServer
                     }
                     this.ibLocalpath = this.objExchangeServer.IBLocalpath;
 
-                    ObjFileOp = new Util(Util.GetLocalPath(), g_sAppPath);
+                    ObjFileOp = new Util(Util.GetLocalPath(), sAppPath);
 
                     if (lExchangeVersion == 2003)
                     {
@@ -522,8 +522,8 @@ namespace CalmeFen.ExchServer
         /// </summary>
         public static void ExecuteShellforSQLExchange(string executablepath, string cmdlineargs, string backupType)
         {
-            string g_sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
-            Util ObjFileOp = new Util(Util.GetLocalPath(), g_sAppPath);
+            string sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
+            Util ObjFileOp = new Util(Util.GetLocalPath(), sAppPath);
             try
             {
                 // Runs the tool hidden and without a shell. Verb only applies when UseShellExecute
@@ -600,9 +600,9 @@ namespace CalmeFen.ExchServer
             string tempLocation = string.Empty;
             string strExchverion = string.Empty;
             int exch_version = 0;
-            string g_sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
-            string strPath = g_sAppPath;
-            Util ObjFileOp = new Util(Util.GetLocalPath(), g_sAppPath);
+            string sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
+            string strPath = sAppPath;
+            Util ObjFileOp = new Util(Util.GetLocalPath(), sAppPath);
 
             bool clearBackupFolder = false;
             string exchConfigPath = string.Empty;
