@@ -252,11 +252,11 @@ namespace CalmeFen.ExchServer
         {
             try
             {
-                string X86String = Environment.GetEnvironmentVariable("PROGRAMFILES(X86)");
+                string sCdoPath = Environment.GetEnvironmentVariable("PROGRAMFILES(X86)");
 
-                X86String = X86String + "\\ExchangeMapi\\CDO.DLL";
+                sCdoPath = sCdoPath + "\\ExchangeMapi\\CDO.DLL";
 
-                if (File.Exists(X86String))
+                if (File.Exists(sCdoPath))
                 {
                     return true;
                 }
@@ -423,9 +423,9 @@ namespace CalmeFen.ExchServer
                 objUtil.ReadUserProfile(LocalAppPath + @"\" + IBCOMMON + @"\", IBWINIDRIVEINI, ELMERAIDRIVE, "ExchServerName", ref sExchServerName);
                 long.TryParse(sExchVersion, out ExchVersion);
 
-                DirectoryEntry myDESearcher;
-                myDESearcher = new DirectoryEntry("LDAP://RootDSE");
-                string defaultNamingContext = (string)myDESearcher.Properties["defaultNamingContext"][0];
+                DirectoryEntry rootDse;
+                rootDse = new DirectoryEntry("LDAP://RootDSE");
+                string defaultNamingContext = (string)rootDse.Properties["defaultNamingContext"][0];
                 string sDomainName = string.Empty;
                 string[] sValue = null;
                 if (string.IsNullOrEmpty(defaultNamingContext) == false)
@@ -658,9 +658,9 @@ namespace CalmeFen.ExchServer
                 objUtil.ReadUserProfile(LocalAppPath + @"\" + IBCOMMON + @"\", IBWINIDRIVEINI, ELMERAIDRIVE, "ExchServerName", ref sExchServerName);
                 long.TryParse(sExchVersion, out ExchVersion);
 
-                DirectoryEntry myDESearcher;
-                myDESearcher = new DirectoryEntry("LDAP://RootDSE");
-                string defaultNamingContext = (string)myDESearcher.Properties["defaultNamingContext"][0];
+                DirectoryEntry rootDse;
+                rootDse = new DirectoryEntry("LDAP://RootDSE");
+                string defaultNamingContext = (string)rootDse.Properties["defaultNamingContext"][0];
                 string sDomainName = string.Empty;
                 string[] sValue = null;
                 if (string.IsNullOrEmpty(defaultNamingContext) == false)

@@ -888,22 +888,22 @@ namespace CalmeFen.ExchServer
                     using (StreamWriter _wr = new StreamWriter(backUpPath + "\\exmeta.dat", false))
                     {
 
-                        foreach (string fold in result)
+                        foreach (string entry in result)
                         {
 
 
                             // Each entry is formatted as "path>>details". The part before ">>" is
                             // the file path.
-                            string[] tem = fold.Split(new string[] { ">>" }, StringSplitOptions.RemoveEmptyEntries);
-                            FileInfo fil = new FileInfo(tem[0]);
+                            string[] fields = entry.Split(new string[] { ">>" }, StringSplitOptions.RemoveEmptyEntries);
+                            FileInfo fileInfo = new FileInfo(fields[0]);
                             // For 2000/2003/2007 the result is judged only from the files on disk.
                             // Any .edb larger than 10240 bytes (10 KB) counts as a successful
                             // backup.
-                            if (fil.Extension == ".edb" && fil.Length > 10240)
+                            if (fileInfo.Extension == ".edb" && fileInfo.Length > 10240)
                             {
                                 IsBackupSucceed = true;
                             }
-                            _wr.WriteLine(fold);
+                            _wr.WriteLine(entry);
 
                         }
                         _wr.Close();
