@@ -22,8 +22,7 @@ namespace AdvanceBackup
         {
             try
             {
-                string appPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
-                Applocation = appPath;
+                Applocation = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
                 IBLocalpath = GetLocalpath();
                 // Applocation ends up as the local path read from IBLocalAppPath.txt, not the
                 // assembly folder; the tree methods look for ExchTreeInfo.ini there. If the read
@@ -298,9 +297,9 @@ namespace AdvanceBackup
             {
                 if (ExchVersion == 0)
                 {
-                    ExchangeServer m_objexchserver = new ExchangeServer();
-                    m_objexchserver.GetExchangeVersionInfo();
-                    ExchVersion = m_objexchserver.sExchangeVersion;
+                    ExchangeServer objExchangeServer = new ExchangeServer();
+                    objExchangeServer.GetExchangeVersionInfo();
+                    ExchVersion = objExchangeServer.ExchangeVersion;
                 }
                 if(ExchVersion == 2013)
                     return IB_ID_EXCHBKP2013EXE;

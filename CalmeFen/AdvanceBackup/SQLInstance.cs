@@ -161,13 +161,13 @@ namespace AdvanceBackup
                 string sTempHome = "";
                 string sHome = "";
                 string sAssemblyPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
-                Util tutil = new Util(LocalAppPath, sAssemblyPath);
+                Util objUtil = new Util(LocalAppPath, sAssemblyPath);
                 string inival = "";
-                tutil.ReadUserProfile(LocalAppPath, IBWININI, ELMERAIDRIVE, "SerNM", ref inival);
+                objUtil.ReadUserProfile(LocalAppPath, IBWININI, ELMERAIDRIVE, "SerNM", ref inival);
                 ServerName = inival;
-                tutil.ReadUserProfile(LocalAppPath, IBWININI, ELMERAIDRIVE, "SqlUN", ref inival);
+                objUtil.ReadUserProfile(LocalAppPath, IBWININI, ELMERAIDRIVE, "SqlUN", ref inival);
                 Username = inival;
-                tutil.ReadUserProfile(LocalAppPath, IBWININI, ELMERAIDRIVE, "SqlPS", ref inival);
+                objUtil.ReadUserProfile(LocalAppPath, IBWININI, ELMERAIDRIVE, "SqlPS", ref inival);
                 Password = inival;
                 TraceFile = "SQLBackupTraceFile.txt";
                 ErrorLog = "SQLErrorBackupFile.txt";
@@ -193,7 +193,7 @@ namespace AdvanceBackup
                 // Each server can have its own temp folder under the key "SQLTEMP" followed by the
                 // server name. When that key is empty, IDSQLBackup under the assembly folder is
                 // used.
-                tutil.ReadUserProfile(LocalAppPath, IBWININI, ELMERAIDRIVE, "SQLTEMP" + ServerName, ref inival);
+                objUtil.ReadUserProfile(LocalAppPath, IBWININI, ELMERAIDRIVE, "SQLTEMP" + ServerName, ref inival);
                 sTempHome = inival;
                 if (sTempHome == "")
                 {
@@ -212,11 +212,10 @@ namespace AdvanceBackup
                 cmdline = @"""" + sHome + IB_ID_SQLBACKUPEXE + " " + @"""" + "1 " + @"""" + ServerName + @"""" + " " + @"""" + "[" + Database + "]" + @"""" + " " + Username + " " + Password + " " + @"""" + sTempHome + @"""" + " " + @"""" + AppPath + @"""" + " " + OutputLog + " " + ErrorLog + " " + outputFileName + " " + TraceFile + "  " + @"""""" + " " + @"""""" + " " + @"""""";
                 // The password text is replaced with asterisks before the command line reaches the
                 // trace.
-                tutil.Write_Trace("SQL Cmdline : " + (string.IsNullOrEmpty(Password) ? cmdline : cmdline.Replace(Password, "*****")));
+                objUtil.Write_Trace("SQL Cmdline : " + (string.IsNullOrEmpty(Password) ? cmdline : cmdline.Replace(Password, "*****")));
                 string szLogFile = "";
                 Util.CreateTimeStampFile(ref szLogFile);
-                int iTerminated = 0;
-                tutil.Write_Log(szLogFile, "Started backup of database '" + Database + "' to '" + sTempHome + "' ", iTerminated);
+                objUtil.Write_Log(szLogFile, "Started backup of database '" + Database + "' to '" + sTempHome + "' ", 0);
             }
             catch (Exception ex)
             {
@@ -230,11 +229,9 @@ namespace AdvanceBackup
         {
             try
             {
-                bool bIsSucceeded = false;
                 // The helper writes the database list to AppPath + OutputLog, which
                 // GetDatabaseList then reads.
-                bIsSucceeded = GetDatabaseList(ServerName, Username, Password, Error, AppPath, OutputLog, ErrorLog, TraceFile);
-                return bIsSucceeded;
+                return GetDatabaseList(ServerName, Username, Password, Error, AppPath, OutputLog, ErrorLog, TraceFile);
             }
             catch (Exception ex)
             {
@@ -303,12 +300,12 @@ namespace AdvanceBackup
                                 // an earlier one, so the last "D" and the last "L" line win.
                                 if (ss.Length == 3)
                                 {
-                                    if (ss[2].ToString().Trim('\r') == "D")
+                                    if (ss[2].Trim('\r') == "D")
                                     {
                                         tmpDmp.sDMPDataName = ss[0];
                                         tmpDmp.sDMPDataPath = ss[1];
                                     }
-                                    if (ss[2].ToString().Trim('\r') == "L")
+                                    if (ss[2].Trim('\r') == "L")
                                     {
                                         tmpDmp.sDMPLogName = ss[0];
                                         tmpDmp.sDMPLogPath = ss[1];
@@ -350,12 +347,12 @@ namespace AdvanceBackup
                                 if (ss.Length == 3)
                                 {
 
-                                    if (ss[2].ToString().Trim('\r') == "data only")
+                                    if (ss[2].Trim('\r') == "data only")
                                     {
                                         tmpDmp.sRstDataName = ss[0];
                                         tmpDmp.sRstDataPath = ss[1];
                                     }
-                                    if (ss[2].ToString().Trim('\r') == "log only")
+                                    if (ss[2].Trim('\r') == "log only")
                                     {
                                         tmpDmp.sRstLogName = ss[0];
                                         tmpDmp.sRstLogPath = ss[1];
@@ -417,7 +414,7 @@ namespace AdvanceBackup
                 // A value longer than the buffer is cut short. A missing key or section returns an
                 // empty string.
                 StringBuilder temp = new StringBuilder(1055);
-                int i = GetPrivateProfileString(Section, Key, "", temp, 1055, path);
+                GetPrivateProfileString(Section, Key, "", temp, 1055, path);
                 return temp.ToString();
             }
             catch (Exception ex)
@@ -613,7 +610,7 @@ namespace AdvanceBackup
         {
             try
             {
-                bool bIsSucceeded = GetFilePaths(sServerName, sDataBase, sUsername, sPassword, sError, sAppPath, sOutputLog, sErrorLog, sTraceFile, iType);
+                GetFilePaths(sServerName, sDataBase, sUsername, sPassword, sError, sAppPath, sOutputLog, sErrorLog, sTraceFile, iType);
             }
             catch (Exception ex)
             {
@@ -748,7 +745,7 @@ namespace AdvanceBackup
                         {
                             while (dbReader.Read() == true)
                             {
-                                DBNameList.Add((string)dbReader["DATABASE_NAME"].ToString() + (char)'\b' + dbReader["DATABASE_SIZE"].ToString());
+                                DBNameList.Add(dbReader["DATABASE_NAME"].ToString() + '\b' + dbReader["DATABASE_SIZE"].ToString());
                             }
                         }
                     }

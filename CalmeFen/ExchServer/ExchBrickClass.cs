@@ -76,11 +76,11 @@ namespace CalmeFen.ExchServer
         {
             objExchangeServer = new ExchangeServer();
 
-            string g_sAppPath = Path.GetDirectoryName(
+            string sAppPath = Path.GetDirectoryName(
                     Assembly.GetExecutingAssembly().Location).TrimEnd(new[] { '\\' });
 
             LocalAppPath = Util.GetLocalPath();
-            Util objUtil = new Util(LocalAppPath, g_sAppPath);
+            Util objUtil = new Util(LocalAppPath, sAppPath);
 
             EXCHBRICKDATAFILE = LocalAppPath + @"\IBCOMMON\ExchBrickData.txt";
         }
@@ -97,17 +97,17 @@ namespace CalmeFen.ExchServer
 
             try
             {
-                string g_sAppPath = Path.GetDirectoryName(
+                string sAppPath = Path.GetDirectoryName(
                     Assembly.GetExecutingAssembly().Location).TrimEnd(new[] { '\\' });
 
                 LocalAppPath = Util.GetLocalPath();
-                Util objUtil = new Util(LocalAppPath, g_sAppPath);
+                Util objUtil = new Util(LocalAppPath, sAppPath);
 
                 EXCHBRICKDATAFILE = LocalAppPath + @"\IBCOMMON\ExchBrickData.txt";
 
                 objExchangeServer = new ExchangeServer();
                 objExchangeServer.GetExchangeVersionInfo();
-                ExchVersion = objExchangeServer.sExchangeVersion;
+                ExchVersion = objExchangeServer.ExchangeVersion;
 
                 // Clears the server name and version first, so a failed detection does not leave
                 // values from an earlier run for the backup and restore steps to read.
@@ -170,9 +170,7 @@ namespace CalmeFen.ExchServer
                     {
                         // The 2007 path needs the separate MAPI/CDO library, so it stops here when
                         // that library is missing.
-                        bool flag = ExchangeMapicdocheck();
-
-                        if (flag == false)
+                        if (ExchangeMapicdocheck() == false)
                         {
                             string msg = "Install 'ExchangeMapiCDO' setup to perform the brick level backup / restore operation.\n\n" +
                                 "http://www.microsoft.com/en-in/download/details.aspx?id";
@@ -254,11 +252,11 @@ namespace CalmeFen.ExchServer
         {
             try
             {
-                string X86String = Environment.GetEnvironmentVariable("PROGRAMFILES(X86)");
+                string sCdoPath = Environment.GetEnvironmentVariable("PROGRAMFILES(X86)");
 
-                X86String = X86String + "\\ExchangeMapi\\CDO.DLL";
+                sCdoPath = sCdoPath + "\\ExchangeMapi\\CDO.DLL";
 
-                if (File.Exists(X86String))
+                if (File.Exists(sCdoPath))
                 {
                     return true;
                 }
@@ -288,10 +286,10 @@ namespace CalmeFen.ExchServer
 
                 objExchangeServer.FillExchangeview(ref sExchServerName, ref m_Exchdata);
 
-                string g_sAppPath = Path.GetDirectoryName(
+                string sAppPath = Path.GetDirectoryName(
                     Assembly.GetExecutingAssembly().Location).TrimEnd(new[] { '\\' });
 
-                objUtil = new Util(Util.GetLocalPath(), g_sAppPath);
+                objUtil = new Util(Util.GetLocalPath(), sAppPath);
 
                 // An empty result is the only signal of a stopped store here. An exception leaves
                 // the flag untouched.
@@ -324,10 +322,10 @@ namespace CalmeFen.ExchServer
                 string sExchServerName = string.Empty;
                 ExchangeServer2007 obj2007 = new ExchangeServer2007();
 
-                string g_sAppPath = Path.GetDirectoryName(
+                string sAppPath = Path.GetDirectoryName(
                     Assembly.GetExecutingAssembly().Location).TrimEnd(new[] { '\\' });
 
-                objUtil = new Util(Util.GetLocalPath(), g_sAppPath);
+                objUtil = new Util(Util.GetLocalPath(), sAppPath);
 
                 obj2007.FillExchangeTreefor2007(ref sExchServerName, ref m_Exchdata);
 
@@ -362,11 +360,11 @@ namespace CalmeFen.ExchServer
 
                 obj2010.FillMailboxfortree(ref Servernames, ref m_Exchdata);
 
-                string g_sAppPath = Path.GetDirectoryName(
+                string sAppPath = Path.GetDirectoryName(
                     Assembly.GetExecutingAssembly().Location).TrimEnd(new[] { '\\' });
 
                 LocalAppPath = Util.GetLocalPath();
-                objUtil = new Util(LocalAppPath, g_sAppPath);
+                objUtil = new Util(LocalAppPath, sAppPath);
 
                 // More than one server is treated as a cluster. The flag is kept both in this
                 // instance and in the ini file, and RestoreExchBrick later reads the instance
@@ -410,7 +408,7 @@ namespace CalmeFen.ExchServer
         {
             try
             {
-                string svalue = string.Empty;
+                string sExchServerName = string.Empty;
                 string sExchVersion = string.Empty;
                 string sAppPath = Path.GetDirectoryName(
                     Assembly.GetExecutingAssembly().Location).TrimEnd(new[] { '\\' });
@@ -422,12 +420,12 @@ namespace CalmeFen.ExchServer
                 // Both values come from the ini file that LoadExchBrick wrote. If they were never
                 // written, they stay empty and the last branch below is taken.
                 objUtil.ReadUserProfile(LocalAppPath + @"\" + IBCOMMON + @"\", IBWINIDRIVEINI, ELMERAIDRIVE, "ExchVersion", ref sExchVersion);
-                objUtil.ReadUserProfile(LocalAppPath + @"\" + IBCOMMON + @"\", IBWINIDRIVEINI, ELMERAIDRIVE, "ExchServerName", ref svalue);
+                objUtil.ReadUserProfile(LocalAppPath + @"\" + IBCOMMON + @"\", IBWINIDRIVEINI, ELMERAIDRIVE, "ExchServerName", ref sExchServerName);
                 long.TryParse(sExchVersion, out ExchVersion);
 
-                DirectoryEntry myDESearcher;
-                myDESearcher = new DirectoryEntry("LDAP://RootDSE");
-                string defaultNamingContext = (string)myDESearcher.Properties["defaultNamingContext"][0];
+                DirectoryEntry rootDse;
+                rootDse = new DirectoryEntry("LDAP://RootDSE");
+                string defaultNamingContext = (string)rootDse.Properties["defaultNamingContext"][0];
                 string sDomainName = string.Empty;
                 string[] sValue = null;
                 if (string.IsNullOrEmpty(defaultNamingContext) == false)
@@ -437,7 +435,7 @@ namespace CalmeFen.ExchServer
                     // three-character "DC=" prefix from each part. For example, "DC=corp,DC=local"
                     // becomes "corp.local". A part shorter than three characters makes Substring
                     // throw, and the outer catch then ends the backup.
-                    sDomainName = string.Join(".", sValue.Cast<string>().Select(str => str.Substring(3)).ToArray());
+                    sDomainName = string.Join(".", sValue.Select(str => str.Substring(3)).ToArray());
                 }
 
                 Brick_Value ev;
@@ -479,7 +477,7 @@ namespace CalmeFen.ExchServer
                 }
                 // Replaces the machine name set above with the Exchange server name from the ini
                 // file.
-                ev.sServerName = svalue;
+                ev.sServerName = sExchServerName;
                 ev.sUsersname = UsersNames;
 
                 // 2013 is written as 2010 in the record, so the helper treats both the same way.
@@ -563,7 +561,7 @@ namespace CalmeFen.ExchServer
                 string sBackupId = "";
                 Util.CreateTimeStampFile(ref sBackupId);
 
-                string sFolderSelectType = EXCHBRICKBKSET;
+                string sBrickBkSetFile = EXCHBRICKBKSET;
                 // 2010 and 2013 run their helper twice, first to initialise and then with the path
                 // of the settings record for the cluster backup.
                 if (sExchVersion == "2010")
@@ -571,7 +569,7 @@ namespace CalmeFen.ExchServer
                     sCommand = "InitiateBkRs";
                     Util.ExecuteShellforSQLExchange(string.Format("\"{0}{1}\"", sPATH, "id_exchbkp2010.exe"), sCommand, "Exchange Brick Level");
 
-                    string outpath = LocalAppPath + "\\IBCOMMON\\" + sFolderSelectType;
+                    string outpath = LocalAppPath + "\\IBCOMMON\\" + sBrickBkSetFile;
                     sCommand = "ClusterBackup " + "\"" + outpath + "\"";
 
                     Util.ExecuteShellforSQLExchange(string.Format("\"{0}{1}\"", sPATH, "id_exchbkp2010.exe"), sCommand, "Exchange Brick Level");
@@ -581,7 +579,7 @@ namespace CalmeFen.ExchServer
                     sCommand = "InitiateBkRs";
                     Util.ExecuteShellforSQLExchange(string.Format("\"{0}{1}\"", sPATH, "id_exchbkp2013.exe"), sCommand, "Exchange Brick Level");
 
-                    string outpath = LocalAppPath + "\\IBCOMMON\\" + sFolderSelectType;
+                    string outpath = LocalAppPath + "\\IBCOMMON\\" + sBrickBkSetFile;
                     sCommand = "ClusterBackup " + "\"" + outpath + "\"";
 
                     Util.ExecuteShellforSQLExchange(string.Format("\"{0}{1}\"", sPATH, "id_exchbkp2013.exe"), sCommand, "Exchange Brick Level");
@@ -602,13 +600,13 @@ namespace CalmeFen.ExchServer
                 // traced and do not stop the completion trace below.
                 try
                 {
-                    string loglinebkp = "IBWServiceLog.txt";
-                    string sLogFilebkp = string.Empty;
-                    string LogLineGetsetsRdp = "https://www.vendor.example/online-backup-exchange-server/exchange_brickrights";
+                    string sServiceLogFile = "IBWServiceLog.txt";
+                    string sLogLine = string.Empty;
+                    string sBrickRightsLink = "https://www.vendor.example/online-backup-exchange-server/exchange_brickrights";
 
-                    if (File.Exists(LocalAppPath + "\\" + IBCOMMON + "\\" + loglinebkp))
+                    if (File.Exists(LocalAppPath + "\\" + IBCOMMON + "\\" + sServiceLogFile))
                     {
-                        string[] lines1 = File.ReadAllLines(LocalAppPath + "\\" + IBCOMMON + "\\" + loglinebkp);
+                        string[] lines1 = File.ReadAllLines(LocalAppPath + "\\" + IBCOMMON + "\\" + sServiceLogFile);
 
                         if (lines1.Length > 0)
                         {
@@ -616,9 +614,9 @@ namespace CalmeFen.ExchServer
                             {
                                 if (line.Contains("Unable to perform Exchange Brick Level Mailbox backup operation for the mailbox"))
                                 {
-                                    sLogFilebkp = line.Substring(line.IndexOf("Unable to perform Exchange Brick Level Mailbox backup operation for the mailbox"));
-                                    sLogFilebkp = sLogFilebkp.Replace("http://www.vendor.example/online-backup-exchange-server/ibwin_new_ex_brickrights.htm", LogLineGetsetsRdp);
-                                    Util.WriteSessionTrace(sLogFilebkp);
+                                    sLogLine = line.Substring(line.IndexOf("Unable to perform Exchange Brick Level Mailbox backup operation for the mailbox"));
+                                    sLogLine = sLogLine.Replace("http://www.vendor.example/online-backup-exchange-server/ibwin_new_ex_brickrights.htm", sBrickRightsLink);
+                                    Util.WriteSessionTrace(sLogLine);
                                 }
                             }
                         }
@@ -646,7 +644,7 @@ namespace CalmeFen.ExchServer
         {
             try
             {
-                string svalue = string.Empty;
+                string sExchServerName = string.Empty;
                 string sExchVersion = string.Empty;
                 string sAppPath = Path.GetDirectoryName(
                     Assembly.GetExecutingAssembly().Location).TrimEnd(new[] { '\\' });
@@ -657,18 +655,18 @@ namespace CalmeFen.ExchServer
                 Util objUtil = new Util(LocalAppPath, sAppPath);
 
                 objUtil.ReadUserProfile(LocalAppPath + @"\" + IBCOMMON + @"\", IBWINIDRIVEINI, ELMERAIDRIVE, "ExchVersion", ref sExchVersion);
-                objUtil.ReadUserProfile(LocalAppPath + @"\" + IBCOMMON + @"\", IBWINIDRIVEINI, ELMERAIDRIVE, "ExchServerName", ref svalue);
+                objUtil.ReadUserProfile(LocalAppPath + @"\" + IBCOMMON + @"\", IBWINIDRIVEINI, ELMERAIDRIVE, "ExchServerName", ref sExchServerName);
                 long.TryParse(sExchVersion, out ExchVersion);
 
-                DirectoryEntry myDESearcher;
-                myDESearcher = new DirectoryEntry("LDAP://RootDSE");
-                string defaultNamingContext = (string)myDESearcher.Properties["defaultNamingContext"][0];
+                DirectoryEntry rootDse;
+                rootDse = new DirectoryEntry("LDAP://RootDSE");
+                string defaultNamingContext = (string)rootDse.Properties["defaultNamingContext"][0];
                 string sDomainName = string.Empty;
                 string[] sValue = null;
                 if (string.IsNullOrEmpty(defaultNamingContext) == false)
                 {
                     sValue = defaultNamingContext.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
-                    sDomainName = string.Join(".", sValue.Cast<string>().Select(str => str.Substring(3)).ToArray());
+                    sDomainName = string.Join(".", sValue.Select(str => str.Substring(3)).ToArray());
                 }
 
                 Brick_Value ev;
@@ -692,9 +690,7 @@ namespace CalmeFen.ExchServer
                 // semicolon are part of what the helper parses.
                 ev.sFoldersname = "Inbox;Outbox;Deleted Items;Sent Items;Calender;Drafts;Contacts;Journals;Tasks;Notes;Folders;";
 
-                string UsersNames = string.Empty;
-                UsersNames = "US_" + SelNodeFullPath.Substring(SelNodeFullPath.IndexOf('\\') + 1) + ";";
-                ev.sUsersname = UsersNames;
+                ev.sUsersname = "US_" + SelNodeFullPath.Substring(SelNodeFullPath.IndexOf('\\') + 1) + ";";
 
                 strRestoreMailBox = SelectedNodeText;
 
@@ -754,15 +750,15 @@ namespace CalmeFen.ExchServer
                 DateTime dt = System.DateTime.Now;
                 // The timestamp has two spaces and uses hyphens in the time, so it can be part of
                 // a file name. For example, "03-05-2024  14-07-09".
-                string sStrtIt = string.Format("{0:MM-dd-yyyy  HH-mm-ss}", dt);
+                string sStartTime = string.Format("{0:MM-dd-yyyy  HH-mm-ss}", dt);
 
                 objUtil.Write_Trace("Started Exchange Server brick level Restore");
 
                 objUtil.WriteUserProfile(LocalAppPath + @"\" + IBCOMMON + @"\", EXCHBRICKINI, ELMERAIDRIVE, "EXCHRESTORE", sPstFile);
-                objUtil.WriteUserProfile(LocalAppPath + @"\" + IBCOMMON + @"\", EXCHBRICKINI, ELMERAIDRIVE, "SessionLog", LocalAppPath + "\\IBCOMMON\\Session\\" + "IDExchBrick" + sStrtIt);
+                objUtil.WriteUserProfile(LocalAppPath + @"\" + IBCOMMON + @"\", EXCHBRICKINI, ELMERAIDRIVE, "SessionLog", LocalAppPath + "\\IBCOMMON\\Session\\" + "IDExchBrick" + sStartTime);
                 objUtil.WriteUserProfile(LocalAppPath + @"\" + IBCOMMON + @"\", EXCHBRICKINI, ELMERAIDRIVE, "MainSessionLog", LocalAppPath + @"\IBCOMMON\Session\");
 
-                string exeregpath = string.Empty;
+                string sRestoreCmdArgs = string.Empty;
 
                 if (sExchVersion != "2013" && sExchVersion != "2010")
                 {
@@ -796,7 +792,7 @@ namespace CalmeFen.ExchServer
                 {
                     // The mailbox and PST path are each quoted so that names with spaces reach the
                     // helper as single arguments.
-                    exeregpath = "ClusterRestore \"" + strRestoreMailBox + "\" \"" + sPstFile + "\"";
+                    sRestoreCmdArgs = "ClusterRestore \"" + strRestoreMailBox + "\" \"" + sPstFile + "\"";
 
                     if (sExchVersion == "2013")
                     {
@@ -804,17 +800,17 @@ namespace CalmeFen.ExchServer
                         // Initialisation and restore are two separate helper runs, with a brief
                         // pause between them.
                         Thread.Sleep(10);
-                        Util.ExecuteShellforSQLExchange(string.Format("\"{0}{1}\"", sAppPath + @"\", "id_exchbkp2013.exe"), exeregpath, string.Empty);
+                        Util.ExecuteShellforSQLExchange(string.Format("\"{0}{1}\"", sAppPath + @"\", "id_exchbkp2013.exe"), sRestoreCmdArgs, string.Empty);
                     }
                     else if (sExchVersion == "2010")
                     {
                         Util.ExecuteShellforSQLExchange(string.Format("\"{0}{1}\"", sAppPath + @"\", "id_exchbkp2010.exe"), "InitiateBkRs", string.Empty);
                         Thread.Sleep(10);
-                        Util.ExecuteShellforSQLExchange(string.Format("\"{0}{1}\"", sAppPath + @"\", "id_exchbkp2010.exe"), exeregpath, string.Empty);
+                        Util.ExecuteShellforSQLExchange(string.Format("\"{0}{1}\"", sAppPath + @"\", "id_exchbkp2010.exe"), sRestoreCmdArgs, string.Empty);
                     }
                     else
                     {
-                        Util.ExecuteShellforSQLExchange(string.Format("\"{0}{1}\"", sAppPath + @"\", "id_exchbrick.exe"), exeregpath, string.Empty);
+                        Util.ExecuteShellforSQLExchange(string.Format("\"{0}{1}\"", sAppPath + @"\", "id_exchbrick.exe"), sRestoreCmdArgs, string.Empty);
                     }
                 }
                 else

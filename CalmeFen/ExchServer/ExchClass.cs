@@ -33,7 +33,7 @@ namespace CalmeFen.ExchServer
         private System.ComponentModel.BackgroundWorker bgExchangeBackup;
         private ExchangeServer objExchangeServer;
         private ExchangeServer2010 objExchangeServer2010;
-        private long sExchangeVersion;
+        private long lExchangeVersion;
         private bool isMISrunning;
         private string IBWININI = "brivedor.ini";
         private string ELMERAIDRIVE = "BriveDor";
@@ -67,8 +67,8 @@ namespace CalmeFen.ExchServer
                 // The destination and version are written before the backup set, so the worker
                 // reads current values.
                 AdvanceBackup.Exchange.ExchangeUtil.WriteDestinationAndVersion(path);
-                string g_sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
-                Util ObjFileOp = new Util(Util.GetLocalPath(), g_sAppPath);
+                string sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
+                Util ObjFileOp = new Util(Util.GetLocalPath(), sAppPath);
                 ObjFileOp.WriteUserProfile(Util.GetLocalPath(), "\\" + IBCOMMON + "\\" + this.IBWININI, ELMERAIDRIVE, "APIEXCHANGE", path);
                 // The set is written as ASCII to the fixed file that the backup tools and
                 // DoExchangeBackup read. If the write fails, no backup starts and the vault status
@@ -145,9 +145,9 @@ namespace CalmeFen.ExchServer
             Hashtable hasht = new Hashtable();
             try
             {
-                string ex = string.Empty;
-                string g_sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
-                Util ObjFileOp = new Util(Util.GetLocalPath(), g_sAppPath);
+                string strServerName = string.Empty;
+                string sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
+                Util ObjFileOp = new Util(Util.GetLocalPath(), sAppPath);
                 Application.DoEvents();
 
                 if (this.objExchangeServer == null)
@@ -155,7 +155,7 @@ namespace CalmeFen.ExchServer
                     this.objExchangeServer = new ExchangeServer();
                 }
 
-                this.objExchangeServer.FillExchangeview(ref ex, ref hasht);
+                this.objExchangeServer.FillExchangeview(ref strServerName, ref hasht);
 
                 // The server name is saved only when at least one store was found. An empty table
                 // instead marks the Information Store service as not running.
@@ -165,7 +165,7 @@ namespace CalmeFen.ExchServer
                     {
                         // A failure to save the server name returns null rather than the table,
                         // which callers treat as a load failure.
-                        ObjFileOp.WriteUserProfile(Util.GetLocalPath(), "\\" + IBCOMMON + "\\" + this.IBWININI, this.ELMERAIDRIVE, "ExchServerName", Convert.ToString(ex));
+                        ObjFileOp.WriteUserProfile(Util.GetLocalPath(), "\\" + IBCOMMON + "\\" + this.IBWININI, this.ELMERAIDRIVE, "ExchServerName", strServerName);
                     }
                     catch (Exception exc)
                     {
@@ -198,15 +198,15 @@ namespace CalmeFen.ExchServer
                 objExchangeServer2007.FillExchangeTreefor2007(ref strServerName, ref htbl);
 
 
-                string g_sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
-                Util ObjFileOp = new Util(Util.GetLocalPath(), g_sAppPath);
+                string sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
+                Util ObjFileOp = new Util(Util.GetLocalPath(), sAppPath);
 
 
                 if (htbl.Count > 0)
                 {
                     try
                     {
-                        ObjFileOp.WriteUserProfile(Util.GetLocalPath(), "\\" + IBCOMMON + "\\" + this.IBWININI, this.ELMERAIDRIVE, "ExchServerName", Convert.ToString(strServerName));
+                        ObjFileOp.WriteUserProfile(Util.GetLocalPath(), "\\" + IBCOMMON + "\\" + this.IBWININI, this.ELMERAIDRIVE, "ExchServerName", strServerName);
                     }
                     catch (Exception exc)
                     {
@@ -236,8 +236,8 @@ namespace CalmeFen.ExchServer
                 string strError = "";
                 Application.DoEvents();
 
-                string g_sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
-                Util ObjFileOp = new Util(Util.GetLocalPath(), g_sAppPath);
+                string sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
+                Util ObjFileOp = new Util(Util.GetLocalPath(), sAppPath);
                 if (this.objExchangeServer2010 == null)
                 {
                     this.objExchangeServer2010 = new ExchangeServer2010();
@@ -249,7 +249,7 @@ namespace CalmeFen.ExchServer
                 {
                     try
                     {
-                        ObjFileOp.WriteUserProfile(Util.GetLocalPath(), "\\" + IBCOMMON + "\\" + this.IBWININI, this.ELMERAIDRIVE, "ExchServerName", Convert.ToString(strServerName));
+                        ObjFileOp.WriteUserProfile(Util.GetLocalPath(), "\\" + IBCOMMON + "\\" + this.IBWININI, this.ELMERAIDRIVE, "ExchServerName", strServerName);
                     }
                     catch (Exception exc)
                     {
@@ -279,16 +279,16 @@ namespace CalmeFen.ExchServer
             try
             {
                 string storedValues = string.Empty;
-                string g_sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
-                Util ObjFileOp = new Util(Util.GetLocalPath(), g_sAppPath);
+                string sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
+                Util ObjFileOp = new Util(Util.GetLocalPath(), sAppPath);
                 ObjFileOp.Read_File_ASCII(Util.GetLocalPath() + "\\" + IBCOMMON + "\\", EXCH_BKPSET_FILE, ref storedValues);
-                if (sExchangeVersion == 2003 || sExchangeVersion == 2007 || sExchangeVersion == 2000)
+                if (lExchangeVersion == 2003 || lExchangeVersion == 2007 || lExchangeVersion == 2000)
                 {
                     // Older versions store one entry per line, each ending in a backslash.
                     string[] splitVal = storedValues.Split(new string[] { "\\\r\n" }, StringSplitOptions.RemoveEmptyEntries);
 
                 }
-                else if (sExchangeVersion == 2010 || sExchangeVersion == 2013)
+                else if (lExchangeVersion == 2010 || lExchangeVersion == 2013)
                 {
                     // 2010/2013 entries are separated by character 8.
                     string[] splitVal = storedValues.Split(new string[] { "" + (char)8 + "" }, StringSplitOptions.RemoveEmptyEntries);
@@ -305,10 +305,10 @@ namespace CalmeFen.ExchServer
         {
             try
             {
-                string g_sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
-                Util ObjFileOp = new Util(Util.GetLocalPath(), g_sAppPath);
+                string sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
+                Util ObjFileOp = new Util(Util.GetLocalPath(), sAppPath);
                 string strValues = string.Empty;
-                if (sExchangeVersion == 2000 || sExchangeVersion == 2003 || sExchangeVersion == 2007)
+                if (lExchangeVersion == 2000 || lExchangeVersion == 2003 || lExchangeVersion == 2007)
                 {
                     // Re-joins the entries with a trailing backslash on every line. For example,
                     // "A\r\nB" becomes "A\\\r\nB\\\r\n", matching the format that the reader above
@@ -359,8 +359,8 @@ namespace CalmeFen.ExchServer
             try
             {
 
-                string g_sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
-                Util ObjFileOp = new Util(Util.GetLocalPath(), g_sAppPath);
+                string sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
+                Util ObjFileOp = new Util(Util.GetLocalPath(), sAppPath);
                 string storedValues = string.Empty;
 
                 // Clears the stored version and server name before detection, so a failed
@@ -375,11 +375,11 @@ namespace CalmeFen.ExchServer
                 }
 
                 this.objExchangeServer.GetExchangeVersionInfo();
-                sExchangeVersion = this.objExchangeServer.sExchangeVersion;
-                ObjFileOp.WriteUserProfile(Util.GetLocalPath(), "\\" + IBCOMMON + "\\" + this.IBWININI, this.ELMERAIDRIVE, "ExchVersion", Convert.ToString(sExchangeVersion));
+                lExchangeVersion = this.objExchangeServer.ExchangeVersion;
+                ObjFileOp.WriteUserProfile(Util.GetLocalPath(), "\\" + IBCOMMON + "\\" + this.IBWININI, this.ELMERAIDRIVE, "ExchVersion", Convert.ToString(lExchangeVersion));
 
                 // Version 0 means no Exchange installation was detected.
-                if (this.sExchangeVersion == 0)
+                if (this.lExchangeVersion == 0)
                 {
                     MessageBox.Show("Unable to continue with the Exchange Server backup operation. Ensure that Exchange Server is installed on your computer.", Util.MsgBoxCaption);
                     Util.VaultPluginTrace("Unable to continue with the Exchange Server backup operation. Ensure that Exchange Server is installed on your computer.");
@@ -387,10 +387,10 @@ namespace CalmeFen.ExchServer
                 }
                 // 2013 reuses the 2010 class. The detected version is passed in so the right
                 // behaviour is chosen.
-                if (this.sExchangeVersion == 2010 || sExchangeVersion == 2013)
+                if (this.lExchangeVersion == 2010 || lExchangeVersion == 2013)
                 {
                     this.objExchangeServer2010 = new ExchangeServer2010();
-                    this.objExchangeServer2010.ExchVersion = sExchangeVersion;
+                    this.objExchangeServer2010.ExchVersion = lExchangeVersion;
                 }
                 if (bBackup)
                 {
@@ -402,12 +402,11 @@ namespace CalmeFen.ExchServer
                     }
                     this.ibLocalpath = this.objExchangeServer.IBLocalpath;
 
-                    ObjFileOp = new Util(Util.GetLocalPath(), g_sAppPath);
+                    ObjFileOp = new Util(Util.GetLocalPath(), sAppPath);
 
-                    if (sExchangeVersion == 2003)
+                    if (lExchangeVersion == 2003)
                     {
-                        long retVal = this.objExchangeServer.IsExchange();
-                        if (retVal == 0)
+                        if (this.objExchangeServer.IsExchange() == 0)
                         {
                             Util.VaultPluginTrace("Unable to continue with the Exchange Server backup operation. Ensure that Exchange Server is installed on your computer.");
                             return null;
@@ -440,11 +439,10 @@ namespace CalmeFen.ExchServer
                     }
 
 
-                    else if (sExchangeVersion == 2007)
+                    else if (lExchangeVersion == 2007)
                     {
                         AdvanceBackup.ExchangeServer2007 ex2007 = new AdvanceBackup.ExchangeServer2007();
-                        long retVal = ex2007.IsExchange();
-                        if (retVal == 0)
+                        if (ex2007.IsExchange() == 0)
                         {
                             MessageBox.Show("Unable to continue with the Exchange Server backup operation. Ensure that Exchange Server is installed on your computer.", Util.MsgBoxCaption);
                             Util.VaultPluginTrace("Unable to continue with the Exchange Server backup operation. Ensure that Exchange Server is installed on your computer.");
@@ -469,7 +467,7 @@ namespace CalmeFen.ExchServer
                             return null;
                         }
                     }
-                    else if (sExchangeVersion == 2010 || sExchangeVersion == 2013)
+                    else if (lExchangeVersion == 2010 || lExchangeVersion == 2013)
                     {
                         isMISrunning = true;
 
@@ -492,7 +490,7 @@ namespace CalmeFen.ExchServer
 
                     }
                     // Runs after detection because the separator it splits on depends on
-                    // sExchangeVersion.
+                    // lExchangeVersion.
                     this.SetStoredValues();
                 }
                 else
@@ -524,8 +522,8 @@ namespace CalmeFen.ExchServer
         /// </summary>
         public static void ExecuteShellforSQLExchange(string executablepath, string cmdlineargs, string backupType)
         {
-            string g_sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
-            Util ObjFileOp = new Util(Util.GetLocalPath(), g_sAppPath);
+            string sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
+            Util ObjFileOp = new Util(Util.GetLocalPath(), sAppPath);
             try
             {
                 // Runs the tool hidden and without a shell. Verb only applies when UseShellExecute
@@ -602,11 +600,11 @@ namespace CalmeFen.ExchServer
             string tempLocation = string.Empty;
             string strExchverion = string.Empty;
             int exch_version = 0;
-            string g_sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
-            string strPath = g_sAppPath;
-            Util ObjFileOp = new Util(Util.GetLocalPath(), g_sAppPath);
+            string sAppPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).TrimEnd('\\');
+            string strPath = sAppPath;
+            Util ObjFileOp = new Util(Util.GetLocalPath(), sAppPath);
 
-            bool condition = false;
+            bool clearBackupFolder = false;
             string exchConfigPath = string.Empty;
             bool IsBackupSucceed = false;
             try
@@ -635,30 +633,30 @@ namespace CalmeFen.ExchServer
                 }
 
 
-                string vssOptionsPath = string.Empty;
-                ObjFileOp.ReadUserProfile(exchConfigPath, EXCH_BKPINI, "EXCHDB_BACKUP", "VSS_CANCEL", ref vssOptionsPath);
+                string vssOption = string.Empty;
+                ObjFileOp.ReadUserProfile(exchConfigPath, EXCH_BKPINI, "EXCHDB_BACKUP", "VSS_CANCEL", ref vssOption);
                 // VSS_CANCEL = "yes" means the previous run was cancelled, so the old folder is
                 // always cleared. Otherwise VSS_NOSPLIT = "yes" keeps the existing folder. Any
                 // other value clears it.
-                if (vssOptionsPath.Trim().ToLower() == "yes")
+                if (vssOption.Trim().ToLower() == "yes")
                 {
-                    condition = true;
+                    clearBackupFolder = true;
                 }
                 else
                 {
-                    vssOptionsPath = string.Empty;
-                    ObjFileOp.ReadUserProfile(exchConfigPath, EXCH_BKPINI, "EXCHDB_BACKUP", "VSS_NOSPLIT", ref vssOptionsPath);
-                    if (vssOptionsPath.Trim().ToLower() == "yes")
+                    vssOption = string.Empty;
+                    ObjFileOp.ReadUserProfile(exchConfigPath, EXCH_BKPINI, "EXCHDB_BACKUP", "VSS_NOSPLIT", ref vssOption);
+                    if (vssOption.Trim().ToLower() == "yes")
                     {
-                        condition = false;
+                        clearBackupFolder = false;
                     }
                     else
                     {
-                        condition = true;
+                        clearBackupFolder = true;
                     }
                 }
 
-                if (condition)
+                if (clearBackupFolder)
                 {
                     // Checks the same root-of-drive rule before the backup set folder is deleted.
                     // Without it, "C:\" plus an empty folder name could lead to the contents of a
@@ -890,22 +888,22 @@ namespace CalmeFen.ExchServer
                     using (StreamWriter _wr = new StreamWriter(backUpPath + "\\exmeta.dat", false))
                     {
 
-                        foreach (string fold in result)
+                        foreach (string entry in result)
                         {
 
 
                             // Each entry is formatted as "path>>details". The part before ">>" is
                             // the file path.
-                            string[] tem = fold.Split(new string[] { ">>" }, StringSplitOptions.RemoveEmptyEntries);
-                            FileInfo fil = new FileInfo(tem[0]);
+                            string[] fields = entry.Split(new string[] { ">>" }, StringSplitOptions.RemoveEmptyEntries);
+                            FileInfo fileInfo = new FileInfo(fields[0]);
                             // For 2000/2003/2007 the result is judged only from the files on disk.
                             // Any .edb larger than 10240 bytes (10 KB) counts as a successful
                             // backup.
-                            if (fil.Extension == ".edb" && fil.Length > 10240)
+                            if (fileInfo.Extension == ".edb" && fileInfo.Length > 10240)
                             {
                                 IsBackupSucceed = true;
                             }
-                            _wr.WriteLine(fold);
+                            _wr.WriteLine(entry);
 
                         }
                         _wr.Close();
@@ -948,7 +946,7 @@ namespace CalmeFen.ExchServer
                         this.objExchangeServer = new ExchangeServer();
                     }
                     this.objExchangeServer.ReadExchnageBackupIni(args[0].ToString() + "\\" + EXCH_BKPINI, ref strExchSrvName, ref exchVersion, ref m_Exchdata);
-                    long.TryParse(exchVersion, out sExchangeVersion);
+                    long.TryParse(exchVersion, out lExchangeVersion);
 
                     System.Collections.IDictionaryEnumerator iEn = m_Exchdata.GetEnumerator();
                     string strDataCollection = string.Empty;
@@ -963,7 +961,7 @@ namespace CalmeFen.ExchServer
                     Util.VaultPluginTrace("Started ExchangeServer restore operation.");
                     // Uses the version read from the ini. If it is missing, no restore runs and
                     // the result is false.
-                    if (sExchangeVersion == 2007 || sExchangeVersion == 2000 || sExchangeVersion == 2003)
+                    if (lExchangeVersion == 2007 || lExchangeVersion == 2000 || lExchangeVersion == 2003)
                     {
                         string[] selectedDatabases = args[2] as string[];
                         if (selectedDatabases != null)
@@ -973,17 +971,17 @@ namespace CalmeFen.ExchServer
                                 // Each selected database gets its own profile and restore call.
                                 // executeRestore and InformationStore are reset to 0 so one
                                 // database's flags do not carry into the next.
-                                this.objExchangeServer.WriteExchangeProfile(ref m_Exchdata, args[0].ToString() + "\\", exchData, (int)this.sExchangeVersion, ref executeRestore, ref InformationStore);
-                                Util.VaultPluginTrace("args[1].ToString(): " + args[1].ToString() + " args[0].ToString(): " + args[0].ToString() + " EXCH_BKPINI: " + EXCH_BKPINI + " sExchangeVersion: " + sExchangeVersion + " database: " + exchData);
+                                this.objExchangeServer.WriteExchangeProfile(ref m_Exchdata, args[0].ToString() + "\\", exchData, (int)this.lExchangeVersion, ref executeRestore, ref InformationStore);
+                                Util.VaultPluginTrace("args[1].ToString(): " + args[1].ToString() + " args[0].ToString(): " + args[0].ToString() + " EXCH_BKPINI: " + EXCH_BKPINI + " sExchangeVersion: " + lExchangeVersion + " database: " + exchData);
                                 // Successfull is overwritten on each pass, so it reflects only the
                                 // last database restored.
-                                Successfull = this.objExchangeServer.ExchSrvrRestore(args[1].ToString(), args[0].ToString() + "\\" + EXCH_BKPINI, this.sExchangeVersion);
+                                Successfull = this.objExchangeServer.ExchSrvrRestore(args[1].ToString(), args[0].ToString() + "\\" + EXCH_BKPINI, this.lExchangeVersion);
                                 executeRestore = 0;
                                 InformationStore = 0;
                             }
                         }
                     }
-                    else if (sExchangeVersion == 2010 || sExchangeVersion == 2013)
+                    else if (lExchangeVersion == 2010 || lExchangeVersion == 2013)
                     {
                         // For 2010/2013, args[1] must be a List<string>. Any other type gives null
                         // items.
