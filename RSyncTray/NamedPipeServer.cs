@@ -80,13 +80,13 @@ namespace RSyncTray
 
                         Marshal.StructureToPtr(securityAttributes, ptr, false);
 
-                        hPipe = NamedPipeServerNative.CreateNamedPipe(PipeName, PipeOpenMode.PIPE_ACCESS_DUPLEX, PipeMode.PIPE_READMODE_MESSAGE | PipeMode.PIPE_TYPE_MESSAGE | PipeMode.PIPE_WAIT, 255U, BUFFER_SIZE, BUFFER_SIZE, 0U, ptr);
+                        hPipe = NamedPipeServerNative.CreateNamedPipe(PipeName, PipeOpenMode.PIPE_ACCESS_DUPLEX, PipeMode.PIPE_READMODE_MESSAGE | PipeMode.PIPE_TYPE_MESSAGE | PipeMode.PIPE_WAIT, NamedPipeServerNative.PIPE_UNLIMITED_INSTANCES, BUFFER_SIZE, BUFFER_SIZE, 0U, ptr);
                         // The pipe keeps its own copy of the security, so the buffers are freed here.
                         Marshal.FreeHGlobal(ptr);
                         Marshal.FreeHGlobal(securityAttributes.lpSecurityDescriptor);
                         Marshal.FreeHGlobal(daclPtr);
 
-                        if (hPipe.ToInt32() == -1)
+                        if (hPipe.ToInt32() == NamedPipeServerNative.INVALID_HANDLE_VALUE)
                         {
                             RSyncTray.LogWriter.MakeLogEntry("[ERROR] [ " + DateTime.Now.ToString() + " ] [  Unable to create named pipe"
                                                              + NamedPipeServerNative.GetLastError() + " ]");
@@ -98,7 +98,7 @@ namespace RSyncTray
                         }
 
                         // This should only return false if a client connected between the Create and Connect calls; let's allow that, and go straight to reading/writing
-                        if (!NamedPipeServerNative.ConnectNamedPipe(hPipe, IntPtr.Zero) && NamedPipeServerNative.GetLastError() != 535)
+                        if (!NamedPipeServerNative.ConnectNamedPipe(hPipe, IntPtr.Zero) && NamedPipeServerNative.GetLastError() != NamedPipeServerNative.ERROR_PIPE_CONNECTED)
                         {
                             RSyncTray.LogWriter.MakeLogEntry("[ERROR] [ " + DateTime.Now.ToString() + " ] [  Error occurred while connecting to the client  ]");
                             NamedPipeServerNative.CloseHandle(hPipe);
@@ -184,7 +184,7 @@ namespace RSyncTray
         /// </summary>
         public static void ClosePipe()
         {
-            if (hPipe.ToInt32() != -1)
+            if (hPipe.ToInt32() != NamedPipeServerNative.INVALID_HANDLE_VALUE)
             {
                 try
                 {

@@ -723,7 +723,7 @@ namespace RSyncTray
                
                 // The pipe server is restarted when the handle is zero or -1, the Win32 invalid
                 // handle value. Either counts as no open pipe.
-                if (NamedPipeServer.hPipe.ToInt32() == -1 || NamedPipeServer.hPipe == IntPtr.Zero)
+                if (NamedPipeServer.hPipe.ToInt32() == NamedPipeServerNative.INVALID_HANDLE_VALUE || NamedPipeServer.hPipe == IntPtr.Zero)
                 {
                     NamedPipeServer verifAllaRiaService = new NamedPipeServer();
                     verifAllaRiaService.PipeName = @"\\.\pipe\TwoTierBackupPipe";

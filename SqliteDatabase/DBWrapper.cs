@@ -28,7 +28,7 @@ namespace SqliteDatabase
             // the path.
             if (IsDBExists(strDbPath))
             {
-                if (mDB.OpenDataBase(strDbPath) == 0)
+                if (mDB.OpenDataBase(strDbPath) == DBConstants.LDB_NOERROR)
                 {
                     mDBPath = strDbPath;
                     return true;
