@@ -278,7 +278,7 @@ namespace RSyncTray
                                             }
                                             foreach (var process in Process.GetProcesses())
                                             {
-                                                if (process.ProcessName.ToString().Contains("rsync_b"))
+                                                if (process.ProcessName.Contains("rsync_b"))
                                                 {
                                                     try
                                                     {
@@ -493,7 +493,7 @@ namespace RSyncTray
                                             }
                                             foreach (var process in Process.GetProcesses())
                                             {
-                                                if (process.ProcessName.ToString().Contains("rsync_a"))
+                                                if (process.ProcessName.Contains("rsync_a"))
                                                 {
                                                     try
                                                     {
@@ -788,7 +788,7 @@ namespace RSyncTray
                                             }
                                             foreach (var process in Process.GetProcesses())
                                             {
-                                                if (process.ProcessName.ToString().Contains("rsync_a"))
+                                                if (process.ProcessName.Contains("rsync_a"))
                                                 {
                                                     try
                                                     {
@@ -1108,7 +1108,7 @@ namespace RSyncTray
                                             }
                                             foreach (var process in Process.GetProcesses())
                                             {
-                                                if (process.ProcessName.ToString().Contains("rsync_a"))
+                                                if (process.ProcessName.Contains("rsync_a"))
                                                 {
                                                     try
                                                     {
@@ -1402,7 +1402,7 @@ namespace RSyncTray
 
                             foreach (var process in Process.GetProcesses())
                             {
-                                if (process.ProcessName.ToString().Contains("rsync_b"))
+                                if (process.ProcessName.Contains("rsync_b"))
                                 {
                                     try
                                     {

@@ -206,7 +206,7 @@ namespace RSyncTray
                 this.QuitMenuItem.Text = "Quit";
                 // Each image path must name a resource in the application, resolved as a relative
                 // URI.
-                this.QuitMenuItem.Image = (System.Drawing.Image)FromImageSourceToBitmap("/Resources/BriveDorVault_quit.png");
+                this.QuitMenuItem.Image = FromImageSourceToBitmap("/Resources/BriveDorVault_quit.png");
                 this.QuitMenuItem.Click += new System.EventHandler(this.CloseMenuItem_Click);
 
 
@@ -215,7 +215,7 @@ namespace RSyncTray
                 this.PreferenceMenuItem.Name = "PreferenceMenuItem";
                 this.PreferenceMenuItem.Size = new System.Drawing.Size(152, 22);
                 this.PreferenceMenuItem.Text = "Preferences";
-                this.PreferenceMenuItem.Image = (System.Drawing.Image)FromImageSourceToBitmap("/Resources/BriveDorVault_preferences.png");
+                this.PreferenceMenuItem.Image = FromImageSourceToBitmap("/Resources/BriveDorVault_preferences.png");
                 this.PreferenceMenuItem.Click += new System.EventHandler(this.PreferenceMenuItem_Click);
 
 
@@ -224,7 +224,7 @@ namespace RSyncTray
                 this.OpenMenuItem.Name = "OpenMenuItem";
                 this.OpenMenuItem.Size = new System.Drawing.Size(152, 22);
                 this.OpenMenuItem.Text = "View Log";
-                this.OpenMenuItem.Image = (System.Drawing.Image)FromImageSourceToBitmap("/Resources/BriveDorVault_viewlog.png");
+                this.OpenMenuItem.Image = FromImageSourceToBitmap("/Resources/BriveDorVault_viewlog.png");
                 this.OpenMenuItem.Click += new System.EventHandler(this.ViewLog_Click);
 
 
@@ -234,7 +234,7 @@ namespace RSyncTray
                 LoginLogoutMenuItem.Name = "LoginMenuItem";
                 LoginLogoutMenuItem.Size = new System.Drawing.Size(152, 22);
                 LoginLogoutMenuItem.Text = "Login";
-                LoginLogoutMenuItem.Image = (System.Drawing.Image)FromImageSourceToBitmap("/Resources/BriveDorVault_login.png");
+                LoginLogoutMenuItem.Image = FromImageSourceToBitmap("/Resources/BriveDorVault_login.png");
                 // Bold marks Login/Logout as the main action. The font is taken from the drop-down
                 // font so its size matches the other items.
                 LoginLogoutMenuItem.Font = new System.Drawing.Font(OpenMenuItem.DropDown.Font, System.Drawing.FontStyle.Bold);
@@ -246,14 +246,14 @@ namespace RSyncTray
                 this.StatusMenuItem.Name = "StatusMenuItem";
                 this.StatusMenuItem.Size = new System.Drawing.Size(152, 22);
                 this.StatusMenuItem.Text = "View Status"; 
-                this.StatusMenuItem.Image = (System.Drawing.Image)FromImageSourceToBitmap("/Resources/BriveDorVault_status.png");
+                this.StatusMenuItem.Image = FromImageSourceToBitmap("/Resources/BriveDorVault_status.png");
                 this.StatusMenuItem.Font = new System.Drawing.Font(OpenMenuItem.DropDown.Font, System.Drawing.FontStyle.Regular); 
                 this.StatusMenuItem.Click += new System.EventHandler(this.StatusMenuItem_Click);
 
                 this.SendErrorReprtItem = new System.Windows.Forms.ToolStripMenuItem();
 
                 this.SendErrorReprtItem.Name = "SendErrorReprtItem";
-                this.SendErrorReprtItem.Image = (System.Drawing.Image)FromImageSourceToBitmap("/Resources/Send-error-report.png");
+                this.SendErrorReprtItem.Image = FromImageSourceToBitmap("/Resources/Send-error-report.png");
                 this.SendErrorReprtItem.Size = new System.Drawing.Size(152, 22);
                 this.SendErrorReprtItem.Text = "Send Error Report";
                 this.SendErrorReprtItem.Click += new System.EventHandler(this.SendErrorReport_Click);
@@ -335,7 +335,7 @@ namespace RSyncTray
                         // The service is matched by exact name, but rsync_b by substring. An
                         // exception from Kill leaves the loop, jumps to the catch and skips the
                         // relaunch.
-                        if (process.ProcessName.ToString() == "AllaRiaService" || process.ProcessName.Contains("rsync_b"))
+                        if (process.ProcessName == "AllaRiaService" || process.ProcessName.Contains("rsync_b"))
                         {
                             process.Kill();
                         }
@@ -393,7 +393,7 @@ namespace RSyncTray
                 // here; it only clears the flag and notifies the service.
                 foreach (Process process in System.Diagnostics.Process.GetProcesses())
                 {
-                    if (process.ProcessName.ToString().Contains("rsync_b"))
+                    if (process.ProcessName.Contains("rsync_b"))
                     {
                         process.Kill();
                     }
@@ -653,7 +653,7 @@ namespace RSyncTray
         public void ShowLoggedOutMenu()
         {
             LoginLogoutMenuItem.Text = "Login";
-            LoginLogoutMenuItem.Image = (System.Drawing.Image)FromImageSourceToBitmap("/Resources/BriveDorVault_login.png");
+            LoginLogoutMenuItem.Image = FromImageSourceToBitmap("/Resources/BriveDorVault_login.png");
 
             App.notifyIcon.Text = "You are logged out!";
             LoginLogoutMenuItem.Font = new System.Drawing.Font(LoginLogoutMenuItem.DropDown.Font, System.Drawing.FontStyle.Bold);

@@ -297,7 +297,7 @@ namespace RSyncTray
                                     // but not closed, so the stream stays open until the finally
                                     // block.
                                     StreamWriter writer = new StreamWriter(fs);
-                                    writer.WriteLine((string)elmnt2.Value);
+                                    writer.WriteLine(elmnt2.Value);
                                     writer.Flush();
                                 }
                                 catch (Exception)
