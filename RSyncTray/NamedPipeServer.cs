@@ -152,8 +152,7 @@ namespace RSyncTray
                     if (!bWholeMessage)
                         continue;
 
-                    Encoding encoding1 = Encoding.Unicode;
-                    pipeText = encoding1.GetString(message.ToArray());
+                    pipeText = Encoding.Unicode.GetString(message.ToArray());
                     message.SetLength(0);
                     pipeText = pipeText.Trim('\0');
                     ProcessThePipeMessage(pipeText);
@@ -307,9 +306,8 @@ namespace RSyncTray
                                             if (App.progressWindow.Visibility != Visibility.Hidden)
                                                 App.progressWindow.Visibility = Visibility.Visible;
 
-                                            string strEmpty = string.Empty;
-                                            App.UploadedSize = strEmpty;
-                                            App.CompletedFileCount = strEmpty;
+                                            App.UploadedSize = string.Empty;
+                                            App.CompletedFileCount = string.Empty;
                                             IconToggleStop();
                                             RSyncTray.LogWriter.MakeLogEntry("[Success][ " + DateTime.Now.ToString()
                                                                + " ] [Tray toggle stop event received for Backup Completed] ");
@@ -528,9 +526,8 @@ namespace RSyncTray
                                             App.notifyIcon.Text = "SQL Backup completed";
                                             App.progressWindow.AdvancedIntializeTB.Text = "SQL Backup completed" + Environment.NewLine + "(" + Messages[1] + ")";
                                             App.progressWindow.AdvancedProgressBlock.Text = string.Empty;
-                                            string strEmpty = string.Empty;
-                                            App.UploadedSize = strEmpty;
-                                            App.CompletedFileCount = strEmpty;
+                                            App.UploadedSize = string.Empty;
+                                            App.CompletedFileCount = string.Empty;
                                             IconToggleStop();
                                             RSyncTray.LogWriter.MakeLogEntry("[Success][ " + DateTime.Now.ToString()
                                                                + " ] [Tray toggle stop event received for SQL server Backup Completed] ");
@@ -840,9 +837,8 @@ namespace RSyncTray
                                             App.progressWindow.AdvancedProgressBlock.Text = string.Empty;
                                             App.progressWindow.AdvancedAbortButton.Visibility = Visibility.Collapsed;
                                             App.progressWindow.AdvancedViewLogButton.Visibility = Visibility.Visible;
-                                            string strEmpty = string.Empty;
-                                            App.UploadedSize = strEmpty;
-                                            App.CompletedFileCount = strEmpty;
+                                            App.UploadedSize = string.Empty;
+                                            App.CompletedFileCount = string.Empty;
                                             IconToggleStop();
                                             RSyncTray.LogWriter.MakeLogEntry("[Success][ " + DateTime.Now.ToString()
                                                                + " ] [Tray toggle stop event received for Exchange server Backup Completed] ");
@@ -1147,9 +1143,8 @@ namespace RSyncTray
                                             App.notifyIcon.Text = "Brick Level backup completed";
                                             App.progressWindow.AdvancedIntializeTB.Text = "Brick Level backup completed" + Environment.NewLine + "(" + Messages[1] + ")";
                                             App.progressWindow.AdvancedProgressBlock.Text = string.Empty;
-                                            string strEmpty = string.Empty;
-                                            App.UploadedSize = strEmpty;
-                                            App.CompletedFileCount = strEmpty;
+                                            App.UploadedSize = string.Empty;
+                                            App.CompletedFileCount = string.Empty;
                                             IconToggleStop();
                                             RSyncTray.LogWriter.MakeLogEntry("[Success][ " + DateTime.Now.ToString()
                                                                + " ] [Tray toggle stop event received for Brick level Backup Completed] ");
@@ -1441,9 +1436,8 @@ namespace RSyncTray
                                                      + Environment.NewLine + "You have successfully backed up all your files / folders";
                             if (App.progressWindow.Visibility != Visibility.Hidden)
                                 App.progressWindow.Visibility = Visibility.Visible;
-                            string strEmpty = string.Empty;
-                            App.UploadedSize = strEmpty;
-                            App.CompletedFileCount = strEmpty;
+                            App.UploadedSize = string.Empty;
+                            App.CompletedFileCount = string.Empty;
                             IconToggleStop();
                             RSyncTray.LogWriter.MakeLogEntry("[Success][ " + DateTime.Now.ToString()
                                                + " ] [Tray toggle stop event received for Backup Completed] ");

@@ -1149,9 +1149,7 @@ namespace RSyncTray
     
 
             System.Windows.Resources.StreamResourceInfo iconStreamInfo = Application.GetResourceStream(new Uri(imageSource, UriKind.Relative));
-            System.Drawing.Icon newIcon = new System.Drawing.Icon(iconStreamInfo.Stream);
-
-            return newIcon;
+            return new System.Drawing.Icon(iconStreamInfo.Stream);
         }
 
         private static System.Drawing.Bitmap FromImageSourceToBitmap(string imageSource)

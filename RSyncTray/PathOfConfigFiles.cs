@@ -13,20 +13,17 @@ namespace RSyncTray
         
         public static string UserConfigurationFilePath()
         { 
-            string filePath = ApplicationdataFolderWithUsername() + "\\UserDetails.config";
-            return filePath;
+            return ApplicationdataFolderWithUsername() + "\\UserDetails.config";
         }
         public static string UserScheduleFilePath()
         {
-            string filePath = ApplicationdataFolderWithUsername() + "\\Schedule.xml";
-            return filePath;
+            return ApplicationdataFolderWithUsername() + "\\Schedule.xml";
         }
        
         //SQL Server Variables
         public static string UserSQLScheduleFilePath()
         {
-            string filePath = ApplicationdataFolderWithUsername() + "\\SQLSchedule.xml";
-            return filePath;
+            return ApplicationdataFolderWithUsername() + "\\SQLSchedule.xml";
         }
         /// <summary>
         /// The SQL, Exchange and brick-level "next schedule" paths all resolve to the same
@@ -34,38 +31,32 @@ namespace RSyncTray
         /// </summary>
         public static string UserSQLNextScheduleFilePath()
         {
-            string filePath = ApplicationdataFolderWithUsername() + "\\NextSchDat.xml";
-            return filePath;
+            return ApplicationdataFolderWithUsername() + "\\NextSchDat.xml";
         }
 
         #region "Exchange Server Vriable"
         public static string UserExServerScheduleFilePath()
         {
-            string filePath = ApplicationdataFolderWithUsername() + "\\ExServerSchedule.xml";
-            return filePath;
+            return ApplicationdataFolderWithUsername() + "\\ExServerSchedule.xml";
         }
         public static string UserExServerNextScheduleFilePath()
         {
-            string filePath = ApplicationdataFolderWithUsername() + "\\NextSchDat.xml";
-            return filePath;
+            return ApplicationdataFolderWithUsername() + "\\NextSchDat.xml";
         }
 
         public static string UserExServerBrickLevelScheduleFilePath()
         {
-            string filePath = ApplicationdataFolderWithUsername() + "\\ExChangeBrickSchedule.xml";
-            return filePath;
+            return ApplicationdataFolderWithUsername() + "\\ExChangeBrickSchedule.xml";
         }
         public static string UserExServerBrickLevelNextScheduleFilePath()
         {
-            string filePath = ApplicationdataFolderWithUsername() + "\\NextSchDat.xml";
-            return filePath;
+            return ApplicationdataFolderWithUsername() + "\\NextSchDat.xml";
         }               
          #endregion
 
         public static string CommonConfigurationFilePath()
         {
-            string filePath = ApplicationdataFolderWithOutUsername() + "\\CommonDetails.config";
-            return filePath;
+            return ApplicationdataFolderWithOutUsername() + "\\CommonDetails.config";
         }
      
         public enum ConfigFileNames
