@@ -184,7 +184,6 @@ namespace SqliteDatabase
         public SqliteQueryResult ExecuteQuery(string query)
         {
             int result = -1;
-            IntPtr dataBasePtr = m_DB;
             //compile the statemnet into a VM
             IntPtr stmt = Compile(query);
 
@@ -220,11 +219,7 @@ namespace SqliteDatabase
         public int ExecuteScalar(string query)
         {
             SqliteQueryResult queryResult = ExecuteQuery(query);
-            
-            if (!(queryResult.EOF()))
-            {
-                int nColCount = queryResult.FieldsCount;
-            }
+
             // An empty result returns 0, so a stored 0 cannot be told apart from no row.
             if (!queryResult.EOF())
             {
@@ -248,7 +243,6 @@ namespace SqliteDatabase
         {
             try
             {
-                IntPtr dataBasePtr = m_DB;
                 // sqlite3_close fails with busy while statements remain unfinalized. In that case
                 // the handle is kept so the close can be retried.
                 int nResult = SqliteDefinitions.sqlite3_close(m_DB);
@@ -260,10 +254,7 @@ namespace SqliteDatabase
                 }
                 else
                 {
-                    string szError = string.Empty;
-
-                    szError = PointerToString(SqliteDefinitions.sqlite3_errmsg(m_DB));
-                    LastError = szError;
+                    LastError = PointerToString(SqliteDefinitions.sqlite3_errmsg(m_DB));
                 }
                 return nResult;
             }
@@ -325,9 +316,7 @@ namespace SqliteDatabase
                 Marshal.FreeHGlobal(ptrPath);
                 if (result != 0)
                 {
-                    string strErr = null;//retrive error msg
-                    strErr = PointerToString(SqliteDefinitions.sqlite3_errmsg(m_DB));
-                    LastError = strErr;
+                    LastError = PointerToString(SqliteDefinitions.sqlite3_errmsg(m_DB));
                 }
             }
             catch (Exception excp)
@@ -425,12 +414,11 @@ namespace SqliteDatabase
             // A zero pointer gives null, as sqlite3_column_text returns for a NULL value.
             if (pointerToConvert == IntPtr.Zero)
                 return null;
-            Encoding encoding = System.Text.Encoding.UTF8;
             int length = GetPointerLength(pointerToConvert);
             byte[] temp = new byte[length];
             Marshal.Copy(pointerToConvert, temp, 0, length);
             // Decoded as UTF-8, the encoding SQLite uses for column text and error messages.
-            return (encoding.GetString(temp, 0, length));
+            return (Encoding.UTF8.GetString(temp, 0, length));
         }
     }
 

@@ -164,7 +164,6 @@ namespace SqliteDatabase
         public string GetFieldValue(int fieldIndex)
         {
             CheckVM();
-            IntPtr dataBasePtr = virtualMachinePtr;
             int nFieldDataType = SqliteDefinitions.sqlite3_column_type(virtualMachinePtr, fieldIndex);
             object[] obj = new object[1];
 
@@ -405,7 +404,6 @@ namespace SqliteDatabase
         //Finalize the statement result
         public void FinalizeStmt()
         {
-            IntPtr pDB = virtualMachinePtr;
             // Only owned statements are finalized. Default and failed results hold none.
             if (isOwnVM)
             {
