@@ -159,7 +159,7 @@ namespace RSyncTray
             Replace(App.PartialPathExcludeList, patternList);
             try
             {
-                UserInfoXMLProcessor.writeExcludeListInXMLAsync(App.FullPathExcludeList, App.IncludeList, App.PartialPathExcludeList);
+                UserInfoXMLProcessor.writeExcludeListInXML(App.FullPathExcludeList, App.IncludeList, App.PartialPathExcludeList);
                 UserInfoXMLProcessor.writeExcludePatternList(App.PartialPathExcludeList);
             }
             catch (Exception ex)

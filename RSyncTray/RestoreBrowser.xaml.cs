@@ -513,7 +513,7 @@ namespace RSyncTray
             {
                 // The restore list and the in-progress flag are written before the service is
                 // told, and a 3 s pause follows before any download starts.
-                UserInfoXMLProcessor.writeRestoreListInXMLAsync(FinalRestoreList, LocalRestoreLocation);
+                UserInfoXMLProcessor.writeRestoreListInXML(FinalRestoreList, LocalRestoreLocation);
                 ConfigurationReaderWriter.CommonSettingsConfigurationReaderWriter.WriteRestoreInProgress("1");
                 PreferencesView.SendEventToService();
                 LogWriter.MakeLogEntry("[Success][ " + DateTime.Now.ToString() + " ] " + "[Restore parameter updated in config file] ");

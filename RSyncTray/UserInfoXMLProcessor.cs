@@ -23,7 +23,7 @@ namespace RSyncTray
         /// Rewrites PathListXMLFile.xml as one ExcludeList root holding three child lists, include
         /// folders first; a failure to write it reaches the caller.
         /// </summary>
-        public static void writeExcludeListInXMLAsync(List<ExcludeList> ExcludeFullPathList,
+        public static void writeExcludeListInXML(List<ExcludeList> ExcludeFullPathList,
             List<ExcludeList> IncludeList,List<ExcludeList> ExcludePartialPathList)
         {
             try
@@ -96,7 +96,7 @@ namespace RSyncTray
         /// Reloads the three App lists from PathListXMLFile.xml, skipping duplicates by FullName; a
         /// missing or unreadable file leaves the lists unchanged.
         /// </summary>
-        public static void deserializeExcludeListFromXMLAsync()
+        public static void deserializeExcludeListFromXML()
         {
             try
             {
@@ -203,7 +203,7 @@ namespace RSyncTray
         /// folder. For a folder "Docs" and location "D:\R", both "D:\R\Docs" and "D:\R\Docs\" are
         /// written.
         /// </summary>
-        public static void writeRestoreListInXMLAsync(Dictionary<string, bool> RestoreList, string LocalRestoreLocation)
+        public static void writeRestoreListInXML(Dictionary<string, bool> RestoreList, string LocalRestoreLocation)
         {
             try
             {

@@ -432,7 +432,7 @@ namespace RSyncTray
 
         private void ConfigureUserPreferences()
         {
-            UserInfoXMLProcessor.deserializeExcludeListFromXMLAsync();
+            UserInfoXMLProcessor.deserializeExcludeListFromXML();
             if (App.IncludeList.Count < 1 && App.FullPathExcludeList.Count == 0)
             {
                 ExcludeList item = new ExcludeList();
@@ -449,7 +449,7 @@ namespace RSyncTray
                 App.FullPathExcludeList.Add(item3);
             }
             
-            UserInfoXMLProcessor.writeExcludeListInXMLAsync(App.FullPathExcludeList, App.IncludeList, App.PartialPathExcludeList);
+            UserInfoXMLProcessor.writeExcludeListInXML(App.FullPathExcludeList, App.IncludeList, App.PartialPathExcludeList);
             UserInfoXMLProcessor.writeExcludePatternList(App.PartialPathExcludeList);
 
 

@@ -664,7 +664,7 @@ namespace VelveMex.Advanced_Backup
 
             try
             {
-                UserInfoXMLProcessor.writeRestoreListInXMLAsync(FinalRestoreList, LocalRestoreLocation);
+                UserInfoXMLProcessor.writeRestoreListInXML(FinalRestoreList, LocalRestoreLocation);
                 ConfigurationReaderWriter.CommonSettingsConfigurationReaderWriter.WriteRestoreInProgress("1");
                 PreferencesView.SendEventToService();
 
