@@ -352,9 +352,9 @@ namespace RSyncTray
                         System.Threading.Thread.Sleep(1000);
                         if (NamedPipeServer.hPipe == IntPtr.Zero)
                         {
-                            NamedPipeServer verifAllaRiaService = new NamedPipeServer();
-                            verifAllaRiaService.PipeName = @"\\.\pipe\TwoTierBackupPipe";
-                            verifAllaRiaService.Start();
+                            NamedPipeServer pipeServer = new NamedPipeServer();
+                            pipeServer.PipeName = @"\\.\pipe\TwoTierBackupPipe";
+                            pipeServer.Start();
                         }
 
                         Process AllaRiaServicep = new Process();
@@ -579,7 +579,7 @@ namespace RSyncTray
         /// <summary>
         /// Centers and shows the window without blocking, so the caller continues at once.
         /// </summary>
-        private void ShowDialog1(Window window)
+        private void ShowCentered(Window window)
         {
 
             window.WindowStartupLocation = WindowStartupLocation.CenterScreen;
@@ -705,9 +705,9 @@ namespace RSyncTray
                 // InvalidOperationException, and this line is outside the try above.
                 if (loginWindow.RememberMeBox.IsChecked.Value)
                 { 
-                    // ShowDialog1 does not block, so the pipe check and the progress-window
+                    // ShowCentered does not block, so the pipe check and the progress-window
                     // buttons below run before the user has logged in.
-                    ShowDialog1(loginWindow);
+                    ShowCentered(loginWindow);
                 }
                 else 
                 {
@@ -718,16 +718,16 @@ namespace RSyncTray
                     loginWindow.TextOctet3.Text = string.Empty;
                     loginWindow.TextOctet4.Text = string.Empty;
 
-                    ShowDialog1(loginWindow);
+                    ShowCentered(loginWindow);
                 }
                
                 // The pipe server is restarted when the handle is zero or -1, the Win32 invalid
                 // handle value. Either counts as no open pipe.
                 if (NamedPipeServer.hPipe.ToInt32() == NamedPipeServerNative.INVALID_HANDLE_VALUE || NamedPipeServer.hPipe == IntPtr.Zero)
                 {
-                    NamedPipeServer verifAllaRiaService = new NamedPipeServer();
-                    verifAllaRiaService.PipeName = @"\\.\pipe\TwoTierBackupPipe";
-                    verifAllaRiaService.Start();
+                    NamedPipeServer pipeServer = new NamedPipeServer();
+                    pipeServer.PipeName = @"\\.\pipe\TwoTierBackupPipe";
+                    pipeServer.Start();
                 }
                 App.progressWindow.StartBackupButton.Visibility = Visibility.Visible;
                 App.progressWindow.Pausebutton.Visibility = Visibility.Collapsed;
