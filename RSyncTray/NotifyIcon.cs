@@ -114,7 +114,7 @@ namespace RSyncTray
 
 
         System.Windows.Forms.ContextMenuStrip TrayIconContextMenu;
-        public System.Windows.Forms.ToolStripMenuItem OpenMenuItem;
+        public System.Windows.Forms.ToolStripMenuItem ViewLogMenuItem;
         public static System.Windows.Forms.ToolStripMenuItem LoginLogoutMenuItem;
         public System.Windows.Forms.ToolStripMenuItem PreferenceMenuItem;
         public System.Windows.Forms.ToolStripMenuItem StatusMenuItem;
@@ -219,13 +219,13 @@ namespace RSyncTray
                 this.PreferenceMenuItem.Click += new System.EventHandler(this.PreferenceMenuItem_Click);
 
 
-                this.OpenMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+                this.ViewLogMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 
-                this.OpenMenuItem.Name = "OpenMenuItem";
-                this.OpenMenuItem.Size = new System.Drawing.Size(152, 22);
-                this.OpenMenuItem.Text = "View Log";
-                this.OpenMenuItem.Image = FromImageSourceToBitmap("/Resources/BriveDorVault_viewlog.png");
-                this.OpenMenuItem.Click += new System.EventHandler(this.ViewLog_Click);
+                this.ViewLogMenuItem.Name = "ViewLogMenuItem";
+                this.ViewLogMenuItem.Size = new System.Drawing.Size(152, 22);
+                this.ViewLogMenuItem.Text = "View Log";
+                this.ViewLogMenuItem.Image = FromImageSourceToBitmap("/Resources/BriveDorVault_viewlog.png");
+                this.ViewLogMenuItem.Click += new System.EventHandler(this.ViewLog_Click);
 
 
 
@@ -237,7 +237,7 @@ namespace RSyncTray
                 LoginLogoutMenuItem.Image = FromImageSourceToBitmap("/Resources/BriveDorVault_login.png");
                 // Bold marks Login/Logout as the main action. The font is taken from the drop-down
                 // font so its size matches the other items.
-                LoginLogoutMenuItem.Font = new System.Drawing.Font(OpenMenuItem.DropDown.Font, System.Drawing.FontStyle.Bold);
+                LoginLogoutMenuItem.Font = new System.Drawing.Font(ViewLogMenuItem.DropDown.Font, System.Drawing.FontStyle.Bold);
                 LoginLogoutMenuItem.Click += new System.EventHandler(this.LoginLogoutMenuItem_Click);
 
 
@@ -247,7 +247,7 @@ namespace RSyncTray
                 this.StatusMenuItem.Size = new System.Drawing.Size(152, 22);
                 this.StatusMenuItem.Text = "View Status"; 
                 this.StatusMenuItem.Image = FromImageSourceToBitmap("/Resources/BriveDorVault_status.png");
-                this.StatusMenuItem.Font = new System.Drawing.Font(OpenMenuItem.DropDown.Font, System.Drawing.FontStyle.Regular); 
+                this.StatusMenuItem.Font = new System.Drawing.Font(ViewLogMenuItem.DropDown.Font, System.Drawing.FontStyle.Regular); 
                 this.StatusMenuItem.Click += new System.EventHandler(this.StatusMenuItem_Click);
 
                 this.SendErrorReprtItem = new System.Windows.Forms.ToolStripMenuItem();
@@ -284,7 +284,7 @@ namespace RSyncTray
                 this.TrayIconContextMenu.Name = "TrayIconContextMenu";
                 this.TrayIconContextMenu.Size = new System.Drawing.Size(153, 170);
                 this.TrayIconContextMenu.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
-            this.OpenMenuItem});
+            this.ViewLogMenuItem});
 
                 this.TrayIconContextMenu.Name = "TrayIconContextMenu";
                 this.TrayIconContextMenu.Size = new System.Drawing.Size(153, 170);
@@ -409,7 +409,7 @@ namespace RSyncTray
                 {
                     App.progressWindow.ProgressBlock.Text = "Your backup is currently paused. Right-click the BriveDor Vault icon from the system tray, and select ‘Resume’ to start your backup again.";
                 }
-                PauseResumeMenuItem.Font = new System.Drawing.Font(OpenMenuItem.DropDown.Font, System.Drawing.FontStyle.Bold);
+                PauseResumeMenuItem.Font = new System.Drawing.Font(ViewLogMenuItem.DropDown.Font, System.Drawing.FontStyle.Bold);
 
                 LogWriter.MakeLogEntry("[Success][ " + System.DateTime.Now.ToString() + " ] [ Backup Paused] ");
                 notifyIcon.Icon = FromImageSource("/Resources/belraRo_tray_resume.ico");
@@ -430,7 +430,7 @@ namespace RSyncTray
                 {
                     App.progressWindow.ProgressBlock.Text = "No files / folders for backup!";
                 }
-                PauseResumeMenuItem.Font = new System.Drawing.Font(OpenMenuItem.DropDown.Font, System.Drawing.FontStyle.Regular);
+                PauseResumeMenuItem.Font = new System.Drawing.Font(ViewLogMenuItem.DropDown.Font, System.Drawing.FontStyle.Regular);
 
                 
 
@@ -631,18 +631,18 @@ namespace RSyncTray
 
         }
 
-        public void ShowOpenRemotePCButton()
+        public void ShowViewLogMenuItem()
         {
-            OpenMenuItem.Visible = true; 
+            ViewLogMenuItem.Visible = true; 
         }
 
         /*
-         * Hides the open remote PC button
+         * Hides the View Log menu item
          */
        
-        public void HideOpenRemotePCButton()
+        public void HideViewLogMenuItem()
         {
-            OpenMenuItem.Visible = false;
+            ViewLogMenuItem.Visible = false;
         }
 
 
@@ -662,7 +662,7 @@ namespace RSyncTray
             StatusMenuItem.Enabled = false;
 
             QuitMenuItem.Enabled = true;
-            OpenMenuItem.Enabled = false;
+            ViewLogMenuItem.Enabled = false;
         }
 
         /* Login and logout operation*/
@@ -891,7 +891,7 @@ namespace RSyncTray
             {
                 // Throws NullReferenceException if nothing has subscribed to openEvent.
                 openEvent(sender, e);
-                OpenMenuItem.Visible = false;
+                ViewLogMenuItem.Visible = false;
             }
 
             OnRaiseEvent(MouseUpEvent, new MouseButtonEventArgs(InputManager.Current.PrimaryMouseDevice, 0, ToMouseButton(e.Button)));

@@ -145,7 +145,7 @@ namespace RSyncTray
                     App.notifyIcon.PreferenceMenuItem.Enabled = true;
                     App.notifyIcon.StatusMenuItem.Enabled = true;
                     App.notifyIcon.QuitMenuItem.Enabled = true;
-                    App.notifyIcon.OpenMenuItem.Enabled = true;
+                    App.notifyIcon.ViewLogMenuItem.Enabled = true;
                     PreferencesView.SendEventToService();
                     AuthStatus.Text = "";
                     if (NamedPipeServer.hPipe == IntPtr.Zero)
