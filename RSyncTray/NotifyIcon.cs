@@ -1097,14 +1097,14 @@ namespace RSyncTray
             add { AddHandler(MouseDoubleClickEvent, value); }
             remove { RemoveHandler(MouseDoubleClickEvent, value); }
         }
-        public event MouseButtonEventHandler MouseDown1
+        public event MouseButtonEventHandler TrayMouseDown
         {
             add { AddHandler(MouseDownEvent, value); }
             remove { RemoveHandler(MouseDownEvent, value); }
         }
 
 
-        public event MouseButtonEventHandler MouseUp1
+        public event MouseButtonEventHandler TrayMouseUp
         {
             add { AddHandler(MouseUpEvent, value); }
             remove { RemoveHandler(MouseUpEvent, value); }
