@@ -341,12 +341,11 @@ namespace RSyncTray
         /// <param name="readLenInKB"></param>
         private void FetchLogs(ref string logsData, string fileName, int readLenInKB = 20) 
         { 
-            string filePath = fileName; 
             FileStream fs = null;
     
             try 
             { 
-                fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite); 
+                fs = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite); 
                 if (fs != null) 
                 { 
                     // Getting the length of file
