@@ -80,13 +80,13 @@ namespace RSyncTray
 
                         Marshal.StructureToPtr(securityAttributes, ptr, false);
 
-                        hPipe = NamedPipeServerNative.CreateNamedPipe(PipeName, PipeOpenMode.PIPE_ACCESS_DUPLEX, PipeMode.PIPE_READMODE_MESSAGE | PipeMode.PIPE_TYPE_MESSAGE | PipeMode.PIPE_WAIT, 255U, BUFFER_SIZE, BUFFER_SIZE, 0U, ptr);
+                        hPipe = NamedPipeServerNative.CreateNamedPipe(PipeName, PipeOpenMode.PIPE_ACCESS_DUPLEX, PipeMode.PIPE_READMODE_MESSAGE | PipeMode.PIPE_TYPE_MESSAGE | PipeMode.PIPE_WAIT, NamedPipeServerNative.PIPE_UNLIMITED_INSTANCES, BUFFER_SIZE, BUFFER_SIZE, 0U, ptr);
                         // The pipe keeps its own copy of the security, so the buffers are freed here.
                         Marshal.FreeHGlobal(ptr);
                         Marshal.FreeHGlobal(securityAttributes.lpSecurityDescriptor);
                         Marshal.FreeHGlobal(daclPtr);
 
-                        if (hPipe.ToInt32() == -1)
+                        if (hPipe.ToInt32() == NamedPipeServerNative.INVALID_HANDLE_VALUE)
                         {
                             RSyncTray.LogWriter.MakeLogEntry("[ERROR] [ " + DateTime.Now.ToString() + " ] [  Unable to create named pipe"
                                                              + NamedPipeServerNative.GetLastError() + " ]");
@@ -98,7 +98,7 @@ namespace RSyncTray
                         }
 
                         // This should only return false if a client connected between the Create and Connect calls; let's allow that, and go straight to reading/writing
-                        if (!NamedPipeServerNative.ConnectNamedPipe(hPipe, IntPtr.Zero) && NamedPipeServerNative.GetLastError() != 535)
+                        if (!NamedPipeServerNative.ConnectNamedPipe(hPipe, IntPtr.Zero) && NamedPipeServerNative.GetLastError() != NamedPipeServerNative.ERROR_PIPE_CONNECTED)
                         {
                             RSyncTray.LogWriter.MakeLogEntry("[ERROR] [ " + DateTime.Now.ToString() + " ] [  Error occurred while connecting to the client  ]");
                             NamedPipeServerNative.CloseHandle(hPipe);
@@ -152,8 +152,7 @@ namespace RSyncTray
                     if (!bWholeMessage)
                         continue;
 
-                    Encoding encoding1 = Encoding.Unicode;
-                    pipeText = encoding1.GetString(message.ToArray());
+                    pipeText = Encoding.Unicode.GetString(message.ToArray());
                     message.SetLength(0);
                     pipeText = pipeText.Trim('\0');
                     ProcessThePipeMessage(pipeText);
@@ -184,7 +183,7 @@ namespace RSyncTray
         /// </summary>
         public static void ClosePipe()
         {
-            if (hPipe.ToInt32() != -1)
+            if (hPipe.ToInt32() != NamedPipeServerNative.INVALID_HANDLE_VALUE)
             {
                 try
                 {
@@ -278,7 +277,7 @@ namespace RSyncTray
                                             }
                                             foreach (var process in Process.GetProcesses())
                                             {
-                                                if (process.ProcessName.ToString().Contains("rsync_b"))
+                                                if (process.ProcessName.Contains("rsync_b"))
                                                 {
                                                     try
                                                     {
@@ -307,9 +306,8 @@ namespace RSyncTray
                                             if (App.progressWindow.Visibility != Visibility.Hidden)
                                                 App.progressWindow.Visibility = Visibility.Visible;
 
-                                            string strEmpty = string.Empty;
-                                            App.UploadedSize = strEmpty;
-                                            App.CompletedFileCount = strEmpty;
+                                            App.UploadedSize = string.Empty;
+                                            App.CompletedFileCount = string.Empty;
                                             IconToggleStop();
                                             RSyncTray.LogWriter.MakeLogEntry("[Success][ " + DateTime.Now.ToString()
                                                                + " ] [Tray toggle stop event received for Backup Completed] ");
@@ -493,7 +491,7 @@ namespace RSyncTray
                                             }
                                             foreach (var process in Process.GetProcesses())
                                             {
-                                                if (process.ProcessName.ToString().Contains("rsync_a"))
+                                                if (process.ProcessName.Contains("rsync_a"))
                                                 {
                                                     try
                                                     {
@@ -528,9 +526,8 @@ namespace RSyncTray
                                             App.notifyIcon.Text = "SQL Backup completed";
                                             App.progressWindow.AdvancedIntializeTB.Text = "SQL Backup completed" + Environment.NewLine + "(" + Messages[1] + ")";
                                             App.progressWindow.AdvancedProgressBlock.Text = string.Empty;
-                                            string strEmpty = string.Empty;
-                                            App.UploadedSize = strEmpty;
-                                            App.CompletedFileCount = strEmpty;
+                                            App.UploadedSize = string.Empty;
+                                            App.CompletedFileCount = string.Empty;
                                             IconToggleStop();
                                             RSyncTray.LogWriter.MakeLogEntry("[Success][ " + DateTime.Now.ToString()
                                                                + " ] [Tray toggle stop event received for SQL server Backup Completed] ");
@@ -788,7 +785,7 @@ namespace RSyncTray
                                             }
                                             foreach (var process in Process.GetProcesses())
                                             {
-                                                if (process.ProcessName.ToString().Contains("rsync_a"))
+                                                if (process.ProcessName.Contains("rsync_a"))
                                                 {
                                                     try
                                                     {
@@ -840,9 +837,8 @@ namespace RSyncTray
                                             App.progressWindow.AdvancedProgressBlock.Text = string.Empty;
                                             App.progressWindow.AdvancedAbortButton.Visibility = Visibility.Collapsed;
                                             App.progressWindow.AdvancedViewLogButton.Visibility = Visibility.Visible;
-                                            string strEmpty = string.Empty;
-                                            App.UploadedSize = strEmpty;
-                                            App.CompletedFileCount = strEmpty;
+                                            App.UploadedSize = string.Empty;
+                                            App.CompletedFileCount = string.Empty;
                                             IconToggleStop();
                                             RSyncTray.LogWriter.MakeLogEntry("[Success][ " + DateTime.Now.ToString()
                                                                + " ] [Tray toggle stop event received for Exchange server Backup Completed] ");
@@ -1108,7 +1104,7 @@ namespace RSyncTray
                                             }
                                             foreach (var process in Process.GetProcesses())
                                             {
-                                                if (process.ProcessName.ToString().Contains("rsync_a"))
+                                                if (process.ProcessName.Contains("rsync_a"))
                                                 {
                                                     try
                                                     {
@@ -1147,9 +1143,8 @@ namespace RSyncTray
                                             App.notifyIcon.Text = "Brick Level backup completed";
                                             App.progressWindow.AdvancedIntializeTB.Text = "Brick Level backup completed" + Environment.NewLine + "(" + Messages[1] + ")";
                                             App.progressWindow.AdvancedProgressBlock.Text = string.Empty;
-                                            string strEmpty = string.Empty;
-                                            App.UploadedSize = strEmpty;
-                                            App.CompletedFileCount = strEmpty;
+                                            App.UploadedSize = string.Empty;
+                                            App.CompletedFileCount = string.Empty;
                                             IconToggleStop();
                                             RSyncTray.LogWriter.MakeLogEntry("[Success][ " + DateTime.Now.ToString()
                                                                + " ] [Tray toggle stop event received for Brick level Backup Completed] ");
@@ -1402,7 +1397,7 @@ namespace RSyncTray
 
                             foreach (var process in Process.GetProcesses())
                             {
-                                if (process.ProcessName.ToString().Contains("rsync_b"))
+                                if (process.ProcessName.Contains("rsync_b"))
                                 {
                                     try
                                     {
@@ -1441,9 +1436,8 @@ namespace RSyncTray
                                                      + Environment.NewLine + "You have successfully backed up all your files / folders";
                             if (App.progressWindow.Visibility != Visibility.Hidden)
                                 App.progressWindow.Visibility = Visibility.Visible;
-                            string strEmpty = string.Empty;
-                            App.UploadedSize = strEmpty;
-                            App.CompletedFileCount = strEmpty;
+                            App.UploadedSize = string.Empty;
+                            App.CompletedFileCount = string.Empty;
                             IconToggleStop();
                             RSyncTray.LogWriter.MakeLogEntry("[Success][ " + DateTime.Now.ToString()
                                                + " ] [Tray toggle stop event received for Backup Completed] ");

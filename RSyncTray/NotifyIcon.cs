@@ -114,7 +114,7 @@ namespace RSyncTray
 
 
         System.Windows.Forms.ContextMenuStrip TrayIconContextMenu;
-        public System.Windows.Forms.ToolStripMenuItem OpenMenuItem;
+        public System.Windows.Forms.ToolStripMenuItem ViewLogMenuItem;
         public static System.Windows.Forms.ToolStripMenuItem LoginLogoutMenuItem;
         public System.Windows.Forms.ToolStripMenuItem PreferenceMenuItem;
         public System.Windows.Forms.ToolStripMenuItem StatusMenuItem;
@@ -206,7 +206,7 @@ namespace RSyncTray
                 this.QuitMenuItem.Text = "Quit";
                 // Each image path must name a resource in the application, resolved as a relative
                 // URI.
-                this.QuitMenuItem.Image = (System.Drawing.Image)FromImageSourceToBitmap("/Resources/BriveDorVault_quit.png");
+                this.QuitMenuItem.Image = FromImageSourceToBitmap("/Resources/BriveDorVault_quit.png");
                 this.QuitMenuItem.Click += new System.EventHandler(this.CloseMenuItem_Click);
 
 
@@ -215,17 +215,17 @@ namespace RSyncTray
                 this.PreferenceMenuItem.Name = "PreferenceMenuItem";
                 this.PreferenceMenuItem.Size = new System.Drawing.Size(152, 22);
                 this.PreferenceMenuItem.Text = "Preferences";
-                this.PreferenceMenuItem.Image = (System.Drawing.Image)FromImageSourceToBitmap("/Resources/BriveDorVault_preferences.png");
+                this.PreferenceMenuItem.Image = FromImageSourceToBitmap("/Resources/BriveDorVault_preferences.png");
                 this.PreferenceMenuItem.Click += new System.EventHandler(this.PreferenceMenuItem_Click);
 
 
-                this.OpenMenuItem = new System.Windows.Forms.ToolStripMenuItem();
+                this.ViewLogMenuItem = new System.Windows.Forms.ToolStripMenuItem();
 
-                this.OpenMenuItem.Name = "OpenMenuItem";
-                this.OpenMenuItem.Size = new System.Drawing.Size(152, 22);
-                this.OpenMenuItem.Text = "View Log";
-                this.OpenMenuItem.Image = (System.Drawing.Image)FromImageSourceToBitmap("/Resources/BriveDorVault_viewlog.png");
-                this.OpenMenuItem.Click += new System.EventHandler(this.ViewLog_Click);
+                this.ViewLogMenuItem.Name = "ViewLogMenuItem";
+                this.ViewLogMenuItem.Size = new System.Drawing.Size(152, 22);
+                this.ViewLogMenuItem.Text = "View Log";
+                this.ViewLogMenuItem.Image = FromImageSourceToBitmap("/Resources/BriveDorVault_viewlog.png");
+                this.ViewLogMenuItem.Click += new System.EventHandler(this.ViewLog_Click);
 
 
 
@@ -234,10 +234,10 @@ namespace RSyncTray
                 LoginLogoutMenuItem.Name = "LoginMenuItem";
                 LoginLogoutMenuItem.Size = new System.Drawing.Size(152, 22);
                 LoginLogoutMenuItem.Text = "Login";
-                LoginLogoutMenuItem.Image = (System.Drawing.Image)FromImageSourceToBitmap("/Resources/BriveDorVault_login.png");
+                LoginLogoutMenuItem.Image = FromImageSourceToBitmap("/Resources/BriveDorVault_login.png");
                 // Bold marks Login/Logout as the main action. The font is taken from the drop-down
                 // font so its size matches the other items.
-                LoginLogoutMenuItem.Font = new System.Drawing.Font(OpenMenuItem.DropDown.Font, System.Drawing.FontStyle.Bold);
+                LoginLogoutMenuItem.Font = new System.Drawing.Font(ViewLogMenuItem.DropDown.Font, System.Drawing.FontStyle.Bold);
                 LoginLogoutMenuItem.Click += new System.EventHandler(this.LoginLogoutMenuItem_Click);
 
 
@@ -246,14 +246,14 @@ namespace RSyncTray
                 this.StatusMenuItem.Name = "StatusMenuItem";
                 this.StatusMenuItem.Size = new System.Drawing.Size(152, 22);
                 this.StatusMenuItem.Text = "View Status"; 
-                this.StatusMenuItem.Image = (System.Drawing.Image)FromImageSourceToBitmap("/Resources/BriveDorVault_status.png");
-                this.StatusMenuItem.Font = new System.Drawing.Font(OpenMenuItem.DropDown.Font, System.Drawing.FontStyle.Regular); 
+                this.StatusMenuItem.Image = FromImageSourceToBitmap("/Resources/BriveDorVault_status.png");
+                this.StatusMenuItem.Font = new System.Drawing.Font(ViewLogMenuItem.DropDown.Font, System.Drawing.FontStyle.Regular); 
                 this.StatusMenuItem.Click += new System.EventHandler(this.StatusMenuItem_Click);
 
                 this.SendErrorReprtItem = new System.Windows.Forms.ToolStripMenuItem();
 
                 this.SendErrorReprtItem.Name = "SendErrorReprtItem";
-                this.SendErrorReprtItem.Image = (System.Drawing.Image)FromImageSourceToBitmap("/Resources/Send-error-report.png");
+                this.SendErrorReprtItem.Image = FromImageSourceToBitmap("/Resources/Send-error-report.png");
                 this.SendErrorReprtItem.Size = new System.Drawing.Size(152, 22);
                 this.SendErrorReprtItem.Text = "Send Error Report";
                 this.SendErrorReprtItem.Click += new System.EventHandler(this.SendErrorReport_Click);
@@ -284,7 +284,7 @@ namespace RSyncTray
                 this.TrayIconContextMenu.Name = "TrayIconContextMenu";
                 this.TrayIconContextMenu.Size = new System.Drawing.Size(153, 170);
                 this.TrayIconContextMenu.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
-            this.OpenMenuItem});
+            this.ViewLogMenuItem});
 
                 this.TrayIconContextMenu.Name = "TrayIconContextMenu";
                 this.TrayIconContextMenu.Size = new System.Drawing.Size(153, 170);
@@ -335,7 +335,7 @@ namespace RSyncTray
                         // The service is matched by exact name, but rsync_b by substring. An
                         // exception from Kill leaves the loop, jumps to the catch and skips the
                         // relaunch.
-                        if (process.ProcessName.ToString() == "AllaRiaService" || process.ProcessName.Contains("rsync_b"))
+                        if (process.ProcessName == "AllaRiaService" || process.ProcessName.Contains("rsync_b"))
                         {
                             process.Kill();
                         }
@@ -352,9 +352,9 @@ namespace RSyncTray
                         System.Threading.Thread.Sleep(1000);
                         if (NamedPipeServer.hPipe == IntPtr.Zero)
                         {
-                            NamedPipeServer verifAllaRiaService = new NamedPipeServer();
-                            verifAllaRiaService.PipeName = @"\\.\pipe\TwoTierBackupPipe";
-                            verifAllaRiaService.Start();
+                            NamedPipeServer pipeServer = new NamedPipeServer();
+                            pipeServer.PipeName = @"\\.\pipe\TwoTierBackupPipe";
+                            pipeServer.Start();
                         }
 
                         Process AllaRiaServicep = new Process();
@@ -393,7 +393,7 @@ namespace RSyncTray
                 // here; it only clears the flag and notifies the service.
                 foreach (Process process in System.Diagnostics.Process.GetProcesses())
                 {
-                    if (process.ProcessName.ToString().Contains("rsync_b"))
+                    if (process.ProcessName.Contains("rsync_b"))
                     {
                         process.Kill();
                     }
@@ -409,7 +409,7 @@ namespace RSyncTray
                 {
                     App.progressWindow.ProgressBlock.Text = "Your backup is currently paused. Right-click the BriveDor Vault icon from the system tray, and select ‘Resume’ to start your backup again.";
                 }
-                PauseResumeMenuItem.Font = new System.Drawing.Font(OpenMenuItem.DropDown.Font, System.Drawing.FontStyle.Bold);
+                PauseResumeMenuItem.Font = new System.Drawing.Font(ViewLogMenuItem.DropDown.Font, System.Drawing.FontStyle.Bold);
 
                 LogWriter.MakeLogEntry("[Success][ " + System.DateTime.Now.ToString() + " ] [ Backup Paused] ");
                 notifyIcon.Icon = FromImageSource("/Resources/belraRo_tray_resume.ico");
@@ -430,7 +430,7 @@ namespace RSyncTray
                 {
                     App.progressWindow.ProgressBlock.Text = "No files / folders for backup!";
                 }
-                PauseResumeMenuItem.Font = new System.Drawing.Font(OpenMenuItem.DropDown.Font, System.Drawing.FontStyle.Regular);
+                PauseResumeMenuItem.Font = new System.Drawing.Font(ViewLogMenuItem.DropDown.Font, System.Drawing.FontStyle.Regular);
 
                 
 
@@ -579,7 +579,7 @@ namespace RSyncTray
         /// <summary>
         /// Centers and shows the window without blocking, so the caller continues at once.
         /// </summary>
-        private void ShowDialog1(Window window)
+        private void ShowCentered(Window window)
         {
 
             window.WindowStartupLocation = WindowStartupLocation.CenterScreen;
@@ -631,18 +631,18 @@ namespace RSyncTray
 
         }
 
-        public void ShowOpenRemotePCButton()
+        public void ShowViewLogMenuItem()
         {
-            OpenMenuItem.Visible = true; 
+            ViewLogMenuItem.Visible = true; 
         }
 
         /*
-         * Hides the open remote PC button
+         * Hides the View Log menu item
          */
        
-        public void HideOpenRemotePCButton()
+        public void HideViewLogMenuItem()
         {
-            OpenMenuItem.Visible = false;
+            ViewLogMenuItem.Visible = false;
         }
 
 
@@ -653,7 +653,7 @@ namespace RSyncTray
         public void ShowLoggedOutMenu()
         {
             LoginLogoutMenuItem.Text = "Login";
-            LoginLogoutMenuItem.Image = (System.Drawing.Image)FromImageSourceToBitmap("/Resources/BriveDorVault_login.png");
+            LoginLogoutMenuItem.Image = FromImageSourceToBitmap("/Resources/BriveDorVault_login.png");
 
             App.notifyIcon.Text = "You are logged out!";
             LoginLogoutMenuItem.Font = new System.Drawing.Font(LoginLogoutMenuItem.DropDown.Font, System.Drawing.FontStyle.Bold);
@@ -662,7 +662,7 @@ namespace RSyncTray
             StatusMenuItem.Enabled = false;
 
             QuitMenuItem.Enabled = true;
-            OpenMenuItem.Enabled = false;
+            ViewLogMenuItem.Enabled = false;
         }
 
         /* Login and logout operation*/
@@ -705,9 +705,9 @@ namespace RSyncTray
                 // InvalidOperationException, and this line is outside the try above.
                 if (loginWindow.RememberMeBox.IsChecked.Value)
                 { 
-                    // ShowDialog1 does not block, so the pipe check and the progress-window
+                    // ShowCentered does not block, so the pipe check and the progress-window
                     // buttons below run before the user has logged in.
-                    ShowDialog1(loginWindow);
+                    ShowCentered(loginWindow);
                 }
                 else 
                 {
@@ -718,16 +718,16 @@ namespace RSyncTray
                     loginWindow.TextOctet3.Text = string.Empty;
                     loginWindow.TextOctet4.Text = string.Empty;
 
-                    ShowDialog1(loginWindow);
+                    ShowCentered(loginWindow);
                 }
                
                 // The pipe server is restarted when the handle is zero or -1, the Win32 invalid
                 // handle value. Either counts as no open pipe.
-                if (NamedPipeServer.hPipe.ToInt32() == -1 || NamedPipeServer.hPipe == IntPtr.Zero)
+                if (NamedPipeServer.hPipe.ToInt32() == NamedPipeServerNative.INVALID_HANDLE_VALUE || NamedPipeServer.hPipe == IntPtr.Zero)
                 {
-                    NamedPipeServer verifAllaRiaService = new NamedPipeServer();
-                    verifAllaRiaService.PipeName = @"\\.\pipe\TwoTierBackupPipe";
-                    verifAllaRiaService.Start();
+                    NamedPipeServer pipeServer = new NamedPipeServer();
+                    pipeServer.PipeName = @"\\.\pipe\TwoTierBackupPipe";
+                    pipeServer.Start();
                 }
                 App.progressWindow.StartBackupButton.Visibility = Visibility.Visible;
                 App.progressWindow.Pausebutton.Visibility = Visibility.Collapsed;
@@ -891,7 +891,7 @@ namespace RSyncTray
             {
                 // Throws NullReferenceException if nothing has subscribed to openEvent.
                 openEvent(sender, e);
-                OpenMenuItem.Visible = false;
+                ViewLogMenuItem.Visible = false;
             }
 
             OnRaiseEvent(MouseUpEvent, new MouseButtonEventArgs(InputManager.Current.PrimaryMouseDevice, 0, ToMouseButton(e.Button)));
@@ -1097,14 +1097,14 @@ namespace RSyncTray
             add { AddHandler(MouseDoubleClickEvent, value); }
             remove { RemoveHandler(MouseDoubleClickEvent, value); }
         }
-        public event MouseButtonEventHandler MouseDown1
+        public event MouseButtonEventHandler TrayMouseDown
         {
             add { AddHandler(MouseDownEvent, value); }
             remove { RemoveHandler(MouseDownEvent, value); }
         }
 
 
-        public event MouseButtonEventHandler MouseUp1
+        public event MouseButtonEventHandler TrayMouseUp
         {
             add { AddHandler(MouseUpEvent, value); }
             remove { RemoveHandler(MouseUpEvent, value); }
@@ -1149,9 +1149,7 @@ namespace RSyncTray
     
 
             System.Windows.Resources.StreamResourceInfo iconStreamInfo = Application.GetResourceStream(new Uri(imageSource, UriKind.Relative));
-            System.Drawing.Icon newIcon = new System.Drawing.Icon(iconStreamInfo.Stream);
-
-            return newIcon;
+            return new System.Drawing.Icon(iconStreamInfo.Stream);
         }
 
         private static System.Drawing.Bitmap FromImageSourceToBitmap(string imageSource)
