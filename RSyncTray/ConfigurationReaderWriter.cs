@@ -312,57 +312,57 @@ class ConfigurationReaderWriter
         // Writes Username to the user config file
         public static bool WriteUsername(string Username)
         {
-              // Most keys live in the per-user config file and are named by the ConfigugrationKeys
+              // Most keys live in the per-user config file and are named by the ConfigurationKeys
               // member's text, so renaming an enum member orphans the values already stored.
-              return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(),ConfigugrationKeys.Username.ToString() , Username);
+              return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(),ConfigurationKeys.Username.ToString() , Username);
         }
 
 
         // Gets Username from the user config file
         public static string GetUsername()
         {
-            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.Username.ToString());
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.Username.ToString());
         }
 
         public static bool WritemoduleName(string moduleName)
         {
-            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.moduleName.ToString(), moduleName);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.moduleName.ToString(), moduleName);
         }
 
         public static string GetmoduleName()
         {
-            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.moduleName.ToString());
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.moduleName.ToString());
         }
 
         public static bool WriteportNumber(string portNumber)
         {
-            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.portNumber.ToString(), portNumber);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.portNumber.ToString(), portNumber);
         }
 
         public static string GetportNumber()
         {
-            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.portNumber.ToString());
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.portNumber.ToString());
         }
 
         public static bool WriteipAddress(string ipAddress)
         {
-            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.ipAddress.ToString(), ipAddress);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.ipAddress.ToString(), ipAddress);
         }
 
         public static string GetipAddress()
         {
-            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.ipAddress.ToString());
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.ipAddress.ToString());
         }
 
         public static bool WriteBackupInProgress(string BackupInProgress)
         {
-            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.BackupInProgress.ToString(), BackupInProgress);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.BackupInProgress.ToString(), BackupInProgress);
         }
 
         // Gets BackupInProgress from the user config file
         public static string GetBackupInProgress()
         {
-            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.BackupInProgress.ToString());
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.BackupInProgress.ToString());
         }
 
         // Encrypts and Writes Password to the user config file
@@ -371,7 +371,7 @@ class ConfigurationReaderWriter
             // Only the encrypted form of the password ever reaches the file.
             return MainReaderWriterofConfigurationFiles.Write(
                                PathOfConfigFiles.UserConfigurationFilePath(),
-                               ConfigugrationKeys.Password.ToString(),
+                               ConfigurationKeys.Password.ToString(),
                                EncryptionDecryption.Encrypt(Password));
                
         }
@@ -382,79 +382,79 @@ class ConfigurationReaderWriter
         {
             // A missing key, unreadable file or read failure gives null, and that null is passed
             // straight into Decrypt.
-            return EncryptionDecryption.Decrypt(MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.Password.ToString()));
+            return EncryptionDecryption.Decrypt(MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.Password.ToString()));
         }
 
         public static bool WritePaused(string Paused)
         {
-            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.Paused.ToString(), Paused);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.Paused.ToString(), Paused);
         }
 
         public static string  GetPaused()
         {
-            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.Paused.ToString());
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.Paused.ToString());
         }
 
         public static bool WriteInitBackupStatus(string status)
         {
-            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.InitBackupStatus.ToString(), status);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.InitBackupStatus.ToString(), status);
         }
 
         public static string GetInitBackupStatus()
         {
-            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.InitBackupStatus.ToString());
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.InitBackupStatus.ToString());
         }
 
 
 
         public static bool WriteRestoreInProgress(string RestoreInProgress)
         {
-            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.RestoreInProgress.ToString(), RestoreInProgress);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.RestoreInProgress.ToString(), RestoreInProgress);
         }
 
         public static string GetRestoreInProgress()
         {
-            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.RestoreInProgress.ToString());
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.RestoreInProgress.ToString());
         }
 
         public static bool WriteincListChanged(string status)
         {
-            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.incListChanged.ToString(), status);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.incListChanged.ToString(), status);
         }
 
         public static string GetincListChanged()
         {
-            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.incListChanged.ToString());
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.incListChanged.ToString());
         }
 
         public static bool WriteexcListChanged(string status)
         {
-            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.excListChanged.ToString(), status);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.excListChanged.ToString(), status);
         }
 
         public static string GetexcListChanged()
         {
-            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.excListChanged.ToString());
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.excListChanged.ToString());
         }
 
         public static bool WriteLoggedIn(string status)
         {
-            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.LoggedIn.ToString(), status);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.LoggedIn.ToString(), status);
         }
 
         public static string GetLoggedIn()
         {
-            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.LoggedIn.ToString());
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.LoggedIn.ToString());
         }
 
         public static bool WriteUsernameToCommonConfig(string Username)
         {
-            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.CommonConfigurationFilePath(), ConfigugrationKeys.Username.ToString(), Username);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.CommonConfigurationFilePath(), ConfigurationKeys.Username.ToString(), Username);
         }
 
         public static string GetUsernameFromCommonConfig()
         {
-            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.CommonConfigurationFilePath(), ConfigugrationKeys.Username.ToString());
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.CommonConfigurationFilePath(), ConfigurationKeys.Username.ToString());
         }
 
         // Writes Scheduletime to the user config file
@@ -462,68 +462,68 @@ class ConfigurationReaderWriter
         {
             // The schedule time is stored under the key "schPrevious", not under a name that
             // matches the method.
-            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.schPrevious.ToString() , strSchTime);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.schPrevious.ToString() , strSchTime);
         }
 
         // Gets Scheduletime from the user config file
         public static string GetSchTime()
         {
-            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.schPrevious.ToString());
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.schPrevious.ToString());
         }
 
         public static bool WriteStartIntBackup(string strSchTime)
         {
-            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.StartIntBackup.ToString(), strSchTime);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.StartIntBackup.ToString(), strSchTime);
         }
 
         public static string GetStartIntBackup()
         {
-            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.StartIntBackup.ToString());
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.StartIntBackup.ToString());
         }
 
         public static bool WriteEnableSchBackup(string strData)
         {
-            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.EnableSchBackup.ToString(), strData);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.EnableSchBackup.ToString(), strData);
         }
 
         public static string GetEnableSchBackup()
         {
-            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.EnableSchBackup.ToString());
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.EnableSchBackup.ToString());
         }
 
         public static bool WriteScheduleBackup(string strStatus)
         {
-            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.ScheduleBackup.ToString(), strStatus);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.ScheduleBackup.ToString(), strStatus);
         }
 
         public static string GetScheduleBackup()
         {
-            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.ScheduleBackup.ToString());
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.ScheduleBackup.ToString());
         }
 
         public static bool WriteRememberMeChecked(string strChecked)
         {
-            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.RememberMeChecked.ToString(), strChecked);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.RememberMeChecked.ToString(), strChecked);
         }
 
         public static string GetRememberMeChecked()
         {
-            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.RememberMeChecked.ToString());
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.RememberMeChecked.ToString());
         }
 
         public static bool WriteLoginButtonClick(string status)
         {
-            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.LoginButtonClick.ToString(), status);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.LoginButtonClick.ToString(), status);
         }
 
         public static bool WriteUserSelectedRestorePath(string strPath)
         {
-            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.UserSelectedRestorePath.ToString(), strPath);
+            return MainReaderWriterofConfigurationFiles.Write(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.UserSelectedRestorePath.ToString(), strPath);
         }
 
         public static string GetUserSelectedRestorePath()
         {
-            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.UserSelectedRestorePath.ToString());
+            return MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.UserSelectedRestorePath.ToString());
         }
     }
 }
@@ -532,7 +532,7 @@ class ConfigurationReaderWriter
     /// Member names are the literal keys written to the .config files, so renaming or retyping a
     /// member changes which stored value is found.
     /// </summary>
-    public enum ConfigugrationKeys
+    public enum ConfigurationKeys
     {
         Username,
         moduleName,

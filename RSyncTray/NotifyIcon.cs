@@ -597,7 +597,7 @@ namespace RSyncTray
         void OnMouseDoubleClick(object sender, System.Windows.Forms.MouseEventArgs e)
         {
 
-            if (ConfigurationReaderWriter.MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.LoginButtonClick.ToString()) == "0")
+            if (ConfigurationReaderWriter.MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.LoginButtonClick.ToString()) == "0")
             {
                 
             
@@ -925,7 +925,7 @@ namespace RSyncTray
             if (e.Button == System.Windows.Forms.MouseButtons.Left)
             {
 
-                if (ConfigurationReaderWriter.MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigugrationKeys.LoginButtonClick.ToString()) == "1")
+                if (ConfigurationReaderWriter.MainReaderWriterofConfigurationFiles.Read(PathOfConfigFiles.UserConfigurationFilePath(), ConfigurationKeys.LoginButtonClick.ToString()) == "1")
                 {
 
                     if (App.progressWindow == null)
