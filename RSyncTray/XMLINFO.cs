@@ -1506,7 +1506,7 @@ namespace RSyncTray
             }                
         }
 
-        public static void SetFullControlPermissionsToEveryone(string path)
+        public static void SetFullControlPermissionsToCurrentUser(string path)
         {
             //change permissions for the signed-in user for folder (SYSTEM and Administrators keep what it inherits)
             System.Security.Principal.SecurityIdentifier si = System.Security.Principal.WindowsIdentity.GetCurrent().User;

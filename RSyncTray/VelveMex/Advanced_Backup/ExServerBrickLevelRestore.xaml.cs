@@ -404,7 +404,7 @@ namespace VelveMex.Advanced_Backup
                     if (!Directory.Exists(RestoreLocation))
                     {
                         Directory.CreateDirectory(RestoreLocation);
-                        XMLINFO.SetFullControlPermissionsToEveryone(RestoreLocation);
+                        XMLINFO.SetFullControlPermissionsToCurrentUser(RestoreLocation);
                     }
                 }
                 catch (Exception exc)

@@ -125,7 +125,7 @@ namespace VelveMex.Advanced_Backup
                 if (!Directory.Exists(defaultbkplocation))
                 {
                     Directory.CreateDirectory(defaultbkplocation);
-                    XMLINFO.SetFullControlPermissionsToEveryone(defaultbkplocation);
+                    XMLINFO.SetFullControlPermissionsToCurrentUser(defaultbkplocation);
                 }
             }
             catch (Exception ex)
@@ -1314,7 +1314,7 @@ namespace VelveMex.Advanced_Backup
                         if (!Directory.Exists(defaultbkplocation))
                         {
                             Directory.CreateDirectory(defaultbkplocation);
-                            XMLINFO.SetFullControlPermissionsToEveryone(defaultbkplocation);
+                            XMLINFO.SetFullControlPermissionsToCurrentUser(defaultbkplocation);
                         }
                     }
                     catch (Exception ex)

@@ -321,7 +321,7 @@ namespace VelveMex.Advanced_Backup
                             System.IO.Directory.CreateDirectory(path);
                             // Full control for the signed-in user is granted only when the folder is
                             // created here, not when it already exists.
-                            RSyncTray.XMLINFO.SetFullControlPermissionsToEveryone(path);
+                            RSyncTray.XMLINFO.SetFullControlPermissionsToCurrentUser(path);
                         }
                     }
                     catch (Exception ex)
@@ -772,7 +772,7 @@ namespace VelveMex.Advanced_Backup
                     if (!System.IO.Directory.Exists(path))
                     {
                         System.IO.Directory.CreateDirectory(path);
-                        RSyncTray.XMLINFO.SetFullControlPermissionsToEveryone(path);
+                        RSyncTray.XMLINFO.SetFullControlPermissionsToCurrentUser(path);
                     }
                 }
                 catch(Exception ex)
