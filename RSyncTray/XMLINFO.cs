@@ -510,7 +510,7 @@ namespace RSyncTray
             try
             {
                 string strSchedule = string.Empty;
-                List<string> days, Times, Times2;
+                List<string> sqlNext, exNext, blNext;
                 string[] strArrayForDateTime;
                 string strHour = string.Empty;
                 string strMinute = string.Empty;
@@ -520,10 +520,10 @@ namespace RSyncTray
                 schDate = new DateTime();
                 schBMDate = new DateTime();
                 // Reading Exchange NextSchedule
-                XMLINFO.XMLRead(PathOfConfigFiles.UserExServerNextScheduleFilePath(), out days, out Times, out Times2);
-                if (Times.Count == 2)
+                XMLINFO.XMLRead(PathOfConfigFiles.UserExServerNextScheduleFilePath(), out sqlNext, out exNext, out blNext);
+                if (exNext.Count == 2)
                 {
-                    strArrayForDateTime = Times[0].Split(new char[] { ':' });
+                    strArrayForDateTime = exNext[0].Split(new char[] { ':' });
                     if (strArrayForDateTime.Count() == 6)
                     {
                         strHour = strArrayForDateTime[3];
@@ -547,7 +547,7 @@ namespace RSyncTray
                         {
                             strPeriod = "AM";
                         }
-                        strNextBackupSchedule = strArrayForDateTime[1] + "/" + strArrayForDateTime[2] + "/" + strArrayForDateTime[0] + " " + strHour + ":" + strMinute + ":" + strSeconds + " " + strPeriod + " (" + Times[1] + ")";
+                        strNextBackupSchedule = strArrayForDateTime[1] + "/" + strArrayForDateTime[2] + "/" + strArrayForDateTime[0] + " " + strHour + ":" + strMinute + ":" + strSeconds + " " + strPeriod + " (" + exNext[1] + ")";
                         schDate = new DateTime(int.Parse(strArrayForDateTime[0].ToString()),
                             int.Parse(strArrayForDateTime[1].ToString()),
                             int.Parse(strArrayForDateTime[2].ToString()),
@@ -558,9 +558,9 @@ namespace RSyncTray
                 }
 
                 //Reading Exchange BM NextSchedule
-                if (Times2.Count == 2)
+                if (blNext.Count == 2)
                 {
-                    strArrayForDateTime = Times2[0].Split(new char[] { ':' });
+                    strArrayForDateTime = blNext[0].Split(new char[] { ':' });
                     if (strArrayForDateTime.Count() == 6)
                     {
                         strHour = strArrayForDateTime[3];
@@ -584,7 +584,7 @@ namespace RSyncTray
                         {
                             strPeriod = "AM";
                         }
-                        strNextBackupScheduleMain = strArrayForDateTime[1] + "/" + strArrayForDateTime[2] + "/" + strArrayForDateTime[0] + " " + strHour + ":" + strMinute + ":" + strSeconds + " " + strPeriod + " (" + Times2[1] + ")";
+                        strNextBackupScheduleMain = strArrayForDateTime[1] + "/" + strArrayForDateTime[2] + "/" + strArrayForDateTime[0] + " " + strHour + ":" + strMinute + ":" + strSeconds + " " + strPeriod + " (" + blNext[1] + ")";
                         schBMDate = new DateTime(int.Parse(strArrayForDateTime[0].ToString()),
                             int.Parse(strArrayForDateTime[1].ToString()),
                             int.Parse(strArrayForDateTime[2].ToString()),
@@ -619,16 +619,16 @@ namespace RSyncTray
             try
             {
                 string strSchedule = string.Empty;
-                List<string> days, Times, Times2;
+                List<string> sqlNext, exNext, blNext;
                 string[] strArrayForDateTime;
                 string strHour = string.Empty;
                 string strMinute = string.Empty;
                 string strSeconds = string.Empty;
                 string strPeriod = string.Empty;
-                XMLINFO.XMLRead(PathOfConfigFiles.UserSQLNextScheduleFilePath(), out days, out Times, out Times2);
-                if (days.Count == 2)
+                XMLINFO.XMLRead(PathOfConfigFiles.UserSQLNextScheduleFilePath(), out sqlNext, out exNext, out blNext);
+                if (sqlNext.Count == 2)
                 {
-                    strArrayForDateTime = days[0].Split(new char[] { ':' });
+                    strArrayForDateTime = sqlNext[0].Split(new char[] { ':' });
                     if (strArrayForDateTime.Count() == 6)
                     {
                         strHour = strArrayForDateTime[3];
@@ -653,7 +653,7 @@ namespace RSyncTray
                         {
                             strPeriod = "AM";
                         }
-                        strNextBackupSchedule = strArrayForDateTime[1] + "/" + strArrayForDateTime[2] + "/" + strArrayForDateTime[0] + " " + strHour + ":" + strMinute + ":" + strSeconds + " " + strPeriod + " (" + days[1] + ")";
+                        strNextBackupSchedule = strArrayForDateTime[1] + "/" + strArrayForDateTime[2] + "/" + strArrayForDateTime[0] + " " + strHour + ":" + strMinute + ":" + strSeconds + " " + strPeriod + " (" + sqlNext[1] + ")";
                     }
                 }
             }
