@@ -533,12 +533,12 @@ namespace RSyncTray
             string localPath2 = this.GetLocalPath();
             string iniPath = localPath2 + @"\IBCOMMON\brivedor.ini";
             string buildVersion = this.IniRead("BriveDor", "ExchVersion", iniPath);
-            string exSchemaVersionInTest = this.IniRead("BriveDor", "ExchServerName", iniPath);
+            string exServerName = this.IniRead("BriveDor", "ExchServerName", iniPath);
             // The schedule view opens only when ExchVersion is neither "0" nor empty and
             // ExchServerName is set. Otherwise the click only collapses the stripe.
             // bExServerBrickLevelScheduleView stops a second view from opening while the
             // ShowDialog loop of the first is running.
-            if (buildVersion != "0" && !string.IsNullOrEmpty(buildVersion) && !string.IsNullOrEmpty(exSchemaVersionInTest) && !bExServerBrickLevelScheduleView)
+            if (buildVersion != "0" && !string.IsNullOrEmpty(buildVersion) && !string.IsNullOrEmpty(exServerName) && !bExServerBrickLevelScheduleView)
             {
                 bExServerBrickLevelScheduleView = true;
                 Advanced_Backup.ExServerBrickLevelScheduleView exView = new Advanced_Backup.ExServerBrickLevelScheduleView(exDBList, false, "", "");
@@ -587,13 +587,13 @@ namespace RSyncTray
                 string localPath2 = this.GetLocalPath();
                 string iniPath = localPath2 + @"\IBCOMMON\brivedor.ini";
                 string buildVersion = this.IniRead("BriveDor", "ExchVersion", iniPath);
-                string exSchemaVersionInTest = this.IniRead("BriveDor", "ExchServerName", iniPath);
+                string exServerName = this.IniRead("BriveDor", "ExchServerName", iniPath);
                 Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
                 ExchangeBrickLevelStripe.Visibility = System.Windows.Visibility.Collapsed;
                 // The same three conditions as the brick-level backup path decide whether the
                 // restore window opens. Show is not modal, so this method returns while the window
                 // is still open.
-                if (buildVersion != "0" && !string.IsNullOrEmpty(buildVersion) && !string.IsNullOrEmpty(exSchemaVersionInTest))
+                if (buildVersion != "0" && !string.IsNullOrEmpty(buildVersion) && !string.IsNullOrEmpty(exServerName))
                 {
                     Advanced_Backup.ExServerBrickLevelRestore exRestore = new Advanced_Backup.ExServerBrickLevelRestore(exDBList, false, "");
                     exRestore.WindowStartupLocation = WindowStartupLocation.CenterScreen;
@@ -733,10 +733,10 @@ namespace RSyncTray
                     string localPath2 = this.GetLocalPath();
                     string iniPath = localPath2 + @"\IBCOMMON\brivedor.ini";
                     string buildVersion = this.IniRead("BriveDor", "ExchVersion", iniPath);
-                    string exSchemaVersionInTest = this.IniRead("BriveDor", "ExchServerName", iniPath);
+                    string exServerName = this.IniRead("BriveDor", "ExchServerName", iniPath);
                     Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
                     ExchangeBrickLevelStripe.Visibility = System.Windows.Visibility.Collapsed;
-                    if (buildVersion != "0" && !string.IsNullOrEmpty(buildVersion) && !string.IsNullOrEmpty(exSchemaVersionInTest))
+                    if (buildVersion != "0" && !string.IsNullOrEmpty(buildVersion) && !string.IsNullOrEmpty(exServerName))
                     {
                         Advanced_Backup.ExServerBrickLevelRestore exRestore = new Advanced_Backup.ExServerBrickLevelRestore(exDBList, false, "");
                         exRestore.WindowStartupLocation = WindowStartupLocation.CenterScreen;
