@@ -616,8 +616,8 @@ namespace RSyncTray
             string serverBuildVersion = string.Empty;
 
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
-            AdvBackupInterfaces Webcall = new AdvBackupInterfaces();
-            Excdata = Webcall.LoadExchangeServer(true, string.Empty);
+            AdvBackupInterfaces advInterface = new AdvBackupInterfaces();
+            Excdata = advInterface.LoadExchangeServer(true, string.Empty);
             // Excdata.Count throws if LoadExchangeServer returns null, before the cursor is reset.
             LogWriter.MakeLogEntry("[ExchangeServer][ " + DateTime.Now.ToString() + " ] [Exserver DB Count] [ " + Excdata.Count + " ]");
 
