@@ -279,8 +279,8 @@ namespace RSyncTray
 
         /// <summary>
         /// A status is the text before the first '|' in each value, trimmed. Only "1" and "0"
-        /// count, and any other text is ignored. bNoFlag stays true while no "0" has been seen, and
-        /// bOneFlag0 stays true while no "1" has been seen. For example, statuses {1,1} show the
+        /// count, and any other text is ignored. bNoneFailed stays true while no "0" has been seen,
+        /// and bNoneSucceeded stays true while no "1" has been seen. For example, statuses {1,1} show the
         /// next run, {0,0} show "Backup failed" with no run time, and {1,0} show the run time plus
         /// "Some of the backups failed". An empty dictionary counts as no failures. Split always
         /// yields at least one element, so index 0 is always present.
@@ -298,28 +298,28 @@ namespace RSyncTray
                 {
                     Dictionary<string, string> dtSQLDetails = new Dictionary<string, string>();
                     XMLINFO.ReadLastSuccessDate("SQL", ref dtSQLDetails);
-                    bool bNoFlagSQL = true;
-                    bool bOneFlag0SQL = true;
+                    bool bNoneFailedSQL = true;
+                    bool bNoneSucceededSQL = true;
                     foreach (string sqlDetails in dtSQLDetails.Values)
                     {
                         string[] sqlDetailsvalues = sqlDetails.Split('|');
                         if (sqlDetailsvalues[0].Trim() == "1")
                         {
-                            bOneFlag0SQL = false;
+                            bNoneSucceededSQL = false;
                         }
                         else if (sqlDetailsvalues[0].Trim() == "0")
                         {
-                            bNoFlagSQL = false;
+                            bNoneFailedSQL = false;
                         }
                     }
 
-                    if (bNoFlagSQL)
+                    if (bNoneFailedSQL)
                     {
                         App.progressWindow.SQLNextBackupTime.Text = "Next scheduled job: " + sqlNextBackupTime;
                         App.progressWindow.AllBackupFailedText.Visibility = Visibility.Collapsed;
                         App.progressWindow.SomeBackupFailedText.Visibility = Visibility.Collapsed;
                     }
-                    else if (bOneFlag0SQL)
+                    else if (bNoneSucceededSQL)
                     {
                         App.progressWindow.SQLNextBackupTime.Text = string.Empty;
                         App.progressWindow.AllBackupFailedText.Visibility = Visibility.Visible;
@@ -352,18 +352,18 @@ namespace RSyncTray
                     Dictionary<string, string> dtBLDetails = new Dictionary<string, string>();
                     XMLINFO.ReadLastSuccessDate("BL", ref dtBLDetails);
 
-                    bool bNoFlagEX = true;
-                    bool bOneFlag0EX = true;
+                    bool bNoneFailedEX = true;
+                    bool bNoneSucceededEX = true;
                     foreach (string exDetails in dtExDetails.Values)
                     {
                         string[] exDetailsvalues = exDetails.Split('|');
                         if (exDetailsvalues[0].Trim() == "1")
                         {
-                            bOneFlag0EX = false;
+                            bNoneSucceededEX = false;
                         }
                         else if (exDetailsvalues[0].Trim() == "0")
                         {
-                            bNoFlagEX = false;
+                            bNoneFailedEX = false;
                         }
                     }
 
@@ -372,21 +372,21 @@ namespace RSyncTray
                         string[] exDetailsvalues = exDetails.Split('|');
                         if (exDetailsvalues[0].Trim() == "1")
                         {
-                            bOneFlag0EX = false;
+                            bNoneSucceededEX = false;
                         }
                         else if (exDetailsvalues[0].Trim() == "0")
                         {
-                            bNoFlagEX = false;
+                            bNoneFailedEX = false;
                         }
                     }
 
-                    if (bNoFlagEX)
+                    if (bNoneFailedEX)
                     {
                         App.progressWindow.ESNextBackupTime.Text = "Next scheduled job: " + exNextBackupTime;
                         App.progressWindow.AllExBackupFailedText.Visibility = Visibility.Collapsed;
                         App.progressWindow.SomeExBackupFailedText.Visibility = Visibility.Collapsed;
                     }
-                    else if (bOneFlag0EX)
+                    else if (bNoneSucceededEX)
                     {
                         App.progressWindow.ESNextBackupTime.Text = string.Empty;
                         App.progressWindow.AllExBackupFailedText.Visibility = Visibility.Visible;
@@ -865,28 +865,28 @@ namespace RSyncTray
             {
                 Dictionary<string, string> dtSQLDetails = new Dictionary<string, string>();
                 XMLINFO.ReadLastSuccessDate("SQL", ref dtSQLDetails);
-                bool bNoFlagSQL = true;
-                bool bOneFlag0SQL = true;
+                bool bNoneFailedSQL = true;
+                bool bNoneSucceededSQL = true;
                 foreach (string sqlDetails in dtSQLDetails.Values)
                 {
                     string[] sqlDetailsvalues = sqlDetails.Split('|');
                     if (sqlDetailsvalues[0].Trim() == "1")
                     {
-                        bOneFlag0SQL = false;
+                        bNoneSucceededSQL = false;
                     }
                     else if (sqlDetailsvalues[0].Trim() == "0")
                     {
-                        bNoFlagSQL = false;
+                        bNoneFailedSQL = false;
                     }
                 }
 
-                if (bNoFlagSQL)
+                if (bNoneFailedSQL)
                 {
                     this.SQLNextBackupTime.Text = "Next scheduled job: " + sqlNextBackupTime;
                     this.AllBackupFailedText.Visibility = Visibility.Collapsed;
                     this.SomeBackupFailedText.Visibility = Visibility.Collapsed;
                 }
-                else if (bOneFlag0SQL)
+                else if (bNoneSucceededSQL)
                 {
                     this.SQLNextBackupTime.Text = string.Empty;
                     this.AllBackupFailedText.Visibility = Visibility.Visible;
@@ -917,18 +917,18 @@ namespace RSyncTray
                 Dictionary<string, string> dtBLDetails = new Dictionary<string, string>();
                 XMLINFO.ReadLastSuccessDate("BL", ref dtBLDetails);
 
-                bool bNoFlagEX = true;
-                bool bOneFlag0EX = true;
+                bool bNoneFailedEX = true;
+                bool bNoneSucceededEX = true;
                 foreach (string exDetails in dtExDetails.Values)
                 {
                     string[] exDetailsvalues = exDetails.Split('|');
                     if (exDetailsvalues[0].Trim() == "1")
                     {
-                        bOneFlag0EX = false;
+                        bNoneSucceededEX = false;
                     }
                     else if (exDetailsvalues[0].Trim() == "0")
                     {
-                        bNoFlagEX = false;
+                        bNoneFailedEX = false;
                     }
                 }
 
@@ -938,21 +938,21 @@ namespace RSyncTray
                     string[] exDetailsvalues = exDetails.Split('|');
                     if (exDetailsvalues[0].Trim() == "1")
                     {
-                        bOneFlag0EX = false;
+                        bNoneSucceededEX = false;
                     }
                     else if (exDetailsvalues[0].Trim() == "0")
                     {
-                        bNoFlagEX = false;
+                        bNoneFailedEX = false;
                     }
                 }
 
-                if (bNoFlagEX)
+                if (bNoneFailedEX)
                 {
                     this.ESNextBackupTime.Text = "Next scheduled job: " + exNextBackupTime;
                     this.AllExBackupFailedText.Visibility = Visibility.Collapsed;
                     this.SomeExBackupFailedText.Visibility = Visibility.Collapsed;
                 }
-                else if (bOneFlag0EX)
+                else if (bNoneSucceededEX)
                 {
                     this.ESNextBackupTime.Text = string.Empty;
                     this.AllExBackupFailedText.Visibility = Visibility.Visible;
@@ -1037,27 +1037,27 @@ namespace RSyncTray
             {
                 Dictionary<string, string> dtSQLDetails = new Dictionary<string, string>();
                 XMLINFO.ReadLastSuccessDate("SQL", ref dtSQLDetails);
-                bool bNoFlagSQL = true;
-                bool bOneFlag0SQL = true;
+                bool bNoneFailedSQL = true;
+                bool bNoneSucceededSQL = true;
                 foreach (string sqlDetails in dtSQLDetails.Values)
                 {
                     string[] sqlDetailsvalues = sqlDetails.Split('|');
                     if (sqlDetailsvalues[0].Trim() == "1")
                     {
-                        bOneFlag0SQL = false;
+                        bNoneSucceededSQL = false;
                     }
                     else if (sqlDetailsvalues[0].Trim() == "0")
                     {
-                        bNoFlagSQL = false;
+                        bNoneFailedSQL = false;
                     }
                 }
-                if (bNoFlagSQL)
+                if (bNoneFailedSQL)
                 {
                     this.SQLNextBackupTime.Text = "Next scheduled job: " + sqlNextBackupTime;
                     this.AllBackupFailedText.Visibility = Visibility.Collapsed;
                     this.SomeBackupFailedText.Visibility = Visibility.Collapsed;
                 }
-                else if (bOneFlag0SQL)
+                else if (bNoneSucceededSQL)
                 {
                     this.SQLNextBackupTime.Text = string.Empty;
                     this.AllBackupFailedText.Visibility = Visibility.Visible;
@@ -1088,18 +1088,18 @@ namespace RSyncTray
                 Dictionary<string, string> dtBLDetails = new Dictionary<string, string>();
                 XMLINFO.ReadLastSuccessDate("BL", ref dtBLDetails);
 
-                bool bNoFlagEX = true;
-                bool bOneFlag0EX = true;
+                bool bNoneFailedEX = true;
+                bool bNoneSucceededEX = true;
                 foreach (string exDetails in dtExDetails.Values)
                 {
                     string[] exDetailsvalues = exDetails.Split('|');
                     if (exDetailsvalues[0].Trim() == "1")
                     {
-                        bOneFlag0EX = false;
+                        bNoneSucceededEX = false;
                     }
                     else if (exDetailsvalues[0].Trim() == "0")
                     {
-                        bNoFlagEX = false;
+                        bNoneFailedEX = false;
                     }
                 }
 
@@ -1109,21 +1109,21 @@ namespace RSyncTray
                     string[] exDetailsvalues = exDetails.Split('|');
                     if (exDetailsvalues[0].Trim() == "1")
                     {
-                        bOneFlag0EX = false;
+                        bNoneSucceededEX = false;
                     }
                     else if (exDetailsvalues[0].Trim() == "0")
                     {
-                        bNoFlagEX = false;
+                        bNoneFailedEX = false;
                     }
                 }
 
-                if (bNoFlagEX)
+                if (bNoneFailedEX)
                 {
                     this.ESNextBackupTime.Text = "Next scheduled job: " + exNextBackupTime;
                     this.AllExBackupFailedText.Visibility = Visibility.Collapsed;
                     this.SomeExBackupFailedText.Visibility = Visibility.Collapsed;
                 }
-                else if (bOneFlag0EX)
+                else if (bNoneSucceededEX)
                 {
                     this.ESNextBackupTime.Text = string.Empty;
                     this.AllExBackupFailedText.Visibility = Visibility.Visible;
