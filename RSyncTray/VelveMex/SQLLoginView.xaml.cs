@@ -165,7 +165,7 @@ namespace VelveMex
             string strSQLOutputPath = RSyncTray.PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\sqlOutput.txt";
             string strSQLErrorConnectionPath = RSyncTray.PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\SQLLoginError.txt";
             string strSQLDBListPath = RSyncTray.PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\SQLDBList.txt";
-            string strasSQLErrorPath = RSyncTray.PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\SQLError.txt";
+            string strSQLErrorPath = RSyncTray.PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\SQLError.txt";
 
             // Deleting stale result files first is what lets the checks after the service start
             // tell this attempt's output from a previous one.
@@ -174,9 +174,9 @@ namespace VelveMex
                 File.Delete(strSQLDBListPath);
             }
 
-            if (File.Exists(strasSQLErrorPath))
+            if (File.Exists(strSQLErrorPath))
             {
-                File.Delete(strasSQLErrorPath);
+                File.Delete(strSQLErrorPath);
             }
 
             if (File.Exists(strSQLErrorConnectionPath))
@@ -216,9 +216,9 @@ namespace VelveMex
             }
             // The helper service reports through files in the per-user application data folder;
             // all four were deleted above, so any file found now was written by this run.
-            if (File.Exists(strasSQLErrorPath))
+            if (File.Exists(strSQLErrorPath))
             {
-                string strSQLOutput = File.ReadAllText(strasSQLErrorPath);
+                string strSQLOutput = File.ReadAllText(strSQLErrorPath);
                 if (!string.IsNullOrEmpty(strSQLOutput))
                 {
                     RSyncTray.LogWriter.MakeLogEntry("[Vault SQL - SQLLoginError.txt][ " + System.DateTime.Now.ToString() + " ] [ Error in SQLLogin] ");
