@@ -80,11 +80,11 @@ namespace VelveMex
             try
             {
                 CalmeFen.AdvBackupInterfaces advInterface = new CalmeFen.AdvBackupInterfaces();
-                string[] saListArray = advInterface.LoadSQLServer();
+                string[] instanceNames = advInterface.LoadSQLServer();
                 // Cleared before adding so a refresh does not duplicate entries.
                 SqlServerCB.Items.Clear();
 
-                foreach (string sql in saListArray)
+                foreach (string sql in instanceNames)
                 {
                     SqlServerCB.Items.Add(sql);
                 }
