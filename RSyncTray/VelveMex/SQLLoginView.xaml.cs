@@ -159,7 +159,7 @@ namespace VelveMex
             #region Fields for Connect to SQL Server
             // IsChecked is a nullable bool; the cast assumes the radio button never holds the
             // indeterminate state.
-            bool blSAUserSelected = (bool)SA.IsChecked;
+            bool blSAUserSelected = (bool)SQLServerAuthentication.IsChecked;
             #endregion
 
             string strSQLOutputPath = RSyncTray.PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\sqlOutput.txt";
@@ -448,13 +448,13 @@ namespace VelveMex
         /// The credential fields are enabled only for server-login authentication; under Windows
         /// authentication their contents are still passed on but the fields cannot be edited.
         /// </summary>
-        private void SA_Click(object sender, RoutedEventArgs e)
+        private void SQLServerAuthentication_Click(object sender, RoutedEventArgs e)
         {
             UsernameField.IsEnabled = true;
             Password.IsEnabled = true;
         }
 
-        private void WA_Click(object sender, RoutedEventArgs e)
+        private void WindowsAuthentication_Click(object sender, RoutedEventArgs e)
         {
             UsernameField.IsEnabled = false;
             Password.IsEnabled = false;
