@@ -436,14 +436,14 @@ namespace VelveMex
             postData += HttpUtility.UrlEncode(mailContent);
             postData += "\r\n&";
 
-            // The encoded body is kept in a field because SendMailThread takes no arguments and
+            // The encoded body is kept in a field because PostFeedback takes no arguments and
             // reads it from here.
             m_fullData = postData;
 
-            SendMailThread();
+            PostFeedback();
         }
 
-        private void SendMailThread()
+        private void PostFeedback()
         {
             try
             {
