@@ -48,13 +48,13 @@ namespace VelveMex.Advanced_Backup
             // The list is cleared first, so a refresh always rebuilds it from the file and never
             // adds to what is already there.
             SQlbkpList.Clear();
-            List<string> serverName, siteName, phValues;
-            RSyncTray.XMLINFO.ReadBackupSetsInfoFromXML(out serverName, out siteName, out phValues);
-            if (serverName.Count() > 0)
+            List<string> sqlSets, exchangeSets, brickLevelSets;
+            RSyncTray.XMLINFO.ReadBackupSetsInfoFromXML(out sqlSets, out exchangeSets, out brickLevelSets);
+            if (sqlSets.Count() > 0)
             {
                 Dictionary<string, string> _LastSuccessDate = new Dictionary<string, string>();
                 RSyncTray.XMLINFO.ReadLastSuccessDate("SQL", ref _LastSuccessDate);
-                foreach (string strinfo in serverName)
+                foreach (string strinfo in sqlSets)
                 {
                     // Each configuration entry has the form "name|scheduleTime". kk[1] is read
                     // further down, so an entry with no '|' throws IndexOutOfRangeException.
@@ -175,11 +175,11 @@ namespace VelveMex.Advanced_Backup
                             item.BkpScheduleTime = strSchTime;
                             _exists = true;
                             // Code added to update into configuration file
-                            List<string> _listString, _listSnapVaultFlag, _listPhValues;
+                            List<string> _sqlSets, _exchangeSets, _brickLevelSets;
                             bool isUpdate = false;
                             string bkpToDelete=string.Empty;
-                            RSyncTray.XMLINFO.ReadBackupSetsInfoFromXML(out _listString, out _listSnapVaultFlag, out _listPhValues);
-                            foreach (string _iteminfo in _listString)
+                            RSyncTray.XMLINFO.ReadBackupSetsInfoFromXML(out _sqlSets, out _exchangeSets, out _brickLevelSets);
+                            foreach (string _iteminfo in _sqlSets)
                             {
                                 // Any existing entry with this name is dropped, and a new
                                 // "name|time" is appended. The effect is an in-place update that
@@ -193,26 +193,26 @@ namespace VelveMex.Advanced_Backup
                             }
                             if (isUpdate)
                             {
-                                _listString.Remove(bkpToDelete);
+                                _sqlSets.Remove(bkpToDelete);
                             }
 
                             // A lone "0" in the name list is the empty-file marker. It is dropped
                             // before a real entry is added, so "0" and real names never sit side
                             // by side.
-                            if (_listString.Count != 0 && _listString[0] == "0")
+                            if (_sqlSets.Count != 0 && _sqlSets[0] == "0")
                             {
-                                _listString.Clear();
+                                _sqlSets.Clear();
                             }
                             string strValue = strBkpName + "|" + strSchTime;
-                            _listString.Add(strValue);
+                            _sqlSets.Add(strValue);
 
-                            // The flag and placeholder lists are padded to one "0" each when
+                            // The Exchange and brick-level lists are padded to one "0" each when
                             // empty, so the writer is never handed an empty list.
-                            if (_listSnapVaultFlag.Count <= 0)
-                                _listSnapVaultFlag.Add("0");
-                            if (_listPhValues.Count <= 0)
-                                _listPhValues.Add("0");
-                            RSyncTray.XMLINFO.WriteBackupSetNameIntoXML(_listString, _listSnapVaultFlag, _listPhValues);
+                            if (_exchangeSets.Count <= 0)
+                                _exchangeSets.Add("0");
+                            if (_brickLevelSets.Count <= 0)
+                                _brickLevelSets.Add("0");
+                            RSyncTray.XMLINFO.WriteBackupSetNameIntoXML(_sqlSets, _exchangeSets, _brickLevelSets);
 
                             // The service is told to reread its configuration after the file
                             // changes. On the new-set path below no such event is sent here; the
@@ -276,23 +276,23 @@ namespace VelveMex.Advanced_Backup
                             }
 
                         // Code added to update into configuration file
-                        List<string> _listString, _listSnapVaultFlag, _listPhValues;
-                        RSyncTray.XMLINFO.ReadBackupSetsInfoFromXML(out _listString, out _listSnapVaultFlag, out _listPhValues);
-                        if (_listString.Count != 0 && _listString[0] == "0")
+                        List<string> _sqlSets, _exchangeSets, _brickLevelSets;
+                        RSyncTray.XMLINFO.ReadBackupSetsInfoFromXML(out _sqlSets, out _exchangeSets, out _brickLevelSets);
+                        if (_sqlSets.Count != 0 && _sqlSets[0] == "0")
                         {
-                            _listString.Clear();
+                            _sqlSets.Clear();
                         }
                         // An interactive run is never in the visible list, so an earlier
                         // "IB\name" entry is replaced here rather than added to.
-                        _listString.RemoveAll(x => x.Split('|')[0] == strBkpName);
+                        _sqlSets.RemoveAll(x => x.Split('|')[0] == strBkpName);
                         string strValue = strBkpName + "|" + strSchTime;
-                        _listString.Add(strValue);
+                        _sqlSets.Add(strValue);
 
-                        if (_listSnapVaultFlag.Count <= 0)
-                            _listSnapVaultFlag.Add("0");
-                        if (_listPhValues.Count <= 0)
-                            _listPhValues.Add("0");
-                        RSyncTray.XMLINFO.WriteBackupSetNameIntoXML(_listString, _listSnapVaultFlag, _listPhValues);
+                        if (_exchangeSets.Count <= 0)
+                            _exchangeSets.Add("0");
+                        if (_brickLevelSets.Count <= 0)
+                            _brickLevelSets.Add("0");
+                        RSyncTray.XMLINFO.WriteBackupSetNameIntoXML(_sqlSets, _exchangeSets, _brickLevelSets);
                         SQLBackupSetListView.Visibility = Visibility.Visible;
                         AddBkpSetTB.Visibility = Visibility.Collapsed;
                         AddBkpSetTB_Dummy.Visibility = Visibility.Collapsed;
@@ -477,9 +477,9 @@ namespace VelveMex.Advanced_Backup
         private void menuItem_Delete_Click(object sender, RoutedEventArgs e)
         {
 
-            List<string> _listSnapVaultTrueNameS, _listSnapVaultFlagS, _listPhValuesS;
+            List<string> _sqlSets, _exchangeSets, _brickLevelSets;
 
-            RSyncTray.XMLINFO.ReadBackupSetsInfoFromXML(out _listSnapVaultTrueNameS, out _listSnapVaultFlagS, out _listPhValuesS);
+            RSyncTray.XMLINFO.ReadBackupSetsInfoFromXML(out _sqlSets, out _exchangeSets, out _brickLevelSets);
 
             if (ContextMenuClickedItem != null)
             {
@@ -491,27 +491,27 @@ namespace VelveMex.Advanced_Backup
                     if (MessageBox.Show("Scheduled job is in progress. Would you like to stop it and delete the job?", "BriveDor Vault", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                     {
                         RSyncTray.App.progressWindow.CallAbort();
-                        DeleteBackupset(_listSnapVaultTrueNameS, _listSnapVaultFlagS, _listPhValuesS);
+                        DeleteBackupset(_sqlSets, _exchangeSets, _brickLevelSets);
                     }
 
                 }
                 else if (RSyncTray.App.strInprogressSQLBackupsetname != ContextMenuClickedItem.BackupSetname)
                 {
-                    DeleteBackupset(_listSnapVaultTrueNameS, _listSnapVaultFlagS, _listPhValuesS);
+                    DeleteBackupset(_sqlSets, _exchangeSets, _brickLevelSets);
                 }
             }
         }
         #endregion ListView_LabelEdit_EventHadler
 
-        private void DeleteBackupset(List<string> _listSnapVaultTrueNames, List<string> _listSnapVaultFlags, List<string> _listPhValues)
+        private void DeleteBackupset(List<string> _sqlSets, List<string> _exchangeSets, List<string> _brickLevelSets)
         {
 
 
             // The entry is matched on its name, as the brick-level window deletes it too.
-            string strToremove_bkData = _listSnapVaultTrueNames.Find(x => x.Split('|')[0] == ContextMenuClickedItem.BackupSetname);
+            string strToremove_bkData = _sqlSets.Find(x => x.Split('|')[0] == ContextMenuClickedItem.BackupSetname);
 
-            if (_listSnapVaultTrueNames.Contains(strToremove_bkData))
-                _listSnapVaultTrueNames.Remove(strToremove_bkData);
+            if (_sqlSets.Contains(strToremove_bkData))
+                _sqlSets.Remove(strToremove_bkData);
 
             var _exist = SQlbkpList.Where(aa => aa.BackupSetname == ContextMenuClickedItem.BackupSetname).ToList();
             if (_exist.Count != 0)
@@ -533,7 +533,7 @@ namespace VelveMex.Advanced_Backup
             {
                 File.Delete(strschdulepth);
             }
-            RSyncTray.XMLINFO.WriteBackupSetNameIntoXML(_listSnapVaultTrueNames, _listSnapVaultFlags, _listPhValues);
+            RSyncTray.XMLINFO.WriteBackupSetNameIntoXML(_sqlSets, _exchangeSets, _brickLevelSets);
             if (SQlbkpList.Exists(x => x.BackupSetname == ContextMenuClickedItem.BackupSetname))
             {
                 SQlbkpList.RemoveAll(x => x.BackupSetname == ContextMenuClickedItem.BackupSetname);
@@ -545,7 +545,7 @@ namespace VelveMex.Advanced_Backup
 
             // Emptiness is judged by the configuration list, not the visible list, so hidden
             // interactive entries keep the list showing.
-            if (_listSnapVaultTrueNames.Count == 0)
+            if (_sqlSets.Count == 0)
             {
                 SQLBackupSetListView.Visibility = Visibility.Collapsed;
                 AddBkpSetTB.Visibility = Visibility.Visible;
