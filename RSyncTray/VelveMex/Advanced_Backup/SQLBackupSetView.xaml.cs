@@ -56,17 +56,17 @@ namespace VelveMex.Advanced_Backup
                 RSyncTray.XMLINFO.ReadLastSuccessDate("SQL", ref _LastSuccessDate);
                 foreach (string strinfo in sqlSets)
                 {
-                    // Each configuration entry has the form "name|scheduleTime". kk[1] is read
-                    // further down, so an entry with no '|' throws IndexOutOfRangeException.
-                    string[] kk = strinfo.Split('|');
+                    // Each configuration entry has the form "name|scheduleTime". entryParts[1] is
+                    // read further down, so an entry with no '|' throws IndexOutOfRangeException.
+                    string[] entryParts = strinfo.Split('|');
 
                     SQLBackupSetListData _sld = new SQLBackupSetListData();
 
                     // A first entry of "0" marks an empty configuration, as the writers below
                     // show, so it is skipped together with blank names.
-                    if (kk[0] != "0" && !string.IsNullOrEmpty(kk[0]))
+                    if (entryParts[0] != "0" && !string.IsNullOrEmpty(entryParts[0]))
                     {
-                        _sld.BackupSetname = kk[0];
+                        _sld.BackupSetname = entryParts[0];
                         // Interactive backup entries (IB\) are not listed; scheduled sets show their last result and schedule time.
                         if (!_sld.BackupSetname.Contains("IB\\"))
                         {
@@ -76,7 +76,7 @@ namespace VelveMex.Advanced_Backup
                             // the success icon, "0" the failure icon, and anything else the
                             // scheduled icon. When the text part is not empty, the row grows from
                             // 30 to 50 so the second line fits.
-                            if (_LastSuccessDate.TryGetValue(kk[0], out _buff))
+                            if (_LastSuccessDate.TryGetValue(entryParts[0], out _buff))
                             {
                                 var _lastBUbuff = _buff.Split('|');
                                 if (_lastBUbuff[0].Trim() == "1")
@@ -101,7 +101,7 @@ namespace VelveMex.Advanced_Backup
                                 }
                             }
                             _sld.ScheduleIconVisibility = Visibility.Visible;
-                            _sld.BkpScheduleTime = kk[1];
+                            _sld.BkpScheduleTime = entryParts[1];
 
 
                                 SQlbkpList.Add(_sld);
