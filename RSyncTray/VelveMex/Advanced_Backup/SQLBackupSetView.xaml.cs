@@ -501,7 +501,7 @@ namespace VelveMex.Advanced_Backup
                 }
             }
         }
-        #endregion ListView_LabelEdit_EventHadler
+        #endregion Delete_Button_Click_Handler
 
         private void DeleteBackupset(List<string> _sqlSets, List<string> _exchangeSets, List<string> _brickLevelSets)
         {
