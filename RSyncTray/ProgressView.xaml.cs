@@ -332,12 +332,12 @@ namespace RSyncTray
                         App.progressWindow.SomeBackupFailedText.Visibility = Visibility.Visible;
                     }
                     this.SQLScheduleNow.Visibility = Visibility.Collapsed;
-                    this.SQMeaasage.Visibility = Visibility.Collapsed;
+                    this.SQLServerMessage.Visibility = Visibility.Collapsed;
                 }
                 else
                 {
                     this.SQLNextBackupTime.Text = string.Empty;
-                    this.SQMeaasage.Visibility = Visibility.Visible;
+                    this.SQLServerMessage.Visibility = Visibility.Visible;
                     App.progressWindow.AllBackupFailedText.Visibility = Visibility.Collapsed;
                     App.progressWindow.SomeBackupFailedText.Visibility = Visibility.Collapsed;
                 }
@@ -899,12 +899,12 @@ namespace RSyncTray
                     this.SomeBackupFailedText.Visibility = Visibility.Visible;
                 }
                 this.SQLScheduleNow.Visibility = Visibility.Collapsed;
-                this.SQMeaasage.Visibility = Visibility.Collapsed;
+                this.SQLServerMessage.Visibility = Visibility.Collapsed;
             }
             else
             {
                 this.SQLNextBackupTime.Text = string.Empty;
-                this.SQMeaasage.Visibility = Visibility.Visible;
+                this.SQLServerMessage.Visibility = Visibility.Visible;
                 this.AllBackupFailedText.Visibility = Visibility.Collapsed;
                 this.SomeBackupFailedText.Visibility = Visibility.Collapsed;
             }
@@ -1070,12 +1070,12 @@ namespace RSyncTray
                     this.SomeBackupFailedText.Visibility = Visibility.Visible;
                 }
                 this.SQLScheduleNow.Visibility = Visibility.Collapsed;
-                this.SQMeaasage.Visibility = Visibility.Collapsed;
+                this.SQLServerMessage.Visibility = Visibility.Collapsed;
             }
             else
             {
                 this.SQLNextBackupTime.Text = string.Empty;
-                this.SQMeaasage.Visibility = Visibility.Visible;
+                this.SQLServerMessage.Visibility = Visibility.Visible;
                 this.AllBackupFailedText.Visibility = Visibility.Collapsed;
                 this.SomeBackupFailedText.Visibility = Visibility.Collapsed;
             }
@@ -1204,13 +1204,13 @@ namespace RSyncTray
                 if (this.SomeBackupFailedText.Visibility != System.Windows.Visibility.Visible)
                 {
                     //for backupnow
-                    this.SQMeaasage.Visibility = Visibility.Visible;
+                    this.SQLServerMessage.Visibility = Visibility.Visible;
                 }
             }
             else
             {
                 this.SQLScheduleNow.Visibility = Visibility.Collapsed;
-                this.SQMeaasage.Visibility = Visibility.Collapsed;
+                this.SQLServerMessage.Visibility = Visibility.Collapsed;
             }
 
             if (this.SQLScheduleNow.Visibility == Visibility.Collapsed)
@@ -1228,12 +1228,12 @@ namespace RSyncTray
                 if (this.SomeBackupFailedText.Visibility != System.Windows.Visibility.Visible)
                 {
                     //for backupnow
-                    this.SQMeaasage.Visibility = Visibility.Visible;
+                    this.SQLServerMessage.Visibility = Visibility.Visible;
                 }
             }
             else
             {
-                this.SQMeaasage.Visibility = Visibility.Collapsed;
+                this.SQLServerMessage.Visibility = Visibility.Collapsed;
             }
 
             // The cursor and background are restored only when the window cursor is not Wait, so
@@ -1378,12 +1378,12 @@ namespace RSyncTray
                 string sqlNextBackupTime = XMLINFO.GetSQLNextBackupTime();
                 if (sqlNextBackupTime != string.Empty)
                 {
-                    App.progressWindow.SQLBMeaasage.Text = "Your next scheduled job will start on " + sqlNextBackupTime;
+                    App.progressWindow.SQLStripeMessage.Text = "Your next scheduled job will start on " + sqlNextBackupTime;
                     App.progressWindow.SQLBackupButtontext.Text = "Edit Schedule";
                 }
                 else
                 {
-                    App.progressWindow.SQLBMeaasage.Text = "You have not scheduled backup for SQL Server";
+                    App.progressWindow.SQLStripeMessage.Text = "You have not scheduled backup for SQL Server";
                     App.progressWindow.SQLBackupButtontext.Text = "Schedule Backup";
                 }
                 string exNextBackupTime = XMLINFO.GetESNextBackupTime();
