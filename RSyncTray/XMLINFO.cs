@@ -548,12 +548,12 @@ namespace RSyncTray
                             strPeriod = "AM";
                         }
                         strNextBackupSchedule = strArrayForDateTime[1] + "/" + strArrayForDateTime[2] + "/" + strArrayForDateTime[0] + " " + strHour + ":" + strMinute + ":" + strSeconds + " " + strPeriod + " (" + exNext[1] + ")";
-                        schDate = new DateTime(int.Parse(strArrayForDateTime[0].ToString()),
-                            int.Parse(strArrayForDateTime[1].ToString()),
-                            int.Parse(strArrayForDateTime[2].ToString()),
+                        schDate = new DateTime(int.Parse(strArrayForDateTime[0]),
+                            int.Parse(strArrayForDateTime[1]),
+                            int.Parse(strArrayForDateTime[2]),
                             hour,
-                            int.Parse(strMinute.ToString()),
-                            int.Parse(strSeconds.ToString()));
+                            int.Parse(strMinute),
+                            int.Parse(strSeconds));
                     }
                 }
 
@@ -585,12 +585,12 @@ namespace RSyncTray
                             strPeriod = "AM";
                         }
                         strNextBackupScheduleMain = strArrayForDateTime[1] + "/" + strArrayForDateTime[2] + "/" + strArrayForDateTime[0] + " " + strHour + ":" + strMinute + ":" + strSeconds + " " + strPeriod + " (" + blNext[1] + ")";
-                        schBMDate = new DateTime(int.Parse(strArrayForDateTime[0].ToString()),
-                            int.Parse(strArrayForDateTime[1].ToString()),
-                            int.Parse(strArrayForDateTime[2].ToString()),
+                        schBMDate = new DateTime(int.Parse(strArrayForDateTime[0]),
+                            int.Parse(strArrayForDateTime[1]),
+                            int.Parse(strArrayForDateTime[2]),
                             hour,
-                            int.Parse(strMinute.ToString()),
-                            int.Parse(strSeconds.ToString()));
+                            int.Parse(strMinute),
+                            int.Parse(strSeconds));
                     }
                 }
 
