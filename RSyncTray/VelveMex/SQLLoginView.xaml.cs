@@ -408,15 +408,15 @@ namespace VelveMex
                     // connection details and the backup set name.
                     if (DatabaseListInputXml != null)
                     {
-                        VelveMex.Advanced_Backup.SQLRestore objSQlResotre = new VelveMex.Advanced_Backup.SQLRestore(SqlServerCB.Text.Trim(),
+                        VelveMex.Advanced_Backup.SQLRestore objSQLRestore = new VelveMex.Advanced_Backup.SQLRestore(SqlServerCB.Text.Trim(),
                             UsernameField.Text.Trim(), Password.Password.Trim(), CurrentBackupsetname);
-                        objSQlResotre.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+                        objSQLRestore.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                         if (RSyncTray.App.progressWindow != null)
                         {
-                            objSQlResotre.Owner = RSyncTray.App.progressWindow;
-                            objSQlResotre.ShowInTaskbar = false;
+                            objSQLRestore.Owner = RSyncTray.App.progressWindow;
+                            objSQLRestore.ShowInTaskbar = false;
                         }
-                        objSQlResotre.ShowDialog();
+                        objSQLRestore.ShowDialog();
                     }
                 }
                 Mouse.OverrideCursor = Cursors.Arrow;
