@@ -449,7 +449,7 @@ namespace RSyncTray
 
         }
 
-        public static void SQLBackusetXMLRead(string strFilePath,out string LocalPath,out string Slecteddb)
+        public static void SQLBackusetXMLRead(string strFilePath,out string LocalPath,out string Selecteddb)
         {
             DataSet oDs = new DataSet();
             try
@@ -459,12 +459,12 @@ namespace RSyncTray
 
                 LocalPath = oDs.Tables[0].Rows[0][3].ToString();
 
-                Slecteddb = oDs.Tables[0].Rows[0][4].ToString();
+                Selecteddb = oDs.Tables[0].Rows[0][4].ToString();
             }
             catch (Exception)
             {
                 LocalPath = string.Empty;
-                Slecteddb = string.Empty;
+                Selecteddb = string.Empty;
             }
         }
 
