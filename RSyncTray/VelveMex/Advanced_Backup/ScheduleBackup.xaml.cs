@@ -175,9 +175,9 @@ namespace VelveMex.Advanced_Backup
                 // pipe are started when missing, then told of the change.
                 if (NamedPipeServer.hPipe == IntPtr.Zero)
                 {
-                    NamedPipeServer pipeServerThread = new NamedPipeServer();
-                    pipeServerThread.PipeName = "\\\\.\\pipe\\TwoTierBackupPipe";
-                    pipeServerThread.Start();
+                    NamedPipeServer pipeServer = new NamedPipeServer();
+                    pipeServer.PipeName = "\\\\.\\pipe\\TwoTierBackupPipe";
+                    pipeServer.Start();
                 }
                 if (!App.IsServiceRunning())
                 {
