@@ -512,13 +512,13 @@ namespace RSyncTray
             // Deleting ExchBrickData.txt and blanking ExchVersion before LoadExchBrickServer means
             // the version read back below reflects only this load. A stale value from an earlier
             // run cannot open the schedule view.
-            string localPath = this.GetLocalPath().TrimEnd(new char[] { '\\' }) + @"\IBCOMMON\ExchBrickData.txt";
+            string brickDataPath = this.GetLocalPath().TrimEnd(new char[] { '\\' }) + @"\IBCOMMON\ExchBrickData.txt";
             string path = this.GetLocalPath().TrimEnd(new char[] { '\\' }) + @"\IBCOMMON\brivedor.ini";
             try
             {
-                if (System.IO.File.Exists(localPath))
+                if (System.IO.File.Exists(brickDataPath))
                 {
-                    System.IO.File.Delete(localPath);
+                    System.IO.File.Delete(brickDataPath);
                 }
                 this.IniWrite("BriveDor", "ExchVersion", string.Empty, path);
             }
@@ -530,8 +530,8 @@ namespace RSyncTray
             Hashtable exDBList = new AdvBackupInterfaces().LoadExchBrickServer();
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
             ExchangeBrickLevelStripe.Visibility = System.Windows.Visibility.Collapsed;
-            string localPath2 = this.GetLocalPath();
-            string iniPath = localPath2 + @"\IBCOMMON\brivedor.ini";
+            string localPath = this.GetLocalPath();
+            string iniPath = localPath + @"\IBCOMMON\brivedor.ini";
             string buildVersion = this.IniRead("BriveDor", "ExchVersion", iniPath);
             string exServerName = this.IniRead("BriveDor", "ExchServerName", iniPath);
             // The schedule view opens only when ExchVersion is neither "0" nor empty and
@@ -566,14 +566,14 @@ namespace RSyncTray
                 Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
                 // This is the same reset of ExchBrickData.txt and ExchVersion as in
                 // ESBLBackupButton_Click, so the checks below see only fresh values.
-                string localPath = this.GetLocalPath().TrimEnd(new char[] { '\\' }) + @"\IBCOMMON\ExchBrickData.txt";
+                string brickDataPath = this.GetLocalPath().TrimEnd(new char[] { '\\' }) + @"\IBCOMMON\ExchBrickData.txt";
 
                 string path = this.GetLocalPath().TrimEnd(new char[] { '\\' }) + @"\IBCOMMON\brivedor.ini";
                 try
                 {
-                    if (System.IO.File.Exists(localPath))
+                    if (System.IO.File.Exists(brickDataPath))
                     {
-                        System.IO.File.Delete(localPath);
+                        System.IO.File.Delete(brickDataPath);
                     }
                     this.IniWrite("BriveDor", "ExchVersion", string.Empty, path);
                 }
@@ -584,8 +584,8 @@ namespace RSyncTray
                 exDBList = new AdvBackupInterfaces().LoadExchBrickServer();
 
 
-                string localPath2 = this.GetLocalPath();
-                string iniPath = localPath2 + @"\IBCOMMON\brivedor.ini";
+                string localPath = this.GetLocalPath();
+                string iniPath = localPath + @"\IBCOMMON\brivedor.ini";
                 string buildVersion = this.IniRead("BriveDor", "ExchVersion", iniPath);
                 string exServerName = this.IniRead("BriveDor", "ExchServerName", iniPath);
                 Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
@@ -712,14 +712,14 @@ namespace RSyncTray
                     App.isESBLRestoreOpen = true;
 
                     Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
-                    string localPath = this.GetLocalPath().TrimEnd(new char[] { '\\' }) + @"\IBCOMMON\ExchBrickData.txt";
+                    string brickDataPath = this.GetLocalPath().TrimEnd(new char[] { '\\' }) + @"\IBCOMMON\ExchBrickData.txt";
 
                     string path = this.GetLocalPath().TrimEnd(new char[] { '\\' }) + @"\IBCOMMON\brivedor.ini";
                     try
                     {
-                        if (System.IO.File.Exists(localPath))
+                        if (System.IO.File.Exists(brickDataPath))
                         {
-                            System.IO.File.Delete(localPath);
+                            System.IO.File.Delete(brickDataPath);
                         }
                         this.IniWrite("BriveDor", "ExchVersion", string.Empty, path);
                     }
@@ -730,8 +730,8 @@ namespace RSyncTray
                     exDBList = new AdvBackupInterfaces().LoadExchBrickServer();
 
 
-                    string localPath2 = this.GetLocalPath();
-                    string iniPath = localPath2 + @"\IBCOMMON\brivedor.ini";
+                    string localPath = this.GetLocalPath();
+                    string iniPath = localPath + @"\IBCOMMON\brivedor.ini";
                     string buildVersion = this.IniRead("BriveDor", "ExchVersion", iniPath);
                     string exServerName = this.IniRead("BriveDor", "ExchServerName", iniPath);
                     Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
