@@ -174,7 +174,7 @@ namespace VelveMex.Advanced_Backup
                         {
                             item.BkpScheduleTime = strSchTime;
                             _exists = true;
-                            // Code added to update into configuration file
+                            // Update the configuration file
                             List<string> _sqlSets, _exchangeSets, _brickLevelSets;
                             bool isUpdate = false;
                             string bkpToDelete=string.Empty;
@@ -275,7 +275,7 @@ namespace VelveMex.Advanced_Backup
                                 SQlbkpList.Add(_sld);
                             }
 
-                        // Code added to update into configuration file
+                        // Update the configuration file
                         List<string> _sqlSets, _exchangeSets, _brickLevelSets;
                         RSyncTray.XMLINFO.ReadBackupSetsInfoFromXML(out _sqlSets, out _exchangeSets, out _brickLevelSets);
                         if (_sqlSets.Count != 0 && _sqlSets[0] == "0")
