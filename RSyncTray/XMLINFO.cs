@@ -506,7 +506,7 @@ namespace RSyncTray
         public static string GetESNextBackupTime()
         {
             string strNextBackupSchedule = string.Empty;
-            string strNextBackupScheduleMain = string.Empty;
+            string strNextBLBackupSchedule = string.Empty;
             try
             {
                 string strSchedule = string.Empty;
@@ -584,7 +584,7 @@ namespace RSyncTray
                         {
                             strPeriod = "AM";
                         }
-                        strNextBackupScheduleMain = strArrayForDateTime[1] + "/" + strArrayForDateTime[2] + "/" + strArrayForDateTime[0] + " " + strHour + ":" + strMinute + ":" + strSeconds + " " + strPeriod + " (" + blNext[1] + ")";
+                        strNextBLBackupSchedule = strArrayForDateTime[1] + "/" + strArrayForDateTime[2] + "/" + strArrayForDateTime[0] + " " + strHour + ":" + strMinute + ":" + strSeconds + " " + strPeriod + " (" + blNext[1] + ")";
                         schBMDate = new DateTime(int.Parse(strArrayForDateTime[0]),
                             int.Parse(strArrayForDateTime[1]),
                             int.Parse(strArrayForDateTime[2]),
@@ -596,12 +596,12 @@ namespace RSyncTray
 
                 if (schDate.Year == 1 && schBMDate.Year != 1)
                 {
-                    strNextBackupSchedule = strNextBackupScheduleMain;
+                    strNextBackupSchedule = strNextBLBackupSchedule;
                 }
                 else if (schDate.Year != 1 && schBMDate.Year != 1)
                 {
                     if (DateTime.Compare(schDate, schBMDate) > 0)
-                        strNextBackupSchedule = strNextBackupScheduleMain;
+                        strNextBackupSchedule = strNextBLBackupSchedule;
 
                 }
             }
