@@ -109,15 +109,15 @@ namespace VelveMex.Advanced_Backup
 
                             if (RSyncTray.App.sqlBackupSetView != null)
                              {
-                               string _test=string.Empty;
+                               string _pendingTime=string.Empty;
                                // Each set checks the app-wide SQLScheduleInfo, which BackupNow and
                                // the Backup Now menu fill. A set found there has a run pending, so
                                // its row shows a green "Interactive backup in progress" label in
                                // place of its schedule. The lookup goes through
                                // App.sqlBackupSetView's list, so the row only changes when that
                                // instance is the one being filled.
-                               RSyncTray.App.SQLScheduleInfo.TryGetValue(_sld.BackupSetname, out _test);
-                                if (!string.IsNullOrEmpty(_test))
+                               RSyncTray.App.SQLScheduleInfo.TryGetValue(_sld.BackupSetname, out _pendingTime);
+                                if (!string.IsNullOrEmpty(_pendingTime))
                                 {
                                     RSyncTray.App.sqlBackupSetView.SQlbkpList.Where(aa => aa.BackupSetname == _sld.BackupSetname).ToList().ForEach(ss =>
                                       {
