@@ -279,8 +279,8 @@ namespace RSyncTray
 
         /// <summary>
         /// A status is the text before the first '|' in each value, trimmed. Only "1" and "0"
-        /// count, and any other text is ignored. bNoFlag stays true while no "0" has been seen, and
-        /// bOneFlag0 stays true while no "1" has been seen. For example, statuses {1,1} show the
+        /// count, and any other text is ignored. bNoneFailed stays true while no "0" has been seen,
+        /// and bNoneSucceeded stays true while no "1" has been seen. For example, statuses {1,1} show the
         /// next run, {0,0} show "Backup failed" with no run time, and {1,0} show the run time plus
         /// "Some of the backups failed". An empty dictionary counts as no failures. Split always
         /// yields at least one element, so index 0 is always present.
@@ -298,28 +298,28 @@ namespace RSyncTray
                 {
                     Dictionary<string, string> dtSQLDetails = new Dictionary<string, string>();
                     XMLINFO.ReadLastSuccessDate("SQL", ref dtSQLDetails);
-                    bool bNoFlagSQL = true;
-                    bool bOneFlag0SQL = true;
+                    bool bNoneFailedSQL = true;
+                    bool bNoneSucceededSQL = true;
                     foreach (string sqlDetails in dtSQLDetails.Values)
                     {
                         string[] sqlDetailsvalues = sqlDetails.Split('|');
                         if (sqlDetailsvalues[0].Trim() == "1")
                         {
-                            bOneFlag0SQL = false;
+                            bNoneSucceededSQL = false;
                         }
                         else if (sqlDetailsvalues[0].Trim() == "0")
                         {
-                            bNoFlagSQL = false;
+                            bNoneFailedSQL = false;
                         }
                     }
 
-                    if (bNoFlagSQL)
+                    if (bNoneFailedSQL)
                     {
                         App.progressWindow.SQLNextBackupTime.Text = "Next scheduled job: " + sqlNextBackupTime;
                         App.progressWindow.AllBackupFailedText.Visibility = Visibility.Collapsed;
                         App.progressWindow.SomeBackupFailedText.Visibility = Visibility.Collapsed;
                     }
-                    else if (bOneFlag0SQL)
+                    else if (bNoneSucceededSQL)
                     {
                         App.progressWindow.SQLNextBackupTime.Text = string.Empty;
                         App.progressWindow.AllBackupFailedText.Visibility = Visibility.Visible;
@@ -332,12 +332,12 @@ namespace RSyncTray
                         App.progressWindow.SomeBackupFailedText.Visibility = Visibility.Visible;
                     }
                     this.SQLScheduleNow.Visibility = Visibility.Collapsed;
-                    this.SQMeaasage.Visibility = Visibility.Collapsed;
+                    this.SQLServerMessage.Visibility = Visibility.Collapsed;
                 }
                 else
                 {
                     this.SQLNextBackupTime.Text = string.Empty;
-                    this.SQMeaasage.Visibility = Visibility.Visible;
+                    this.SQLServerMessage.Visibility = Visibility.Visible;
                     App.progressWindow.AllBackupFailedText.Visibility = Visibility.Collapsed;
                     App.progressWindow.SomeBackupFailedText.Visibility = Visibility.Collapsed;
                 }
@@ -352,18 +352,18 @@ namespace RSyncTray
                     Dictionary<string, string> dtBLDetails = new Dictionary<string, string>();
                     XMLINFO.ReadLastSuccessDate("BL", ref dtBLDetails);
 
-                    bool bNoFlagEX = true;
-                    bool bOneFlag0EX = true;
+                    bool bNoneFailedEX = true;
+                    bool bNoneSucceededEX = true;
                     foreach (string exDetails in dtExDetails.Values)
                     {
                         string[] exDetailsvalues = exDetails.Split('|');
                         if (exDetailsvalues[0].Trim() == "1")
                         {
-                            bOneFlag0EX = false;
+                            bNoneSucceededEX = false;
                         }
                         else if (exDetailsvalues[0].Trim() == "0")
                         {
-                            bNoFlagEX = false;
+                            bNoneFailedEX = false;
                         }
                     }
 
@@ -372,21 +372,21 @@ namespace RSyncTray
                         string[] exDetailsvalues = exDetails.Split('|');
                         if (exDetailsvalues[0].Trim() == "1")
                         {
-                            bOneFlag0EX = false;
+                            bNoneSucceededEX = false;
                         }
                         else if (exDetailsvalues[0].Trim() == "0")
                         {
-                            bNoFlagEX = false;
+                            bNoneFailedEX = false;
                         }
                     }
 
-                    if (bNoFlagEX)
+                    if (bNoneFailedEX)
                     {
                         App.progressWindow.ESNextBackupTime.Text = "Next scheduled job: " + exNextBackupTime;
                         App.progressWindow.AllExBackupFailedText.Visibility = Visibility.Collapsed;
                         App.progressWindow.SomeExBackupFailedText.Visibility = Visibility.Collapsed;
                     }
-                    else if (bOneFlag0EX)
+                    else if (bNoneSucceededEX)
                     {
                         App.progressWindow.ESNextBackupTime.Text = string.Empty;
                         App.progressWindow.AllExBackupFailedText.Visibility = Visibility.Visible;
@@ -512,13 +512,13 @@ namespace RSyncTray
             // Deleting ExchBrickData.txt and blanking ExchVersion before LoadExchBrickServer means
             // the version read back below reflects only this load. A stale value from an earlier
             // run cannot open the schedule view.
-            string localPath = this.GetLocalPath().TrimEnd(new char[] { '\\' }) + @"\IBCOMMON\ExchBrickData.txt";
+            string brickDataPath = this.GetLocalPath().TrimEnd(new char[] { '\\' }) + @"\IBCOMMON\ExchBrickData.txt";
             string path = this.GetLocalPath().TrimEnd(new char[] { '\\' }) + @"\IBCOMMON\brivedor.ini";
             try
             {
-                if (System.IO.File.Exists(localPath))
+                if (System.IO.File.Exists(brickDataPath))
                 {
-                    System.IO.File.Delete(localPath);
+                    System.IO.File.Delete(brickDataPath);
                 }
                 this.IniWrite("BriveDor", "ExchVersion", string.Empty, path);
             }
@@ -530,15 +530,15 @@ namespace RSyncTray
             Hashtable exDBList = new AdvBackupInterfaces().LoadExchBrickServer();
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
             ExchangeBrickLevelStripe.Visibility = System.Windows.Visibility.Collapsed;
-            string localPath2 = this.GetLocalPath();
-            string iniPath = localPath2 + @"\IBCOMMON\brivedor.ini";
+            string localPath = this.GetLocalPath();
+            string iniPath = localPath + @"\IBCOMMON\brivedor.ini";
             string buildVersion = this.IniRead("BriveDor", "ExchVersion", iniPath);
-            string exSchemaVersionInTest = this.IniRead("BriveDor", "ExchServerName", iniPath);
+            string exServerName = this.IniRead("BriveDor", "ExchServerName", iniPath);
             // The schedule view opens only when ExchVersion is neither "0" nor empty and
             // ExchServerName is set. Otherwise the click only collapses the stripe.
             // bExServerBrickLevelScheduleView stops a second view from opening while the
             // ShowDialog loop of the first is running.
-            if (buildVersion != "0" && !string.IsNullOrEmpty(buildVersion) && !string.IsNullOrEmpty(exSchemaVersionInTest) && !bExServerBrickLevelScheduleView)
+            if (buildVersion != "0" && !string.IsNullOrEmpty(buildVersion) && !string.IsNullOrEmpty(exServerName) && !bExServerBrickLevelScheduleView)
             {
                 bExServerBrickLevelScheduleView = true;
                 Advanced_Backup.ExServerBrickLevelScheduleView exView = new Advanced_Backup.ExServerBrickLevelScheduleView(exDBList, false, "", "");
@@ -566,14 +566,14 @@ namespace RSyncTray
                 Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
                 // This is the same reset of ExchBrickData.txt and ExchVersion as in
                 // ESBLBackupButton_Click, so the checks below see only fresh values.
-                string localPath = this.GetLocalPath().TrimEnd(new char[] { '\\' }) + @"\IBCOMMON\ExchBrickData.txt";
+                string brickDataPath = this.GetLocalPath().TrimEnd(new char[] { '\\' }) + @"\IBCOMMON\ExchBrickData.txt";
 
                 string path = this.GetLocalPath().TrimEnd(new char[] { '\\' }) + @"\IBCOMMON\brivedor.ini";
                 try
                 {
-                    if (System.IO.File.Exists(localPath))
+                    if (System.IO.File.Exists(brickDataPath))
                     {
-                        System.IO.File.Delete(localPath);
+                        System.IO.File.Delete(brickDataPath);
                     }
                     this.IniWrite("BriveDor", "ExchVersion", string.Empty, path);
                 }
@@ -584,16 +584,16 @@ namespace RSyncTray
                 exDBList = new AdvBackupInterfaces().LoadExchBrickServer();
 
 
-                string localPath2 = this.GetLocalPath();
-                string iniPath = localPath2 + @"\IBCOMMON\brivedor.ini";
+                string localPath = this.GetLocalPath();
+                string iniPath = localPath + @"\IBCOMMON\brivedor.ini";
                 string buildVersion = this.IniRead("BriveDor", "ExchVersion", iniPath);
-                string exSchemaVersionInTest = this.IniRead("BriveDor", "ExchServerName", iniPath);
+                string exServerName = this.IniRead("BriveDor", "ExchServerName", iniPath);
                 Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
                 ExchangeBrickLevelStripe.Visibility = System.Windows.Visibility.Collapsed;
                 // The same three conditions as the brick-level backup path decide whether the
                 // restore window opens. Show is not modal, so this method returns while the window
                 // is still open.
-                if (buildVersion != "0" && !string.IsNullOrEmpty(buildVersion) && !string.IsNullOrEmpty(exSchemaVersionInTest))
+                if (buildVersion != "0" && !string.IsNullOrEmpty(buildVersion) && !string.IsNullOrEmpty(exServerName))
                 {
                     Advanced_Backup.ExServerBrickLevelRestore exRestore = new Advanced_Backup.ExServerBrickLevelRestore(exDBList, false, "");
                     exRestore.WindowStartupLocation = WindowStartupLocation.CenterScreen;
@@ -616,8 +616,8 @@ namespace RSyncTray
             string serverBuildVersion = string.Empty;
 
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
-            AdvBackupInterfaces Webcall = new AdvBackupInterfaces();
-            Excdata = Webcall.LoadExchangeServer(true, string.Empty);
+            AdvBackupInterfaces advInterface = new AdvBackupInterfaces();
+            Excdata = advInterface.LoadExchangeServer(true, string.Empty);
             // Excdata.Count throws if LoadExchangeServer returns null, before the cursor is reset.
             LogWriter.MakeLogEntry("[ExchangeServer][ " + DateTime.Now.ToString() + " ] [Exserver DB Count] [ " + Excdata.Count + " ]");
 
@@ -712,14 +712,14 @@ namespace RSyncTray
                     App.isESBLRestoreOpen = true;
 
                     Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
-                    string localPath = this.GetLocalPath().TrimEnd(new char[] { '\\' }) + @"\IBCOMMON\ExchBrickData.txt";
+                    string brickDataPath = this.GetLocalPath().TrimEnd(new char[] { '\\' }) + @"\IBCOMMON\ExchBrickData.txt";
 
                     string path = this.GetLocalPath().TrimEnd(new char[] { '\\' }) + @"\IBCOMMON\brivedor.ini";
                     try
                     {
-                        if (System.IO.File.Exists(localPath))
+                        if (System.IO.File.Exists(brickDataPath))
                         {
-                            System.IO.File.Delete(localPath);
+                            System.IO.File.Delete(brickDataPath);
                         }
                         this.IniWrite("BriveDor", "ExchVersion", string.Empty, path);
                     }
@@ -730,13 +730,13 @@ namespace RSyncTray
                     exDBList = new AdvBackupInterfaces().LoadExchBrickServer();
 
 
-                    string localPath2 = this.GetLocalPath();
-                    string iniPath = localPath2 + @"\IBCOMMON\brivedor.ini";
+                    string localPath = this.GetLocalPath();
+                    string iniPath = localPath + @"\IBCOMMON\brivedor.ini";
                     string buildVersion = this.IniRead("BriveDor", "ExchVersion", iniPath);
-                    string exSchemaVersionInTest = this.IniRead("BriveDor", "ExchServerName", iniPath);
+                    string exServerName = this.IniRead("BriveDor", "ExchServerName", iniPath);
                     Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
                     ExchangeBrickLevelStripe.Visibility = System.Windows.Visibility.Collapsed;
-                    if (buildVersion != "0" && !string.IsNullOrEmpty(buildVersion) && !string.IsNullOrEmpty(exSchemaVersionInTest))
+                    if (buildVersion != "0" && !string.IsNullOrEmpty(buildVersion) && !string.IsNullOrEmpty(exServerName))
                     {
                         Advanced_Backup.ExServerBrickLevelRestore exRestore = new Advanced_Backup.ExServerBrickLevelRestore(exDBList, false, "");
                         exRestore.WindowStartupLocation = WindowStartupLocation.CenterScreen;
@@ -865,28 +865,28 @@ namespace RSyncTray
             {
                 Dictionary<string, string> dtSQLDetails = new Dictionary<string, string>();
                 XMLINFO.ReadLastSuccessDate("SQL", ref dtSQLDetails);
-                bool bNoFlagSQL = true;
-                bool bOneFlag0SQL = true;
+                bool bNoneFailedSQL = true;
+                bool bNoneSucceededSQL = true;
                 foreach (string sqlDetails in dtSQLDetails.Values)
                 {
                     string[] sqlDetailsvalues = sqlDetails.Split('|');
                     if (sqlDetailsvalues[0].Trim() == "1")
                     {
-                        bOneFlag0SQL = false;
+                        bNoneSucceededSQL = false;
                     }
                     else if (sqlDetailsvalues[0].Trim() == "0")
                     {
-                        bNoFlagSQL = false;
+                        bNoneFailedSQL = false;
                     }
                 }
 
-                if (bNoFlagSQL)
+                if (bNoneFailedSQL)
                 {
                     this.SQLNextBackupTime.Text = "Next scheduled job: " + sqlNextBackupTime;
                     this.AllBackupFailedText.Visibility = Visibility.Collapsed;
                     this.SomeBackupFailedText.Visibility = Visibility.Collapsed;
                 }
-                else if (bOneFlag0SQL)
+                else if (bNoneSucceededSQL)
                 {
                     this.SQLNextBackupTime.Text = string.Empty;
                     this.AllBackupFailedText.Visibility = Visibility.Visible;
@@ -899,12 +899,12 @@ namespace RSyncTray
                     this.SomeBackupFailedText.Visibility = Visibility.Visible;
                 }
                 this.SQLScheduleNow.Visibility = Visibility.Collapsed;
-                this.SQMeaasage.Visibility = Visibility.Collapsed;
+                this.SQLServerMessage.Visibility = Visibility.Collapsed;
             }
             else
             {
                 this.SQLNextBackupTime.Text = string.Empty;
-                this.SQMeaasage.Visibility = Visibility.Visible;
+                this.SQLServerMessage.Visibility = Visibility.Visible;
                 this.AllBackupFailedText.Visibility = Visibility.Collapsed;
                 this.SomeBackupFailedText.Visibility = Visibility.Collapsed;
             }
@@ -917,18 +917,18 @@ namespace RSyncTray
                 Dictionary<string, string> dtBLDetails = new Dictionary<string, string>();
                 XMLINFO.ReadLastSuccessDate("BL", ref dtBLDetails);
 
-                bool bNoFlagEX = true;
-                bool bOneFlag0EX = true;
+                bool bNoneFailedEX = true;
+                bool bNoneSucceededEX = true;
                 foreach (string exDetails in dtExDetails.Values)
                 {
                     string[] exDetailsvalues = exDetails.Split('|');
                     if (exDetailsvalues[0].Trim() == "1")
                     {
-                        bOneFlag0EX = false;
+                        bNoneSucceededEX = false;
                     }
                     else if (exDetailsvalues[0].Trim() == "0")
                     {
-                        bNoFlagEX = false;
+                        bNoneFailedEX = false;
                     }
                 }
 
@@ -938,21 +938,21 @@ namespace RSyncTray
                     string[] exDetailsvalues = exDetails.Split('|');
                     if (exDetailsvalues[0].Trim() == "1")
                     {
-                        bOneFlag0EX = false;
+                        bNoneSucceededEX = false;
                     }
                     else if (exDetailsvalues[0].Trim() == "0")
                     {
-                        bNoFlagEX = false;
+                        bNoneFailedEX = false;
                     }
                 }
 
-                if (bNoFlagEX)
+                if (bNoneFailedEX)
                 {
                     this.ESNextBackupTime.Text = "Next scheduled job: " + exNextBackupTime;
                     this.AllExBackupFailedText.Visibility = Visibility.Collapsed;
                     this.SomeExBackupFailedText.Visibility = Visibility.Collapsed;
                 }
-                else if (bOneFlag0EX)
+                else if (bNoneSucceededEX)
                 {
                     this.ESNextBackupTime.Text = string.Empty;
                     this.AllExBackupFailedText.Visibility = Visibility.Visible;
@@ -1037,27 +1037,27 @@ namespace RSyncTray
             {
                 Dictionary<string, string> dtSQLDetails = new Dictionary<string, string>();
                 XMLINFO.ReadLastSuccessDate("SQL", ref dtSQLDetails);
-                bool bNoFlagSQL = true;
-                bool bOneFlag0SQL = true;
+                bool bNoneFailedSQL = true;
+                bool bNoneSucceededSQL = true;
                 foreach (string sqlDetails in dtSQLDetails.Values)
                 {
                     string[] sqlDetailsvalues = sqlDetails.Split('|');
                     if (sqlDetailsvalues[0].Trim() == "1")
                     {
-                        bOneFlag0SQL = false;
+                        bNoneSucceededSQL = false;
                     }
                     else if (sqlDetailsvalues[0].Trim() == "0")
                     {
-                        bNoFlagSQL = false;
+                        bNoneFailedSQL = false;
                     }
                 }
-                if (bNoFlagSQL)
+                if (bNoneFailedSQL)
                 {
                     this.SQLNextBackupTime.Text = "Next scheduled job: " + sqlNextBackupTime;
                     this.AllBackupFailedText.Visibility = Visibility.Collapsed;
                     this.SomeBackupFailedText.Visibility = Visibility.Collapsed;
                 }
-                else if (bOneFlag0SQL)
+                else if (bNoneSucceededSQL)
                 {
                     this.SQLNextBackupTime.Text = string.Empty;
                     this.AllBackupFailedText.Visibility = Visibility.Visible;
@@ -1070,12 +1070,12 @@ namespace RSyncTray
                     this.SomeBackupFailedText.Visibility = Visibility.Visible;
                 }
                 this.SQLScheduleNow.Visibility = Visibility.Collapsed;
-                this.SQMeaasage.Visibility = Visibility.Collapsed;
+                this.SQLServerMessage.Visibility = Visibility.Collapsed;
             }
             else
             {
                 this.SQLNextBackupTime.Text = string.Empty;
-                this.SQMeaasage.Visibility = Visibility.Visible;
+                this.SQLServerMessage.Visibility = Visibility.Visible;
                 this.AllBackupFailedText.Visibility = Visibility.Collapsed;
                 this.SomeBackupFailedText.Visibility = Visibility.Collapsed;
             }
@@ -1088,18 +1088,18 @@ namespace RSyncTray
                 Dictionary<string, string> dtBLDetails = new Dictionary<string, string>();
                 XMLINFO.ReadLastSuccessDate("BL", ref dtBLDetails);
 
-                bool bNoFlagEX = true;
-                bool bOneFlag0EX = true;
+                bool bNoneFailedEX = true;
+                bool bNoneSucceededEX = true;
                 foreach (string exDetails in dtExDetails.Values)
                 {
                     string[] exDetailsvalues = exDetails.Split('|');
                     if (exDetailsvalues[0].Trim() == "1")
                     {
-                        bOneFlag0EX = false;
+                        bNoneSucceededEX = false;
                     }
                     else if (exDetailsvalues[0].Trim() == "0")
                     {
-                        bNoFlagEX = false;
+                        bNoneFailedEX = false;
                     }
                 }
 
@@ -1109,21 +1109,21 @@ namespace RSyncTray
                     string[] exDetailsvalues = exDetails.Split('|');
                     if (exDetailsvalues[0].Trim() == "1")
                     {
-                        bOneFlag0EX = false;
+                        bNoneSucceededEX = false;
                     }
                     else if (exDetailsvalues[0].Trim() == "0")
                     {
-                        bNoFlagEX = false;
+                        bNoneFailedEX = false;
                     }
                 }
 
-                if (bNoFlagEX)
+                if (bNoneFailedEX)
                 {
                     this.ESNextBackupTime.Text = "Next scheduled job: " + exNextBackupTime;
                     this.AllExBackupFailedText.Visibility = Visibility.Collapsed;
                     this.SomeExBackupFailedText.Visibility = Visibility.Collapsed;
                 }
-                else if (bOneFlag0EX)
+                else if (bNoneSucceededEX)
                 {
                     this.ESNextBackupTime.Text = string.Empty;
                     this.AllExBackupFailedText.Visibility = Visibility.Visible;
@@ -1204,13 +1204,13 @@ namespace RSyncTray
                 if (this.SomeBackupFailedText.Visibility != System.Windows.Visibility.Visible)
                 {
                     //for backupnow
-                    this.SQMeaasage.Visibility = Visibility.Visible;
+                    this.SQLServerMessage.Visibility = Visibility.Visible;
                 }
             }
             else
             {
                 this.SQLScheduleNow.Visibility = Visibility.Collapsed;
-                this.SQMeaasage.Visibility = Visibility.Collapsed;
+                this.SQLServerMessage.Visibility = Visibility.Collapsed;
             }
 
             if (this.SQLScheduleNow.Visibility == Visibility.Collapsed)
@@ -1228,12 +1228,12 @@ namespace RSyncTray
                 if (this.SomeBackupFailedText.Visibility != System.Windows.Visibility.Visible)
                 {
                     //for backupnow
-                    this.SQMeaasage.Visibility = Visibility.Visible;
+                    this.SQLServerMessage.Visibility = Visibility.Visible;
                 }
             }
             else
             {
-                this.SQMeaasage.Visibility = Visibility.Collapsed;
+                this.SQLServerMessage.Visibility = Visibility.Collapsed;
             }
 
             // The cursor and background are restored only when the window cursor is not Wait, so
@@ -1378,12 +1378,12 @@ namespace RSyncTray
                 string sqlNextBackupTime = XMLINFO.GetSQLNextBackupTime();
                 if (sqlNextBackupTime != string.Empty)
                 {
-                    App.progressWindow.SQLBMeaasage.Text = "Your next scheduled job will start on " + sqlNextBackupTime;
+                    App.progressWindow.SQLStripeMessage.Text = "Your next scheduled job will start on " + sqlNextBackupTime;
                     App.progressWindow.SQLBackupButtontext.Text = "Edit Schedule";
                 }
                 else
                 {
-                    App.progressWindow.SQLBMeaasage.Text = "You have not scheduled backup for SQL Server";
+                    App.progressWindow.SQLStripeMessage.Text = "You have not scheduled backup for SQL Server";
                     App.progressWindow.SQLBackupButtontext.Text = "Schedule Backup";
                 }
                 string exNextBackupTime = XMLINFO.GetESNextBackupTime();

@@ -449,7 +449,7 @@ namespace RSyncTray
 
         }
 
-        public static void SQLBackusetXMLRead(string strFilePath,out string LocalPath,out string Slecteddb)
+        public static void SQLBackusetXMLRead(string strFilePath,out string LocalPath,out string Selecteddb)
         {
             DataSet oDs = new DataSet();
             try
@@ -459,12 +459,12 @@ namespace RSyncTray
 
                 LocalPath = oDs.Tables[0].Rows[0][3].ToString();
 
-                Slecteddb = oDs.Tables[0].Rows[0][4].ToString();
+                Selecteddb = oDs.Tables[0].Rows[0][4].ToString();
             }
             catch (Exception)
             {
                 LocalPath = string.Empty;
-                Slecteddb = string.Empty;
+                Selecteddb = string.Empty;
             }
         }
 
@@ -506,11 +506,11 @@ namespace RSyncTray
         public static string GetESNextBackupTime()
         {
             string strNextBackupSchedule = string.Empty;
-            string strNextBackupScheduleMain = string.Empty;
+            string strNextBLBackupSchedule = string.Empty;
             try
             {
                 string strSchedule = string.Empty;
-                List<string> days, Times, Times2;
+                List<string> sqlNext, exNext, blNext;
                 string[] strArrayForDateTime;
                 string strHour = string.Empty;
                 string strMinute = string.Empty;
@@ -520,10 +520,10 @@ namespace RSyncTray
                 schDate = new DateTime();
                 schBMDate = new DateTime();
                 // Reading Exchange NextSchedule
-                XMLINFO.XMLRead(PathOfConfigFiles.UserExServerNextScheduleFilePath(), out days, out Times, out Times2);
-                if (Times.Count == 2)
+                XMLINFO.XMLRead(PathOfConfigFiles.UserExServerNextScheduleFilePath(), out sqlNext, out exNext, out blNext);
+                if (exNext.Count == 2)
                 {
-                    strArrayForDateTime = Times[0].Split(new char[] { ':' });
+                    strArrayForDateTime = exNext[0].Split(new char[] { ':' });
                     if (strArrayForDateTime.Count() == 6)
                     {
                         strHour = strArrayForDateTime[3];
@@ -547,20 +547,20 @@ namespace RSyncTray
                         {
                             strPeriod = "AM";
                         }
-                        strNextBackupSchedule = strArrayForDateTime[1] + "/" + strArrayForDateTime[2] + "/" + strArrayForDateTime[0] + " " + strHour + ":" + strMinute + ":" + strSeconds + " " + strPeriod + " (" + Times[1] + ")";
-                        schDate = new DateTime(int.Parse(strArrayForDateTime[0].ToString()),
-                            int.Parse(strArrayForDateTime[1].ToString()),
-                            int.Parse(strArrayForDateTime[2].ToString()),
+                        strNextBackupSchedule = strArrayForDateTime[1] + "/" + strArrayForDateTime[2] + "/" + strArrayForDateTime[0] + " " + strHour + ":" + strMinute + ":" + strSeconds + " " + strPeriod + " (" + exNext[1] + ")";
+                        schDate = new DateTime(int.Parse(strArrayForDateTime[0]),
+                            int.Parse(strArrayForDateTime[1]),
+                            int.Parse(strArrayForDateTime[2]),
                             hour,
-                            int.Parse(strMinute.ToString()),
-                            int.Parse(strSeconds.ToString()));
+                            int.Parse(strMinute),
+                            int.Parse(strSeconds));
                     }
                 }
 
                 //Reading Exchange BM NextSchedule
-                if (Times2.Count == 2)
+                if (blNext.Count == 2)
                 {
-                    strArrayForDateTime = Times2[0].Split(new char[] { ':' });
+                    strArrayForDateTime = blNext[0].Split(new char[] { ':' });
                     if (strArrayForDateTime.Count() == 6)
                     {
                         strHour = strArrayForDateTime[3];
@@ -584,24 +584,24 @@ namespace RSyncTray
                         {
                             strPeriod = "AM";
                         }
-                        strNextBackupScheduleMain = strArrayForDateTime[1] + "/" + strArrayForDateTime[2] + "/" + strArrayForDateTime[0] + " " + strHour + ":" + strMinute + ":" + strSeconds + " " + strPeriod + " (" + Times2[1] + ")";
-                        schBMDate = new DateTime(int.Parse(strArrayForDateTime[0].ToString()),
-                            int.Parse(strArrayForDateTime[1].ToString()),
-                            int.Parse(strArrayForDateTime[2].ToString()),
+                        strNextBLBackupSchedule = strArrayForDateTime[1] + "/" + strArrayForDateTime[2] + "/" + strArrayForDateTime[0] + " " + strHour + ":" + strMinute + ":" + strSeconds + " " + strPeriod + " (" + blNext[1] + ")";
+                        schBMDate = new DateTime(int.Parse(strArrayForDateTime[0]),
+                            int.Parse(strArrayForDateTime[1]),
+                            int.Parse(strArrayForDateTime[2]),
                             hour,
-                            int.Parse(strMinute.ToString()),
-                            int.Parse(strSeconds.ToString()));
+                            int.Parse(strMinute),
+                            int.Parse(strSeconds));
                     }
                 }
 
                 if (schDate.Year == 1 && schBMDate.Year != 1)
                 {
-                    strNextBackupSchedule = strNextBackupScheduleMain;
+                    strNextBackupSchedule = strNextBLBackupSchedule;
                 }
                 else if (schDate.Year != 1 && schBMDate.Year != 1)
                 {
                     if (DateTime.Compare(schDate, schBMDate) > 0)
-                        strNextBackupSchedule = strNextBackupScheduleMain;
+                        strNextBackupSchedule = strNextBLBackupSchedule;
 
                 }
             }
@@ -619,16 +619,16 @@ namespace RSyncTray
             try
             {
                 string strSchedule = string.Empty;
-                List<string> days, Times, Times2;
+                List<string> sqlNext, exNext, blNext;
                 string[] strArrayForDateTime;
                 string strHour = string.Empty;
                 string strMinute = string.Empty;
                 string strSeconds = string.Empty;
                 string strPeriod = string.Empty;
-                XMLINFO.XMLRead(PathOfConfigFiles.UserSQLNextScheduleFilePath(), out days, out Times, out Times2);
-                if (days.Count == 2)
+                XMLINFO.XMLRead(PathOfConfigFiles.UserSQLNextScheduleFilePath(), out sqlNext, out exNext, out blNext);
+                if (sqlNext.Count == 2)
                 {
-                    strArrayForDateTime = days[0].Split(new char[] { ':' });
+                    strArrayForDateTime = sqlNext[0].Split(new char[] { ':' });
                     if (strArrayForDateTime.Count() == 6)
                     {
                         strHour = strArrayForDateTime[3];
@@ -653,7 +653,7 @@ namespace RSyncTray
                         {
                             strPeriod = "AM";
                         }
-                        strNextBackupSchedule = strArrayForDateTime[1] + "/" + strArrayForDateTime[2] + "/" + strArrayForDateTime[0] + " " + strHour + ":" + strMinute + ":" + strSeconds + " " + strPeriod + " (" + days[1] + ")";
+                        strNextBackupSchedule = strArrayForDateTime[1] + "/" + strArrayForDateTime[2] + "/" + strArrayForDateTime[0] + " " + strHour + ":" + strMinute + ":" + strSeconds + " " + strPeriod + " (" + sqlNext[1] + ")";
                     }
                 }
             }
@@ -1506,7 +1506,7 @@ namespace RSyncTray
             }                
         }
 
-        public static void SetFullControlPermissionsToEveryone(string path)
+        public static void SetFullControlPermissionsToCurrentUser(string path)
         {
             //change permissions for the signed-in user for folder (SYSTEM and Administrators keep what it inherits)
             System.Security.Principal.SecurityIdentifier si = System.Security.Principal.WindowsIdentity.GetCurrent().User;

@@ -80,11 +80,11 @@ namespace VelveMex
             try
             {
                 CalmeFen.AdvBackupInterfaces advInterface = new CalmeFen.AdvBackupInterfaces();
-                string[] saListArray = advInterface.LoadSQLServer();
+                string[] instanceNames = advInterface.LoadSQLServer();
                 // Cleared before adding so a refresh does not duplicate entries.
                 SqlServerCB.Items.Clear();
 
-                foreach (string sql in saListArray)
+                foreach (string sql in instanceNames)
                 {
                     SqlServerCB.Items.Add(sql);
                 }
@@ -159,13 +159,13 @@ namespace VelveMex
             #region Fields for Connect to SQL Server
             // IsChecked is a nullable bool; the cast assumes the radio button never holds the
             // indeterminate state.
-            bool blSAUserSelected = (bool)SA.IsChecked;
+            bool blSAUserSelected = (bool)SQLServerAuthentication.IsChecked;
             #endregion
 
             string strSQLOutputPath = RSyncTray.PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\sqlOutput.txt";
             string strSQLErrorConnectionPath = RSyncTray.PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\SQLLoginError.txt";
             string strSQLDBListPath = RSyncTray.PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\SQLDBList.txt";
-            string strasSQLErrorPath = RSyncTray.PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\SQLError.txt";
+            string strSQLErrorPath = RSyncTray.PathOfConfigFiles.ApplicationdataFolderWithUsername() + "\\SQLError.txt";
 
             // Deleting stale result files first is what lets the checks after the service start
             // tell this attempt's output from a previous one.
@@ -174,9 +174,9 @@ namespace VelveMex
                 File.Delete(strSQLDBListPath);
             }
 
-            if (File.Exists(strasSQLErrorPath))
+            if (File.Exists(strSQLErrorPath))
             {
-                File.Delete(strasSQLErrorPath);
+                File.Delete(strSQLErrorPath);
             }
 
             if (File.Exists(strSQLErrorConnectionPath))
@@ -216,9 +216,9 @@ namespace VelveMex
             }
             // The helper service reports through files in the per-user application data folder;
             // all four were deleted above, so any file found now was written by this run.
-            if (File.Exists(strasSQLErrorPath))
+            if (File.Exists(strSQLErrorPath))
             {
-                string strSQLOutput = File.ReadAllText(strasSQLErrorPath);
+                string strSQLOutput = File.ReadAllText(strSQLErrorPath);
                 if (!string.IsNullOrEmpty(strSQLOutput))
                 {
                     RSyncTray.LogWriter.MakeLogEntry("[Vault SQL - SQLLoginError.txt][ " + System.DateTime.Now.ToString() + " ] [ Error in SQLLogin] ");
@@ -408,15 +408,15 @@ namespace VelveMex
                     // connection details and the backup set name.
                     if (DatabaseListInputXml != null)
                     {
-                        VelveMex.Advanced_Backup.SQLRestore objSQlResotre = new VelveMex.Advanced_Backup.SQLRestore(SqlServerCB.Text.Trim(),
+                        VelveMex.Advanced_Backup.SQLRestore objSQLRestore = new VelveMex.Advanced_Backup.SQLRestore(SqlServerCB.Text.Trim(),
                             UsernameField.Text.Trim(), Password.Password.Trim(), CurrentBackupsetname);
-                        objSQlResotre.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+                        objSQLRestore.WindowStartupLocation = WindowStartupLocation.CenterScreen;
                         if (RSyncTray.App.progressWindow != null)
                         {
-                            objSQlResotre.Owner = RSyncTray.App.progressWindow;
-                            objSQlResotre.ShowInTaskbar = false;
+                            objSQLRestore.Owner = RSyncTray.App.progressWindow;
+                            objSQLRestore.ShowInTaskbar = false;
                         }
-                        objSQlResotre.ShowDialog();
+                        objSQLRestore.ShowDialog();
                     }
                 }
                 Mouse.OverrideCursor = Cursors.Arrow;
@@ -448,13 +448,13 @@ namespace VelveMex
         /// The credential fields are enabled only for server-login authentication; under Windows
         /// authentication their contents are still passed on but the fields cannot be edited.
         /// </summary>
-        private void SA_Click(object sender, RoutedEventArgs e)
+        private void SQLServerAuthentication_Click(object sender, RoutedEventArgs e)
         {
             UsernameField.IsEnabled = true;
             Password.IsEnabled = true;
         }
 
-        private void WA_Click(object sender, RoutedEventArgs e)
+        private void WindowsAuthentication_Click(object sender, RoutedEventArgs e)
         {
             UsernameField.IsEnabled = false;
             Password.IsEnabled = false;
